@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.ServiceProcess;
+using System.Xml;
+using Microsoft.Win32;
+using BriroVan.Helpers;
+using System.Net;
+using System.IO;
+
+namespace BriroVan.Helpers
+{
+    public static class CommandHelper
+    {
+        public static string FindAssociatedCommand(string pvStrFilename, Dictionary<string, string> appCollection = null)
+        {
+            Trace.WriteLine("FindAssociatedCommand called for " + pvStrFilename);
+
+            string extension = Path.GetExtension(pvStrFilename);
+
+            string use_pdf = string.Empty;
+            if (extension.IndexOf(".pdf") == 0 && (appCollection?.Count > 0 && appCollection.ContainsKey(".pdf")))
+            {
+                use_pdf = appCollection[".pdf"];
+            }
+
+            string registryPath = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", extension);
+            string str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(str2))
+            {
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string path = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(str4))
+                {
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + path);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
+                    return str4;
+                }
+                else
+                {
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
+
+                    path = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                    str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                    if (!string.IsNullOrEmpty(str4))
+                    {
+                        Trace.WriteLine("FindAssociatedCommand found registry for " + path);
+                        Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
+                        return str4;
+                    }
+                    else
+                    {
+                        Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
+                    }
+                }
+            }
+            else
+            {
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
+            }
+
+            registryPath = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}", extension);
+            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(str2))
+            {
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string path = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", str2);
+                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrWhiteSpace(use_pdf))
+                {
+                    str4 = "\"" + use_pdf + "\" \"%1\"";
+                }
+
+                if (!string.IsNullOrEmpty(str4))
+                {
+                    if (!str4.StartsWith("\""))
+                    {
+                        int index = str4.IndexOf('/');
+                        int oldLength = str4.Length;
+                        if (index > 0 && index < oldLength && str4[index] == '/')
+                        {
+                            string path1 = str4.Substring(0, index - 1);
+                            string parameter = str4.Substring(index, str4.Length - index);
+                            str4 = "\"" + path1 + "\"" + " " + parameter;
+                        }
+                    }
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + path);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
+                    return str4;
+                }
+                else
+                {
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
+                }
+            }
+            else
+            {
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
+            }
+
+            registryPath = string.Format(@"HKEY_CLASSES_ROOT\{0}", extension);
+            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(str2))
+            {
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string path = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", str2);
+                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(str4))
+                {
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + path);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
+                    return str4;
+                }
+                else
+                {
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
+                }
+            }
+            else
+            {
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
+            }
+            return "";
+        }
+
+        public static String GetCommandSwitch(String launchPath)
+        {
+            int index = launchPath.IndexOf('/');
+            int length = index >= 0 ? launchPath.IndexOf(' ', index) : -1;
+            if (index >= 0 && length >= 0 && launchPath[index] == '/' && launchPath[length] == ' ')
+            {
+                String output = launchPath.Substring(index, length - index);
+                return output;
+            }
+
+            return String.Empty;
+        }
+
+        public static string GetStorageFolder(string appName)
+        {
+            var data = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                "BriroVan", appName);
+
+            if (!File.Exists(GetConfigurationFileName()))
+                return data;
+
+            var config = new XmlDocument();
+            config.Load(GetConfigurationFileName());
+
+            if (bool.TryParse(config.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value,
+                    out var useCustomDir) && useCustomDir)
+            {
+                data = config.SelectSingleNode("//item[@key='stgSelectedFolder']/@value").Value;
+                data = Path.Combine(data, appName);
+            }
+
+            return data;
+        }
+
+        public static bool GetShowMonitor()
+        {
+            var showMonitor = false;
+
+            if (!File.Exists(GetConfigurationFileName()))
+                return showMonitor;
+
+            var config = new XmlDocument();
+            config.Load(GetConfigurationFileName());
+
+            bool.TryParse(config.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value,
+                out showMonitor);
+
+            return showMonitor;
+        }
+
+        public static string GetConfigurationFileName()
+        {
+            return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) +
+                   @"\BriroVan\Integration\BriroVan.Integration.config";
+        }
+
+        public static Dictionary<string, string> GetApplicationDictionary()
+        {
+            var appCollection = new Dictionary<string, string>();
+            if (!File.Exists(GetConfigurationFileName()))
+                return appCollection;
+
+            var config = new XmlDocument();
+            config.Load(GetConfigurationFileName());
+
+            var use_pdf = config.SelectSingleNode("//item[@key='appUseDefaultPdf']/@value").Value;
+            if (bool.TryParse(use_pdf, out bool result) && result == false)
+            {
+                use_pdf = config.SelectSingleNode("//item[@key='appPathPdf']/@value").Value;
+                appCollection.Add(".pdf", use_pdf);
+            }
+            return appCollection;
+        }
+
+        public static void GetProxyConfigurationValues(out bool enableDefaultProxy, out bool useDefaultCredentials, out bool useSystemDefault)
+        {
+            enableDefaultProxy = false;
+            useDefaultCredentials = false;
+            useSystemDefault = false;
+
+            if (!File.Exists(GetConfigurationFileName()))
+                return;
+
+            var config = new XmlDocument();
+            config.Load(GetConfigurationFileName());
+
+            var settingsNodes = config.SelectNodes("//item[@key='prxEnableDefaultProxy']");
+
+            foreach (XmlNode node in settingsNodes)
+            {
+                var key = node.Attributes["key"].Value;
+                var value = bool.Parse(node.Attributes["value"].Value.ToString());
+
+                if (key == "prxEnableDefaultProxy")
+                {
+                    // apply the same setting from App config value to these three values
+                    enableDefaultProxy = value;
+                    useDefaultCredentials = value;
+                    useSystemDefault = value;
+                }
+            }
+        }
+
+        public static WebProxy GetProxyInstance()
+        {
+            GetProxyConfigurationValues(out var enableDefaultProxy, out var useDefaultCredentials, out var useSystemDefault);
+
+            if (!enableDefaultProxy)
+                return null;
+
+            var webProxy = new WebProxy();
+
+            if (useDefaultCredentials)
+            {
+                webProxy.UseDefaultCredentials = true;
+            }
+
+            if (useSystemDefault)
+            {
+                WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+            }
+
+            return webProxy;
+        }
+
+        public static void CreateSystemNetNode(XmlDocument config)
+        {
+            var systemNetNode = config.CreateElement("system.net");
+            config.DocumentElement.AppendChild(systemNetNode);
+
+            var defaultProxyNode = config.CreateElement("defaultProxy");
+            defaultProxyNode.SetAttribute("enabled", "true");
+            defaultProxyNode.SetAttribute("useDefaultCredentials", "true");
+
+            var useSystemDefaultNode = config.CreateElement("proxy");
+            useSystemDefaultNode.SetAttribute("usesystemdefault", "true");
+
+            defaultProxyNode.AppendChild(useSystemDefaultNode);
+            systemNetNode.AppendChild(defaultProxyNode);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+
+public partial class AssemblyLoader
+{
+  /// <summary>
+  /// Guarded by Module1.bhp, so repeated calls attach the handlers only once and a later call does
+  /// not overwrite Module1.bho.
+  /// </summary>
+  public static void RegisterAssemblyLoader(int instance)
+  {
+    if (Module1.bhp)
+      return;
+    AppDomain currentDomain = AppDomain.CurrentDomain;
+    currentDomain.AssemblyResolve += new ResolveEventHandler(ResolveAssembly);
+    Module1.bhp = true;
+    Module1.bho = (ulong) instance;
+    currentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
+    currentDomain.DomainUnload += new EventHandler(OnDomainUnload);
+  }
+
+  public static void UnRegisterAssemblyLoader()
+  {
+    if (!Module1.bhp)
+      return;
+    AppDomain currentDomain = AppDomain.CurrentDomain;
+    // Removing with a new delegate works because delegates to the same static method compare
+    // equal. Unregistering twice is harmless, since the flag returns early.
+    currentDomain.DomainUnload -= new EventHandler(OnDomainUnload);
+    currentDomain.UnhandledException -= new UnhandledExceptionEventHandler(OnUnhandledException);
+    currentDomain.AssemblyResolve -= new ResolveEventHandler(ResolveAssembly);
+    Module1.bhp = false;
+  }
+
+  public static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+  {
+    // ExceptionObject may not be an Exception, but ToString still applies.
+    if (e == null)
+      return;
+    Debug.Print(e.ExceptionObject.ToString());
+  }
+
+  public static void OnDomainUnload(object sender, EventArgs e)
+  {
+    if (e == null)
+      return;
+    Debug.Print("OnDomainUnload");
+  }
+}

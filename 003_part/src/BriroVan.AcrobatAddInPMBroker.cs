@@ -1,0 +1,5944 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Permissions;
+using System.Threading;
+using System.Timers;
+
+internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static b.Progress VtablesProgress;
+
+    [FixedAddressValueType]
+    internal static int UninitializeStarted;
+
+    [FixedAddressValueType]
+    internal static b.Progress NativeProgress;
+
+    [FixedAddressValueType]
+    internal static int ModuleInitialized;
+
+    [FixedAddressValueType]
+    internal static b.Progress PerProcessProgress;
+
+    [FixedAddressValueType]
+    internal static bool NativeInitialized;
+
+    [FixedAddressValueType]
+    internal static b.Progress PerAppDomainProgress;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitend_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe void* LockHandle;
+
+    [FixedAddressValueType]
+    internal static int LockRefCount;
+
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+
+    [FixedAddressValueType]
+    internal static unsafe delegate*<void>* __onexitbegin_app_domain;
+
+    [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    [SecurityCritical]
+    public static extern unsafe void* DecodePointer(void* _Ptr);
+
+    [DllImport("KERNEL32.dll", EntryPoint = "EncodePointer")]
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void* EncodePointer(void* _Ptr);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint _wWinMainCRTStartup();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe ushort* GetCommandLineW();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _invalid_parameter_noinfo_noreturn();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __ExceptionPtrDestroy(void* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0, uint p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void ReportNativeMessage(sbyte* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* @new(uint p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint GetModuleFileNameW(HINSTANCE__* p0, ushort* p1, uint p2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void DeleteArray(void* p0, uint p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __std_exception_destroy(__std_exception_data* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int CLRCreateInstance(_GUID* p0, _GUID* p1, void** p2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void VariantInit(tagVARIANT* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* LocalFree(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int VariantCopy(tagVARIANT* p0, tagVARIANT* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _com_issue_error(int p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* malloc(uint p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int WideCharToMultiByte(uint p0, uint p1, ushort* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern int __CxxQueryExceptionSize();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* NewArray(uint p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxDetectRethrow(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void OutputDebugStringW(ushort* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe ushort* _wcsdup(ushort* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void OutputDebugStringA(sbyte* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void DeleteArray(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe ushort* FindLastWideChar(ushort* p0, ushort p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern uint GetTickCount();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int PostMessageW(HWND__* p0, uint p1, uint p2, int p3);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int _wtol(ushort* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int wcscmp(ushort* p0, ushort* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int SendMessageTimeoutW(HWND__* p0, uint p1, uint p2, int p3, uint p4, uint p5, uint* p6);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint wcslen(ushort* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* memset(void* p0, int p1, uint p2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void free(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint MsgWaitForMultipleObjects(uint p0, void** p1, int p2, uint p3, uint p4);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int ResetEvent(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int DispatchMessageW(tagMSG* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe ushort* FindFirstWideChar(ushort* p0, ushort p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int CloseHandle(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint strlen(sbyte* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int SetEvent(void* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int PeekMessageW(tagMSG* p0, HWND__* p1, uint p2, uint p3, uint p4);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, ushort* p4, int p5);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void delete(void* p0, std.nothrow_t* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* CreateEventW(_SECURITY_ATTRIBUTES* p0, int p1, int p2, ushort* p3);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* OpenProcess(uint p0, int p1, uint p2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int wcscpy_s(ushort* p0, uint p1, ushort* p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe sbyte* GetReceiveBuffer(PipeTransportWithMessagePump* p0, uint* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int TranslateMessage(tagMSG* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int _wtoi(ushort* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe HWND__* FindWindowW(ushort* p0, ushort* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void ReportNativeError(sbyte* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* @new(uint p0, std.nothrow_t* p1);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint WaitForMultipleObjects(uint p0, void** p1, int p2, uint p3);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* CreateNamedPipeW(ushort* p0, uint p1, uint p2, uint p3, uint p4, uint p5, uint p6, _SECURITY_ATTRIBUTES* p7);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* memmove(void* p0, void* p1, uint p2);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe PipeWinWithMessagePump* ConstructPipeWin(PipeWinWithMessagePump* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void DestroyPipeWin(PipeWinWithMessagePump* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool OpenPipeWin(PipeWinWithMessagePump* p0, void* p1, [MarshalAs(UnmanagedType.U1)] bool p2, void* p3);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static extern unsafe bool WritePipeWin(PipeWinWithMessagePump* p0, void* p1, uint p2);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe uint RegisterWindowMessageW(ushort* p0);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void* _getFiberPtrId();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _cexit();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void Sleep(uint p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void abort();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void __security_init_cookie();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void** __current_exception_context();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void terminate();
+
+    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern unsafe void** __current_exception();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _Init_thread_wait_v2();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _Init_thread_notify();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _Init_thread_unlock();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    internal static extern void _Init_thread_lock();
+
+    /// <summary>
+    /// Entry point. The command line comes from GetCommandLineW rather than the wWinMain argument,
+    /// so the server sees the full process command line, program name included.
+    /// </summary>
+    internal static unsafe int wWinMain(HINSTANCE__* instance, HINSTANCE__* __unnamed001, ushort* __unnamed002, int __unnamed003)
+    {
+        int exitCode;
+        ushort* commandLine = GetCommandLineW();
+        exitCode = StartSandboxPIServer(instance, commandLine);
+        return exitCode;
+    }
+
+    internal static unsafe void* @new(uint __unnamed000, void* _Where, h.__clr_placement_new_t __unnamed002)
+    {
+        void* result = _Where;
+        return result;
+    }
+
+    internal static unsafe void* @new(uint _Size, void* _Where)
+    {
+        void* result = _Where;
+        return result;
+    }
+
+    internal static unsafe void DestroyBadAlloc(std.bad_alloc* self)
+    {
+        bof((std.exception*)self);
+    }
+
+    internal static unsafe void DestroyBadArrayNewLength(std.bad_array_new_length* self)
+    {
+        DestroyBadAlloc((std.bad_alloc*)self);
+    }
+
+    internal static unsafe void DestroyExceptionPtr(std.exception_ptr* self)
+    {
+        __ExceptionPtrDestroy((void*)self);
+    }
+
+    /// <summary>
+    /// Copy-constructs an exception_ptr. Both pointer-sized halves are zeroed first so
+    /// __ExceptionPtrCopy never reads stale contents in the destination.
+    /// </summary>
+    [SpecialName]
+    internal static unsafe std.exception_ptr* CopyExceptionPtr(std.exception_ptr* self, std.exception_ptr* _Rhs)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        __ExceptionPtrCopy((void*)self, (void*)_Rhs);
+        return self;
+    }
+
+    internal static unsafe void DestroyBadVariantAccess(std.bad_variant_access* self)
+    {
+        bof((std.exception*)self);
+    }
+
+    internal static unsafe void* AllocateBytes(uint _Bytes)
+    {
+        void* result = @new(_Bytes);
+        return result;
+    }
+
+    /// <summary>
+    /// Reverses AllocateManuallyAligned. It recovers the raw block address stored just below the
+    /// user pointer and grows the byte count by the same 35-byte pad, so the release call sees the
+    /// size that was actually allocated.
+    /// </summary>
+    internal static unsafe void AdjustManuallyAlignedPointer(void** _Ptr, uint* _Bytes)
+    {
+        *(int*)_Bytes = *(int*)_Bytes + 35;
+        uint backShift;
+        uint rawAddress;
+        uint* userPointer = (uint*)*(int*)_Ptr;
+        // The raw address sits in the four bytes just before the aligned pointer, where
+        // AllocateManuallyAligned wrote it.
+        rawAddress = (uint)(*(int*)((nint)userPointer - 4));
+        backShift = (uint)(*(int*)_Ptr) - rawAddress;
+        // The gap between the aligned pointer and the raw block can only be 4..35 bytes. Anything
+        // else means the pointer did not come from AllocateManuallyAligned, and the process stops
+        // instead of freeing a wrong address.
+        if (backShift < 4u || backShift > 35u)
+        {
+            _invalid_parameter_noinfo_noreturn();
+        }
+        *(int*)_Ptr = (int)rawAddress;
+    }
+
+    internal static unsafe void OrphanAllIterators(std._Container_base0* self)
+    {
+    }
+
+    internal static unsafe void SwapProxy(std._Container_base0* self, std._Container_base0* other)
+    {
+    }
+
+    internal static unsafe void AllocProxy(std._Container_base0* self, std._Fake_allocator* allocator)
+    {
+    }
+
+    [SpecialName]
+    internal static unsafe std._Iterator_base12* CopyIteratorBase(std._Iterator_base12* self, std._Iterator_base12* _Right)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        AssignIteratorBase(self, _Right);
+        return self;
+    }
+
+    internal static unsafe std._Iterator_base12* AssignIteratorBase(std._Iterator_base12* self, std._Iterator_base12* _Right)
+    {
+        *(int*)self = *(int*)_Right;
+        std._Iterator_base12* result = self;
+        return result;
+    }
+
+    internal static unsafe std._Fake_proxy_ptr_impl* ConstructFakeProxy(std._Fake_proxy_ptr_impl* self, std._Fake_allocator* allocator, std._Container_base0* container)
+    {
+        return self;
+    }
+
+    internal static unsafe void DestroyFakeProxy(std._Fake_proxy_ptr_impl* self)
+    {
+    }
+
+    internal static unsafe void DestroyRuntimeError(std.runtime_error* self)
+    {
+        bof((std.exception*)self);
+    }
+
+    internal static unsafe void DestroyRangeError(std.range_error* self)
+    {
+        DestroyRuntimeError((std.runtime_error*)self);
+    }
+
+    internal static unsafe void DestroySystemErrorBase(std._System_error* self)
+    {
+        DestroyRuntimeError((std.runtime_error*)self);
+    }
+
+    internal static unsafe void DestroySystemError(std.system_error* self)
+    {
+        DestroySystemErrorBase((std._System_error*)self);
+    }
+
+    internal static unsafe void DestroyBadCast(std.bad_cast* self)
+    {
+        bof((std.exception*)self);
+    }
+
+    internal static unsafe void DestroyBadWeakPtr(std.bad_weak_ptr* self)
+    {
+        bof((std.exception*)self);
+    }
+
+    internal static unsafe void DestroyIosFailure(std.ios_base.failure* self)
+    {
+        DestroySystemError((std.system_error*)self);
+    }
+
+    internal static void UnregisterAssemblyLoader()
+    {
+        AssemblyLoader.UnRegisterAssemblyLoader();
+    }
+
+    internal static void RegisterAssemblyLoader(int instance)
+    {
+        AssemblyLoader.RegisterAssemblyLoader(instance);
+    }
+
+    internal static unsafe void DestroyStringPair(std.ei* self)
+    {
+        DestroyStringVal((std.em*)self);
+    }
+
+    internal static unsafe void DestroyStringVal(std.em* self)
+    {
+        DestroyStringBuffer((std.em._Bxty*)self);
+    }
+
+    internal static unsafe std.eq* GetStringAllocator(std.cw* self)
+    {
+        std.eq* result = GetCharAllocatorFromPair((std.ei*)self);
+        return result;
+    }
+
+    internal static unsafe std.eq* GetStringAllocatorRef(std.cw* self)
+    {
+        std.eq* result = GetCharAllocatorFromPairRef((std.ei*)self);
+        return result;
+    }
+
+    internal static unsafe void DestroyStringBuffer(std.em._Bxty* self)
+    {
+    }
+
+    /// <summary>
+    /// Returns the character data of a narrow string. Short strings keep their characters inside
+    /// the object; long ones keep a heap pointer in the first four bytes.
+    /// </summary>
+    internal static unsafe sbyte* GetStringPointer(std.em* self)
+    {
+        sbyte* pointer = (sbyte*)self;
+        if (IsLargeString(self))
+        {
+            pointer = UnfancyCharPointer((sbyte*)*(int*)self);
+        }
+        sbyte* result = pointer;
+        return result;
+    }
+
+    internal static unsafe std.eq* CopyCharAllocator(std.eq* self, std.eq* _Al)
+    {
+        std.eq* result = self;
+        return result;
+    }
+
+    internal static unsafe sbyte* CopyChars(sbyte* _First1, sbyte* _First2, uint _Count)
+    {
+        memcpy((void*)_First1, (void*)_First2, _Count);
+        sbyte* result = _First1;
+        return result;
+    }
+
+    [SpecialName]
+    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self, std.eq* other)
+    {
+        return self;
+    }
+
+    internal static unsafe std.eq* GetCharAllocatorFromPair(std.ei* self)
+    {
+        std.eq* result = (std.eq*)self;
+        return result;
+    }
+
+    internal static unsafe std.eq* GetCharAllocatorFromPairRef(std.ei* self)
+    {
+        std.eq* result = (std.eq*)self;
+        return result;
+    }
+
+    internal static unsafe void SwapStringProxy(std.cw* self, std.cw* _Right)
+    {
+        SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
+    }
+
+    /// <summary>
+    /// Capacity excludes the terminator, so one extra char is released. For example, capacity 15
+    /// frees 16 bytes.
+    /// </summary>
+    internal static unsafe void DeallocateString(std.eq* _Al, sbyte* _Old_ptr, uint _Capacity)
+    {
+        DeallocateChars(_Al, _Old_ptr, _Capacity + 1u);
+    }
+
+    internal static unsafe void DestroyStringBufferPtr(std.em._Bxty* self)
+    {
+        DestroyCharPointer((sbyte**)self);
+    }
+
+    internal static unsafe void CheckStringInvariants(std.em* self)
+    {
+    }
+
+    /// <summary>
+    /// A narrow string counts as large once its capacity (offset 20) exceeds 15. Up to 15 chars
+    /// plus the terminator fit in the 16-byte inline buffer.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsLargeString(std.em* self)
+    {
+        int flag;
+        if ((uint)(*(int*)((nint)self + 20)) > 15u)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe void AssignChar(sbyte* _Left, sbyte* _Right)
+    {
+        *_Left = *_Right;
+    }
+
+    /// <summary>
+    /// Returns a pointer to the larger count. On a tie it returns the left pointer.
+    /// </summary>
+    internal static unsafe uint* MaxOfCounts(uint* _Left, uint* _Right)
+    {
+        uint* larger;
+        if ((uint)(*(int*)_Left) < (uint)(*(int*)_Right))
+        {
+            larger = _Right;
+        }
+        else
+        {
+            larger = _Left;
+        }
+        uint* result = larger;
+        return result;
+    }
+
+    internal static unsafe void DeallocateChars(std.eq* self, sbyte* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count);
+    }
+
+    /// <summary>
+    /// Returns a pointer to the smaller count. On a tie it returns the left pointer.
+    /// </summary>
+    internal static unsafe uint* MinOfCounts(uint* _Left, uint* _Right)
+    {
+        uint* smaller;
+        if ((uint)(*(int*)_Right) < (uint)(*(int*)_Left))
+        {
+            smaller = _Right;
+        }
+        else
+        {
+            smaller = _Left;
+        }
+        uint* result = smaller;
+        return result;
+    }
+
+    internal static unsafe std.eq* ForwardCharAllocator(std.eq* _Arg)
+    {
+        std.eq* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.ei* ConstructStringPair(std.ei* self, std._One_then_variadic_args_t __unnamed000, std.eq* _Val1)
+    {
+        ForwardCharAllocatorArg(_Val1);
+        brl((std.em*)self);
+        return self;
+    }
+
+    internal static unsafe std.em* ForwardStringVal(std.em* _Val)
+    {
+        std.em* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void ConstructCharPointer(sbyte** _Obj, sbyte** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfCharPointer(_Obj)) = *(int*)ForwardCharPointer(value);
+    }
+
+    internal static unsafe sbyte* UnfancyCharPointer(sbyte* _Ptr)
+    {
+        sbyte* result = _Ptr;
+        return result;
+    }
+
+    internal static unsafe void DestroyCharPointer(sbyte** _Obj)
+    {
+    }
+
+    [SpecialName]
+    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self, std.ep* other)
+    {
+        return self;
+    }
+
+    internal static unsafe uint MaxCharAllocatorSize(std.eq* allocator)
+    {
+        uint result = uint.MaxValue;
+        return result;
+    }
+
+    internal static unsafe std.eq* ForwardCharAllocatorArg(std.eq* _Arg)
+    {
+        std.eq* result = _Arg;
+        return result;
+    }
+
+    /// <summary>
+    /// The terminator slot is added before allocating and removed afterwards, so the caller's
+    /// capacity stays a character count. For example, a request for 20 allocates 21 and reports 20.
+    /// </summary>
+    internal static unsafe sbyte* AllocateStringBuffer(std.eq* _Al, uint* _Capacity)
+    {
+        *(int*)_Capacity = *(int*)_Capacity + 1;
+        sbyte* buffer = null;
+        buffer = AllocateCharsAtLeast(_Al, _Capacity);
+        *(int*)_Capacity = *(int*)_Capacity - 1;
+        sbyte* result = buffer;
+        return result;
+    }
+
+    internal static unsafe void ConstructCharPointerMove(sbyte** _Obj, sbyte** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfCharPointer(_Obj)) = *(int*)MoveCharPointer(value);
+    }
+
+    internal static unsafe sbyte** AddressOfCharPointer(sbyte** _Val)
+    {
+        sbyte** result = _Val;
+        return result;
+    }
+
+    internal static unsafe sbyte** ForwardCharPointer(sbyte** _Arg)
+    {
+        sbyte** result = _Arg;
+        return result;
+    }
+
+    internal static int MaxIntValue()
+    {
+        int result;
+        result = int.MaxValue;
+        return result;
+    }
+
+    internal static unsafe sbyte* AllocateCharsAtLeast(std.eq* _Al, uint* _Count)
+    {
+        sbyte* result = AllocateChars(_Al, (uint)(*(int*)_Count));
+        return result;
+    }
+
+    internal static unsafe sbyte** MoveCharPointer(sbyte** _Arg)
+    {
+        sbyte** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe sbyte* AllocateChars(std.eq* self, uint _Count)
+    {
+        sbyte* result = (sbyte*)AllocateRaw(GetCharByteSize(_Count));
+        return result;
+    }
+
+    /// <summary>
+    /// A zero byte count returns null without allocating. Blocks of 4096 bytes or more go through
+    /// the over-aligned path, so they must be released through AdjustManuallyAlignedPointer with
+    /// the same size.
+    /// </summary>
+    internal static unsafe void* AllocateRaw(uint _Bytes)
+    {
+        void* result;
+        if (_Bytes == 0u)
+        {
+            result = null;
+        }
+        else if (_Bytes >= 4096u)
+        {
+            result = AllocateManuallyAligned(_Bytes);
+        }
+        else
+        {
+            result = AllocateBytes(_Bytes);
+        }
+        return result;
+    }
+
+    internal static uint GetCharByteSize(uint _Count)
+    {
+        uint result;
+        result = _Count;
+        return result;
+    }
+
+    /// <summary>
+    /// Over-allocates by 35 bytes: up to 31 to reach a 32-byte boundary, plus 4 to hold the raw
+    /// address below it.
+    /// </summary>
+    internal static unsafe void* AllocateManuallyAligned(uint _Bytes)
+    {
+        uint rawAddress;
+        void* aligned;
+        uint blockSize = _Bytes + 35u;
+        // If adding the pad wraps past uint.MaxValue, the size is rejected before any allocation.
+        if (blockSize <= _Bytes)
+        {
+            bou();
+        }
+        rawAddress = (uint)AllocateBytes(blockSize);
+        if (rawAddress == 0u)
+        {
+            _invalid_parameter_noinfo_noreturn();
+        }
+        // Rounds up to a multiple of 32. For example, raw 0x1004 + 35 = 0x1027, masked to 0x1020.
+        // The back-shift is then 28 bytes, and the raw address is stored at 0x101C.
+        aligned = (void*)(rawAddress + 35u & 4294967264u);
+        *(int*)((nint)aligned - 4) = (int)rawAddress;
+        void* result = aligned;
+        return result;
+    }
+
+    /// <summary>
+    /// Any negative HRESULT becomes a thrown COM error. Zero and positive success codes pass
+    /// through silently.
+    /// </summary>
+    internal static void CheckHResult(int hr)
+    {
+        if (hr < 0)
+        {
+            _com_issue_error(hr);
+        }
+    }
+
+    /// <summary>
+    /// Shares the source's BSTR data and bumps its reference count instead of copying the
+    /// characters. A null source is copied as null without a reference bump.
+    /// </summary>
+    [SpecialName]
+    internal static unsafe _bstr_t* ConstructBstr(_bstr_t* self, _bstr_t* s)
+    {
+        *(int*)self = *(int*)s;
+        AddRefBstr(self);
+        return self;
+    }
+
+    internal static unsafe void AddRefBstr(_bstr_t* self)
+    {
+        if (*(int*)self != 0)
+        {
+            bsd(*(int*)self);
+        }
+    }
+
+    /// <summary>
+    /// The destination must be initialised before VariantCopy, which clears the destination first
+    /// and would otherwise read garbage. A failed copy throws through CheckHResult.
+    /// </summary>
+    [SpecialName]
+    internal static unsafe _variant_t* CopyVariant(_variant_t* self, _variant_t* varSrc)
+    {
+        VariantInit((tagVARIANT*)self);
+        CheckHResult(VariantCopy((tagVARIANT*)self, (tagVARIANT*)varSrc));
+        return self;
+    }
+
+    internal static unsafe void** AsVoidPointerPointer(ICLRMetaHost** pp)
+    {
+        void** result = (void**)pp;
+        return result;
+    }
+
+    internal static unsafe void** AsVoidPointerPointer(ICLRRuntimeInfo** pp)
+    {
+        void** result = (void**)pp;
+        return result;
+    }
+
+    internal static unsafe void** AsVoidPointerPointer(ICLRRuntimeHost** pp)
+    {
+        void** result = (void**)pp;
+        return result;
+    }
+
+    internal static unsafe void* @new(uint __unnamed000, void* _Where, r.__clr_placement_new_t __unnamed002)
+    {
+        void* result = _Where;
+        return result;
+    }
+
+    /// <summary>
+    /// The timer state must be a CustomTimer, or the cast throws. A null wrapper pointer makes the
+    /// tick a no-op.
+    /// </summary>
+    internal static unsafe void OnIntegrationTimerElapsed(object state, ElapsedEventArgs e)
+    {
+        BriroVanIntegrationWrapper* wrapper = ((CustomTimer)state)._tmIntegWrapperCustomTimer;
+        if (wrapper != null)
+        {
+            cyo(wrapper, wrapper);
+        }
+    }
+
+    /// <summary>
+    /// The heartbeat goes out only while a server integration object is attached to the timer. A
+    /// null one skips the tick.
+    /// </summary>
+    internal static void OnHeartbeatTimerElapsed(object state, ElapsedEventArgs e)
+    {
+        BriroVan.ServerCommunication.BriroVanIntegration tmIntegration = null;
+        tmIntegration = ((CustomTimer)state)._tmServerIntegration;
+        if ((object)tmIntegration != null)
+        {
+            tmIntegration.SendServerHeartbeat();
+        }
+    }
+
+    /// <summary>
+    /// Hands the buffer to the caller and clears the holder, so FreeMarshalBuffer later deletes
+    /// null and the caller becomes the owner.
+    /// </summary>
+    internal static unsafe sbyte* ReleaseMarshalBuffer(msclr.interop.details.jl* self)
+    {
+        sbyte* result;
+        sbyte* buffer = (sbyte*)*(int*)self;
+        *(int*)self = 0;
+        result = buffer;
+        return result;
+    }
+
+    internal static unsafe sbyte* GetMarshalBuffer(msclr.interop.details.jl* self)
+    {
+        sbyte* result = (sbyte*)*(int*)self;
+        return result;
+    }
+
+    internal static unsafe void FreeMarshalBuffer(msclr.interop.details.jl* self)
+    {
+        DeleteArray((void*)*(int*)self);
+    }
+
+    internal static unsafe msclr.interop.details.jl* ConstructMarshalBuffer(msclr.interop.details.jl* self, uint _size)
+    {
+        sbyte* buffer = (sbyte*)NewArray(_size);
+        *(int*)self = (int)buffer;
+        return self;
+    }
+
+    internal static unsafe void* @new(uint __unnamed000, void* _Where, i.__clr_placement_new_t __unnamed002)
+    {
+        void* result = _Where;
+        return result;
+    }
+
+    internal static unsafe ushort* wcschr(ushort* _String, ushort _C)
+    {
+        ushort* result = FindFirstWideChar(_String, _C);
+        return result;
+    }
+
+    internal static unsafe ushort* wcsrchr(ushort* _String, ushort _C)
+    {
+        ushort* result = FindLastWideChar(_String, _C);
+        return result;
+    }
+
+    /// <summary>
+    /// Returns the first of _N characters equal to _C, or null. It stops at _N even if a zero
+    /// character occurs earlier.
+    /// </summary>
+    internal static unsafe ushort* wmemchr(ushort* _S, ushort _C, uint _N)
+    {
+        ushort* result = null;
+        while (0u < _N)
+        {
+            if (*_S == _C)
+            {
+                result = _S;
+                break;
+            }
+            _S++;
+            _N--;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Returns only -1, 0 or 1, not the difference of the characters. Characters compare as
+    /// unsigned 16-bit values.
+    /// </summary>
+    internal static unsafe int wmemcmp(ushort* _S1, ushort* _S2, uint _N)
+    {
+        int result = 0;
+        while (0u < _N)
+        {
+            if (*_S1 != *_S2)
+            {
+                int order;
+                if (*_S1 < *_S2)
+                {
+                    order = -1;
+                }
+                else
+                {
+                    order = 1;
+                }
+                result = order;
+                break;
+            }
+            _S1++;
+            _S2++;
+            _N--;
+        }
+        return result;
+    }
+
+    internal static unsafe ushort* wmemset(ushort* _S, ushort _C, uint _N)
+    {
+        ushort* cursor = _S;
+        while (0u < _N)
+        {
+            *cursor = _C;
+            cursor++;
+            _N--;
+        }
+        ushort* result = _S;
+        return result;
+    }
+
+    internal static unsafe int DispatchMessage(tagMSG* lpMsg)
+    {
+        int result = DispatchMessageW(lpMsg);
+        return result;
+    }
+
+    internal static unsafe void AdoptIterator(std._Iterator_base0* self, void* container)
+    {
+    }
+
+    /// <summary>
+    /// Layout: size at offset 0, data pointer at offset 4. The array stores the pointer only; it
+    /// does not copy the bytes.
+    /// </summary>
+    internal static unsafe ipc.ByteArray* ConstructByteArray(ipc.ByteArray* self, uint sz, sbyte* buf)
+    {
+        *(int*)self = (int)sz;
+        *(int*)((nint)self + 4) = (int)buf;
+        return self;
+    }
+
+    /// <summary>
+    /// The type id of a MultiType lives at byte 52 of its 56-byte record.
+    /// </summary>
+    internal static unsafe int GetMultiTypeId(ipc.MultiType* self)
+    {
+        int result = *(int*)((nint)self + 52);
+        return result;
+    }
+
+    internal static unsafe void SetMultiTypeId(ipc.MultiType* self, int id)
+    {
+        *(int*)((nint)self + 52) = id;
+    }
+
+    internal static unsafe void* GetVoidPointer(ipc.WireType* self)
+    {
+        void* result = (void*)*(int*)self;
+        return result;
+    }
+
+    internal static unsafe void GetNarrowString(ipc.WireType* self, std.cw* @out)
+    {
+        CopyAssignNarrowString(@out, (std.cw*)((nint)self + 4));
+    }
+
+    internal static unsafe void GetWideString(ipc.WireType* self, std.cx* @out)
+    {
+        CopyAssignWideString(@out, (std.cx*)((nint)self + 28));
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, int v)
+    {
+        *(int*)self = v;
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, uint v)
+    {
+        *(int*)self = (int)v;
+    }
+
+    internal static unsafe void SetInt(ipc.WireType* self, int v)
+    {
+        *(int*)self = v;
+    }
+
+    internal static unsafe void SetUInt(ipc.WireType* self, uint v)
+    {
+        *(int*)self = (int)v;
+    }
+
+    /// <summary>
+    /// The whole 4-byte slot is zeroed first so the upper bytes do not keep an older value after
+    /// the narrow write. The same applies to the ushort overload.
+    /// </summary>
+    internal static unsafe void SetValue(ipc.WireType* self, sbyte v)
+    {
+        *(int*)self = 0;
+        *(sbyte*)self = v;
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, ushort v)
+    {
+        *(int*)self = 0;
+        *(ushort*)self = v;
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, void* v)
+    {
+        *(int*)self = (int)v;
+    }
+
+    /// <summary>
+    /// A null string is encoded as value -1 with type id 8, not as an empty string, so the receiver
+    /// can tell null from empty.
+    /// </summary>
+    internal static unsafe void SetValue(ipc.WireType* self, sbyte* pc)
+    {
+        if (pc == null)
+        {
+            *(int*)self = -1;
+            SetMultiTypeId((ipc.MultiType*)self, 8);
+        }
+        else
+        {
+            AssignNarrowString((std.cw*)((nint)self + 4), pc);
+        }
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, std.cw* v)
+    {
+        AssignNarrowString((std.cw*)((nint)self + 4), v);
+    }
+
+    /// <summary>
+    /// A null wide string is marked -1 with type id 9, matching the narrow case's use of 8.
+    /// </summary>
+    internal static unsafe void SetValue(ipc.WireType* self, ushort* pc)
+    {
+        if (pc == null)
+        {
+            *(int*)self = -1;
+            SetMultiTypeId((ipc.MultiType*)self, 9);
+        }
+        else
+        {
+            AssignWideString((std.cx*)((nint)self + 28), pc);
+        }
+    }
+
+    internal static unsafe void SetValue(ipc.WireType* self, std.cx* v)
+    {
+        AssignWideString((std.cx*)((nint)self + 28), v);
+    }
+
+    /// <summary>
+    /// A byte array with a null data pointer is marked -1 with type id 10. Otherwise its bytes are
+    /// stored in the narrow-string slot, length taken from the array's size field.
+    /// </summary>
+    internal static unsafe void SetValue(ipc.WireType* self, ipc.ByteArray* ba)
+    {
+        if (*(int*)((nint)ba + 4) == 0)
+        {
+            *(int*)self = -1;
+            SetMultiTypeId((ipc.MultiType*)self, 10);
+        }
+        else
+        {
+            cfn((std.cw*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
+        }
+    }
+
+    /// <summary>
+    /// Starts a message. The slot cursor at offset 12 is set to -1 so the first AddInt writes slot
+    /// 0. Slots 0..3 are the signature, the message id (patched by SetMessageId), the argument
+    /// count and the total size (patched by WriteTotalSize).
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool BeginEncoding(ipc.Encoder* self, int count)
+    {
+        ClearLongVector((std.abw*)self);
+        cet((std.abw*)self, (uint)(count * 5));
+        ceu((std.abw*)self, (uint)(count + 5));
+        *(int*)((nint)self + 12) = -1;
+        // DecodeHeader rejects any message whose first slot is not this same constant, so the two
+        // must stay in step.
+        AddInt(self, 1297044043);
+        AddInt(self, 0);
+        AddInt(self, count);
+        AddInt(self, 0);
+        bool result = true;
+        return result;
+    }
+
+    /// <summary>
+    /// Closes a message with the trailer values, then writes the total slot count into slot 3. The
+    /// size is written last so it includes the trailer.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool EndEncoding(ipc.Encoder* self)
+    {
+        AddInt(self, 1263685453);
+        btr(self, 1196310850ul);
+        WriteTotalSize(self);
+        bool result = true;
+        return result;
+    }
+
+    /// <summary>
+    /// Bit 30 on the tag marks a narrow string. DecodeArguments tests and strips that bit, so plain
+    /// tags must stay below it. The length slot is written even for an empty string; no character
+    /// slots follow it then.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.cw* s, int tag)
+    {
+        AddInt(self, tag | 0x40000000);
+        btr(self, NarrowStringSize(s));
+        if (NarrowStringSize(s) != 0u)
+        {
+            AddNarrowChars(self, s);
+        }
+        bool result = true;
+        return result;
+    }
+
+    /// <summary>
+    /// The sign bit on the tag marks a wide string, the counterpart of bit 30 for narrow strings.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AddWideString(ipc.Encoder* self, std.cx* s, int tag)
+    {
+        AddInt(self, tag | int.MinValue);
+        btr(self, WideStringSize(s));
+        if (WideStringSize(s) != 0u)
+        {
+            AddWideChars(self, s);
+        }
+        bool result = true;
+        return result;
+    }
+
+    /// <summary>
+    /// Every slot is 8 bytes, so the byte size is slots times 8. For example, 6 slots give 48
+    /// bytes. The pointer is valid only until the vector grows again.
+    /// </summary>
+    internal static unsafe void* GetEncodedBuffer(ipc.Encoder* self, uint* sz)
+    {
+        *(int*)sz = (int)LongVectorSize((std.abw*)self) * 8;
+        void* result = (void*)LongVectorAt((std.abw*)self, 0u);
+        return result;
+    }
+
+    internal static unsafe void SetMessageId(ipc.Encoder* self, int id)
+    {
+        *LongVectorAt((std.abw*)self, 1u) = id;
+    }
+
+    /// <summary>
+    /// Writes through LongVectorAt without growing the vector. The caller must have sized it to
+    /// hold every slot beforehand, as BeginEncoding does.
+    /// </summary>
+    internal static unsafe void AddInt(ipc.Encoder* self, int v)
+    {
+        int slot = *(int*)((nint)self + 12) + 1;
+        *(int*)((nint)self + 12) = slot;
+        *LongVectorAt((std.abw*)self, (uint)slot) = v;
+    }
+
+    internal static unsafe void WriteTotalSize(ipc.Encoder* self)
+    {
+        *(ulong*)LongVectorAt((std.abw*)self, 3u) = LongVectorSize((std.abw*)self);
+    }
+
+    /// <summary>
+    /// The byte cast stops a negative char from sign-extending across the word. For example, 0x80
+    /// at offset 2 gives 0x0000000000800000.
+    /// </summary>
+    internal static unsafe ulong ShiftCharIntoPlace(ipc.Encoder* encoder, sbyte value, int offset)
+    {
+        ulong result = (ulong)(byte)value << offset * 8;
+        return result;
+    }
+
+    /// <summary>
+    /// A transport handle of -1 is the invalid-handle value. Any other value counts as open.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsPipeValid(PipeWinWithMessagePump* self)
+    {
+        int flag;
+        if (-1 != *(int*)self)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    /// <summary>
+    /// Maps the pipe write result to 0 on success and -4 on failure. The failure value reaches the
+    /// caller as 0xFFFFFFFC through the uint return.
+    /// </summary>
+    internal static unsafe uint SendBuffer(PipeTransportWithMessagePump* self, void* buf, uint sz)
+    {
+        int status;
+        if (WritePipeWin((PipeWinWithMessagePump*)self, buf, sz))
+        {
+            status = 0;
+        }
+        else
+        {
+            status = -4;
+        }
+        uint result = (uint)status;
+        return result;
+    }
+
+    /// <summary>
+    /// The service manager is deleted before the transport it was built on. Both globals are nulled
+    /// afterwards, so a second call does nothing.
+    /// </summary>
+    internal static unsafe void CleanupServer()
+    {
+        if (g_service_manager != null)
+        {
+            delete((void*)g_service_manager, 4u);
+        }
+        g_service_manager = null;
+        if (g_ipc_transport != null)
+        {
+            PipeTransportWithMessagePump* transport = g_ipc_transport;
+            if (transport != null)
+            {
+                DeletePipeTransport(transport, 1u);
+            }
+        }
+        g_ipc_transport = null;
+    }
+
+    /// <summary>
+    /// Bit 0 of flags decides whether the 20-byte object is freed after destruction. Without it
+    /// only the destructor runs.
+    /// </summary>
+    internal static unsafe void* DeletePipeTransport(PipeTransportWithMessagePump* self, uint flags)
+    {
+        bty(self);
+        if ((flags & 1u) != 0u)
+        {
+            delete((void*)self, 20u);
+        }
+        void* result = (void*)self;
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool CanHandleEvent(MessageHandler* self, int value)
+    {
+        bool result = false;
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool CanHandleError(MessageHandler* self, int value)
+    {
+        bool result = false;
+        return result;
+    }
+
+    /// <summary>
+    /// Answers every unrecognised message with uint.MaxValue.
+    /// </summary>
+    internal static unsafe uint OnBadMessage(BadMessageRecv* self, int __unnamed000, ipc.la* __unnamed001, ipc.WireType** args, int __unnamed003)
+    {
+        uint result = uint.MaxValue;
+        return result;
+    }
+
+    /// <summary>
+    /// Ids with no registered handler fall back to the dispatcher itself as the default handler, so
+    /// a result is never null.
+    /// </summary>
+    internal static unsafe kz* FindMessageHandler(MsgDispatch* self, int msg_id)
+    {
+        kz* result;
+        kz* handler = btv(msg_id);
+        if (handler != null)
+        {
+            result = handler;
+        }
+        else
+        {
+            result = (kz*)self;
+        }
+        return result;
+    }
+
+    internal static unsafe void* GetDefaultContext(MsgDispatch* self)
+    {
+        void* result = null;
+        return result;
+    }
+
+    /// <summary>
+    /// Both events are auto-reset and start unsignalled, so each SetEvent releases exactly one
+    /// wait.
+    /// </summary>
+    internal static unsafe SandboxPIServer* ConstructSandboxPIServer(SandboxPIServer* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = (int)CreateEventW((_SECURITY_ATTRIBUTES*)null, 0, 0, (ushort*)null);
+        *(int*)((nint)self + 8) = (int)CreateEventW((_SECURITY_ATTRIBUTES*)null, 0, 0, (ushort*)null);
+        return self;
+    }
+
+    /// <summary>
+    /// Closes the two event handles made in ConstructSandboxPIServer. It must run only once per
+    /// server object.
+    /// </summary>
+    internal static unsafe void DestroySandboxPIServer(SandboxPIServer* self)
+    {
+        if (*(int*)self != 0)
+        {
+            *(int*)self = 0;
+        }
+        CloseHandle((void*)*(int*)((nint)self + 4));
+        CloseHandle((void*)*(int*)((nint)self + 8));
+    }
+
+    internal static unsafe SandboxPIServer.Context* ConstructServerContext(SandboxPIServer.Context* self, SandboxPIServer* ob, void* pipe)
+    {
+        *(int*)self = (int)ob;
+        *(int*)((nint)self + 4) = (int)pipe;
+        return self;
+    }
+
+    internal static unsafe void SignalPisdkInit(SandboxPIServer* self, void* pisdk_init_event)
+    {
+        SetEvent(pisdk_init_event);
+    }
+
+    [SpecialName]
+    internal static unsafe std.lb* CopyTupleTag(std.lb* self, std.lb* other)
+    {
+        return self;
+    }
+
+    internal static unsafe lc* InitArgReader(lc* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe ld* InitArgReader(ld* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ld* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe le* InitArgReader(le* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(le* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lf* InitArgReader(lf* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lf* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lg* InitArgReader(lg* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lg* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe int ReadIntArg2(lg* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe int ReadIntArg3(lg* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe int ReadIntArg4(lg* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lh* InitArgReader(lh* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lh* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe li* InitArgReader(li* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(li* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lj* InitArgReader(lj* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lj* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lk* InitArgReader(lk* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lk* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ll* InitArgReader(ll* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ll* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lm* InitArgReader(lm* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lm* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ln* InitArgReader(ln* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ln* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lo* InitArgReader(lo* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lo* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lp* InitArgReader(lp* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lp* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lq* InitArgReader(lq* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lq* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lr* InitArgReader(lr* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lr* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ls* InitArgReader(ls* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ls* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lt* InitArgReader(lt* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lt* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe int ReadIntArg2(lt* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lu* InitArgReader(lu* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lu* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lv* InitArgReader(lv* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lv* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lw* InitArgReader(lw* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lw* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lx* InitArgReader(lx* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lx* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ly* InitArgReader(ly* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ly* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe lz* InitArgReader(lz* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(lz* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ma* InitArgReader(ma* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(ma* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe mb* InitArgReader(mb* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(mb* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe mc* InitArgReader(mc* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(mc* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe md* InitArgReader(md* self, ipc.WireType* wt)
+    {
+        *(int*)self = (int)wt;
+        return self;
+    }
+
+    internal static unsafe int ReadIntArg(md* self)
+    {
+        int result = btc((ipc.WireType*)*(int*)self);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerInitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        // Each service handler keeps its invoker 5 bytes into the object, so every HandleMessage
+        // forwards from that offset.
+        uint result = InvokeService((ipc.abi*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.aau*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.aag*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.zs*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.ze*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.yq*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.yc*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.xo*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.xa*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.wl*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.vx*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.vi*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.ut*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.uf*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.tr*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.tc*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.sn*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.rz*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.rl*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.qx*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.qj*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.pv*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.pg*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.oq*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.oa*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.nm*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.my*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = InvokeService((ipc.mk*)((nint)self + 5), msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe void DestroyHandlerMap(std.me* self)
+    {
+        DestroyMapNodes((std.mi*)self);
+    }
+
+    internal static unsafe std.mg* GetMapValue(std.mf* self)
+    {
+        std.mg* result = ForwardMapValue(GetMapNodeValue(self));
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IteratorsDiffer(std.mh* self, std.mh* _Right)
+    {
+        int flag;
+        if (!IteratorsEqual(self, _Right))
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe std.mf* FindInMap(std.mi* self, std.mf* where, int* _Keyval)
+    {
+        ConstructMapIterator(where, clp(self, _Keyval), GetMapHead(self));
+        std.mf* result = where;
+        return result;
+    }
+
+    internal static unsafe std.mf* MapEnd(std.mi* self, std.mf* where)
+    {
+        std.aca* head = GetMapHead(self);
+        ConstructMapIterator(where, (std.abz*)*(int*)head, head);
+        std.mf* result = where;
+        return result;
+    }
+
+    internal static unsafe void DestroyMapNodes(std.mi* self)
+    {
+        std.aca* head = GetMapHead(self);
+        clq(head, GetNodeAllocator(self));
+    }
+
+    /// <summary>
+    /// Each InvokeService overload hands the call to the matching service body with the arguments
+    /// unchanged.
+    /// </summary>
+    internal static unsafe uint InvokeService(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgd(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cge(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgf(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgg(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgh(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgi(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgj(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgk(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgl(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgm(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgn(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgo(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgp(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgq(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgr(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgs(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgt(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgu(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgv(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgw(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgx(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgy(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cgz(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = cha(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = chb(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = chc(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = chd(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    internal static unsafe uint InvokeService(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        uint result = che(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    /// <summary>
+    /// A new channel starts with -1 at offset 4, the not-yet-set value.
+    /// </summary>
+    internal static unsafe ipc.la* ConstructChannel(ipc.la* self, PipeTransportWithMessagePump* transport)
+    {
+        *(int*)self = (int)transport;
+        *(int*)((nint)self + 4) = -1;
+        return self;
+    }
+
+    internal static unsafe void DestroyByteVector(std.abv* self)
+    {
+        FreeByteVector(self);
+    }
+
+    /// <summary>
+    /// No bounds check. The index must be below LongVectorSize or the write lands outside the
+    /// vector.
+    /// </summary>
+    internal static unsafe long* LongVectorAt(std.abw* self, uint _Pos)
+    {
+        long* result;
+        std.acq* data = (std.acq*)self;
+        result = (long*)(*(int*)data + (int)(_Pos * 8u));
+        return result;
+    }
+
+    internal static unsafe uint LongVectorSize(std.abw* self)
+    {
+        std.acq* data = (std.acq*)self;
+        // Byte distance shifted right by 3 gives the count of 8-byte elements.
+        uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 3);
+        return result;
+    }
+
+    internal static unsafe void ClearLongVector(std.abw* self)
+    {
+        long** last, first;
+        std.acq* data = (std.acq*)self;
+        first = (long**)data;
+        last = (long**)((nint)data + 4);
+        if (*(int*)first != *(int*)last)
+        {
+            OrphanAllIterators((std._Container_base0*)data);
+            DestroyLongRange((long*)*(int*)first, (long*)*(int*)last, GetLongAllocator(self));
+            *(int*)last = *(int*)first;
+        }
+    }
+
+    internal static unsafe void PushBackLong(std.abw* self, long* _Val)
+    {
+        EmplaceBackLong(self, ForwardLong(_Val));
+    }
+
+    internal static unsafe void DestroyLongVector(std.abw* self)
+    {
+        FreeLongVector(self);
+    }
+
+    internal static unsafe void CopyAssignWideString(std.cx* self, std.cx* _Right)
+    {
+        if ((nint)self != (nint)AddressOfWideString(_Right))
+        {
+            CopyAssignWideAllocator(GetWideAllocatorRef(self), GetWideAllocatorRef(_Right));
+            cho(self, _Right);
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsWideStringEmpty(std.cx* self)
+    {
+        int flag;
+        if (*(int*)((nint)self + 16) == 0)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    /// <summary>
+    /// Shrinking truncates. Growing appends (new - old) copies of _Ch. For example, size 3 resized
+    /// to 5 adds two _Ch.
+    /// </summary>
+    internal static unsafe void ResizeWideString(std.cx* self, uint _New_size, ushort _Ch)
+    {
+        uint oldSize = WideStringSize(self);
+        if (_New_size <= oldSize)
+        {
+            chn(self, _New_size);
+        }
+        else
+        {
+            chr(self, _New_size - oldSize, _Ch);
+        }
+    }
+
+    internal static unsafe uint WideStringSize(std.cx* self)
+    {
+        uint result = (uint)(*(int*)((nint)self + 16));
+        return result;
+    }
+
+    internal static unsafe ushort* WideStringCStr(std.cx* self)
+    {
+        ushort* result = GetWidePointer((std.el*)self);
+        return result;
+    }
+
+    internal static unsafe ushort* WideStringAt(std.cx* self, uint _Off)
+    {
+        ushort* result = (ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Off * 2u));
+        return result;
+    }
+
+    internal static unsafe ushort* WideStringAtConst(std.cx* self, uint _Off)
+    {
+        ushort* result = (ushort*)((nint)GetWidePointerConst((std.el*)self) + (int)(_Off * 2u));
+        return result;
+    }
+
+    internal static unsafe std.cx* AssignWideString(std.cx* self, ushort* _Ptr)
+    {
+        std.cx* result = chp(self, _Ptr);
+        return result;
+    }
+
+    internal static unsafe std.cx* AssignWideString(std.cx* self, std.cx* _Right)
+    {
+        std.cx* result;
+        if ((nint)self == (nint)AddressOfWideStringConst(_Right))
+        {
+            result = self;
+        }
+        else
+        {
+            std.ep* rightAllocator;
+            std.ep* leftAllocator = GetWideAllocatorRef(self);
+            rightAllocator = GetWideAllocator(_Right);
+            AssignWideAllocator(leftAllocator, rightAllocator);
+            chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            result = self;
+        }
+        return result;
+    }
+
+    internal static unsafe void CopyAssignNarrowString(std.cw* self, std.cw* _Right)
+    {
+        if ((nint)self != (nint)AddressOfNarrowString(_Right))
+        {
+            CopyAssignCharAllocator(GetStringAllocatorRef(self), GetStringAllocatorRef(_Right));
+            chy(self, _Right);
+        }
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsNarrowStringEmpty(std.cw* self)
+    {
+        int flag;
+        if (*(int*)((nint)self + 16) == 0)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe uint NarrowStringSize(std.cw* self)
+    {
+        uint result = (uint)(*(int*)((nint)self + 16));
+        return result;
+    }
+
+    internal static unsafe uint NarrowStringLength(std.cw* self)
+    {
+        uint result = (uint)(*(int*)((nint)self + 16));
+        return result;
+    }
+
+    internal static unsafe sbyte* NarrowStringCStr(std.cw* self)
+    {
+        sbyte* result = GetStringPointer((std.em*)self);
+        return result;
+    }
+
+    internal static unsafe sbyte* NarrowStringAtConst(std.cw* self, uint _Off)
+    {
+        sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.em*)self) + (int)_Off);
+        return result;
+    }
+
+    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr)
+    {
+        std.cw* result = cfp(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        return result;
+    }
+
+    internal static unsafe std.cw* cfp(std.cw* self, std.cw* _Right)
+    {
+        std.cw* result = cfp(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        return result;
+    }
+
+    internal static unsafe std.cw* AssignNarrowString(std.cw* self, sbyte* _Ptr)
+    {
+        std.cw* result = cfn(self, _Ptr);
+        return result;
+    }
+
+    internal static unsafe std.cw* AssignNarrowString(std.cw* self, std.cw* _Right)
+    {
+        std.cw* result;
+        if ((nint)self == (nint)AddressOfNarrowStringConst(_Right))
+        {
+            result = self;
+        }
+        else
+        {
+            std.eq* rightAllocator;
+            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            rightAllocator = GetStringAllocator(_Right);
+            AssignCharAllocator(leftAllocator, rightAllocator);
+            cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            result = self;
+        }
+        return result;
+    }
+
+    internal static unsafe std.cw* MoveAssignNarrowString(std.cw* self, std.cw* _Right)
+    {
+        std.cw* result;
+        if ((nint)self == (nint)AddressOfNarrowString(_Right))
+        {
+            result = self;
+        }
+        else
+        {
+            std.eq* rightAllocator;
+            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            rightAllocator = GetStringAllocatorRef(_Right);
+            bqj(self);
+            MoveAssignCharAllocator(leftAllocator, rightAllocator);
+            bqk(self, _Right);
+            result = self;
+        }
+        return result;
+    }
+
+    internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.abz* node, std.aca* list)
+    {
+        ConstructMapConstIterator((std.mh*)self, node, list);
+        return self;
+    }
+
+    internal static unsafe void DestroyWideStringPair(std.eh* self)
+    {
+        DestroyWideStringVal((std.el*)self);
+    }
+
+    internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.abz* node, std.aca* list)
+    {
+        ConstructTreeIterator((std.acc*)self, node, list);
+        return self;
+    }
+
+    internal static unsafe void DestroyWideStringVal(std.el* self)
+    {
+        DestroyWideBuffer((std.el._Bxty*)self);
+    }
+
+    internal static unsafe std.mg* ForwardMapValue(std.mg* _Val)
+    {
+        std.mg* result = AddressOfMapValue(_Val);
+        return result;
+    }
+
+    internal static unsafe std.mg* GetMapNodeValue(std.mf* self)
+    {
+        std.mg* result = GetNodeValue((std.mh*)self);
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IteratorsEqual(std.mh* self, std.mh* _Right)
+    {
+        int flag;
+        if (*(int*)self == *(int*)_Right)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe std.acc* ConstructTreeIterator(std.acc* self, std.abz* _Pnode, std.aca* _Plist)
+    {
+        *(int*)self = (int)_Pnode;
+        AdoptIterator((std._Iterator_base0*)self, (void*)_Plist);
+        return self;
+    }
+
+    internal static unsafe std.aca* GetMapHead(std.mi* self)
+    {
+        std.aca* result = AddressOfMapHead((std.aca*)self);
+        return result;
+    }
+
+    internal static unsafe std.acd* GetNodeAllocator(std.mi* self)
+    {
+        std.acd* result = GetNodeAllocatorFromPair((std.acg*)self);
+        return result;
+    }
+
+    internal static unsafe void FreeByteVector(std.abv* self)
+    {
+        sbyte** first;
+        std.ada* data;
+        sbyte** end, last;
+        std.eq* allocator = GetByteAllocator(self);
+        data = (std.ada*)self;
+        first = (sbyte**)data;
+        last = (sbyte**)((nint)data + 4);
+        end = (sbyte**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyCharRange((sbyte*)*(int*)first, (sbyte*)*(int*)last, allocator);
+            DeallocateChars(allocator, (sbyte*)*(int*)first, (uint)(*(int*)end - *(int*)first));
+            *(int*)first = 0;
+            *(int*)last = 0;
+            *(int*)end = 0;
+        }
+    }
+
+    internal static unsafe std.acf* GetLongAllocator(std.abw* self)
+    {
+        std.acf* result = GetLongAllocatorFromPair((std.ach*)self);
+        return result;
+    }
+
+    internal static unsafe void FreeLongVector(std.abw* self)
+    {
+        long** first;
+        std.acq* data;
+        long** end, last;
+        std.acf* allocator = GetLongAllocator(self);
+        data = (std.acq*)self;
+        first = (long**)data;
+        last = (long**)((nint)data + 4);
+        end = (long**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyLongRange((long*)*(int*)first, (long*)*(int*)last, allocator);
+            DeallocateLongs(allocator, (long*)*(int*)first, (uint)(*(int*)end - *(int*)first >> 3));
+            *(int*)first = 0;
+            *(int*)last = 0;
+            *(int*)end = 0;
+        }
+    }
+
+    internal static unsafe uint LongVectorCapacity(std.abw* self)
+    {
+        std.acq* data = (std.acq*)self;
+        uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 3);
+        return result;
+    }
+
+    internal static unsafe std.ep* GetWideAllocator(std.cx* self)
+    {
+        std.ep* result = GetWideAllocatorFromPair((std.eh*)self);
+        return result;
+    }
+
+    internal static unsafe std.ep* GetWideAllocatorRef(std.cx* self)
+    {
+        std.ep* result = GetWideAllocatorFromPairRef((std.eh*)self);
+        return result;
+    }
+
+    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr)
+    {
+        std.cx* result = chp(self, _Ptr, ConvertSize(WideLength(_Ptr)));
+        return result;
+    }
+
+    internal static unsafe void DestroyWideBuffer(std.el._Bxty* self)
+    {
+    }
+
+    internal static unsafe ushort* GetWidePointer(std.el* self)
+    {
+        ushort* pointer = (ushort*)self;
+        if (IsLargeWideString(self))
+        {
+            pointer = UnfancyWidePointer((ushort*)*(int*)self);
+        }
+        ushort* result = pointer;
+        return result;
+    }
+
+    internal static unsafe ushort* GetWidePointerConst(std.el* self)
+    {
+        ushort* pointer = (ushort*)self;
+        if (IsLargeWideString(self))
+        {
+            pointer = UnfancyWidePointer((ushort*)*(int*)self);
+        }
+        ushort* result = pointer;
+        return result;
+    }
+
+    internal static unsafe std.ep* CopyWideAllocator(std.ep* self, std.ep* _Al)
+    {
+        std.ep* result = self;
+        return result;
+    }
+
+    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr)
+    {
+        std.cw* result = cfn(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        return result;
+    }
+
+    internal static unsafe sbyte* GetStringPointerConst(std.em* self)
+    {
+        sbyte* pointer = (sbyte*)self;
+        if (IsLargeString(self))
+        {
+            pointer = UnfancyCharPointer((sbyte*)*(int*)self);
+        }
+        sbyte* result = pointer;
+        return result;
+    }
+
+    internal static unsafe uint NarrowLength(sbyte* _First)
+    {
+        uint result = strlen(_First);
+        return result;
+    }
+
+    internal static unsafe sbyte* MoveChars(sbyte* _First1, sbyte* _First2, uint _Count)
+    {
+        memmove((void*)_First1, (void*)_First2, _Count);
+        sbyte* result = _First1;
+        return result;
+    }
+
+    internal static unsafe uint WideLength(ushort* _First)
+    {
+        uint result = wcslen(_First);
+        return result;
+    }
+
+    internal static unsafe std.mg* GetNodeValue(std.mh* self)
+    {
+        std.mg* result = (std.mg*)(*(int*)self + 16);
+        return result;
+    }
+
+    internal static unsafe std.acd* GetNodeAllocatorFromPair(std.acg* self)
+    {
+        std.acd* result = (std.acd*)self;
+        return result;
+    }
+
+    internal static unsafe std.eq* GetByteAllocator(std.abv* self)
+    {
+        std.eq* result = GetByteAllocatorFromPair((std.acj*)self);
+        return result;
+    }
+
+    internal static unsafe std.acf* GetLongAllocatorFromPair(std.ach* self)
+    {
+        std.acf* result = (std.acf*)self;
+        return result;
+    }
+
+    internal static unsafe std.acf* GetLongAllocatorRef(std.abw* self)
+    {
+        std.acf* result = GetLongAllocatorFromPairRef((std.ach*)self);
+        return result;
+    }
+
+    internal static unsafe uint MaxLongAllocatorSize(std.acf* allocator)
+    {
+        uint result = 536870911u;
+        return result;
+    }
+
+    internal static unsafe void DeallocateLongs(std.acf* self, long* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count * 8u);
+    }
+
+    internal static unsafe std.ep* GetWideAllocatorFromPair(std.eh* self)
+    {
+        std.ep* result = (std.ep*)self;
+        return result;
+    }
+
+    internal static unsafe std.ep* GetWideAllocatorFromPairRef(std.eh* self)
+    {
+        std.ep* result = (std.ep*)self;
+        return result;
+    }
+
+    internal static unsafe void SwapWideStringProxy(std.cx* self, std.cx* _Right)
+    {
+        SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
+    }
+
+    internal static unsafe void DeallocateWideString(std.ep* _Al, ushort* _Old_ptr, uint _Capacity)
+    {
+        DeallocateWideChars(_Al, _Old_ptr, _Capacity + 1u);
+    }
+
+    internal static unsafe void DestroyWideBufferPtr(std.el._Bxty* self)
+    {
+        DestroyWidePointer((ushort**)self);
+    }
+
+    internal static unsafe void CheckWideStringInvariants(std.el* self)
+    {
+    }
+
+    /// <summary>
+    /// A wide string counts as large once its capacity exceeds 7. Up to 7 wide chars plus the
+    /// terminator fit in 16 inline bytes.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool IsLargeWideString(std.el* self)
+    {
+        int flag;
+        if ((uint)(*(int*)((nint)self + 20)) > 7u)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe void AssignWideChar(ushort* _Left, ushort* _Right)
+    {
+        *_Left = *_Right;
+    }
+
+    internal static unsafe ushort* AssignWideChar(ushort* _First, uint _Count, ushort _Ch)
+    {
+        ushort* result = wmemset(_First, _Ch, _Count);
+        return result;
+    }
+
+    internal static unsafe ushort* MoveWideChars(ushort* _First1, ushort* _First2, uint _Count)
+    {
+        memmove((void*)_First1, (void*)_First2, _Count * 2u);
+        ushort* result = _First1;
+        return result;
+    }
+
+    internal static unsafe ushort* CopyWideChars(ushort* _First1, ushort* _First2, uint _Count)
+    {
+        memcpy((void*)_First1, (void*)_First2, _Count * 2u);
+        ushort* result = _First1;
+        return result;
+    }
+
+    internal static unsafe std.eq* GetByteAllocatorFromPair(std.acj* self)
+    {
+        std.eq* result = (std.eq*)self;
+        return result;
+    }
+
+    internal static unsafe std.acf* GetLongAllocatorFromPairRef(std.ach* self)
+    {
+        std.acf* result = (std.acf*)self;
+        return result;
+    }
+
+    internal static unsafe void DeallocateWideChars(std.ep* self, ushort* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count * 2u);
+    }
+
+    internal static unsafe void DestroyWireType(ipc.WireType* self)
+    {
+        btg((ipc.MultiType*)self);
+    }
+
+    internal static unsafe void DestroyEncoder(ipc.Encoder* self)
+    {
+        DestroyLongVector((std.abw*)self);
+    }
+
+    /// <summary>
+    /// Packs 8 chars per 8-byte slot, first char in the lowest byte. A 10-char string fills one
+    /// full slot and one slot holding 2 chars and 6 zero bytes. The caller skips this for empty
+    /// strings.
+    /// </summary>
+    internal static unsafe void AddNarrowChars(ipc.Encoder* self, std.cw* s)
+    {
+        uint index = 0u;
+        do
+        {
+            ulong word = 0ul;
+            for (int offset = 0; offset != 8; offset++)
+            {
+                if (index == NarrowStringSize(s))
+                {
+                    break;
+                }
+                word = word | ShiftCharIntoPlace(self, *NarrowStringAt(s, index), offset);
+                index = index + 1u;
+            }
+            btr(self, word);
+        }
+        while (index != NarrowStringSize(s));
+    }
+
+    /// <summary>
+    /// Packs 4 chars per slot, one byte position per char, using the same loop shape as
+    /// AddNarrowChars.
+    /// </summary>
+    internal static unsafe void AddWideChars(ipc.Encoder* self, std.cx* s)
+    {
+        uint index = 0u;
+        do
+        {
+            ulong word = 0ul;
+            for (int offset = 0; offset != 4; offset++)
+            {
+                if (index == WideStringSize(s))
+                {
+                    break;
+                }
+                word = word | ShiftCharIntoPlace(self, (sbyte)*WideStringAt(s, index), offset);
+                index = index + 1u;
+            }
+            btr(self, word);
+        }
+        while (index != WideStringSize(s));
+    }
+
+    /// <summary>
+    /// Each overload fixes the destination capacity in wide chars (2048, 2000 or 256). A longer
+    /// source makes wcscpy_s fail rather than overrun.
+    /// </summary>
+    internal static unsafe int CopyWideString(a.jv* _Destination, ushort* _Source)
+    {
+        int result = wcscpy_s((ushort*)_Destination, 2048u, _Source);
+        return result;
+    }
+
+    internal static unsafe int CopyWideString(a.acl* _Destination, ushort* _Source)
+    {
+        int result = wcscpy_s((ushort*)_Destination, 2000u, _Source);
+        return result;
+    }
+
+    internal static unsafe int CopyWideString(a.ju* _Destination, ushort* _Source)
+    {
+        int result = wcscpy_s((ushort*)_Destination, 256u, _Source);
+        return result;
+    }
+
+    internal static unsafe int* ForwardIntRef(int* _Arg)
+    {
+        int* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void DestroyLongRange(long* _First, long* _Last, std.acf* _Al)
+    {
+    }
+
+    /// <summary>
+    /// Shrinking only moves the end pointer. Growing within capacity value-initialises the new
+    /// slots in place. Growing past capacity reallocates.
+    /// </summary>
+    internal static unsafe void ResizeLongVector(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    {
+        long** last;
+        long* newLast;
+        uint oldSize;
+        long** first;
+        std.acq* data;
+        long* oldLast;
+        std.acf* allocator = GetLongAllocator(self);
+        data = (std.acq*)self;
+        first = (long**)data;
+        last = (long**)((nint)data + 4);
+        oldSize = (uint)(*(int*)last - *(int*)first >> 3);
+        if (_Newsize < oldSize)
+        {
+            newLast = (long*)(*(int*)first + (int)(_Newsize * 8u));
+            OrphanLongRange(self, newLast, (long*)*(int*)last);
+            DestroyLongRange(newLast, (long*)*(int*)last, allocator);
+            *(int*)last = (int)newLast;
+        }
+        else if (_Newsize > oldSize)
+        {
+            uint capacity = (uint)(*(int*)((nint)data + 8) - *(int*)first >> 3);
+            if (_Newsize > capacity)
+            {
+                cow(self, _Newsize, _Val);
+            }
+            else
+            {
+                oldLast = (long*)*(int*)last;
+                *(int*)last = (int)ValueInitLongs(oldLast, _Newsize - oldSize, allocator);
+                OrphanLongRange(self, oldLast, oldLast);
+            }
+        }
+    }
+
+    internal static unsafe long* ForwardLong(long* _Arg)
+    {
+        long* result = _Arg;
+        return result;
+    }
+
+    /// <summary>
+    /// Appends in place while end differs from capacity end. Otherwise it takes the reallocating
+    /// path.
+    /// </summary>
+    internal static unsafe long* EmplaceBackLong(std.abw* self, long* value)
+    {
+        long* result;
+        long** last;
+        std.acq* data = (std.acq*)self;
+        last = (long**)((nint)data + 4);
+        if (*(int*)last != *(int*)((nint)data + 8))
+        {
+            result = EmplaceBackLongInPlace(self, ForwardLongArg(value));
+        }
+        else
+        {
+            result = cpa(self, (long*)*(int*)last, ForwardLongArg(value));
+        }
+        return result;
+    }
+
+    internal static unsafe std.ach* ConstructLongVectorPair(std.ach* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructLongAllocator((std.acf*)self);
+        ConstructLongVectorVal((std.acq*)self);
+        return self;
+    }
+
+    internal static unsafe std.cx* AddressOfWideString(std.cx* _Val)
+    {
+        std.cx* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void CopyAssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    {
+    }
+
+    internal static unsafe std.cx* AddressOfWideStringConst(std.cx* _Val)
+    {
+        std.cx* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void AssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    {
+    }
+
+    internal static unsafe std.ep* ForwardWideAllocator(std.ep* _Arg)
+    {
+        std.ep* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.eh* ConstructWidePair(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    {
+        ForwardWideAllocatorArg(_Val1);
+        cnt((std.el*)self);
+        return self;
+    }
+
+    internal static unsafe std.eh* ConstructWidePairDefault(std.eh* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructWideAllocator((std.ep*)self);
+        cnt((std.el*)self);
+        return self;
+    }
+
+    internal static uint ConvertSize(uint _Len)
+    {
+        uint result = _Len;
+        return result;
+    }
+
+    internal static unsafe std.cw* AddressOfNarrowString(std.cw* _Val)
+    {
+        std.cw* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void CopyAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    {
+    }
+
+    internal static unsafe std.cw* AddressOfNarrowStringConst(std.cw* _Val)
+    {
+        std.cw* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void AssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    {
+    }
+
+    internal static unsafe void MoveAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    {
+        ForwardCharAllocator(_Right);
+    }
+
+    internal static unsafe std.ei* ConstructStringPairDefault(std.ei* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructCharAllocator((std.eq*)self);
+        brl((std.em*)self);
+        return self;
+    }
+
+    internal static unsafe std.mg* AddressOfMapValue(std.mg* _Val)
+    {
+        std.mg* result = _Val;
+        return result;
+    }
+
+    internal static unsafe std.aca* AddressOfMapHead(std.aca* _Val)
+    {
+        std.aca* result = _Val;
+        return result;
+    }
+
+    internal static unsafe std.acn* ConstructComparePair(std.acn* self, std._One_then_variadic_args_t __unnamed000, std.ace* _Val1, std._Zero_then_variadic_args_t* tag)
+    {
+        ForwardCompare(_Val1);
+        ConstructNodeAllocatorPair((std.acg*)self, *ForwardEmptyTag(tag));
+        return self;
+    }
+
+    internal static unsafe void DestroyCharRange(sbyte* _First, sbyte* _Last, std.eq* _Al)
+    {
+    }
+
+    internal static unsafe std.el* AddressOfWideVal(std.el* _Val)
+    {
+        std.el* result = _Val;
+        return result;
+    }
+
+    internal static unsafe void ConstructWidePointer(ushort** _Obj, ushort** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfWidePointer(_Obj)) = *(int*)ForwardWidePointerArg(value);
+    }
+
+    internal static unsafe ushort* UnfancyWidePointer(ushort* _Ptr)
+    {
+        ushort* result = _Ptr;
+        return result;
+    }
+
+    internal static unsafe void ConstructWidePointerMove(ushort** _Obj, ushort** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfWidePointer(_Obj)) = *(int*)MoveWidePointer(value);
+    }
+
+    internal static unsafe void DestroyWidePointer(ushort** _Obj)
+    {
+    }
+
+    internal static unsafe std.aca* GetMapHeadRef(std.mi* self)
+    {
+        std.aca* result = AddressOfMapHeadRef((std.aca*)self);
+        return result;
+    }
+
+    internal static unsafe void CheckMapGrowth(std.mi* self)
+    {
+        if ((int)cny(self) == *(int*)((nint)GetMapHead(self) + 4))
+        {
+            bur();
+        }
+    }
+
+    internal static unsafe std.abz* AllocateTreeNodes(std.acd* self, uint _Count)
+    {
+        std.abz* result = (std.abz*)AllocateRaw(GetNodeByteSize(_Count));
+        return result;
+    }
+
+    internal static unsafe std.acq* ConstructLongVectorVal(std.acq* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        *(int*)((nint)self + 8) = 0;
+        return self;
+    }
+
+    internal static unsafe void OrphanLongRange(std.abw* self, long* first, long* last)
+    {
+    }
+
+    /// <summary>
+    /// Frees the old buffer if there was one, then adopts the new buffer with the given size and
+    /// capacity, both counted in 8-byte elements.
+    /// </summary>
+    internal static unsafe void ChangeLongArray(std.abw* self, long* _Newvec, uint _Newsize, uint _Newcapacity)
+    {
+        long** first;
+        std.acq* data;
+        long** end, last;
+        std.acf* allocator = GetLongAllocator(self);
+        data = (std.acq*)self;
+        first = (long**)data;
+        last = (long**)((nint)data + 4);
+        end = (long**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyLongRange((long*)*(int*)first, (long*)*(int*)last, allocator);
+            DeallocateLongs(allocator, (long*)*(int*)first, (uint)(*(int*)end - *(int*)first >> 3));
+        }
+        *(int*)first = (int)_Newvec;
+        *(int*)last = (int)((nint)_Newvec + (int)_Newsize * 8);
+        *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 8);
+    }
+
+    internal static unsafe std.acf* ConstructLongAllocator(std.acf* self)
+    {
+        return self;
+    }
+
+    internal static unsafe uint cnp(std.cx* self, uint _Requested)
+    {
+        uint result = cnp(_Requested, (uint)(*(int*)((nint)self + 20)), cns(self));
+        return result;
+    }
+
+    internal static unsafe uint FindInWideString(std.cx* self, ushort* _Ptr, uint _Off)
+    {
+        uint result = FindWideSubstring(GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
+        return result;
+    }
+
+    internal static unsafe std.cx* chr(std.cx* self, std.cx* _Right)
+    {
+        std.cx* result = chr(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        return result;
+    }
+
+    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self)
+    {
+        return self;
+    }
+
+    internal static unsafe uint brj(std.cw* self, uint _Requested)
+    {
+        uint result = brj(_Requested, (uint)(*(int*)((nint)self + 20)), brk(self));
+        return result;
+    }
+
+    internal static unsafe sbyte* NarrowStringAt(std.cw* self, uint _Off)
+    {
+        sbyte* result = (sbyte*)((nint)GetStringPointer((std.em*)self) + (int)_Off);
+        return result;
+    }
+
+    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self)
+    {
+        return self;
+    }
+
+    internal static unsafe sbyte* AssignChar(sbyte* _First, uint _Count, sbyte _Ch)
+    {
+        sbyte* result = (sbyte*)memset((void*)_First, _Ch, _Count);
+        return result;
+    }
+
+    internal static unsafe void DestroyNodeHolder(std.acr* self)
+    {
+        FreeNodeHolder((std.acp*)self);
+    }
+
+    /// <summary>
+    /// Releases the node only when one was allocated. A holder with a null node at offset 4 frees
+    /// nothing.
+    /// </summary>
+    internal static unsafe void FreeNodeHolder(std.acp* self)
+    {
+        if (*(int*)((nint)self + 4) != 0)
+        {
+            DeallocateNodes((std.acd*)*(int*)self, (std.abz*)*(int*)((nint)self + 4), 1u);
+        }
+    }
+
+    internal static unsafe uint MaxWideAllocatorSize(std.ep* allocator)
+    {
+        uint result = 2147483647u;
+        return result;
+    }
+
+    internal static unsafe std.acd* GetNodeAllocatorRef(std.mi* self)
+    {
+        std.acd* result = GetNodeAllocatorFromPairRef((std.acg*)self);
+        return result;
+    }
+
+    internal static unsafe uint MaxNodeAllocatorSize(std.acd* allocator)
+    {
+        uint result = 178956970u;
+        return result;
+    }
+
+    /// <summary>
+    /// Tree nodes are 24 bytes each, so the release size must be count times 24.
+    /// </summary>
+    internal static unsafe void DeallocateNodes(std.acd* self, std.abz* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count * 24u);
+    }
+
+    internal static unsafe void CheckWideOffset(std.el* self, uint _Off)
+    {
+        if ((uint)(*(int*)((nint)self + 16)) < _Off)
+        {
+            cog();
+        }
+    }
+
+    internal static unsafe std.acd* GetNodeAllocatorFromPairRef(std.acg* self)
+    {
+        std.acd* result = (std.acd*)self;
+        return result;
+    }
+
+    internal static unsafe std.acg* ConstructNodeAllocatorPair(std.acg* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructNodeAllocator((std.acd*)self);
+        ConstructMapHead((std.aca*)self);
+        return self;
+    }
+
+    /// <summary>
+    /// Thread entry. p must point at a Context whose first field is the owning server.
+    /// </summary>
+    internal static unsafe uint ServerThreadProc(void* p)
+    {
+        SandboxPIServer.Context* context = (SandboxPIServer.Context*)p;
+        uint result = cql((SandboxPIServer*)*(int*)context, context);
+        return result;
+    }
+
+    /// <summary>
+    /// Used after a lower-bound search. A byte at 13 set to nonzero marks the head sentinel,
+    /// meaning no element. Otherwise, the key not being less than the bound's key means the two are
+    /// equal.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool KeyFoundAt(std.mi* self, std.abz* _Bound, int* _Keyval)
+    {
+        int flag;
+        if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.mg*)((nint)_Bound + 16))))
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe std.acm* ConstructInsertResult(std.acm* self, std.abz** _Val1, bool* _Val2)
+    {
+        *(int*)self = *(int*)ForwardNodePointer(_Val1);
+        *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
+        return self;
+    }
+
+    internal static unsafe int* ForwardInt(int* _Arg)
+    {
+        int* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.acu* ConstructKeyTuple(std.acu* self, int* key)
+    {
+        ConstructIntTuple(self, ForwardInt(key));
+        std.acu* result = self;
+        return result;
+    }
+
+    internal static unsafe std.lb* GetTupleTag(std.lb* self)
+    {
+        std.lb* result = self;
+        return result;
+    }
+
+    internal static unsafe std.acm* ConstructInsertResultMove(std.acm* self, std.abz** _Val1, bool* _Val2)
+    {
+        *(int*)self = *(int*)ForwardNodePointerRef(_Val1);
+        *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
+        return self;
+    }
+
+    internal static unsafe void FreeTreeNode(std.acd* _Al, std.abz* _Ptr)
+    {
+        DestroyNodePointer((std.abz**)_Ptr);
+        DestroyNodePointer((std.abz**)((nint)_Ptr + 4));
+        DestroyNodePointer((std.abz**)((nint)_Ptr + 8));
+        DeallocateNode(_Al, _Ptr, 1u);
+    }
+
+    internal static unsafe long* AllocateLongsAtLeast(std.acf* _Al, uint* _Count)
+    {
+        long* result = AllocateLongs(_Al, (uint)(*(int*)_Count));
+        return result;
+    }
+
+    internal static unsafe long* GetLongIterator(long** _It)
+    {
+        long* result = (long*)*(int*)_It;
+        return result;
+    }
+
+    internal static unsafe long* ValueInitLongs(long* _First, uint _Count, std.acf* _Al)
+    {
+        long* result;
+        long* first = UnfancyLongPointer(_First);
+        crd(first, (long*)((nint)first + (int)(_Count * 8u)));
+        result = (long*)((nint)_First + (int)(_Count * 8u));
+        return result;
+    }
+
+    internal static unsafe long* ForwardLongArg(long* _Arg)
+    {
+        long* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe long* EmplaceBackLongInPlace(std.abw* self, long* value)
+    {
+        long** last;
+        long* result, oldLast;
+        std.acq* data = (std.acq*)self;
+        last = (long**)((nint)data + 4);
+        ConstructLongAt((long*)*(int*)last, ForwardLongArg(value));
+        OrphanLongRange(self, (long*)*(int*)last, (long*)*(int*)last);
+        oldLast = (long*)*(int*)last;
+        *(int*)last = *(int*)last + 8;
+        result = oldLast;
+        return result;
+    }
+
+    internal static unsafe std.ep* ForwardWideAllocatorArg(std.ep* _Arg)
+    {
+        std.ep* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe ushort* AllocateWideStringBuffer(std.ep* _Al, uint* _Capacity)
+    {
+        *(int*)_Capacity = *(int*)_Capacity + 1;
+        ushort* buffer = null;
+        buffer = AllocateWideCharsAtLeast(_Al, _Capacity);
+        *(int*)_Capacity = *(int*)_Capacity - 1;
+        ushort* result = buffer;
+        return result;
+    }
+
+    internal static unsafe std.ace* ForwardCompare(std.ace* _Arg)
+    {
+        std.ace* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std._Zero_then_variadic_args_t* ForwardEmptyTag(std._Zero_then_variadic_args_t* _Arg)
+    {
+        std._Zero_then_variadic_args_t* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe ushort** ForwardWidePointer(ushort** _Arg)
+    {
+        ushort** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe uint* ForwardSize(uint* _Arg)
+    {
+        uint* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe ushort** AddressOfWidePointer(ushort** _Val)
+    {
+        ushort** result = _Val;
+        return result;
+    }
+
+    internal static unsafe ushort** ForwardWidePointerArg(ushort** _Arg)
+    {
+        ushort** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe sbyte** ForwardCharPointerArg(sbyte** _Arg)
+    {
+        sbyte** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void ConstructNodePointer(std.abz** _Obj, std.abz** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointer(value);
+    }
+
+    internal static unsafe ushort** MoveWidePointer(ushort** _Arg)
+    {
+        ushort** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void DestroyNodePointer(std.abz** _Obj)
+    {
+    }
+
+    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.mg* _Ptr)
+    {
+    }
+
+    internal static unsafe std.abz* ExchangeNodePointer(std.abz** _Val, void** _New_val)
+    {
+        std.abz* result;
+        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        *(int*)_Val = *(int*)_New_val;
+        result = oldValue;
+        return result;
+    }
+
+    internal static unsafe std.aca* AddressOfMapHeadRef(std.aca* _Val)
+    {
+        std.aca* result = _Val;
+        return result;
+    }
+
+    /// <summary>
+    /// The limit 178956970 is the largest count whose 24-byte total fits in a uint. Larger counts
+    /// are rejected before the multiply.
+    /// </summary>
+    internal static uint GetNodeByteSize(uint _Count)
+    {
+        uint result;
+        if (_Count > 178956970u)
+        {
+            bou();
+        }
+        result = _Count * 24u;
+        return result;
+    }
+
+    /// <summary>
+    /// Returns uint.MaxValue when the needle cannot fit at or after _Start_at. An empty needle
+    /// matches at _Start_at. searchEnd is one past the last possible start. For example, with
+    /// haystack 10 and needle 3, starts 0..7 are tried.
+    /// </summary>
+    internal static unsafe uint FindWideSubstring(ushort* _Haystack, uint _Hay_size, uint _Start_at, ushort* _Needle, uint _Needle_size)
+    {
+        ushort* match;
+        uint result;
+        if (_Needle_size > _Hay_size || _Start_at > _Hay_size - _Needle_size)
+        {
+            result = uint.MaxValue;
+        }
+        else if (_Needle_size == 0u)
+        {
+            result = _Start_at;
+        }
+        else
+        {
+            ushort* searchEnd = (ushort*)((nint)_Haystack + (int)((_Hay_size - _Needle_size) * 2u) + 2);
+            match = (ushort*)((nint)_Haystack + (int)(_Start_at * 2u));
+            while (true)
+            {
+                match = FindWideChar(match, (uint)(int)((nint)searchEnd - (nint)match >> 1), _Needle);
+                if (match == null)
+                {
+                    result = uint.MaxValue;
+                    break;
+                }
+                if (CompareWideChars(match, _Needle, _Needle_size) == 0)
+                {
+                    result = (uint)(int)((nint)match - (nint)_Haystack >> 1);
+                    break;
+                }
+                // After a first-char hit that fails the full compare, the search resumes one
+                // character later.
+                match = (ushort*)((nint)match + 2);
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe std.eh* ConstructWidePairMove(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    {
+        ForwardWideAllocatorMove(_Val1);
+        cnt((std.el*)self);
+        return self;
+    }
+
+    internal static unsafe long* ReleaseLongBackout(std.acv* self)
+    {
+        *(int*)self = *(int*)((nint)self + 4);
+        long* result = (long*)*(int*)((nint)self + 4);
+        return result;
+    }
+
+    internal static unsafe void DestroyLongBackout(std.acv* self)
+    {
+        DestroyLongRange((long*)*(int*)self, (long*)*(int*)((nint)self + 4), (std.acf*)*(int*)((nint)self + 8));
+    }
+
+    internal static unsafe std.acv* ConstructLongBackout(std.acv* self, long* _Dest, std.acf* _Al_)
+    {
+        *(int*)self = (int)_Dest;
+        *(int*)((nint)self + 4) = (int)_Dest;
+        *(int*)((nint)self + 8) = (int)_Al_;
+        return self;
+    }
+
+    internal static unsafe std.aca* ConstructMapHead(std.aca* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        return self;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool LessInt(std.ace* self, int* _Left, int* _Right)
+    {
+        int flag;
+        if (*_Left < *_Right)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe std.ace* GetMapCompare(std.mi* self)
+    {
+        std.ace* result = GetCompareFromPair((std.acn*)self);
+        return result;
+    }
+
+    internal static unsafe void DeallocateNode(std.acd* _Al, std.abz* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count * 24u);
+    }
+
+    internal static unsafe std.acd* ConstructNodeAllocator(std.acd* self)
+    {
+        return self;
+    }
+
+    /// <summary>
+    /// Grows capacity by half, but at least to the requested size and at most to the maximum. For
+    /// example, capacity 10 gives 15, and a request for 20 gives 20. When adding half would pass
+    /// the maximum, the maximum is returned.
+    /// </summary>
+    internal static unsafe uint CalculateLongGrowth(std.abw* self, uint _Newsize)
+    {
+        uint result;
+        uint oldCapacity = LongVectorCapacity(self);
+        uint geometric;
+        uint maxSize = chk(self);
+        if (oldCapacity > maxSize - oldCapacity / 2u)
+        {
+            result = maxSize;
+        }
+        else
+        {
+            geometric = oldCapacity + oldCapacity / 2u;
+            if (geometric < _Newsize)
+            {
+                result = _Newsize;
+            }
+            else
+            {
+                result = geometric;
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe long* AllocateLongs(std.acf* self, uint _Count)
+    {
+        long* result = (long*)AllocateRaw(GetLongByteSize(_Count));
+        return result;
+    }
+
+    internal static unsafe ushort* FindWideChar(ushort* _First, uint _Count, ushort* _Ch)
+    {
+        ushort* result = wmemchr(_First, *_Ch, _Count);
+        return result;
+    }
+
+    internal static unsafe int CompareWideChars(ushort* _First1, ushort* _First2, uint _Count)
+    {
+        int result = wmemcmp(_First1, _First2, _Count);
+        return result;
+    }
+
+    internal static unsafe void AllocateNodeHolder(std.acp* self)
+    {
+        *(int*)((nint)self + 4) = 0;
+        *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.acd*)*(int*)self, 1u);
+    }
+
+    internal static unsafe std.acp* ConstructNodeHolder(std.acp* self, std.acd* _Al_)
+    {
+        *(int*)self = (int)_Al_;
+        *(int*)((nint)self + 4) = 0;
+        return self;
+    }
+
+    internal static unsafe std.ace* GetCompareFromPair(std.acn* self)
+    {
+        std.ace* result = (std.ace*)self;
+        return result;
+    }
+
+    internal static unsafe int* GetKeyPointer(std.mg* _Val)
+    {
+        int* result = (int*)_Val;
+        return result;
+    }
+
+    internal static unsafe std.abz** ForwardNodePointer(std.abz** _Arg)
+    {
+        std.abz** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe bool* ForwardBool(bool* _Arg)
+    {
+        bool* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.acu* ConstructIntTuple(std.acu* self, int* _This_arg)
+    {
+        std._Exact_args_t tag = default(std._Exact_args_t);
+        ConstructIntTupleExact(self, tag, ForwardInt(_This_arg));
+        return self;
+    }
+
+    internal static unsafe std.piecewise_construct_t* ForwardPiecewiseTag(std.piecewise_construct_t* _Arg)
+    {
+        std.piecewise_construct_t* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.acu* ForwardKeyTuple(std.acu* _Arg)
+    {
+        std.acu* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.lb* ForwardTupleTag(std.lb* _Arg)
+    {
+        std.lb* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void ConstructNodePointerCopy(std.abz** _Obj, std.abz** value)
+    {
+        *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointerCopy(value);
+    }
+
+    internal static unsafe std.abz** ForwardNodePointerRef(std.abz** _Arg)
+    {
+        std.abz** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe std.abz* ExchangeNodePointerTyped(std.abz** _Val, std.abz** _New_val)
+    {
+        std.abz* result;
+        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        *(int*)_Val = *(int*)_New_val;
+        result = oldValue;
+        return result;
+    }
+
+    internal static unsafe void FreeMapNode(std.acd* _Al, std.abz* _Ptr)
+    {
+        DestroyMapValue(_Al, AddressOfMapValue((std.mg*)((nint)_Ptr + 16)));
+        FreeTreeNode(_Al, _Ptr);
+    }
+
+    internal static unsafe long* UnfancyLongPointer(long* _Ptr)
+    {
+        long* result = _Ptr;
+        return result;
+    }
+
+    internal static unsafe long* GetLongPointer(long** _Val)
+    {
+        long* result = (long*)*(int*)_Val;
+        return result;
+    }
+
+    internal static unsafe void EmplaceLongBackout(std.acv* self, long* value)
+    {
+        ConstructLongWithAllocator((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)), ForwardLongArg(value));
+        *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
+    }
+
+    internal static unsafe void EmplaceDefaultLongBackout(std.acv* self)
+    {
+        crs((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
+        *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
+    }
+
+    internal static unsafe void ConstructLongAt(long* _Obj, long* value)
+    {
+        *(long*)@new(8u, (void*)AddressOfLong(_Obj)) = *ForwardLongArg(value);
+    }
+
+    internal static unsafe void ConstructLongWithAllocator(std.acf* __unnamed000, long* _Ptr, long* value)
+    {
+        *(long*)@new(8u, (void*)_Ptr) = *ForwardLongArg(value);
+    }
+
+    internal static unsafe ushort* AllocateWideCharsAtLeast(std.ep* _Al, uint* _Count)
+    {
+        ushort* result = AllocateWideChars(_Al, (uint)(*(int*)_Count));
+        return result;
+    }
+
+    internal static unsafe std.abz** AddressOfNodePointer(std.abz** _Val)
+    {
+        std.abz** result = _Val;
+        return result;
+    }
+
+    internal static unsafe std.ep* ForwardWideAllocatorMove(std.ep* _Arg)
+    {
+        std.ep* result = _Arg;
+        return result;
+    }
+
+    /// <summary>
+    /// Counts above 536870911 would overflow a uint when multiplied by 8, so they are rejected.
+    /// </summary>
+    internal static uint GetLongByteSize(uint _Count)
+    {
+        uint result;
+        if (_Count > 536870911u)
+        {
+            bou();
+        }
+        result = _Count * 8u;
+        return result;
+    }
+
+    internal static unsafe ushort* AllocateWideChars(std.ep* self, uint _Count)
+    {
+        ushort* result = (ushort*)AllocateRaw(GetWideByteSize(_Count));
+        return result;
+    }
+
+    internal static unsafe std.acu* ConstructIntTupleExact(std.acu* self, std._Exact_args_t __unnamed000, int* _This_arg)
+    {
+        std._Exact_args_t tag = default(std._Exact_args_t);
+        ConstructTupleTag((std.lb*)self, tag);
+        ConstructTupleValue((std.adf*)self, ForwardInt(_This_arg));
+        return self;
+    }
+
+    internal static unsafe std.abz** ForwardNodePointerCopy(std.abz** _Arg)
+    {
+        std.abz** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe long* AddressOfLong(long* _Val)
+    {
+        long* result = _Val;
+        return result;
+    }
+
+    internal static unsafe std.acj* ConstructByteVectorPair(std.acj* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructCharAllocator((std.eq*)self);
+        ConstructByteVectorVal((std.ada*)self);
+        return self;
+    }
+
+    /// <summary>
+    /// Counts above 1073741823 would overflow when multiplied by 4.
+    /// </summary>
+    internal static uint GetIntByteSize(uint _Count)
+    {
+        uint result;
+        if (_Count > 1073741823u)
+        {
+            bou();
+        }
+        result = _Count * 4u;
+        return result;
+    }
+
+    /// <summary>
+    /// Counts above 2147483647 would overflow when multiplied by 2.
+    /// </summary>
+    internal static uint GetWideByteSize(uint _Count)
+    {
+        uint result;
+        if (_Count > 2147483647u)
+        {
+            bou();
+        }
+        result = _Count * 2u;
+        return result;
+    }
+
+    internal static unsafe void DestroyRxHandler(ipc.la.RxHandler* self)
+    {
+        DestroyArgList((ipc.acy*)self);
+    }
+
+    /// <summary>
+    /// Decoder state: offset 28 is the stage (0 header, 1, 2 arguments, 3, 4 failed). 32 is the
+    /// argument count, 36 the remaining slot budget, 40 the read offset in bytes, and 44 the last
+    /// step result.
+    /// </summary>
+    internal static unsafe void ResetDecoder(ipc.acx* self)
+    {
+        *(int*)((nint)self + 28) = 0;
+        *(int*)((nint)self + 32) = -1;
+        *(int*)((nint)self + 36) = -1;
+        *(int*)((nint)self + 40) = 0;
+        *(int*)((nint)self + 44) = 0;
+    }
+
+    /// <summary>
+    /// Also reports true when the buffer is empty, even if the last result was not NeedMoreData.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool NeedsMoreData(ipc.acx* self)
+    {
+        int flag;
+        if (ByteVectorSize((std.abv*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.acx.Result.NeedMoreData)
+        {
+            flag = 0;
+        }
+        else
+        {
+            flag = 1;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool HasDecoderFailed(ipc.acx* self)
+    {
+        int flag;
+        if (*(int*)((nint)self + 28) == 4)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe void DestroyArgList(ipc.acy* self)
+    {
+        ClearArgList(self);
+    }
+
+    /// <summary>
+    /// Clears the arguments and resets the message id at offset 1180 to -1 for the next message.
+    /// </summary>
+    internal static unsafe void ResetRxHandler(ipc.la.RxHandler* self)
+    {
+        ClearArgList((ipc.acy*)self);
+        *(int*)((nint)self + 1180) = -1;
+    }
+
+    internal static unsafe uint GetArgCount(ipc.la.RxHandler* self)
+    {
+        uint result = GetArgListCount((ipc.acy*)self);
+        return result;
+    }
+
+    internal static unsafe ipc.WireType* GetArg(ipc.la.RxHandler* self, uint ix)
+    {
+        ipc.WireType* result = GetArgListItem((ipc.acy*)self, ix);
+        return result;
+    }
+
+    internal static unsafe int GetRxMessageId(ipc.la.RxHandler* self)
+    {
+        int result = *(int*)((nint)self + 1180);
+        return result;
+    }
+
+    internal static unsafe void DestroyIntVector(std.acz* self)
+    {
+        FreeIntVector(self);
+    }
+
+    internal static unsafe std.ada* ConstructByteVectorVal(std.ada* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        *(int*)((nint)self + 8) = 0;
+        return self;
+    }
+
+    /// <summary>
+    /// Keeps stepping while a stage reports Continue. It returns the first other result:
+    /// NeedMoreData, Error or completion.
+    /// </summary>
+    internal static unsafe ipc.acx.Result RunDecoder(ipc.acx* self)
+    {
+        do
+        {
+            *(int*)((nint)self + 44) = (int)DecodeStep(self);
+        }
+        while ((int)ipc.acx.Result.Continue == *(int*)((nint)self + 44));
+        ipc.acx.Result result = (ipc.acx.Result)(*(int*)((nint)self + 44));
+        return result;
+    }
+
+    /// <summary>
+    /// Arguments are built in place in the handler's own storage, so only their destructors run
+    /// (flags 0) and no memory is freed.
+    /// </summary>
+    internal static unsafe void ClearArgList(ipc.acy* self)
+    {
+        for (uint index = 0u; (int)index != *(int*)self; index++)
+        {
+            DeleteWireType(ArgAt(self, index), 0u);
+        }
+        *(int*)self = 0;
+    }
+
+    internal static unsafe uint GetArgListCount(ipc.acy* self)
+    {
+        uint result = (uint)(*(int*)self);
+        return result;
+    }
+
+    internal static unsafe ipc.WireType* GetArgListItem(ipc.acy* self, uint ix)
+    {
+        ipc.WireType* result = ArgAt(self, ix);
+        return result;
+    }
+
+    internal static unsafe ipc.acy* ConstructArgList(ipc.acy* self)
+    {
+        *(int*)self = 0;
+        return self;
+    }
+
+    internal static unsafe void FreeIntVector(std.acz* self)
+    {
+        int** first;
+        std.adg* data;
+        int** end, last;
+        std.adc* allocator = GetIntAllocator(self);
+        data = (std.adg*)self;
+        first = (int**)data;
+        last = (int**)((nint)data + 4);
+        end = (int**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyIntRange((int*)*(int*)first, (int*)*(int*)last, allocator);
+            DeallocateInts(allocator, (int*)*(int*)first, (uint)(*(int*)end - *(int*)first >> 2));
+            *(int*)first = 0;
+            *(int*)last = 0;
+            *(int*)end = 0;
+        }
+    }
+
+    internal static unsafe uint ByteVectorSize(std.abv* self)
+    {
+        std.ada* data = (std.ada*)self;
+        uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data);
+        return result;
+    }
+
+    internal static unsafe std.adb* ByteVectorEnd(std.abv* self, std.adb* where)
+    {
+        std.ada* data = (std.ada*)self;
+        ConstructByteIterator(where, (sbyte*)*(int*)((nint)data + 4), (std._Container_base0*)AddressOfByteVectorVal(data));
+        std.adb* result = where;
+        return result;
+    }
+
+    internal static unsafe void* DeleteWireType(ipc.WireType* self, uint flags)
+    {
+        DestroyWireType(self);
+        if ((flags & 1u) != 0u)
+        {
+            delete((void*)self, 56u);
+        }
+        void* result = (void*)self;
+        return result;
+    }
+
+    internal static unsafe std.adb* ConstructByteIterator(std.adb* self, sbyte* pointer, std._Container_base0* container)
+    {
+        ConstructByteIteratorBase((std.kt*)self, pointer, container);
+        return self;
+    }
+
+    internal static unsafe std.kt* ConstructByteIteratorBase(std.kt* self, sbyte* _Parg, std._Container_base0* _Pvector)
+    {
+        *(int*)self = (int)_Parg;
+        AdoptIterator((std._Iterator_base0*)self, (void*)_Pvector);
+        return self;
+    }
+
+    /// <summary>
+    /// Stage numbers above 3, including the failed stage 4, end decoding with Error.
+    /// </summary>
+    internal static unsafe ipc.acx.Result DecodeStep(ipc.acx* self)
+    {
+        ipc.acx.Result result;
+        switch (*(int*)((nint)self + 28))
+        {
+            case 0:
+                result = DecodeHeader(self);
+                break;
+            case 1:
+                result = ctf(self);
+                break;
+            case 2:
+                result = DecodeArguments(self);
+                break;
+            case 3:
+                result = ctd(self);
+                break;
+            default:
+                result = ipc.acx.Result.Error;
+                break;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Arguments are 56-byte records packed after the 4-byte count.
+    /// </summary>
+    internal static unsafe ipc.WireType* ArgAt(ipc.acy* self, uint ix)
+    {
+        ipc.WireType* result = (ipc.WireType*)((nint)self + 4 + (int)(ix * 56u));
+        return result;
+    }
+
+    internal static unsafe std.adc* GetIntAllocator(std.acz* self)
+    {
+        std.adc* result = GetIntAllocatorFromPair((std.ade*)self);
+        return result;
+    }
+
+    internal static unsafe void DeallocateInts(std.adc* self, int* _Ptr, uint _Count)
+    {
+        brh((void*)_Ptr, _Count * 4u);
+    }
+
+    /// <summary>
+    /// Needs the whole remaining slot budget buffered before reading any tag.
+    /// </summary>
+    internal static unsafe ipc.acx.Result DecodeArguments(ipc.acx* self)
+    {
+        int tag;
+        uint index;
+        ipc.acx.Result result;
+        if (!HasBytesForInts(self, *(int*)((nint)self + 36)))
+        {
+            result = ipc.acx.Result.NeedMoreData;
+        }
+        else
+        {
+            index = 0u;
+            while (true)
+            {
+                tag = *IntVectorAt((std.acz*)((nint)self + 16), index);
+                // String tags have their marker bit stripped before the string reader runs.
+                if ((tag & 0x40000000) != 0)
+                {
+                    tag = tag & -1073741825;
+                    ctm(self, tag);
+                }
+                else if ((tag & int.MinValue) != 0)
+                {
+                    tag = tag & int.MaxValue;
+                    ctl(self, tag);
+                }
+                else
+                {
+                    *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
+                    // Each plain value uses one 8-byte slot, so the remaining budget drops by one.
+                    if (!cto((ipc.la.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
+                    {
+                        result = ipc.acx.Result.Error;
+                        break;
+                    }
+                }
+                index = index + 1u;
+                // When every tag is consumed, the tag list is cleared and decoding moves to stage
+                // 3.
+                if (IntVectorSize((std.acz*)((nint)self + 16)) == index)
+                {
+                    ClearIntVector((std.acz*)((nint)self + 16));
+                    *(int*)((nint)self + 28) = 3;
+                    if (HasBytesForInts(self, 1))
+                    {
+                        result = ipc.acx.Result.Continue;
+                    }
+                    else
+                    {
+                        result = ipc.acx.Result.NeedMoreData;
+                    }
+                    break;
+                }
+                if (!HasBytesForInts(self, 1))
+                {
+                    result = ipc.acx.Result.NeedMoreData;
+                    break;
+                }
+            }
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// The header is four 8-byte slots: signature, message id, argument count and total slot count.
+    /// The message id must not be negative, the argument count must be 1..100, and the total must
+    /// be 5..8388608 slots.
+    /// </summary>
+    internal static unsafe ipc.acx.Result DecodeHeader(ipc.acx* self)
+    {
+        ipc.acx.Result result;
+        if (!HasBytesForInts(self, 4))
+        {
+            result = ipc.acx.Result.NeedMoreData;
+        }
+        else
+        {
+            int messageId;
+            int signature = ReadInt(self);
+            if (1297044043 != signature)
+            {
+                result = ipc.acx.Result.Error;
+            }
+            else
+            {
+                messageId = ReadInt(self);
+                if (messageId < 0)
+                {
+                    result = ipc.acx.Result.Error;
+                }
+                else
+                {
+                    *(int*)((nint)self + 32) = ReadInt(self);
+                    if (*(int*)((nint)self + 32) < 1 || *(int*)((nint)self + 32) > 100)
+                    {
+                        result = ipc.acx.Result.Error;
+                    }
+                    else
+                    {
+                        *(int*)((nint)self + 36) = ReadInt(self);
+                        if (*(int*)((nint)self + 36) < 5 || *(int*)((nint)self + 36) > 8388608)
+                        {
+                            result = ipc.acx.Result.Error;
+                        }
+                        else if (!OnMessageStart((ipc.la.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
+                        {
+                            result = ipc.acx.Result.Error;
+                        }
+                        else
+                        {
+                            *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 4;
+                            *(int*)((nint)self + 28) = 1;
+                            if (HasBytesForInts(self, 1))
+                            {
+                                result = ipc.acx.Result.Continue;
+                            }
+                            else
+                            {
+                                result = ipc.acx.Result.NeedMoreData;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe std.adc* GetIntAllocatorFromPair(std.ade* self)
+    {
+        std.adc* result = (std.adc*)self;
+        return result;
+    }
+
+    /// <summary>
+    /// Compares the unread bytes with ints times 8. For example, 40 buffered bytes with 16 read
+    /// allow 3 slots.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool HasBytesForInts(ipc.acx* self, int ints)
+    {
+        int flag;
+        if ((uint)((int)ByteVectorSize((std.abv*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe void* ReadRawSlot(ipc.acx* self)
+    {
+        void* result;
+        void* slot = (void*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
+        result = slot;
+        return result;
+    }
+
+    /// <summary>
+    /// Reads the low 4 bytes of an 8-byte slot and always advances a full slot.
+    /// </summary>
+    internal static unsafe int ReadInt(ipc.acx* self)
+    {
+        int result;
+        int value = *(int*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
+        result = value;
+        return result;
+    }
+
+    /// <summary>
+    /// The id is recorded even when the message is then refused for having more than 20 arguments.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool OnMessageStart(ipc.la.RxHandler* self, int id, int n_args)
+    {
+        *(int*)((nint)self + 1180) = id;
+        bool result;
+        if ((uint)n_args > 20u)
+        {
+            result = false;
+        }
+        else
+        {
+            result = true;
+        }
+        return result;
+    }
+
+    internal static unsafe int* IntVectorAt(std.acz* self, uint _Pos)
+    {
+        int* result;
+        std.adg* data = (std.adg*)self;
+        result = (int*)(*(int*)data + (int)(_Pos * 4u));
+        return result;
+    }
+
+    internal static unsafe uint IntVectorSize(std.acz* self)
+    {
+        std.adg* data = (std.adg*)self;
+        uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 2);
+        return result;
+    }
+
+    internal static unsafe void ClearIntVector(std.acz* self)
+    {
+        int** last, first;
+        std.adg* data = (std.adg*)self;
+        first = (int**)data;
+        last = (int**)((nint)data + 4);
+        if (*(int*)first != *(int*)last)
+        {
+            OrphanAllIterators((std._Container_base0*)data);
+            DestroyIntRange((int*)*(int*)first, (int*)*(int*)last, GetIntAllocator(self));
+            *(int*)last = *(int*)first;
+        }
+    }
+
+    internal static unsafe void PushBackInt(std.acz* self, int* _Val)
+    {
+        EmplaceBackInt(self, ForwardIntRef(_Val));
+    }
+
+    internal static unsafe std.adb* ByteVectorBegin(std.abv* self, std.adb* where)
+    {
+        std.ada* data = (std.ada*)self;
+        ConstructByteIterator(where, (sbyte*)*(int*)data, (std._Container_base0*)AddressOfByteVectorVal(data));
+        std.adb* result = where;
+        return result;
+    }
+
+    internal static unsafe std.adb* AdvanceByteIterator(std.adb* self, int _Off)
+    {
+        AdvanceByteIteratorBase((std.kt*)self, _Off);
+        std.adb* result = self;
+        return result;
+    }
+
+    /// <summary>
+    /// Rounds a byte count up to whole 8-byte slots. For example, 9 bytes give 2 slots and 0 bytes
+    /// give 0.
+    /// </summary>
+    internal static unsafe int SlotsForBytes(ipc.acx* self, int sz)
+    {
+        int result = (int)((uint)(sz + 7) / 8u);
+        return result;
+    }
+
+    /// <summary>
+    /// Refuses a further argument once the count reaches 21. The new record is copy-constructed in
+    /// place in the next 56-byte slot.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AddArg(ipc.acy* self, ipc.WireType* ob)
+    {
+        bool result;
+        if (*(int*)self == 21)
+        {
+            result = false;
+        }
+        else
+        {
+            CopyWireType((ipc.WireType*)@new(56u, (void*)ArgAt(self, (uint)(*(int*)self))), ob);
+            *(int*)self = *(int*)self + 1;
+            result = true;
+        }
+        return result;
+    }
+
+    internal static unsafe void OrphanByteRange(std.abv* self, sbyte* first, sbyte* last)
+    {
+    }
+
+    internal static unsafe sbyte* ByteVectorAt(std.abv* self, uint _Pos)
+    {
+        sbyte* result;
+        std.ada* data = (std.ada*)self;
+        result = (sbyte*)(*(int*)data + (int)_Pos);
+        return result;
+    }
+
+    [SpecialName]
+    internal static unsafe ipc.WireType* CopyWireType(ipc.WireType* self, ipc.WireType* other)
+    {
+        bsv((ipc.MultiType*)self, (ipc.MultiType*)other);
+        return self;
+    }
+
+    internal static unsafe std.kt* AdvanceByteIteratorBase(std.kt* self, int _Off)
+    {
+        VerifyOffset(self, _Off);
+        *(int*)self = *(int*)self + _Off;
+        std.kt* result = self;
+        return result;
+    }
+
+    internal static unsafe void VerifyOffset(std.kt* self, int _Off)
+    {
+    }
+
+    internal static unsafe std.lb* ConstructTupleTag(std.lb* self, std._Exact_args_t tag)
+    {
+        return self;
+    }
+
+    internal static unsafe std.adf* ConstructTupleValue(std.adf* self, int* _Arg)
+    {
+        *(int*)self = (int)ForwardInt(_Arg);
+        return self;
+    }
+
+    internal static unsafe std.mg* ConstructMapValuePiecewise(std.mg* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
+    {
+        *(int*)self = *GetTupleElement(ForwardTuple(_Val1));
+        *(int*)((nint)self + 4) = 0;
+        return self;
+    }
+
+    internal static unsafe int* GetTupleElement(std.acu* _Tuple)
+    {
+        int* result = *(int**)_Tuple;
+        return result;
+    }
+
+    internal static unsafe sbyte* GetCharIterator(sbyte** _It)
+    {
+        sbyte* result = (sbyte*)*(int*)_It;
+        return result;
+    }
+
+    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.adc* _Al)
+    {
+    }
+
+    internal static unsafe std.ade* ConstructIntVectorPair(std.ade* self, std._Zero_then_variadic_args_t tag)
+    {
+        ConstructIntAllocator((std.adc*)self);
+        ConstructIntVectorVal((std.adg*)self);
+        return self;
+    }
+
+    internal static unsafe std.ada* AddressOfByteVectorVal(std.ada* _Val)
+    {
+        std.ada* result = _Val;
+        return result;
+    }
+
+    internal static unsafe int* EmplaceBackInt(std.acz* self, int* value)
+    {
+        int* result;
+        int** last;
+        std.adg* data = (std.adg*)self;
+        last = (int**)((nint)data + 4);
+        if (*(int*)last != *(int*)((nint)data + 8))
+        {
+            result = EmplaceBackIntInPlace(self, ForwardInt(value));
+        }
+        else
+        {
+            result = cuz(self, (int*)*(int*)last, ForwardInt(value));
+        }
+        return result;
+    }
+
+    internal static unsafe sbyte* CopyCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    {
+        sbyte* result = cva(_First, _Last, _Dest);
+        return result;
+    }
+
+    internal static unsafe std.adg* ConstructIntVectorVal(std.adg* self)
+    {
+        *(int*)self = 0;
+        *(int*)((nint)self + 4) = 0;
+        *(int*)((nint)self + 8) = 0;
+        return self;
+    }
+
+    internal static unsafe std.adc* ConstructIntAllocator(std.adc* self)
+    {
+        return self;
+    }
+
+    internal static unsafe std.adb* ByteIteratorAt(std.abv* self, std.adb* where, uint _Offset)
+    {
+        std.ada* data = (std.ada*)self;
+        ConstructByteIterator(where, (sbyte*)(*(int*)data + (int)_Offset), (std._Container_base0*)AddressOfByteVectorVal(data));
+        std.adb* result = where;
+        return result;
+    }
+
+    internal static unsafe std.acu* ForwardTuple(std.acu* _Arg)
+    {
+        std.acu* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void VerifyCharRange(sbyte** _First, sbyte** _Last)
+    {
+    }
+
+    internal static unsafe int CharDistance(sbyte* _First, sbyte* _Last)
+    {
+        int result = (int)((nint)_Last - (nint)_First);
+        return result;
+    }
+
+    internal static unsafe int* EmplaceBackIntInPlace(std.acz* self, int* value)
+    {
+        int** last;
+        int* result, oldLast;
+        std.adg* data = (std.adg*)self;
+        last = (int**)((nint)data + 4);
+        ConstructIntAt((int*)*(int*)last, ForwardInt(value));
+        OrphanIntRange(self, (int*)*(int*)last, (int*)*(int*)last);
+        oldLast = (int*)*(int*)last;
+        *(int*)last = *(int*)last + 4;
+        result = oldLast;
+        return result;
+    }
+
+    internal static unsafe sbyte* GetCharPointer(sbyte** _Val)
+    {
+        sbyte* result = (sbyte*)*(int*)_Val;
+        return result;
+    }
+
+    internal static unsafe sbyte* ForwardCharArg(sbyte* _Arg)
+    {
+        sbyte* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void OrphanIntRange(std.acz* self, int* first, int* last)
+    {
+    }
+
+    internal static unsafe void ChangeIntArray(std.acz* self, int* _Newvec, uint _Newsize, uint _Newcapacity)
+    {
+        int** first;
+        std.adg* data;
+        int** end, last;
+        std.adc* allocator = GetIntAllocator(self);
+        data = (std.adg*)self;
+        first = (int**)data;
+        last = (int**)((nint)data + 4);
+        end = (int**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyIntRange((int*)*(int*)first, (int*)*(int*)last, allocator);
+            DeallocateInts(allocator, (int*)*(int*)first, (uint)(*(int*)end - *(int*)first >> 2));
+        }
+        *(int*)first = (int)_Newvec;
+        *(int*)last = (int)((nint)_Newvec + (int)_Newsize * 4);
+        *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 4);
+    }
+
+    internal static unsafe uint CalculateIntGrowth(std.acz* self, uint _Newsize)
+    {
+        uint result;
+        uint oldCapacity = IntVectorCapacity(self);
+        uint geometric;
+        uint maxSize = cvh(self);
+        if (oldCapacity > maxSize - oldCapacity / 2u)
+        {
+            result = maxSize;
+        }
+        else
+        {
+            geometric = oldCapacity + oldCapacity / 2u;
+            if (geometric < _Newsize)
+            {
+                result = _Newsize;
+            }
+            else
+            {
+                result = geometric;
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe void ChangeByteArray(std.abv* self, sbyte* _Newvec, uint _Newsize, uint _Newcapacity)
+    {
+        sbyte** first;
+        std.ada* data;
+        sbyte** end, last;
+        std.eq* allocator = GetByteAllocator(self);
+        data = (std.ada*)self;
+        first = (sbyte**)data;
+        last = (sbyte**)((nint)data + 4);
+        end = (sbyte**)((nint)data + 8);
+        OrphanAllIterators((std._Container_base0*)data);
+        if (*(int*)first != 0)
+        {
+            DestroyCharRange((sbyte*)*(int*)first, (sbyte*)*(int*)last, allocator);
+            DeallocateChars(allocator, (sbyte*)*(int*)first, (uint)(*(int*)end - *(int*)first));
+        }
+        *(int*)first = (int)_Newvec;
+        *(int*)last = (int)((nint)_Newvec + (int)_Newsize);
+        *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity);
+    }
+
+    internal static unsafe uint CalculateByteGrowth(std.abv* self, uint _Newsize)
+    {
+        uint result;
+        uint oldCapacity = ByteVectorCapacity(self);
+        uint geometric;
+        uint maxSize = cvl(self);
+        if (oldCapacity > maxSize - oldCapacity / 2u)
+        {
+            result = maxSize;
+        }
+        else
+        {
+            geometric = oldCapacity + oldCapacity / 2u;
+            if (geometric < _Newsize)
+            {
+                result = _Newsize;
+            }
+            else
+            {
+                result = geometric;
+            }
+        }
+        return result;
+    }
+
+    internal static unsafe std.adc* GetIntAllocatorRef(std.acz* self)
+    {
+        std.adc* result = GetIntAllocatorFromPairRef((std.ade*)self);
+        return result;
+    }
+
+    internal static unsafe uint IntVectorCapacity(std.acz* self)
+    {
+        std.adg* data = (std.adg*)self;
+        uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 2);
+        return result;
+    }
+
+    internal static unsafe uint MaxIntAllocatorSize(std.adc* allocator)
+    {
+        uint result = 1073741823u;
+        return result;
+    }
+
+    internal static unsafe std.eq* GetByteAllocatorRef(std.abv* self)
+    {
+        std.eq* result = GetByteAllocatorFromPairRef((std.acj*)self);
+        return result;
+    }
+
+    internal static unsafe uint ByteVectorCapacity(std.abv* self)
+    {
+        std.ada* data = (std.ada*)self;
+        uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data);
+        return result;
+    }
+
+    internal static unsafe std.adc* GetIntAllocatorFromPairRef(std.ade* self)
+    {
+        std.adc* result = (std.adc*)self;
+        return result;
+    }
+
+    internal static unsafe std.eq* GetByteAllocatorFromPairRef(std.acj* self)
+    {
+        std.eq* result = (std.eq*)self;
+        return result;
+    }
+
+    internal static unsafe sbyte** ForwardCharPointerPtr(sbyte** _Arg)
+    {
+        sbyte** result = _Arg;
+        return result;
+    }
+
+    internal static unsafe sbyte* GetCharIteratorBase(sbyte** _It)
+    {
+        sbyte* result = (sbyte*)*(int*)_It;
+        return result;
+    }
+
+    internal static unsafe sbyte* GetCharIteratorConst(sbyte** _It)
+    {
+        sbyte* result = (sbyte*)*(int*)_It;
+        return result;
+    }
+
+    internal static unsafe sbyte* MoveCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    {
+        sbyte* result = cwl(_First, _Last, _Dest);
+        return result;
+    }
+
+    internal static unsafe void ConstructIntAt(int* _Obj, int* value)
+    {
+        *(int*)@new(4u, (void*)AddressOfInt(_Obj)) = *ForwardInt(value);
+    }
+
+    internal static unsafe int* AllocateIntsAtLeast(std.adc* _Al, uint* _Count)
+    {
+        int* result = AllocateInts(_Al, (uint)(*(int*)_Count));
+        return result;
+    }
+
+    internal static unsafe int* UnfancyIntPointer(int* _Ptr)
+    {
+        int* result = _Ptr;
+        return result;
+    }
+
+    internal static unsafe void ConstructIntWithAllocator(std.adc* __unnamed000, int* _Ptr, int* value)
+    {
+        *(int*)@new(4u, (void*)_Ptr) = *ForwardInt(value);
+    }
+
+    internal static unsafe int* GetIntIterator(int** _It)
+    {
+        int* result = (int*)*(int*)_It;
+        return result;
+    }
+
+    internal static unsafe int* ReleaseIntBackout(std.adi* self)
+    {
+        *(int*)self = *(int*)((nint)self + 4);
+        int* result = (int*)*(int*)((nint)self + 4);
+        return result;
+    }
+
+    internal static unsafe void DestroyIntBackout(std.adi* self)
+    {
+        DestroyIntRange((int*)*(int*)self, (int*)*(int*)((nint)self + 4), (std.adc*)*(int*)((nint)self + 8));
+    }
+
+    internal static unsafe std.adi* ConstructIntBackout(std.adi* self, int* _Dest, std.adc* _Al_)
+    {
+        *(int*)self = (int)_Dest;
+        *(int*)((nint)self + 4) = (int)_Dest;
+        *(int*)((nint)self + 8) = (int)_Al_;
+        return self;
+    }
+
+    internal static unsafe sbyte* ReleaseCharBackout(std.adj* self)
+    {
+        *(int*)self = *(int*)((nint)self + 4);
+        sbyte* result = (sbyte*)*(int*)((nint)self + 4);
+        return result;
+    }
+
+    internal static unsafe void DestroyCharBackout(std.adj* self)
+    {
+        DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.eq*)*(int*)((nint)self + 8));
+    }
+
+    internal static unsafe std.adj* ConstructCharBackout(std.adj* self, sbyte* _Dest, std.eq* _Al_)
+    {
+        *(int*)self = (int)_Dest;
+        *(int*)((nint)self + 4) = (int)_Dest;
+        *(int*)((nint)self + 8) = (int)_Al_;
+        return self;
+    }
+
+    internal static unsafe int* AllocateInts(std.adc* self, uint _Count)
+    {
+        int* result = (int*)AllocateRaw(GetIntByteSize(_Count));
+        return result;
+    }
+
+    internal static unsafe sbyte* CopyCharCount(sbyte* _First, uint _Count, sbyte* _Dest)
+    {
+        sbyte* result;
+        sbyte* end = cwq(_First, (sbyte*)((nint)_First + (int)_Count), _Dest);
+        result = end;
+        return result;
+    }
+
+    internal static unsafe void EmplaceCharBackout(std.adj* self, sbyte* value)
+    {
+        ConstructCharWithAllocator((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
+        *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
+    }
+
+    internal static unsafe void EmplaceCharBackoutMove(std.adj* self, sbyte* value)
+    {
+        ConstructCharWithAllocatorMove((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
+        *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
+    }
+
+    internal static unsafe int* AddressOfInt(int* _Val)
+    {
+        int* result = _Val;
+        return result;
+    }
+
+    internal static unsafe int* GetIntPointer(int** _Val)
+    {
+        int* result = (int*)*(int*)_Val;
+        return result;
+    }
+
+    internal static unsafe void EmplaceIntBackout(std.adi* self, int* value)
+    {
+        ConstructIntWithAllocator((std.adc*)*(int*)((nint)self + 8), UnfancyIntPointer((int*)*(int*)((nint)self + 4)), ForwardInt(value));
+        *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 4;
+    }
+
+    internal static unsafe sbyte* GetCharPointerValue(sbyte** _Val)
+    {
+        sbyte* result = (sbyte*)*(int*)_Val;
+        return result;
+    }
+
+    internal static unsafe sbyte* ForwardChar(sbyte* _Arg)
+    {
+        sbyte* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void ConstructCharWithAllocator(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    {
+        *(sbyte*)@new(1u, (void*)_Ptr) = *ForwardChar(value);
+    }
+
+    internal static unsafe sbyte* MoveChar(sbyte* _Arg)
+    {
+        sbyte* result = _Arg;
+        return result;
+    }
+
+    internal static unsafe void ConstructCharWithAllocatorMove(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    {
+        *(sbyte*)@new(1u, (void*)_Ptr) = *MoveChar(value);
+    }
+
+    internal static unsafe void* @new(uint __unnamed000, void* _Where, g.__clr_placement_new_t __unnamed002)
+    {
+        void* result = _Where;
+        return result;
+    }
+
+    internal static unsafe void DestroyIntegrationWrapper(BriroVanIntegrationWrapper* self)
+    {
+        czb((msclr.agw*)self);
+    }
+
+    /// <summary>
+    /// The language pointer is stored as given and not copied, so it must outlive the wrapper. The
+    /// managed wrapper is attached only after the native fields are zeroed.
+    /// </summary>
+    internal static unsafe void ConstructIntegrationWrapper(BriroVanIntegrationWrapper* self, ushort* lang)
+    {
+        *(int*)((nint)self + 8) = (int)lang;
+        *(int*)((nint)self + 12) = 0;
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 36) = 0;
+        *(int*)((nint)self + 40) = 0;
+        *(int*)((nint)self + 44) = 0;
+        *(int*)((nint)self + 48) = 0;
+        *(int*)((nint)self + 52) = 0;
+        *(int*)((nint)self + 56) = 0;
+        *(int*)((nint)self + 60) = 0;
+        *(int*)((nint)self + 28) = 0;
+        *(int*)((nint)self + 32) = 0;
+        AssignManagedWrapper((msclr.agw*)self, new BriroVanIntegrationManagedWrapper(self, lang));
+    }
+
+    internal static unsafe void ShutdownIntegration(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).Shutdown();
+    }
+
+    internal static unsafe ushort* GetTerminologyForIssueBtn(BriroVanIntegrationWrapper* self)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForIssueBtn();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetIssueBtnEnabled(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnEnabled();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetIssueBtnVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnVisible();
+        return result;
+    }
+
+    internal static unsafe ushort* GetTerminologyForNoteBtn(BriroVanIntegrationWrapper* self)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForNoteBtn();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetNoteBtnVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetNoteBtnVisible();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetHyperlinksBtnsVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksBtnsVisible();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetCheckInOutBtnsVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInOutBtnsVisible();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetCheckInBtnVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInBtnVisible();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetCheckOutBtnVisible(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckOutBtnVisible();
+        return result;
+    }
+
+    internal static unsafe UnHyperlinkData* GetHyperlinksForWP(BriroVanIntegrationWrapper* self)
+    {
+        UnHyperlinkData* result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksForWP();
+        return result;
+    }
+
+    internal static unsafe int GetHyperlinkCountForWP(BriroVanIntegrationWrapper* self)
+    {
+        int result = GetManagedWrapper((msclr.agw*)self).GetHyperlinkCountForWP();
+        return result;
+    }
+
+    internal static unsafe ushort* GetLinkToScrollTo(BriroVanIntegrationWrapper* self, ushort* path)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLinkToScrollTo(path);
+        return result;
+    }
+
+    internal static unsafe void NavigateToLinkInBrowser(BriroVanIntegrationWrapper* self, ushort* linkGuid)
+    {
+        GetManagedWrapper((msclr.agw*)self).NavigateToLinkInBrowser(linkGuid);
+    }
+
+    internal static unsafe ushort* GetWorkpaperId(BriroVanIntegrationWrapper* self)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetWorkpaperId();
+        return result;
+    }
+
+    internal static unsafe ushort* GetGroupId(BriroVanIntegrationWrapper* self)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetGroupId();
+        return result;
+    }
+
+    internal static unsafe ushort* GetVersionMessage(BriroVanIntegrationWrapper* self)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetVersionMessage();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetIHaveDocCheckedOut(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetIHaveDocCheckedOut();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool GetServerSendsSaveAck(BriroVanIntegrationWrapper* self)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).GetServerSendsSaveAck();
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool CheckOutDocument(BriroVanIntegrationWrapper* self, ushort* path)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).CheckOutDocument(path);
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool CheckInDocument(BriroVanIntegrationWrapper* self, ushort* path)
+    {
+        bool result = GetManagedWrapper((msclr.agw*)self).CheckInDocument(path);
+        return result;
+    }
+
+    internal static unsafe void StartTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).StartTrackSavedFlagTimer();
+    }
+
+    internal static unsafe void StopTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).StopTrackSavedFlagTimer();
+    }
+
+    internal static unsafe void StartHeartbeatTimer(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).StartHeartbeatTimer();
+    }
+
+    internal static unsafe void StopHeartbeatTimer(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).StopHeartbeatTimer();
+    }
+
+    internal static unsafe int GetStringSize(BriroVanIntegrationWrapper* self, ushort* text, ushort* fontName, int fontHeight, int* width, int* height, int* widthActual, int* heightActual)
+    {
+        int result = GetManagedWrapper((msclr.agw*)self).GetStringSize(text, fontName, fontHeight, width, height, widthActual, heightActual);
+        return result;
+    }
+
+    internal static unsafe ushort* GetLabel(BriroVanIntegrationWrapper* self, ushort* Id)
+    {
+        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLabel(Id);
+        return result;
+    }
+
+    internal static unsafe void SetLanguage(BriroVanIntegrationWrapper* self, ushort* uiCulture)
+    {
+        GetManagedWrapper((msclr.agw*)self).SetLanguage(uiCulture);
+    }
+
+    internal static unsafe void ShowVersionMessage(BriroVanIntegrationWrapper* self, ushort* versionMessage)
+    {
+        GetManagedWrapper((msclr.agw*)self).ShowVersionMessage(versionMessage);
+    }
+
+    internal static unsafe void AddIssue(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
+    {
+        GetManagedWrapper((msclr.agw*)self).AddIssue(tempPlaceholder);
+    }
+
+    internal static unsafe void AddNote(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
+    {
+        GetManagedWrapper((msclr.agw*)self).AddNote(tempPlaceholder);
+    }
+
+    internal static unsafe void Paste(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
+    {
+        GetManagedWrapper((msclr.agw*)self).Paste(tempPlaceholder);
+    }
+
+    internal static unsafe void Copy(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
+    {
+        GetManagedWrapper((msclr.agw*)self).Copy(tempPlaceholder);
+    }
+
+    internal static unsafe void DeleteLink(BriroVanIntegrationWrapper* self, ushort* linkGuid)
+    {
+        GetManagedWrapper((msclr.agw*)self).DeleteLink(linkGuid);
+    }
+
+    internal static unsafe void ShowPleaseWaitWindow(BriroVanIntegrationWrapper* self, ushort* windowClassName, ushort* windowName)
+    {
+        GetManagedWrapper((msclr.agw*)self).ShowPleaseWaitWindow(windowClassName, windowName);
+    }
+
+    internal static unsafe void HidePleaseWaitWindow(BriroVanIntegrationWrapper* self)
+    {
+        GetManagedWrapper((msclr.agw*)self).HidePleaseWaitWindow();
+    }
+
+    internal static unsafe void LogDebug(ushort* filename, ushort* message)
+    {
+        BriroVanIntegrationManagedWrapper.LogDebug(filename, message);
+    }
+
+    internal static unsafe void LogInformation(ushort* filename, ushort* message)
+    {
+        BriroVanIntegrationManagedWrapper.LogInformation(filename, message);
+    }
+
+    internal static unsafe void LogError(ushort* filename, ushort* message)
+    {
+        BriroVanIntegrationManagedWrapper.LogError(filename, message);
+    }
+
+    internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.agw* self)
+    {
+        BriroVanIntegrationManagedWrapper result = GetGcRootTarget((agx*)self);
+        return result;
+    }
+
+    internal static unsafe msclr.agw* AssignManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    {
+        msclr.agw* result = AssignManagedWrapperPtr(self, _right);
+        return result;
+    }
+
+    internal static unsafe msclr.agw* ConstructAutoGcRoot(msclr.agw* self, BriroVanIntegrationManagedWrapper _ptr)
+    {
+        AllocGcRoot((agx*)self, _ptr);
+        return self;
+    }
+
+    /// <summary>
+    /// The first four bytes hold a GCHandle. The handle must already be allocated, or the cast
+    /// throws.
+    /// </summary>
+    [SecuritySafeCritical]
+    internal static unsafe BriroVanIntegrationManagedWrapper GetGcRootTarget(agx* self)
+    {
+        BriroVanIntegrationManagedWrapper result;
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        result = (BriroVanIntegrationManagedWrapper)handle.Target;
+        return result;
+    }
+
+    /// <summary>
+    /// Frees the handle and zeroes the slot so the handle is not freed a second time.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void FreeGcRoot(agx* self)
+    {
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        handle.Free();
+        *(int*)self = 0;
+    }
+
+    internal static unsafe agx* AllocGcRoot(agx* self, BriroVanIntegrationManagedWrapper t)
+    {
+        IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)t);
+        *(int*)self = (int)handlePointer.ToPointer();
+        return self;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool HasManagedWrapper(msclr.agw* self)
+    {
+        int flag;
+        if (GetGcRootTarget((agx*)self) != null)
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        bool result = flag != 0;
+        return result;
+    }
+
+    internal static unsafe msclr.agw* AssignManagedWrapperPtr(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    {
+        ResetManagedWrapper(self, _right);
+        msclr.agw* result = self;
+        return result;
+    }
+
+    /// <summary>
+    /// Assigning the object already held does nothing. Otherwise the old wrapper is disposed before
+    /// the handle is pointed at the new one, so two wrappers are never live in one slot.
+    /// </summary>
+    internal static unsafe void ResetManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _new_ptr)
+    {
+        if ((object)GetGcRootTarget((agx*)self) != (object)_new_ptr)
+        {
+            if (HasManagedWrapper(self))
+            {
+                BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+                if (current != null)
+                {
+                    ((IDisposable)current).Dispose();
+                }
+            }
+            SetGcRootTarget((agx*)self, _new_ptr);
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe agx* SetGcRootTarget(agx* self, BriroVanIntegrationManagedWrapper t)
+    {
+        agx* result;
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        handle.Target = (object)t;
+        result = self;
+        return result;
+    }
+
+    internal static void ThrowNestedModuleLoadException(System.Exception innerException, System.Exception nestedException)
+    {
+        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage)
+    {
+        throw new b.ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, System.Exception innerException)
+    {
+        throw new b.ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterModuleUninitializer(EventHandler handler)
+    {
+        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+    /// <summary>
+    /// Copies the native GUID field by field: a 4-byte value, two 2-byte values and eight single
+    /// bytes, matching the Guid constructor's order.
+    /// </summary>
+    [SecuritySafeCritical]
+    internal static unsafe Guid ToManagedGuid(_GUID* guid)
+    {
+        Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
+        return result;
+    }
+
+    /// <summary>
+    /// Reasons 0 and 1 are the loader-lock phases of DllMain (process detach and attach). Managed
+    /// code must not run there.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool __scrt_is_safe_for_managed_code()
+    {
+        uint reason = __scrt_native_dllmain_reason;
+        bool result;
+        switch (reason)
+        {
+            case 0u:
+            case 1u:
+                result = false;
+                break;
+            default:
+                result = true;
+                break;
+        }
+        return result;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe int NoOpDomainCallback(void* cookie)
+    {
+        GC.KeepAlive((object)int.MaxValue);
+        return 0;
+    }
+
+    [SecuritySafeCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool RequiresNativeInitialization()
+    {
+        int flag;
+        if ((czt() && !bng) || (czu() && !bnn && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized))
+        {
+            flag = 1;
+        }
+        else
+        {
+            flag = 0;
+        }
+        return (byte)flag != 0;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool GetNativeInitializedFlag()
+    {
+        return bne;
+    }
+
+    internal static void ResetModuleInitialized()
+    {
+        ModuleInitialized = 0;
+    }
+
+    internal static void ResetUninitializeStarted()
+    {
+        UninitializeStarted = 0;
+    }
+
+    internal static void ResetNativeInitialized()
+    {
+        NativeInitialized = false;
+    }
+
+    internal static void ResetPerAppDomainProgress()
+    {
+        PerAppDomainProgress = default(b.Progress);
+    }
+
+    internal static void ResetPerProcessProgress()
+    {
+        PerProcessProgress = default(b.Progress);
+    }
+
+    internal static void ResetVtablesProgress()
+    {
+        VtablesProgress = default(b.Progress);
+    }
+
+    internal static void ResetNativeProgress()
+    {
+        NativeProgress = default(b.Progress);
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
+    {
+        SetErrorMessage((ahb*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        czx();
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void InitializeUninitializer(b.LanguageSupport* self)
+    {
+        SetErrorMessage((ahb*)self, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(new EventHandler(OnDomainUnload));
+    }
+
+    [SecurityCritical]
+    internal static void RunAppExitCallbacks()
+    {
+        _app_exit_callback();
+    }
+
+    /// <summary>
+    /// Runs the per-domain exit list. The process-wide C runtime is shut down only if this module
+    /// started it, and the start flags are cleared so a later load starts again.
+    /// </summary>
+    [SecurityCritical]
+    internal static unsafe int DomainExitCallback(void* cookie)
+    {
+        _exit_callback();
+        bng = false;
+        if (bnk)
+        {
+            _cexit();
+            __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_uninitialized;
+            bnk = false;
+        }
+        bnn = false;
+        return 0;
+    }
+
+    /// <summary>
+    /// The exchange guarantees teardown runs once even if unload is signalled twice. Only the last
+    /// module to leave, when the counter reaches zero, runs the process-wide cleanup.
+    /// </summary>
+    [SecurityCritical]
+    [PrePrepareMethod]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    internal static void OnDomainUnload(object sender, EventArgs args)
+    {
+        if (ModuleInitialized != 0 && Interlocked.Exchange(ref UninitializeStarted, 1) == 0)
+        {
+            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            RunAppExitCallbacks();
+            if (lastModule)
+            {
+                dao();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Undoes the module count after a failed load. An exception during cleanup is wrapped together
+    /// with the original one rather than hiding it.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void CleanupAfterLoadFailure(b.LanguageSupport* self, System.Exception innerException)
+    {
+        try
+        {
+            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            RunAppExitCallbacks();
+            if (lastModule)
+            {
+                dao();
+            }
+        }
+        catch (System.Exception nestedException)
+        {
+            ThrowNestedModuleLoadException(innerException, nestedException);
+        }
+        catch
+        {
+            ThrowNestedModuleLoadException(innerException, null);
+        }
+    }
+
+    [SecurityCritical]
+    internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
+    {
+        AllocErrorMessage((ahb*)self);
+        return self;
+    }
+
+    [SecurityCritical]
+    internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* self)
+    {
+        FreeErrorMessage((ahb*)self);
+    }
+
+    /// <summary>
+    /// The counter is raised inside a finally block so a thread abort cannot split the increment
+    /// from setting countIncremented. Cleanup then runs only if the count was really taken.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* self)
+    {
+        bool countIncremented = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+        try
+        {
+            SetErrorMessage((ahb*)self, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref bnh);
+                countIncremented = true;
+            }
+            dal(self);
+        }
+        catch (System.Exception ex)
+        {
+            if (countIncremented)
+            {
+                CleanupAfterLoadFailure(self, ex);
+            }
+            ThrowModuleLoadException(GetErrorMessage((ahb*)self), ex);
+        }
+        catch
+        {
+            if (countIncremented)
+            {
+                CleanupAfterLoadFailure(self, null);
+            }
+            ThrowModuleLoadException(GetErrorMessage((ahb*)self), (System.Exception)null);
+        }
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe string GetErrorMessage(ahb* self)
+    {
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        return (string)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe ahb* SetErrorMessage(ahb* self, string t)
+    {
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        handle.Target = (object)t;
+        return self;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeErrorMessage(ahb* self)
+    {
+        nint handlePointer = new IntPtr(*(int*)self);
+        GCHandle handle = (GCHandle)handlePointer;
+        handle.Free();
+        *(int*)self = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal static unsafe ahb* AllocErrorMessage(ahb* self)
+    {
+        IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)null);
+        *(int*)self = (int)handlePointer.ToPointer();
+        return self;
+    }
+
+    /// <summary>
+    /// Returns 0 (keep searching) for any record that is not a C++ exception. For a C++ exception
+    /// it publishes the record and its context as the current exception, then terminates.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SecurityPermission(SecurityAction.Assert, UnmanagedCode = true)]
+    internal static unsafe int CppExceptionFilter(_EXCEPTION_POINTERS* pExPtrs)
+    {
+        EHExceptionRecord* record = (EHExceptionRecord*)*(int*)pExPtrs;
+        if (*(int*)record != -529697949)
+        {
+            return 0;
+        }
+        *(int*)__current_exception() = (int)record;
+        int context = *(int*)((nint)pExPtrs + 4);
+        *(int*)__current_exception_context() = context;
+        terminate();
+        return 0;
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    internal static unsafe void __ehvec_dtor(void* ptr, uint size, int count, delegate*<void*, void> destructor)
+    {
+        __ehvec_dtor(ptr, size, (uint)count, destructor);
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe ValueType GetLockHandle()
+    {
+        if (LockHandle != null)
+        {
+            nint handlePointer = new IntPtr(LockHandle);
+            return (ValueType)GCHandle.FromIntPtr(handlePointer);
+        }
+        return null;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void SetLockObject(object value)
+    {
+        LockHandle = null;
+        dbb(value);
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsLockInitialized()
+    {
+        int flag;
+        if (dbc() == null)
+        {
+            flag = 0;
+        }
+        else
+        {
+            flag = 1;
+        }
+        return (byte)flag != 0;
+    }
+
+    /// <summary>
+    /// Creates the lock object on the first reference. Each InitializeLock must be matched by one
+    /// UninitializeLock, and the lock is dropped when the count returns to zero.
+    /// </summary>
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void AddLockRef()
+    {
+        if (!IsLockInitialized())
+        {
+            SetLockObject(new object());
+            LockRefCount = 0;
+        }
+        LockRefCount = LockRefCount + 1;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ReleaseLockRef()
+    {
+        LockRefCount = LockRefCount - 1;
+        if (LockRefCount == 0)
+        {
+            dbd();
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void EnterLock()
+    {
+        Monitor.Enter(dbc());
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ExitLock()
+    {
+        Monitor.Exit(dbc());
+    }
+
+    /// <summary>
+    /// Returns false without locking when no lock exists, so callers must check the result before
+    /// assuming exclusion.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterLock()
+    {
+        bool result = false;
+        if (IsLockInitialized())
+        {
+            EnterLock();
+            result = true;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitLock()
+    {
+        bool result = false;
+        if (IsLockInitialized())
+        {
+            ExitLock();
+            result = true;
+        }
+        return result;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool InitializeLock()
+    {
+        AddLockRef();
+        return IsLockInitialized();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static void UninitializeLock()
+    {
+        ReleaseLockRef();
+    }
+
+    /// <summary>
+    /// Appends func to an encoded pointer list. It returns 0 on success and -1 for a null func, a
+    /// missing lock or a failed allocation. The begin and end pointers are kept encoded and are
+    /// decoded only while the lock is held.
+    /// </summary>
+    [SecurityCritical]
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    {
+        delegate*<void> registered = null;
+        if (func == null)
+        {
+            return -1;
+        }
+        if (TryEnterLock())
+        {
+            try
+            {
+                try
+                {
+                    delegate*<void>* begin = (delegate*<void>*)DecodePointer((void*)*(int*)__ponexitbegin_e);
+                    delegate*<void>* end = (delegate*<void>*)DecodePointer((void*)*(int*)__ponexitend_e);
+                    int usedBytes = (int)((nint)end - (nint)begin);
+                    // The list is full when used entries reach size - 1, so it grows one entry
+                    // before the end.
+                    if ((uint)(*(int*)__pexit_list_size - 1) < (uint)usedBytes >> 2)
+                    {
+                        try
+                        {
+                            // Grows by the current size, at most 2048 bytes (512 entries). For
+                            // example, 32 entries (128 bytes) become 64.
+                            uint currentBytes = (uint)(*(int*)__pexit_list_size * 4);
+                            uint growBytes;
+                            if (currentBytes < 2048u)
+                            {
+                                growBytes = currentBytes;
+                            }
+                            else
+                            {
+                                growBytes = 2048u;
+                            }
+                            IntPtr newBlock = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(currentBytes + growBytes)));
+                            end = (delegate*<void>*)((nint)newBlock.ToPointer() + usedBytes);
+                            begin = (delegate*<void>*)newBlock.ToPointer();
+                            uint listSize = (uint)(*(int*)__pexit_list_size);
+                            uint growEntries;
+                            if (512u < listSize)
+                            {
+                                growEntries = 512u;
+                            }
+                            else
+                            {
+                                growEntries = listSize;
+                            }
+                            *(int*)__pexit_list_size = (int)(listSize + growEntries);
+                        }
+                        catch (OutOfMemoryException)
+                        {
+                            // If the larger grow fails, it retries with just 4 more entries. A
+                            // failure there too leaves registered null and returns -1.
+                            IntPtr newBlock = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*(int*)__pexit_list_size * 4 + 8));
+                            end = (delegate*<void>*)((nint)newBlock.ToPointer() - (nint)begin + (nint)end);
+                            begin = (delegate*<void>*)newBlock.ToPointer();
+                            *(int*)__pexit_list_size = *(int*)__pexit_list_size + 4;
+                        }
+                    }
+                    *(int*)end = (int)func;
+                    end = (delegate*<void>*)((nint)end + 4);
+                    registered = func;
+                    *(int*)__ponexitbegin_e = (int)EncodePointer((void*)begin);
+                    *(int*)__ponexitend_e = (int)EncodePointer((void*)end);
+                }
+                catch (OutOfMemoryException)
+                {
+                }
+            }
+            finally
+            {
+                TryExitLock();
+            }
+            if (registered != null)
+            {
+                return 0;
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// Starts the list with 128 bytes, that is 32 four-byte entries, and begin equal to end
+    /// (empty). It returns 0 if the lock could not be set up.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe int _initatexit_m()
+    {
+        int result = 0;
+        if (InitializeLock())
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            bnx = (delegate*<void>*)EncodePointer(block.ToPointer());
+            bob = bnx;
+            bny = 32u;
+            result = 1;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Same start-up as _initatexit_m for the per-domain list, but it reports success even when the
+    /// lock could not be created.
+    /// </summary>
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_app_domain()
+    {
+        if (InitializeLock())
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32u;
+        }
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static ModuleHandle GetThisModuleHandle()
+    {
+        return typeof(b.ThisModule).Module.ModuleHandle;
+    }
+
+    /// <summary>
+    /// Treats the value as a metadata token of this module and resolves it to a callable pointer.
+    /// </summary>
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe delegate*<void*> ResolveFunctionPointer(delegate*<void*> methodToken)
+    {
+        IntPtr functionPointer;
+        RuntimeMethodHandle methodHandle;
+        ModuleHandle moduleHandle = GetThisModuleHandle();
+        methodHandle = moduleHandle.ResolveMethodHandle((int)methodToken);
+        functionPointer = methodHandle.GetFunctionPointer();
+        return (delegate*<void*>)functionPointer.ToPointer();
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+
+namespace BriroVan
+{
+   /// <summary>
+   /// Helper class to help find a correct version of the executable; must work with .NET 4.6
+   /// </summary>
+   public static class VersionPathHelper
+   {
+      /// <summary>
+      /// Gets the latest app data version path.
+      /// </summary>
+      /// <param name="filepath">The filepath.</param>
+      /// <returns></returns>
+      public static string GetLatestAppDataVersionPath(string filepath)
+      {
+         // Empty string is the "not found" result; callers test for it rather than for null.
+         string result = string.Empty;
+
+         try
+         {
+            // A new Version() is 0.0, so any parsed folder version above 0.0 replaces it.
+            Version version, hightestVersion = new Version();
+
+            string hightestVersionPath = string.Empty;
+
+            // Only the file name is kept; any folder part of the argument is ignored and each
+            // version folder is searched instead.
+            string fileName = Path.GetFileName(filepath);
+            string integrationPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BriroVan", "Integration");
+            if (!string.IsNullOrEmpty(integrationPath))
+            {
+               foreach (string versionPath in Directory.GetDirectories(integrationPath))
+               {
+                  string filePath = Path.Combine(versionPath, fileName);
+                  if (File.Exists(filePath))
+                  {
+                     string directoryName = new DirectoryInfo(versionPath).Name;
+
+                     // Folders that hold the file but parse as neither a version nor an integer
+                     // are skipped.
+                     if (Version.TryParse(directoryName, out version))
+                     {
+                        if (version > hightestVersion)
+                        {
+                           hightestVersion = version;
+                           hightestVersionPath = versionPath;
+                        }
+                     }
+                     else
+                     {
+                        //One part Version is not supported by Version class, but is supported by BriroVan versioning.
+                        int versionMajorPart = 0;
+                        if (int.TryParse(directoryName, out versionMajorPart))
+                        {
+                           // A bare number such as "7" becomes 7.0, so it ranks below "7.1" and
+                           // equal to "7.0"; on a tie the folder seen first wins.
+                           version = new Version(versionMajorPart, 0);
+                           if (version > hightestVersion)
+                           {
+                              hightestVersion = version;
+                              hightestVersionPath = versionPath;
+                           }
+                        }
+                     }
+                  }
+               }
+               // A folder named "0" or "0.0" never beats the starting value, so it is never
+               // chosen.
+               if (hightestVersion > new Version("0.0.0.0"))
+               {
+                  result = Path.Combine(hightestVersionPath, fileName);
+               }
+            }
+         }
+         catch { }
+
+         return result;
+      }
+   }
+}

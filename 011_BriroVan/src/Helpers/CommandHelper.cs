@@ -1,0 +1,850 @@
+using System;
+
+using System.Collections.Generic;
+
+using System.Diagnostics;
+
+using System.IO;
+
+using System.Net;
+
+
+using System.Xml;
+
+namespace BriroVan.Helpers
+
+{
+    /// <summary>
+
+    /// Class that will store any helper methods
+
+    /// </summary>
+
+    public static class CommandHelper
+
+    {
+
+        /// <summary>
+        /// Finds the shell open command registered for the file's extension, searching the current
+        /// user classes, then the local machine classes, then the merged classes root, and returns
+        /// the first non-empty command. Returns an empty string when none of the three yields a
+        /// command. An override from appCollection for ".pdf" is applied only on the local machine
+        /// branch.
+        /// </summary>
+        public static string FindAssociatedCommand(string pvStrFilename, Dictionary<string, string> appCollection = null)
+
+        {
+
+            Trace.WriteLine("FindAssociatedCommand called for " + pvStrFilename);
+
+
+
+            string strCmd;
+
+
+
+            string ext = Path.GetExtension(pvStrFilename);
+
+
+
+            string cmd = string.Empty;
+
+
+
+            // IndexOf == 0 means the extension starts with ".pdf", so ".pdfx" also matches; the
+            // comparison is case-sensitive, so ".PDF" does not.
+            if (ext.IndexOf(".pdf") == 0)
+
+            {
+
+                if (appCollection != null && appCollection.Count > 0)
+
+                {
+
+                    if (appCollection.ContainsKey(".pdf"))
+
+                    {
+
+                        cmd = appCollection[".pdf"];
+
+                    }
+
+                }
+
+            }
+
+
+
+            // Look first under current user
+
+            string hkey = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", ext);
+
+
+
+            // The default value of the extension key names the file class, for example ".txt"
+            // gives "txtfile", whose shell\open\command key holds the launch command.
+            string cls = Microsoft.Win32.Registry.GetValue(hkey, string.Empty, string.Empty) as string;
+
+
+
+            if (string.IsNullOrEmpty(cls) == false)
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                // Open command key for extension
+
+                hkey = string.Format(
+
+                    @"HKEY_CURRENT_USER\Software\Classes\{0}\shell\open\command", cls);
+
+
+
+                strCmd = Microsoft.Win32.Registry.GetValue(
+
+                    hkey, string.Empty, string.Empty) as string;
+
+
+
+                if (string.IsNullOrEmpty(strCmd) == false)
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                    Trace.WriteLine(string.Format(
+
+                        "\"{0}\" command is associated with {1} extension",
+
+                        strCmd, ext));
+
+
+
+                    return strCmd;
+
+                }
+
+                else
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+                }
+
+
+                
+
+                // Open command key for extension
+
+                hkey = string.Format(
+
+                    @"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", cls);
+
+
+
+                strCmd = Microsoft.Win32.Registry.GetValue(
+
+                    hkey, string.Empty, string.Empty) as string;
+
+
+
+                if (string.IsNullOrEmpty(strCmd) == false)
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                    Trace.WriteLine(string.Format(
+
+                        "\"{0}\" command is associated with {1} extension",
+
+                        strCmd, ext));
+
+
+
+                    return strCmd;
+
+                }
+
+                else
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+                }
+
+
+
+            }
+
+            else
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+            }
+
+
+
+
+
+            // Look under local machine
+
+            hkey = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}", ext);
+
+
+
+            cls = Microsoft.Win32.Registry.GetValue(hkey, string.Empty, string.Empty) as string;
+
+
+
+            if (string.IsNullOrEmpty(cls) == false)
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                // Open command key for extension
+
+                hkey = string.Format(
+
+                    @"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", cls);
+
+
+
+                strCmd = Microsoft.Win32.Registry.GetValue(
+
+                    hkey, string.Empty, string.Empty) as string;
+
+
+
+                // A configured application replaces whatever the registry returned, but only when
+                // the local machine extension key names a class; if that key is missing the
+                // override is never reached.
+                if ( string.IsNullOrWhiteSpace(cmd)== false)
+
+                {
+
+                    // Builds a quoted command such as "C:\Apps\viewer.exe" "%1" so paths with
+                    // spaces survive, with %1 left for the file name.
+                    strCmd = "\"" + cmd + "\" \"%1\"";
+
+                }
+
+
+
+                if (string.IsNullOrEmpty(strCmd) == false)
+
+                {
+
+                    //add in missing quotes around the associated application
+
+                    if ( strCmd.StartsWith("\"") == false)
+
+                    {
+
+                        // Despite the name this is the first '/', taken as the start of a
+                        // command-line switch.
+                        int lastSlash = strCmd.IndexOf('/');
+
+                        int strCmdLen = strCmd.Length;
+
+
+
+                        if (lastSlash > 0 && lastSlash < strCmdLen && strCmd[lastSlash] == '/')
+
+                        {
+
+                            // Drops the character before the switch, normally the separating
+                            // space: "C:\Prog Files\app.exe /open %1" becomes a quoted "C:\Prog
+                            // Files\app.exe" followed by "/open %1".
+                            string associatedApplication = strCmd.Substring(0, lastSlash-1);
+
+                            string command = strCmd.Substring(lastSlash, strCmd.Length - lastSlash);
+
+                            strCmd = "\"" + associatedApplication + "\" " + command;
+
+                        }
+
+                       
+
+
+
+                    }
+
+
+
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                    Trace.WriteLine(string.Format(
+
+                        "\"{0}\" command is associated with {1} extension",
+
+                        strCmd, ext));
+
+
+
+                    return strCmd;
+
+                }
+
+                else
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+                }
+
+            }
+
+            else
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+            }
+
+
+
+
+
+            // Look under all classes
+
+            hkey = string.Format(@"HKEY_CLASSES_ROOT\{0}", ext);
+
+
+
+            cls = Microsoft.Win32.Registry.GetValue(hkey, string.Empty, string.Empty) as string;
+
+
+
+            if (string.IsNullOrEmpty(cls) == false)
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                // Open command key for extension
+
+                hkey = string.Format(
+
+                    @"HKEY_CLASSES_ROOT\{0}\shell\open\command", cls);
+
+
+
+                strCmd = Microsoft.Win32.Registry.GetValue(
+
+                    hkey, string.Empty, string.Empty) as string;
+
+
+
+                if (string.IsNullOrEmpty(strCmd) == false)
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + hkey);
+
+
+
+                    Trace.WriteLine(string.Format(
+
+                        "\"{0}\" command is associated with {1} extension",
+
+                        strCmd, ext));
+
+
+
+                    return strCmd;
+
+                }
+
+                else
+
+                {
+
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+                }
+
+            }
+
+            else
+
+            {
+
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + hkey);
+            }
+
+
+
+            // Empty rather than null so callers can test with string.IsNullOrEmpty.
+            return "";
+
+        }
+
+
+
+        /// <summary>
+        /// Returns the first switch in a launch command, from '/' up to the next space: "app.exe /n
+        /// /e" gives "/n". Returns empty when there is no '/' or no space follows it.
+        /// </summary>
+        public static string GetCommandSwitch(string launchPath)
+
+        {
+
+            int commandIndex = launchPath.IndexOf('/');
+
+            if (commandIndex < 0)
+
+            {
+
+                return string.Empty;
+
+            }
+
+            int spaceIndex = launchPath.IndexOf(' ', commandIndex);
+
+
+
+            if (spaceIndex >= 0 && launchPath[commandIndex] == '/' && launchPath[spaceIndex] == ' ')
+
+            {
+
+                return launchPath.Substring(commandIndex, (spaceIndex - commandIndex));
+
+            }
+
+            else
+
+            {
+
+                return string.Empty;
+
+            }
+
+        }
+
+
+
+        /// <summary>
+
+        /// Gets the storage folder location based on the user's configuration
+
+        /// </summary>
+
+        /// <param name="appName"></param>
+
+        /// <returns></returns>
+
+        public static string GetStorageFolder(string appName)
+
+        {
+
+            // This is the default folder name
+
+            string folder = Path.Combine(
+
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+
+                "BriroVan",
+
+                appName);
+
+
+
+            // Without a configuration file the default is a per-user folder under the roaming
+            // application data path, for example ...\AppData\Roaming\BriroVan\<appName>.
+            string configFile = CommandHelper.GetConfigurationFileName();
+
+
+
+            if (!File.Exists(configFile))
+
+            {
+
+                // No configuration file
+
+                // Using the default folder
+
+                return folder;
+
+            }
+
+
+
+            XmlDocument x = new XmlDocument();
+
+            x.Load(configFile);
+
+
+
+            bool blnFlag = false;
+
+
+
+            // Check to see if the user has specified a specific folder
+
+            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out blnFlag) && blnFlag)
+
+            {
+
+                // Read only when stgUseSpecificFolder parses as true; a missing stgSelectedFolder
+                // item then throws a NullReferenceException.
+                folder = x.SelectSingleNode(
+
+                    "//item[@key='stgSelectedFolder']/@value").Value;
+
+
+
+                // append the application folder to it
+
+                folder = Path.Combine(folder, appName);
+
+            }
+
+
+
+            return folder;
+
+        }
+
+
+
+        /// <summary>
+        /// Returns the tblShowMonitor setting, defaulting to false when the file, the item or a
+        /// parseable value is missing.
+        /// </summary>
+        public static bool GetShowMonitor()
+
+        {
+
+            bool blnReturnValue = false;
+
+
+
+            string configFile = CommandHelper.GetConfigurationFileName();
+
+
+
+            if (!File.Exists(configFile))
+
+            {
+
+                // No configuration file
+
+                // Using the default (false)
+
+                return blnReturnValue;
+
+            }
+
+
+
+            XmlDocument x = new XmlDocument();
+
+            x.Load(configFile);
+
+
+
+            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out blnReturnValue);
+
+
+
+            return blnReturnValue;
+
+        }
+
+
+
+        /// <summary>
+
+        /// Gets the Configuration/Integration file
+
+        /// </summary>
+
+        /// <returns></returns>
+
+        public static string GetConfigurationFileName()
+
+        {
+
+            // this will be the hard coded company name
+
+            string configFile = Path.Combine(
+
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+
+                "BriroVan");
+
+
+
+            // The file sits in a machine-wide folder, so every user on the computer shares the
+            // same integration settings.
+            configFile = configFile + @"\Integration\BriroVan.Integration.config";
+
+
+
+            return configFile;
+
+        }
+
+        
+
+        /// <summary>
+
+        /// Method that will build the applicaton dictionary from the configuration file.  this
+
+        /// makes it so that we don't have to do this in each line of the CLS file.
+
+        /// </summary>
+
+        public static Dictionary<string, string> GetApplicationDictionary()
+
+        {
+
+            // Maps an extension to an application path; the result is what FindAssociatedCommand
+            // accepts as appCollection.
+            Dictionary<string, string> appDictionary = new Dictionary<string, string>();
+
+
+
+            string configFile = CommandHelper.GetConfigurationFileName();
+
+
+
+            if (!File.Exists(configFile))
+
+            {
+
+                // No configuration file
+
+                // Using the default folder
+
+                return appDictionary;
+
+            }
+
+
+
+            XmlDocument x = new XmlDocument();
+
+            x.Load(configFile);
+
+
+
+            //appPathPdf
+
+            string strValue = x.SelectSingleNode(
+
+                "//item[@key='appUseDefaultPdf']/@value").Value;
+
+            // Missing appUseDefaultPdf throws before this point, since .Value is read without a
+            // null check.
+            bool useDefaultPdf = false;
+
+
+
+            // A custom PDF application is added only when appUseDefaultPdf parses as false; an
+            // unparseable value keeps the default.
+            if (bool.TryParse(strValue, out useDefaultPdf) && useDefaultPdf == false)
+
+            {
+
+                strValue = x.SelectSingleNode(
+
+                "//item[@key='appPathPdf']/@value").Value;
+
+                appDictionary.Add(".pdf", strValue);
+
+            }
+
+
+
+            return appDictionary;
+
+        }
+
+
+
+        /// <summary>
+        /// All three outputs start false and are set together from one prxEnableDefaultProxy item,
+        /// so they never differ. With duplicate items the last one wins, and a value that is not
+        /// "true" or "false" throws a FormatException.
+        /// </summary>
+        public static void GetProxyConfigurationValues(out bool enableDefaultProxy, out bool useDefaultCredentials, out bool useSystemDefault)
+
+        {
+
+            enableDefaultProxy = false;
+
+            useDefaultCredentials = false;
+
+            useSystemDefault = false;
+
+
+
+            string configFile = CommandHelper.GetConfigurationFileName();
+
+
+
+            if (!File.Exists(configFile))
+
+            {
+
+                // No configuration file
+
+                // Using the default folder
+
+                return;
+
+            }
+
+
+
+            XmlDocument x = new XmlDocument();
+
+            x.Load(configFile);
+
+
+
+            foreach (XmlNode node in x.SelectNodes("//item[@key='prxEnableDefaultProxy']"))
+
+            {
+
+                string strKey = node.Attributes["key"].Value;
+
+                bool value = bool.Parse(node.Attributes["value"].Value.ToString());
+
+                if (strKey == "prxEnableDefaultProxy")
+
+                {
+
+                    enableDefaultProxy = value;
+
+                    useDefaultCredentials = value;
+
+                    useSystemDefault = value;
+
+                }
+
+            }
+
+        }
+
+
+
+        /// <summary>
+        /// Returns null when proxy use is off, so callers must handle null.
+        /// </summary>
+        public static WebProxy GetProxyInstance()
+
+        {
+
+            bool enableDefaultProxy;
+
+            bool useDefaultCredentials;
+
+            bool useSystemDefault;
+
+
+
+            GetProxyConfigurationValues(
+
+                out enableDefaultProxy, out useDefaultCredentials,
+
+                out useSystemDefault);
+
+
+
+            if (enableDefaultProxy == false)
+
+            {
+
+                return null;
+
+            }
+
+
+
+            WebProxy webProxy = new WebProxy();
+
+
+
+            if (useDefaultCredentials == true)
+
+            {
+
+                webProxy.UseDefaultCredentials = true;
+
+            }
+
+
+
+            if (useSystemDefault == true)
+
+            {
+
+                // Changes the process-wide default proxy for every later WebRequest, not only the
+                // returned instance.
+                WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy();
+
+            }
+
+            
+
+            return webProxy;
+
+        }
+
+
+
+        /// <summary>
+        /// Appends a system.net/defaultProxy element that turns on the system proxy with default
+        /// credentials. The document must already have a root element, and calling this twice adds
+        /// a second system.net node.
+        /// </summary>
+        public static void CreateSystemNetNode(XmlDocument config)
+
+        {
+
+            XmlElement systemNetNode = config.CreateElement("system.net");
+
+            config.DocumentElement.AppendChild(systemNetNode);
+
+
+
+            XmlElement defaultProxyNode = config.CreateElement("defaultProxy");
+
+            defaultProxyNode.SetAttribute("enabled", "true");
+
+            defaultProxyNode.SetAttribute("useDefaultCredentials", "true");
+
+
+
+            XmlElement proxyNode = config.CreateElement("proxy");
+
+            proxyNode.SetAttribute("usesystemdefault", "true");
+
+            defaultProxyNode.AppendChild(proxyNode);
+
+            systemNetNode.AppendChild(defaultProxyNode);
+
+        }
+
+
+
+    }
+
+}
