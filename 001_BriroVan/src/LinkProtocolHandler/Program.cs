@@ -186,16 +186,21 @@ namespace LinkProtocolHandler
                 command = command.Replace(" \"%1\"", "");
 
                 ProcessStartInfo StartInfo = new ProcessStartInfo(path);
-                StartInfo.Arguments = "\"" + path.Replace("/", "\\").Replace("\"", "") + "\"";
+                StartInfo.Arguments = "\"" + path.Replace('/', Path.DirectorySeparatorChar).Replace("\"", "") + "\"";
                 StartInfo.UseShellExecute = true;
-                StartInfo.WorkingDirectory = command;
+                StartInfo.WorkingDirectory = Environment.OSVersion.Platform == PlatformID.Win32NT ? command : Path.GetDirectoryName(command);
                 StartInfo.FileName = command;
                 StartInfo.Verb = "OPEN";
 
                 Trace.WriteLine("BriroVan.LinkProtocolHanlder - filename " + StartInfo.FileName + " arguments " + StartInfo.Arguments);
 
-                ServiceController sc = new ServiceController("webclient");
-                if (sc.Status != ServiceControllerStatus.Running)
+                // The webclient service exists only on Windows; elsewhere ServiceController is not implemented.
+                ServiceController sc = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ServiceController("webclient") : null;
+                if (sc == null)
+                {
+                    Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service is Windows-only");
+                }
+                else if (sc.Status != ServiceControllerStatus.Running)
                 {
                     Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service does not appear to be running: " + sc.Status.ToString());
                     StartWebclientService();
@@ -299,7 +304,7 @@ namespace LinkProtocolHandler
             }
 
             ProcessStartInfo StartInfo = new ProcessStartInfo();
-            StartInfo.Arguments = "\"" + path.Replace("/", "\\").Replace("\"", "") + "\"";
+            StartInfo.Arguments = "\"" + path.Replace('/', Path.DirectorySeparatorChar).Replace("\"", "") + "\"";
             StartInfo.UseShellExecute = true;
             StartInfo.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
             StartInfo.FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BriroVan.Integration.Agent.exe");

@@ -371,7 +371,7 @@ namespace BriroVan.ServerCommunication
                     LoggingImpl.LogError(_signalRIntegrationMessaging, "_hubConnection_Closed Too many failed SignalR restarts - blocking future restarts.");
 
                     // Display message to the user
-                    DisplayMessageFromServer((int)ServerMessageCode.SignalRGivenUp, (int)ServerMessageLevel.MsgBoxError);
+                    DisplayMessageFromServer((int)ServerMessageCode.SignalRCouldNotReconnect, (int)ServerMessageLevel.Error);
                 }
                 else
                 {
@@ -650,7 +650,7 @@ namespace BriroVan.ServerCommunication
                             else
                             {
                                 LoggingImpl.LogError(_signalRIntegrationMessaging, $"GetIntegrationDetails response.StatusCode: {response.StatusCode}");
-                                RaiseServerMessageEvent(ServerMessageCode.Generic, ServerMessageLevel.MsgBoxError, $"GetIntegrationDetails response.StatusCode: {response.StatusCode}");
+                                RaiseServerMessageEvent(ServerMessageCode.ServerErrorMessage, ServerMessageLevel.Error, $"GetIntegrationDetails response.StatusCode: {response.StatusCode}");
                             }
                         }
                     }

@@ -9,5 +9,7 @@ namespace BriroVan.Models
         WorkpaperCheckoutBeforeSave,
         SignalRCouldNotReconnect,
         CouldNotCheckout,
+        ConcurrencyErrorDocumentHasBeenModified,
+        ClientServerCommErrorFailure,
     }
 }

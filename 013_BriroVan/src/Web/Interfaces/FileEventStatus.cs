@@ -3,8 +3,9 @@ namespace BriroVan.Web.Interfaces
     public enum FileEventStatus
     {
         /// <summary>
-        /// Members are listed in the order an edit moves through. The two error states come last
-        /// and are outside that sequence.
+        /// Members are listed in the order an edit moves through. The two error states follow,
+        /// outside that sequence; the agent's and add-ins' states come after them, so stored
+        /// numbers keep their meaning.
         /// </summary>
         Started,
         Downloading,
@@ -16,6 +17,13 @@ namespace BriroVan.Web.Interfaces
         Uploaded,
         Complete,
         ErrorDownloading,
-        ErrorUploading
+        ErrorUploading,
+        ClearCheckoutRequest,
+        Error,
+        Closed,
+        ShowingForm,
+        FileSaved,
+        FileSubmissionError,
+        ServiceUnavailable
     }
 }
