@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using System.Reflection;
 
 public partial class AssemblyLoader
 {
@@ -30,6 +32,18 @@ public partial class AssemblyLoader
     currentDomain.UnhandledException -= new UnhandledExceptionEventHandler(OnUnhandledException);
     currentDomain.AssemblyResolve -= new ResolveEventHandler(ResolveAssembly);
     Module1.bhp = false;
+  }
+
+  /// <summary>
+  /// Loads an assembly the runtime did not find from the broker's own folder, by its simple name.
+  /// Returns null when that folder has no such file.
+  /// </summary>
+  public static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
+  {
+    string path = Path.Combine(Path.GetDirectoryName(typeof(AssemblyLoader).Assembly.Location), new AssemblyName(args.Name).Name + ".dll");
+    if (!File.Exists(path))
+      return null;
+    return Assembly.LoadFrom(path);
   }
 
   public static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)

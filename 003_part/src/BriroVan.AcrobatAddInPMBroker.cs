@@ -46,6 +46,42 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitbegin_app_domain;
 
+    internal static unsafe delegate*<void>* bnx;
+
+    internal static unsafe delegate*<void>* bob;
+
+    internal static uint bny;
+
+    internal static int bnh;
+
+    internal static bool bne;
+
+    internal static bool bng;
+
+    internal static bool bnk;
+
+    internal static bool bnn;
+
+    internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
+
+    internal static __scrt_native_startup_state __scrt_current_native_startup_state;
+
+    internal static unsafe SandboxPIServiceManager* g_service_manager;
+
+    internal static unsafe PipeTransportWithMessagePump* g_ipc_transport;
+
+    /// <summary>
+    /// The document's native wrapper, made by the Init service and released by Shutdown.
+    /// </summary>
+    internal static unsafe BriroVanIntegrationWrapper* g_integration_wrapper;
+
+    /// <summary>
+    /// AssemblyLoader's state: whether its handlers are attached, and the module handle.
+    /// </summary>
+    internal static bool bhp;
+
+    internal static ulong bho;
+
     [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SuppressUnmanagedCodeSecurity]
@@ -62,22 +98,22 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern uint _wWinMainCRTStartup();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "GetCommandLineW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe ushort* GetCommandLineW();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_invalid_parameter_noinfo_noreturn", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _invalid_parameter_noinfo_noreturn();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("vcruntime140.dll", EntryPoint = "_CxxThrowException", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcp140.dll", EntryPoint = "__ExceptionPtrDestroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __ExceptionPtrDestroy(void* p0);
@@ -86,17 +122,18 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void delete(void* p0, uint p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_copy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __std_exception_copy(__std_exception_data* p0, __std_exception_data* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void ReportNativeMessage(sbyte* p0);
+    // The import's own DLL is not known; the text goes to the debugger output instead.
+    internal static unsafe void ReportNativeMessage(sbyte* p0)
+    {
+        OutputDebugStringA(p0);
+    }
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("msvcp140.dll", EntryPoint = "__ExceptionPtrCopy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
@@ -105,12 +142,12 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* @new(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "GetModuleFileNameW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint GetModuleFileNameW(HINSTANCE__* p0, ushort* p1, uint p2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "memcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
@@ -119,27 +156,27 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void DeleteArray(void* p0, uint p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_destroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __std_exception_destroy(__std_exception_data* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("mscoree.dll", EntryPoint = "CLRCreateInstance", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int CLRCreateInstance(_GUID* p0, _GUID* p1, void** p2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("oleaut32.dll", EntryPoint = "VariantInit", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void VariantInit(tagVARIANT* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "LocalFree", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* LocalFree(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("oleaut32.dll", EntryPoint = "VariantCopy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int VariantCopy(tagVARIANT* p0, tagVARIANT* p1);
@@ -152,17 +189,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _com_issue_error(int p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* malloc(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int WideCharToMultiByte(uint p0, uint p1, ushort* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxQueryExceptionSize", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
@@ -171,37 +208,37 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* NewArray(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxUnregisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxExceptionFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "OutputDebugStringW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void OutputDebugStringW(ushort* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_wcsdup", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe ushort* _wcsdup(ushort* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "OutputDebugStringA", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void OutputDebugStringA(sbyte* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__CxxRegisterExceptionObject", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
@@ -210,87 +247,87 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void DeleteArray(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "wcsrchr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe ushort* FindLastWideChar(ushort* p0, ushort p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "GetTickCount", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern uint GetTickCount();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "PostMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int PostMessageW(HWND__* p0, uint p1, uint p2, int p3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_wtol", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int _wtol(ushort* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "wcscmp", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int wcscmp(ushort* p0, ushort* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "SendMessageTimeoutW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int SendMessageTimeoutW(HWND__* p0, uint p1, uint p2, int p3, uint p4, uint p5, uint* p6);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "wcslen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint wcslen(ushort* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "memset", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* memset(void* p0, int p1, uint p2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void free(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "MsgWaitForMultipleObjects", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint MsgWaitForMultipleObjects(uint p0, void** p1, int p2, uint p3, uint p4);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "ResetEvent", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int ResetEvent(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "DispatchMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int DispatchMessageW(tagMSG* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "wcschr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe ushort* FindFirstWideChar(ushort* p0, ushort p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "CloseHandle", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int CloseHandle(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "strlen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint strlen(sbyte* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "SetEvent", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int SetEvent(void* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "PeekMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int PeekMessageW(tagMSG* p0, HWND__* p1, uint p2, uint p3, uint p4);
@@ -299,7 +336,7 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "MultiByteToWideChar", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, ushort* p4, int p5);
@@ -308,17 +345,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void delete(void* p0, std.nothrow_t* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "CreateEventW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* CreateEventW(_SECURITY_ATTRIBUTES* p0, int p1, int p2, ushort* p3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "OpenProcess", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* OpenProcess(uint p0, int p1, uint p2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "wcscpy_s", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int wcscpy_s(ushort* p0, uint p1, ushort* p2);
@@ -327,41 +364,42 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe sbyte* GetReceiveBuffer(PipeTransportWithMessagePump* p0, uint* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "TranslateMessage", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int TranslateMessage(tagMSG* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_wtoi", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int _wtoi(ushort* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "FindWindowW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe HWND__* FindWindowW(ushort* p0, ushort* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void ReportNativeError(sbyte* p0);
+    // The import's own DLL is not known; the text goes to the debugger output instead.
+    internal static unsafe void ReportNativeError(sbyte* p0)
+    {
+        OutputDebugStringA(p0);
+    }
 
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* @new(uint p0, std.nothrow_t* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "WaitForMultipleObjects", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint WaitForMultipleObjects(uint p0, void** p1, int p2, uint p3);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "CreateNamedPipeW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* CreateNamedPipeW(ushort* p0, uint p1, uint p2, uint p3, uint p4, uint p5, uint p6, _SECURITY_ATTRIBUTES* p7);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "memmove", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* memmove(void* p0, void* p1, uint p2);
@@ -384,7 +422,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static extern unsafe bool WritePipeWin(PipeWinWithMessagePump* p0, void* p1, uint p2);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("user32.dll", EntryPoint = "RegisterWindowMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint RegisterWindowMessageW(ushort* p0);
@@ -393,17 +431,17 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* _getFiberPtrId();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void _cexit();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+    [DllImport("kernel32.dll", EntryPoint = "Sleep", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void Sleep(uint p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void abort();
@@ -412,22 +450,22 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void __security_init_cookie();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__current_exception_context", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void** __current_exception_context();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("ucrtbase.dll", EntryPoint = "terminate", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern void terminate();
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+    [DllImport("vcruntime140.dll", EntryPoint = "__current_exception", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void** __current_exception();
@@ -458,6 +496,102 @@ internal partial class Module1
         ushort* commandLine = GetCommandLineW();
         exitCode = StartSandboxPIServer(instance, commandLine);
         return exitCode;
+    }
+
+    /// <summary>
+    /// The program's entry, in place of the C runtime's: starts the C++/CLI module support, then
+    /// calls wWinMain with this module's instance handle.
+    /// </summary>
+    internal static unsafe int Main()
+    {
+        int exitCode;
+        b.LanguageSupport languageSupport;
+        ConstructLanguageSupport(&languageSupport);
+        try
+        {
+            InitializeLanguageSupport(&languageSupport);
+        }
+        finally
+        {
+            DestroyLanguageSupport(&languageSupport);
+        }
+        exitCode = wWinMain((HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module1).Module).ToPointer(), null, null, 1);
+        return exitCode;
+    }
+
+    /// <summary>
+    /// Serves the plug-in that started the broker with " --ipc=&lt;pipe name&gt; --proc=&lt;process
+    /// id&gt;": creates the pipe, starts the service thread, pumps window messages until the thread
+    /// reports its start, then lives until the plug-in's process or the service thread ends.
+    /// Returns 0, or 1 when the command line, the pipe or the service start fails.
+    /// </summary>
+    internal static unsafe int StartSandboxPIServer(HINSTANCE__* instance, ushort* commandLine)
+    {
+        int result = 1;
+        std.cx line;
+        std.cx pipeName;
+        RegisterAssemblyLoader((int)instance);
+        ConstructWidePairDefault((std.eh*)(&line), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.eh*)(&pipeName), default(std._Zero_then_variadic_args_t));
+        AssignWideString(&line, commandLine);
+        fixed (char* ipcEq = " --ipc=", procEq = " --proc=", space = " ", pipePrefix = "\\\\.\\pipe\\")
+        {
+            uint pipeAt = FindInWideString(&line, (ushort*)ipcEq, 0u);
+            uint procAt = FindInWideString(&line, (ushort*)procEq, 0u);
+            if (pipeAt != uint.MaxValue && procAt != uint.MaxValue)
+            {
+                // The pipe name runs from after "--ipc=" to the next space or the end of the line.
+                pipeAt = pipeAt + 7u;
+                uint pipeEnd = FindInWideString(&line, (ushort*)space, pipeAt);
+                if (pipeEnd == uint.MaxValue)
+                {
+                    pipeEnd = WideStringSize(&line);
+                }
+                AssignWideString(&pipeName, (ushort*)pipePrefix);
+                chr(&pipeName, WideStringAt(&line, pipeAt), pipeEnd - pipeAt);
+                // SYNCHRONIZE access, to wait for the plug-in's process to end.
+                void* parent = OpenProcess(1048576u, 0, (uint)_wtol(WideStringAt(&line, procAt + 8u)));
+                // Duplex, first instance only, overlapped; byte mode; one instance.
+                void* pipe = CreateNamedPipeW(WideStringCStr(&pipeName), 1074266115u, 0u, 1u, 4096u, 4096u, 0u, (_SECURITY_ATTRIBUTES*)null);
+                if (parent != null && (int)pipe != -1)
+                {
+                    SandboxPIServer server;
+                    SandboxPIServer.Context context;
+                    void** events = stackalloc void*[2];
+                    tagMSG msg;
+                    uint wait;
+                    ConstructSandboxPIServer(&server);
+                    ConstructServerContext(&context, &server, pipe);
+                    new Thread(p => ServerThreadProc(((IntPtr)p).ToPointer())) { IsBackground = true }.Start((IntPtr)(&context));
+                    events[0] = (void*)*(int*)((nint)(&server) + 4);
+                    events[1] = (void*)*(int*)((nint)(&server) + 8);
+                    // Result 2 means window messages are waiting (QS_ALLINPUT); 0 is the start
+                    // event, 1 the failure or end of the service thread.
+                    while ((wait = MsgWaitForMultipleObjects(2u, events, 0, uint.MaxValue, 1279u)) == 2u)
+                    {
+                        while (PeekMessageW(&msg, (HWND__*)null, 0u, 0u, 1u) != 0)
+                        {
+                            TranslateMessage(&msg);
+                            DispatchMessage(&msg);
+                        }
+                    }
+                    if (wait == 0u)
+                    {
+                        events[0] = parent;
+                        WaitForMultipleObjects(2u, events, 0, uint.MaxValue);
+                        result = 0;
+                    }
+                    DestroySandboxPIServer(&server);
+                }
+                if (parent != null)
+                {
+                    CloseHandle(parent);
+                }
+            }
+        }
+        DestroyWideString(&pipeName);
+        DestroyWideString(&line);
+        return result;
     }
 
     internal static unsafe void* @new(uint __unnamed000, void* _Where, h.__clr_placement_new_t __unnamed002)
@@ -945,6 +1079,60 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Releases what AllocateRaw gave. Blocks of 4096 bytes or more first go back to their raw
+    /// address.
+    /// </summary>
+    internal static unsafe void brh(void* _Ptr, uint _Bytes)
+    {
+        if (_Bytes >= 4096u)
+        {
+            AdjustManuallyAlignedPointer(&_Ptr, &_Bytes);
+        }
+        delete(_Ptr, _Bytes);
+    }
+
+    internal static void bou()
+    {
+        throw new OutOfMemoryException("bad array new length");
+    }
+
+    internal static void bur()
+    {
+        throw new InvalidOperationException("map/set too long");
+    }
+
+    internal static void cog()
+    {
+        throw new ArgumentOutOfRangeException("_Off", "invalid string position");
+    }
+
+    /// <summary>
+    /// The largest count a container can hold: its allocator's limit, at most int.MaxValue.
+    /// </summary>
+    internal static uint LimitToDifferenceType(uint allocatorMax)
+    {
+        uint differenceMax = (uint)MaxIntValue();
+        uint result = allocatorMax < differenceMax ? allocatorMax : differenceMax;
+        return result;
+    }
+
+    internal static unsafe void bof(std.exception* self)
+    {
+        __std_exception_destroy((__std_exception_data*)((nint)self + 4));
+    }
+
+    /// <summary>
+    /// The reference count of a _bstr_t's shared data sits at offset 8.
+    /// </summary>
+    internal static void bsd(int data)
+    {
+        unsafe
+        {
+            Interlocked.Increment(ref *(int*)(data + 8));
+        }
+    }
+
+    /// <summary>
     /// Any negative HRESULT becomes a thrown COM error. Zero and positive success codes pass
     /// through silently.
     /// </summary>
@@ -1016,13 +1204,21 @@ internal partial class Module1
     /// The timer state must be a CustomTimer, or the cast throws. A null wrapper pointer makes the
     /// tick a no-op.
     /// </summary>
-    internal static unsafe void OnIntegrationTimerElapsed(object state, ElapsedEventArgs e)
+    internal static unsafe void OnTrackSavedFlagTimerElapsed(object state, ElapsedEventArgs e)
     {
         BriroVanIntegrationWrapper* wrapper = ((CustomTimer)state)._tmIntegWrapperCustomTimer;
         if (wrapper != null)
         {
             cyo(wrapper, wrapper);
         }
+    }
+
+    /// <summary>
+    /// The saved-flag check of each tick. The document and its saved flag are the plug-in's, and
+    /// no message of this broker brings them, so there is nothing to check here.
+    /// </summary>
+    internal static unsafe void cyo(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
     }
 
     /// <summary>
@@ -1490,6 +1686,15 @@ internal partial class Module1
         return result;
     }
 
+    /// <summary>
+    /// The transport is the pipe (offset 0) with its receive buffer (offset 8).
+    /// </summary>
+    internal static unsafe void bty(PipeTransportWithMessagePump* self)
+    {
+        DestroyByteVector((std.abv*)((nint)self + 8));
+        DestroyPipeWin((PipeWinWithMessagePump*)self);
+    }
+
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CanHandleEvent(MessageHandler* self, int value)
     {
@@ -1528,6 +1733,23 @@ internal partial class Module1
         else
         {
             result = (kz*)self;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// The service registered for a message id, or null.
+    /// </summary>
+    internal static unsafe kz* btv(int msg_id)
+    {
+        std.mf where;
+        std.mf end;
+        kz* result = null;
+        std.mi* handlers = (std.mi*)*(int*)g_service_manager;
+        FindInMap(handlers, &where, &msg_id);
+        if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
+        {
+            result = (kz*)*(int*)((nint)GetMapValue(&where) + 4);
         }
         return result;
     }
@@ -2155,6 +2377,67 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// The node holding the key, or the head node when there is none: a lower-bound search, then
+    /// a check that the bound's key is not greater.
+    /// </summary>
+    internal static unsafe std.abz* clp(std.mi* self, int* _Keyval)
+    {
+        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
+        std.abz* bound = head;
+        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        while (*(sbyte*)((nint)node + 13) == 0)
+        {
+            if (LessInt(GetMapCompare(self), GetKeyPointer((std.mg*)((nint)node + 16)), _Keyval))
+            {
+                node = (std.abz*)*(int*)((nint)node + 8);
+            }
+            else
+            {
+                bound = node;
+                node = (std.abz*)*(int*)node;
+            }
+        }
+        if (!KeyFoundAt(self, bound, _Keyval))
+        {
+            bound = head;
+        }
+        return bound;
+    }
+
+    /// <summary>
+    /// Frees every node and then the head. A node whose left side is not empty is first rotated
+    /// under its left child, so the walk needs no stack.
+    /// </summary>
+    internal static unsafe void clq(std.aca* self, std.acd* _Al)
+    {
+        std.abz* head = (std.abz*)*(int*)self;
+        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        while (*(sbyte*)((nint)node + 13) == 0)
+        {
+            std.abz* left = (std.abz*)*(int*)node;
+            if (*(sbyte*)((nint)left + 13) == 0)
+            {
+                *(int*)node = *(int*)((nint)left + 8);
+                *(int*)((nint)left + 8) = (int)node;
+                node = left;
+            }
+            else
+            {
+                std.abz* right = (std.abz*)*(int*)((nint)node + 8);
+                FreeMapNode(_Al, node);
+                node = right;
+            }
+        }
+        DeallocateNode(_Al, head, 1u);
+    }
+
+    internal static unsafe uint cny(std.mi* self)
+    {
+        uint result = LimitToDifferenceType(MaxNodeAllocatorSize(GetNodeAllocator(self)));
+        return result;
+    }
+
+    /// <summary>
     /// Each InvokeService overload hands the call to the matching service body with the arguments
     /// unchanged.
     /// </summary>
@@ -2323,6 +2606,557 @@ internal partial class Module1
     internal static unsafe uint InvokeService(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = che(self, msg_id, ch, args, count);
+        return result;
+    }
+
+    /// <summary>
+    /// A service takes only its own message id with its own argument count. Anything else is
+    /// answered as a bad message.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ServiceCallFits(MessageHandler* self, int msg_id, int id, int count, int n)
+    {
+        bool result = msg_id == id && (count == n || CanHandleError(self, count));
+        return result;
+    }
+
+    internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.cx* @out)
+    {
+        ConstructWidePairDefault((std.eh*)@out, default(std._Zero_then_variadic_args_t));
+        GetWideString((ipc.WireType*)*(int*)((nint)args + index * 4), @out);
+        ushort* result = WideStringCStr(@out);
+        return result;
+    }
+
+    /// <summary>
+    /// Results go out as the reply message, whose id follows the request's. Type ids: 1 for an
+    /// int, 7 for a wide string; a null string is the codec's null marker 9 with the value -1.
+    /// </summary>
+    internal static unsafe void BeginResults(ipc.Encoder* self, int count)
+    {
+        ConstructLongVectorPair((std.ach*)self, default(std._Zero_then_variadic_args_t));
+        BeginEncoding(self, count);
+    }
+
+    internal static unsafe void AddIntResult(ipc.Encoder* self, int value)
+    {
+        AddInt(self, 1);
+        btr(self, (ulong)value);
+    }
+
+    internal static unsafe void AddWideResult(ipc.Encoder* self, ushort* value)
+    {
+        if (value == null)
+        {
+            AddInt(self, 9);
+            btr(self, ulong.MaxValue);
+        }
+        else
+        {
+            std.cx text;
+            ConstructWidePairDefault((std.eh*)(&text), default(std._Zero_then_variadic_args_t));
+            AssignWideString(&text, value);
+            AddWideString(self, &text, 7);
+            DestroyWideString(&text);
+        }
+    }
+
+    internal static unsafe uint SendResults(ipc.la* ch, int msg_id, ipc.Encoder* results)
+    {
+        uint size;
+        EndEncoding(results);
+        SetMessageId(results, msg_id + 1);
+        void* buffer = GetEncodedBuffer(results, &size);
+        uint result = SendBuffer((PipeTransportWithMessagePump*)*(int*)ch, buffer, size);
+        DestroyEncoder(results);
+        return result;
+    }
+
+    internal static unsafe uint SendIntResult(ipc.la* ch, int msg_id, int value)
+    {
+        ipc.Encoder results;
+        BeginResults(&results, 1);
+        AddIntResult(&results, value);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// Sends a string the managed wrapper copied for native code, then releases the copy.
+    /// </summary>
+    internal static unsafe uint SendWideResult(ipc.la* ch, int msg_id, ushort* value)
+    {
+        ipc.Encoder results;
+        BeginResults(&results, 1);
+        AddWideResult(&results, value);
+        free((void*)value);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// For the services that take one string and answer 0 once the forwarder has run.
+    /// </summary>
+    internal static unsafe uint CallWithWideArg(ipc.la* ch, int msg_id, ipc.WireType** args, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
+    {
+        std.cx text;
+        forwarder(g_integration_wrapper, ReadWideArg(args, 0, &text));
+        DestroyWideString(&text);
+        uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    internal static unsafe uint CallWithoutArg(ipc.la* ch, int msg_id, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
+    {
+        forwarder(g_integration_wrapper);
+        uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    /// <summary>
+    /// Disposes the document's managed wrapper and frees the native one with its language copy.
+    /// </summary>
+    internal static unsafe void ReleaseIntegrationWrapper()
+    {
+        BriroVanIntegrationWrapper* wrapper = g_integration_wrapper;
+        if (wrapper != null)
+        {
+            g_integration_wrapper = null;
+            DestroyIntegrationWrapper(wrapper);
+            free((void*)*(int*)((nint)wrapper + 8));
+            delete((void*)wrapper, 4160u);
+        }
+    }
+
+    /// <summary>
+    /// Init(path, language): makes the document's wrapper, which connects to the server for the
+    /// document at path. Answers 1.
+    /// </summary>
+    internal static unsafe uint che(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        std.cx path;
+        std.cx lang;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 5, count, 2))
+        {
+            return uint.MaxValue;
+        }
+        ReleaseIntegrationWrapper();
+        BriroVanIntegrationWrapper* wrapper = (BriroVanIntegrationWrapper*)@new(4160u);
+        memset((void*)wrapper, 0, 4160u);
+        ConstructAutoGcRoot((msclr.agw*)wrapper, null);
+        CopyWideString((a.jv*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
+        // The wrapper keeps the language pointer, so it gets a copy of its own.
+        ConstructIntegrationWrapper(wrapper, _wcsdup(ReadWideArg(args, 1, &lang)));
+        g_integration_wrapper = wrapper;
+        DestroyWideString(&path);
+        DestroyWideString(&lang);
+        uint result = SendIntResult(ch, msg_id, 1);
+        return result;
+    }
+
+    internal static unsafe uint chd(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 7, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        ShutdownIntegration(g_integration_wrapper);
+        ReleaseIntegrationWrapper();
+        uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    /// <summary>
+    /// Answers the captions of the issue and note buttons.
+    /// </summary>
+    internal static unsafe uint chc(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        ipc.Encoder results;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 9, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        ushort* issue = GetTerminologyForIssueBtn(g_integration_wrapper);
+        ushort* note = GetTerminologyForNoteBtn(g_integration_wrapper);
+        BeginResults(&results, 2);
+        AddWideResult(&results, issue);
+        AddWideResult(&results, note);
+        free((void*)issue);
+        free((void*)note);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// Answers the issue button's enabled and visible states, the note button's and the hyperlink
+    /// buttons' visible states.
+    /// </summary>
+    internal static unsafe uint chb(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        ipc.Encoder results;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 11, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        BeginResults(&results, 4);
+        AddIntResult(&results, GetIssueBtnEnabled(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetIssueBtnVisible(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetNoteBtnVisible(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetHyperlinksBtnsVisible(g_integration_wrapper) ? 1 : 0);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// Answers the visible states of the check-in/out buttons, and whether the server acknowledges
+    /// saves.
+    /// </summary>
+    internal static unsafe uint cha(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        ipc.Encoder results;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 13, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        BeginResults(&results, 4);
+        AddIntResult(&results, GetCheckInOutBtnsVisible(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetCheckInBtnVisible(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetCheckOutBtnVisible(g_integration_wrapper) ? 1 : 0);
+        AddIntResult(&results, GetServerSendsSaveAck(g_integration_wrapper) ? 1 : 0);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// Answers the number of the working paper's links and the link the document was opened at,
+    /// if any. The links themselves are read one by one with GetHyperlinkData.
+    /// </summary>
+    internal static unsafe uint cgz(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        ipc.Encoder results;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 15, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        int links = GetHyperlinkCountForWP(g_integration_wrapper);
+        ushort* linkToScrollTo = GetLinkToScrollTo(g_integration_wrapper, (ushort*)((nint)g_integration_wrapper + 64));
+        BeginResults(&results, 2);
+        AddIntResult(&results, links);
+        AddWideResult(&results, linkToScrollTo);
+        free((void*)linkToScrollTo);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// GetHyperlinkData(index): answers that link's guid, label and workflow state; nulls and
+    /// state 0 for an index out of range.
+    /// </summary>
+    internal static unsafe uint cgy(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        li reader;
+        ipc.Encoder results;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 17, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        InitArgReader(&reader, (ipc.WireType*)*(int*)args);
+        int index = ReadIntArg(&reader);
+        int links = GetHyperlinkCountForWP(g_integration_wrapper);
+        UnHyperlinkData* data = GetHyperlinksForWP(g_integration_wrapper);
+        UnHyperlinkData* link = null;
+        if (index >= 0 && index < links)
+        {
+            link = (UnHyperlinkData*)((nint)data + index * 12);
+        }
+        BeginResults(&results, 3);
+        AddWideResult(&results, (link != null) ? ((ushort*)*(int*)link) : null);
+        AddWideResult(&results, (link != null) ? ((ushort*)*(int*)((nint)link + 4)) : null);
+        AddIntResult(&results, (link != null) ? (*(int*)((nint)link + 8)) : 0);
+        for (index = 0; index < links; index++)
+        {
+            LocalFree((void*)*(int*)((nint)data + index * 12));
+            LocalFree((void*)*(int*)((nint)data + index * 12 + 4));
+        }
+        LocalFree((void*)data);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    internal static unsafe uint cgx(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 19, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &NavigateToLinkInBrowser);
+        return result;
+    }
+
+    internal static unsafe uint cgw(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 21, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = SendWideResult(ch, msg_id, GetWorkpaperId(g_integration_wrapper));
+        return result;
+    }
+
+    internal static unsafe uint cgv(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 23, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = SendWideResult(ch, msg_id, GetGroupId(g_integration_wrapper));
+        return result;
+    }
+
+    internal static unsafe uint cgu(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 25, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = SendIntResult(ch, msg_id, GetIHaveDocCheckedOut(g_integration_wrapper) ? 1 : 0);
+        return result;
+    }
+
+    /// <summary>
+    /// CheckOutDocument(path): answers the checkout's immediate result.
+    /// </summary>
+    internal static unsafe uint cgt(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        std.cx path;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 27, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        bool checkedOut = CheckOutDocument(g_integration_wrapper, ReadWideArg(args, 0, &path));
+        DestroyWideString(&path);
+        uint result = SendIntResult(ch, msg_id, checkedOut ? 1 : 0);
+        return result;
+    }
+
+    /// <summary>
+    /// CheckInDocument(path): answers whether the check-in may proceed.
+    /// </summary>
+    internal static unsafe uint cgs(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        std.cx path;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 29, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        bool checkIn = CheckInDocument(g_integration_wrapper, ReadWideArg(args, 0, &path));
+        DestroyWideString(&path);
+        uint result = SendIntResult(ch, msg_id, checkIn ? 1 : 0);
+        return result;
+    }
+
+    internal static unsafe uint cgr(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 31, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithoutArg(ch, msg_id, &StartTrackSavedFlagTimer);
+        return result;
+    }
+
+    internal static unsafe uint cgq(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 33, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithoutArg(ch, msg_id, &StopTrackSavedFlagTimer);
+        return result;
+    }
+
+    internal static unsafe uint cgp(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 35, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithoutArg(ch, msg_id, &StartHeartbeatTimer);
+        return result;
+    }
+
+    internal static unsafe uint cgo(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 37, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithoutArg(ch, msg_id, &StopHeartbeatTimer);
+        return result;
+    }
+
+    /// <summary>
+    /// GetStringSize(text, font name, font height): answers the width and height for the screen's
+    /// DPI, then the measured width and height.
+    /// </summary>
+    internal static unsafe uint cgn(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        lt reader;
+        std.cx text;
+        std.cx fontName;
+        ipc.Encoder results;
+        int width, height, widthActual, heightActual;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 39, count, 3))
+        {
+            return uint.MaxValue;
+        }
+        InitArgReader(&reader, (ipc.WireType*)*(int*)((nint)args + 8));
+        GetStringSize(g_integration_wrapper, ReadWideArg(args, 0, &text), ReadWideArg(args, 1, &fontName), ReadIntArg(&reader), &width, &height, &widthActual, &heightActual);
+        DestroyWideString(&text);
+        DestroyWideString(&fontName);
+        BeginResults(&results, 4);
+        AddIntResult(&results, width);
+        AddIntResult(&results, height);
+        AddIntResult(&results, widthActual);
+        AddIntResult(&results, heightActual);
+        uint result = SendResults(ch, msg_id, &results);
+        return result;
+    }
+
+    /// <summary>
+    /// GetLabel(id): answers the localized text for a resource id.
+    /// </summary>
+    internal static unsafe uint cgm(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        std.cx id;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 41, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        ushort* label = GetLabel(g_integration_wrapper, ReadWideArg(args, 0, &id));
+        DestroyWideString(&id);
+        uint result = SendWideResult(ch, msg_id, label);
+        return result;
+    }
+
+    internal static unsafe uint cgl(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 43, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &SetLanguage);
+        return result;
+    }
+
+    /// <summary>
+    /// Shows the server's version message, when it has one.
+    /// </summary>
+    internal static unsafe uint cgk(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 45, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        ushort* versionMessage = GetVersionMessage(g_integration_wrapper);
+        if (versionMessage != null && *versionMessage != 0)
+        {
+            ShowVersionMessage(g_integration_wrapper, versionMessage);
+        }
+        free((void*)versionMessage);
+        uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    internal static unsafe uint cgj(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 47, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &AddIssue);
+        return result;
+    }
+
+    internal static unsafe uint cgi(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 49, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &AddNote);
+        return result;
+    }
+
+    internal static unsafe uint cgh(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 51, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &Paste);
+        return result;
+    }
+
+    internal static unsafe uint cgg(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 53, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &Copy);
+        return result;
+    }
+
+    internal static unsafe uint cgf(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 55, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = CallWithWideArg(ch, msg_id, args, &DeleteLink);
+        return result;
+    }
+
+    /// <summary>
+    /// PleaseWait(show, window class, window name): shows the please-wait window over the named
+    /// window when show is not 0, and hides it otherwise.
+    /// </summary>
+    internal static unsafe uint cge(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        mc reader;
+        std.cx className;
+        std.cx windowName;
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 57, count, 3))
+        {
+            return uint.MaxValue;
+        }
+        InitArgReader(&reader, (ipc.WireType*)*(int*)args);
+        if (ReadIntArg(&reader) != 0)
+        {
+            ShowPleaseWaitWindow(g_integration_wrapper, ReadWideArg(args, 1, &className), ReadWideArg(args, 2, &windowName));
+            DestroyWideString(&className);
+            DestroyWideString(&windowName);
+        }
+        else
+        {
+            HidePleaseWaitWindow(g_integration_wrapper);
+        }
+        uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    /// <summary>
+    /// The plug-in is done with the managed side: the assembly loader's handlers come off.
+    /// </summary>
+    internal static unsafe uint cgd(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    {
+        if (!ServiceCallFits((MessageHandler*)self, msg_id, 59, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        UnregisterAssemblyLoader();
+        uint result = SendIntResult(ch, msg_id, 0);
         return result;
     }
 
@@ -2582,6 +3416,143 @@ internal partial class Module1
         return result;
     }
 
+    /// <summary>
+    /// An empty string: size 0, the 15 inline chars as capacity, and the terminator.
+    /// </summary>
+    internal static unsafe void brl(std.em* self)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 15;
+        *(sbyte*)self = 0;
+    }
+
+    /// <summary>
+    /// Releases a long string's buffer and leaves the string empty.
+    /// </summary>
+    internal static unsafe void bqj(std.cw* self)
+    {
+        if (IsLargeString((std.em*)self))
+        {
+            DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.em*)self), (uint)(*(int*)((nint)self + 20)));
+        }
+        brl((std.em*)self);
+    }
+
+    /// <summary>
+    /// Takes over the other string's buffer, or its inline chars, and leaves that one empty.
+    /// </summary>
+    internal static unsafe void bqk(std.cw* self, std.cw* _Right)
+    {
+        memcpy((void*)self, (void*)_Right, 24u);
+        brl((std.em*)_Right);
+    }
+
+    internal static unsafe std.cw* chy(std.cw* self, std.cw* _Right)
+    {
+        std.cw* result = cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        return result;
+    }
+
+    /// <summary>
+    /// Assigns _Count chars, in place while they fit the capacity.
+    /// </summary>
+    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr, uint _Count)
+    {
+        if (_Count <= (uint)(*(int*)((nint)self + 20)))
+        {
+            sbyte* buffer = GetStringPointer((std.em*)self);
+            MoveChars(buffer, _Ptr, _Count);
+            *(int*)((nint)self + 16) = (int)_Count;
+            *(sbyte*)((nint)buffer + (int)_Count) = 0;
+        }
+        else
+        {
+            ReallocateNarrowString(self, 0u, _Ptr, _Count);
+        }
+        return self;
+    }
+
+    /// <summary>
+    /// Appends _Count chars, in place while they fit the capacity.
+    /// </summary>
+    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr, uint _Count)
+    {
+        uint oldSize = (uint)(*(int*)((nint)self + 16));
+        if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
+        {
+            sbyte* buffer = GetStringPointer((std.em*)self);
+            MoveChars((sbyte*)((nint)buffer + (int)oldSize), _Ptr, _Count);
+            *(int*)((nint)self + 16) = (int)(oldSize + _Count);
+            *(sbyte*)((nint)buffer + (int)(oldSize + _Count)) = 0;
+        }
+        else
+        {
+            ReallocateNarrowString(self, oldSize, _Ptr, _Count);
+        }
+        return self;
+    }
+
+    /// <summary>
+    /// Moves the string to a grown buffer holding its first _Keep chars followed by _Count chars
+    /// from _Ptr. _Ptr is read before the old buffer is released, so it may point into it.
+    /// </summary>
+    internal static unsafe void ReallocateNarrowString(std.cw* self, uint _Keep, sbyte* _Ptr, uint _Count)
+    {
+        uint newSize = _Keep + _Count;
+        if (newSize < _Keep || newSize > brk(self))
+        {
+            throw new InvalidOperationException("string too long");
+        }
+        uint oldCapacity = (uint)(*(int*)((nint)self + 20));
+        uint newCapacity = brj(self, newSize);
+        sbyte* oldBuffer = GetStringPointer((std.em*)self);
+        sbyte* newBuffer = AllocateStringBuffer(GetStringAllocatorRef(self), &newCapacity);
+        CopyChars(newBuffer, oldBuffer, _Keep);
+        CopyChars((sbyte*)((nint)newBuffer + (int)_Keep), _Ptr, _Count);
+        *(sbyte*)((nint)newBuffer + (int)newSize) = 0;
+        if (IsLargeString((std.em*)self))
+        {
+            DeallocateString(GetStringAllocatorRef(self), oldBuffer, oldCapacity);
+        }
+        *(int*)self = (int)newBuffer;
+        *(int*)((nint)self + 16) = (int)newSize;
+        *(int*)((nint)self + 20) = (int)newCapacity;
+    }
+
+    internal static unsafe uint brk(std.cw* self)
+    {
+        uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetStringAllocator(self)) - 1u);
+        return result;
+    }
+
+    /// <summary>
+    /// The new capacity: the request rounded up to 15 mod 16, at least one and a half times the
+    /// old capacity, at most _Max.
+    /// </summary>
+    internal static uint brj(uint _Requested, uint _Old, uint _Max)
+    {
+        uint result = CalculateStringGrowth(_Requested | 15u, _Old, _Max);
+        return result;
+    }
+
+    internal static uint CalculateStringGrowth(uint _Masked, uint _Old, uint _Max)
+    {
+        uint result;
+        if (_Masked > _Max || _Old > _Max - _Old / 2u)
+        {
+            result = _Max;
+        }
+        else if (_Masked < _Old + _Old / 2u)
+        {
+            result = _Old + _Old / 2u;
+        }
+        else
+        {
+            result = _Masked;
+        }
+        return result;
+    }
+
     internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.abz* node, std.aca* list)
     {
         ConstructMapConstIterator((std.mh*)self, node, list);
@@ -2721,6 +3692,147 @@ internal partial class Module1
     internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr)
     {
         std.cx* result = chp(self, _Ptr, ConvertSize(WideLength(_Ptr)));
+        return result;
+    }
+
+    /// <summary>
+    /// An empty wide string: size 0, the 7 inline chars as capacity, and the terminator.
+    /// </summary>
+    internal static unsafe void cnt(std.el* self)
+    {
+        *(int*)((nint)self + 16) = 0;
+        *(int*)((nint)self + 20) = 7;
+        *(ushort*)self = 0;
+    }
+
+    /// <summary>
+    /// Releases a long wide string's buffer and leaves the string empty.
+    /// </summary>
+    internal static unsafe void DestroyWideString(std.cx* self)
+    {
+        if (IsLargeWideString((std.el*)self))
+        {
+            DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 20)));
+        }
+        cnt((std.el*)self);
+    }
+
+    internal static unsafe std.cx* cho(std.cx* self, std.cx* _Right)
+    {
+        std.cx* result = chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        return result;
+    }
+
+    /// <summary>
+    /// Cuts the string to _Newsize chars.
+    /// </summary>
+    internal static unsafe void chn(std.cx* self, uint _Newsize)
+    {
+        *(int*)((nint)self + 16) = (int)_Newsize;
+        *(ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Newsize * 2u)) = 0;
+    }
+
+    /// <summary>
+    /// Assigns _Count wide chars, in place while they fit the capacity.
+    /// </summary>
+    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr, uint _Count)
+    {
+        if (_Count <= (uint)(*(int*)((nint)self + 20)))
+        {
+            ushort* buffer = GetWidePointer((std.el*)self);
+            MoveWideChars(buffer, _Ptr, _Count);
+            chn(self, _Count);
+        }
+        else
+        {
+            ReallocateWideString(self, 0u, _Ptr, _Count, 0);
+        }
+        return self;
+    }
+
+    /// <summary>
+    /// Appends _Count wide chars, in place while they fit the capacity.
+    /// </summary>
+    internal static unsafe std.cx* chr(std.cx* self, ushort* _Ptr, uint _Count)
+    {
+        uint oldSize = (uint)(*(int*)((nint)self + 16));
+        if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
+        {
+            MoveWideChars((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
+            chn(self, oldSize + _Count);
+        }
+        else
+        {
+            ReallocateWideString(self, oldSize, _Ptr, _Count, 0);
+        }
+        return self;
+    }
+
+    /// <summary>
+    /// Appends _Count copies of _Ch.
+    /// </summary>
+    internal static unsafe std.cx* chr(std.cx* self, uint _Count, ushort _Ch)
+    {
+        uint oldSize = (uint)(*(int*)((nint)self + 16));
+        if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
+        {
+            AssignWideChar((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Count, _Ch);
+            chn(self, oldSize + _Count);
+        }
+        else
+        {
+            ReallocateWideString(self, oldSize, null, _Count, _Ch);
+        }
+        return self;
+    }
+
+    /// <summary>
+    /// Moves the wide string to a grown buffer holding its first _Keep chars followed by _Count
+    /// chars from _Ptr, or _Count copies of _Ch when _Ptr is null.
+    /// </summary>
+    internal static unsafe void ReallocateWideString(std.cx* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
+    {
+        uint newSize = _Keep + _Count;
+        if (newSize < _Keep || newSize > cns(self))
+        {
+            throw new InvalidOperationException("string too long");
+        }
+        uint oldCapacity = (uint)(*(int*)((nint)self + 20));
+        uint newCapacity = cnp(self, newSize);
+        ushort* oldBuffer = GetWidePointer((std.el*)self);
+        ushort* newBuffer = AllocateWideStringBuffer(GetWideAllocatorRef(self), &newCapacity);
+        CopyWideChars(newBuffer, oldBuffer, _Keep);
+        ushort* added = (ushort*)((nint)newBuffer + (int)(_Keep * 2u));
+        if (_Ptr != null)
+        {
+            CopyWideChars(added, _Ptr, _Count);
+        }
+        else
+        {
+            AssignWideChar(added, _Count, _Ch);
+        }
+        *(ushort*)((nint)newBuffer + (int)(newSize * 2u)) = 0;
+        if (IsLargeWideString((std.el*)self))
+        {
+            DeallocateWideString(GetWideAllocatorRef(self), oldBuffer, oldCapacity);
+        }
+        *(int*)self = (int)newBuffer;
+        *(int*)((nint)self + 16) = (int)newSize;
+        *(int*)((nint)self + 20) = (int)newCapacity;
+    }
+
+    internal static unsafe uint cns(std.cx* self)
+    {
+        uint result = LimitToDifferenceType(MaxWideAllocatorSize(GetWideAllocator(self)) - 1u);
+        return result;
+    }
+
+    /// <summary>
+    /// As brj, with the request rounded up to 7 mod 8.
+    /// </summary>
+    internal static uint cnp(uint _Requested, uint _Old, uint _Max)
+    {
+        uint result = CalculateStringGrowth(_Requested | 7u, _Old, _Max);
         return result;
     }
 
@@ -2937,6 +4049,43 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// An argument of type id with the value 0 and both strings empty.
+    /// </summary>
+    internal static unsafe void ConstructMultiType(ipc.MultiType* self, int id)
+    {
+        *(int*)self = 0;
+        ConstructStringPairDefault((std.ei*)((nint)self + 4), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.eh*)((nint)self + 28), default(std._Zero_then_variadic_args_t));
+        SetMultiTypeId(self, id);
+    }
+
+    internal static unsafe void bsv(ipc.MultiType* self, ipc.MultiType* other)
+    {
+        ConstructMultiType(self, GetMultiTypeId(other));
+        *(int*)self = *(int*)other;
+        AssignNarrowString((std.cw*)((nint)self + 4), (std.cw*)((nint)other + 4));
+        AssignWideString((std.cx*)((nint)self + 28), (std.cx*)((nint)other + 28));
+    }
+
+    internal static unsafe void btg(ipc.MultiType* self)
+    {
+        bqj((std.cw*)((nint)self + 4));
+        DestroyWideString((std.cx*)((nint)self + 28));
+    }
+
+    internal static unsafe int btc(ipc.WireType* self)
+    {
+        int result = *(int*)self;
+        return result;
+    }
+
+    internal static unsafe void btr(ipc.Encoder* self, ulong v)
+    {
+        long value = (long)v;
+        PushBackLong((std.abw*)self, &value);
+    }
+
+    /// <summary>
     /// Packs 8 chars per 8-byte slot, first char in the lowest byte. A 10-char string fills one
     /// full slot and one slot holding 2 chars and 6 zero bytes. The caller skips this for empty
     /// strings.
@@ -2962,8 +4111,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Packs 4 chars per slot, one byte position per char, using the same loop shape as
-    /// AddNarrowChars.
+    /// Packs 4 chars per slot, 16 bits per char, using the same loop shape as AddNarrowChars.
     /// </summary>
     internal static unsafe void AddWideChars(ipc.Encoder* self, std.cx* s)
     {
@@ -2977,7 +4125,7 @@ internal partial class Module1
                 {
                     break;
                 }
-                word = word | ShiftCharIntoPlace(self, (sbyte)*WideStringAt(s, index), offset);
+                word = word | (ulong)*WideStringAt(s, index) << offset * 16;
                 index = index + 1u;
             }
             btr(self, word);
@@ -3055,6 +4203,86 @@ internal partial class Module1
                 OrphanLongRange(self, oldLast, oldLast);
             }
         }
+    }
+
+    internal static unsafe void ceu(std.abw* self, uint _Newsize)
+    {
+        std._Value_init_tag tag;
+        ResizeLongVector(self, _Newsize, &tag);
+    }
+
+    /// <summary>
+    /// Grows the capacity to exactly _Newcapacity, keeping the elements. A smaller request does
+    /// nothing.
+    /// </summary>
+    internal static unsafe void cet(std.abw* self, uint _Newcapacity)
+    {
+        if (_Newcapacity > LongVectorCapacity(self))
+        {
+            if (_Newcapacity > chk(self))
+            {
+                throw new InvalidOperationException("vector too long");
+            }
+            uint size = LongVectorSize(self);
+            long* newData = AllocateLongs(GetLongAllocator(self), _Newcapacity);
+            memcpy((void*)newData, (void*)*(int*)self, size * 8u);
+            ChangeLongArray(self, newData, size, _Newcapacity);
+        }
+    }
+
+    /// <summary>
+    /// Resizes past the capacity: the new buffer holds the old elements followed by zeroes.
+    /// </summary>
+    internal static unsafe void cow(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    {
+        if (_Newsize > chk(self))
+        {
+            throw new InvalidOperationException("vector too long");
+        }
+        uint oldSize = LongVectorSize(self);
+        uint newCapacity = CalculateLongGrowth(self, _Newsize);
+        long* newData = AllocateLongs(GetLongAllocator(self), newCapacity);
+        ValueInitLongs((long*)((nint)newData + (int)(oldSize * 8u)), _Newsize - oldSize, GetLongAllocator(self));
+        memcpy((void*)newData, (void*)*(int*)self, oldSize * 8u);
+        ChangeLongArray(self, newData, _Newsize, newCapacity);
+    }
+
+    /// <summary>
+    /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
+    /// </summary>
+    internal static unsafe long* cpa(std.abw* self, long* _Whereptr, long* value)
+    {
+        uint oldSize = LongVectorSize(self);
+        if (oldSize == chk(self))
+        {
+            throw new InvalidOperationException("vector too long");
+        }
+        uint newCapacity = CalculateLongGrowth(self, oldSize + 1u);
+        long* newData = AllocateLongs(GetLongAllocator(self), newCapacity);
+        uint whereBytes = (uint)((nint)_Whereptr - *(int*)self);
+        long* added = (long*)((nint)newData + (int)whereBytes);
+        ConstructLongAt(added, value);
+        memcpy((void*)newData, (void*)*(int*)self, whereBytes);
+        memcpy((void*)((nint)added + 8), (void*)_Whereptr, oldSize * 8u - whereBytes);
+        ChangeLongArray(self, newData, oldSize + 1u, newCapacity);
+        return added;
+    }
+
+    internal static unsafe uint chk(std.abw* self)
+    {
+        uint result = LimitToDifferenceType(MaxLongAllocatorSize(GetLongAllocator(self)));
+        return result;
+    }
+
+    internal static unsafe long* crd(long* _First, long* _Last)
+    {
+        memset((void*)_First, 0, (uint)((nint)_Last - (nint)_First));
+        return _Last;
+    }
+
+    internal static unsafe void crs(std.acf* _Al, long* _Ptr)
+    {
+        *(long*)@new(8u, (void*)_Ptr) = 0L;
     }
 
     internal static unsafe long* ForwardLong(long* _Arg)
@@ -3398,6 +4626,214 @@ internal partial class Module1
         SandboxPIServer.Context* context = (SandboxPIServer.Context*)p;
         uint result = cql((SandboxPIServer*)*(int*)context, context);
         return result;
+    }
+
+    /// <summary>
+    /// The service thread: opens the transport on the plug-in's pipe, maps each service to its
+    /// message id, reports its start through the server's first event, then decodes the messages
+    /// and hands each to its service until the pipe closes or a message cannot be decoded. Its end
+    /// is reported through the second event.
+    /// </summary>
+    internal static unsafe uint cql(SandboxPIServer* self, SandboxPIServer.Context* context)
+    {
+        ipc.la channel;
+        MsgDispatch dispatch;
+        ipc.acx decoder;
+        ipc.acx.Result decoded;
+        uint size;
+        int* args = stackalloc int[21];
+        PipeTransportWithMessagePump* transport = (PipeTransportWithMessagePump*)@new(20u);
+        ConstructPipeWin((PipeWinWithMessagePump*)transport);
+        ConstructByteVectorPair((std.acj*)((nint)transport + 8), default(std._Zero_then_variadic_args_t));
+        if (!OpenPipeWin((PipeWinWithMessagePump*)transport, (void*)*(int*)((nint)context + 4), true, null))
+        {
+            DeletePipeTransport(transport, 1u);
+            SignalPisdkInit(self, (void*)*(int*)((nint)self + 8));
+            return 1u;
+        }
+        g_ipc_transport = transport;
+        ConstructChannel(&channel, transport);
+        g_service_manager = ConstructServiceManager();
+        // The dispatcher answers the ids no service claims, as a bad message.
+        *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.la*, ipc.WireType**, int, uint>)&OnBadMessage;
+        ipc.la.RxHandler* rx = (ipc.la.RxHandler*)@new(1184u);
+        ConstructArgList((ipc.acy*)rx);
+        *(int*)((nint)rx + 1180) = -1;
+        *(int*)(&decoder) = (int)rx;
+        ConstructByteVectorPair((std.acj*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
+        ConstructIntVectorPair((std.ade*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
+        ResetDecoder(&decoder);
+        SignalPisdkInit(self, (void*)*(int*)((nint)self + 4));
+        while (true)
+        {
+            sbyte* data = GetReceiveBuffer(transport, &size);
+            if (data == null)
+            {
+                break;
+            }
+            AppendDecoderBytes(&decoder, data, size);
+            while ((decoded = RunDecoder(&decoder)) == ipc.acx.Result.Done)
+            {
+                int id = GetRxMessageId(rx);
+                uint count = GetArgCount(rx);
+                for (uint index = 0u; index != count; index++)
+                {
+                    args[index] = (int)GetArg(rx, index);
+                }
+                kz* handler = FindMessageHandler(&dispatch, id);
+                ((delegate*<kz*, int, ipc.la*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
+                ResetRxHandler(rx);
+                // The bytes of a following message move to the front for the next round.
+                std.abv* buffer = (std.abv*)((nint)(&decoder) + 4);
+                uint read = (uint)(*(int*)((nint)(&decoder) + 40));
+                uint left = ByteVectorSize(buffer) - read;
+                MoveChars(ByteVectorAt(buffer, 0u), ByteVectorAt(buffer, read), left);
+                *(int*)((nint)buffer + 4) = *(int*)buffer + (int)left;
+                ResetDecoder(&decoder);
+            }
+            if (decoded == ipc.acx.Result.Error)
+            {
+                break;
+            }
+        }
+        DestroyIntVector((std.acz*)((nint)(&decoder) + 16));
+        DestroyByteVector((std.abv*)((nint)(&decoder) + 4));
+        DestroyRxHandler(rx);
+        delete((void*)rx, 1184u);
+        // The 28 services sit in one block, which starts with Init's.
+        delete((void*)btv(5), 224u);
+        std.me* handlers = (std.me*)*(int*)g_service_manager;
+        DestroyHandlerMap(handlers);
+        delete((void*)handlers, 8u);
+        CleanupServer();
+        SetEvent((void*)*(int*)((nint)self + 8));
+        return 0u;
+    }
+
+    /// <summary>
+    /// The service manager holds the map from message id to service. Service n (in the order of
+    /// the HandleMessage overloads, Init first) answers id 5 + 2n, the ids after the SDK's own,
+    /// and replies with the next id. Each service keeps its HandleMessage at offset 0.
+    /// </summary>
+    internal static unsafe SandboxPIServiceManager* ConstructServiceManager()
+    {
+        SandboxPIServiceManager* manager = (SandboxPIServiceManager*)@new(4u);
+        std.me* handlers = (std.me*)@new(8u);
+        sbyte* services = (sbyte*)@new(224u);
+        int* handleMessage = stackalloc int[28];
+        // The head node of an empty map points at itself and is marked black and nil.
+        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.mi*)handlers), 1u);
+        *(int*)head = (int)head;
+        *(int*)((nint)head + 4) = (int)head;
+        *(int*)((nint)head + 8) = (int)head;
+        *(sbyte*)((nint)head + 12) = 1;
+        *(sbyte*)((nint)head + 13) = 1;
+        *(int*)handlers = (int)head;
+        *(int*)((nint)handlers + 4) = 0;
+        *(int*)manager = (int)handlers;
+        handleMessage[0] = (int)(delegate*<BriroVanPMBrokerInitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[1] = (int)(delegate*<BriroVanPMBrokerShutdownSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[2] = (int)(delegate*<BriroVanPMBrokerGetBtnTextSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[3] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus2Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[4] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus3Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[5] = (int)(delegate*<BriroVanPMBrokerGetHyperlinksForWPSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[6] = (int)(delegate*<BriroVanPMBrokerGetHyperlinkDataSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[7] = (int)(delegate*<BriroVanPMBrokerNavigateToLinkInBrowserSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[8] = (int)(delegate*<BriroVanPMBrokerGetWorkpaperIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[9] = (int)(delegate*<BriroVanPMBrokerGetGroupIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[10] = (int)(delegate*<BriroVanPMBrokerGetIHaveDocCheckedOutSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[11] = (int)(delegate*<BriroVanPMBrokerCheckOutDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[12] = (int)(delegate*<BriroVanPMBrokerCheckInDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[13] = (int)(delegate*<BriroVanPMBrokerStartTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[14] = (int)(delegate*<BriroVanPMBrokerStopTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[15] = (int)(delegate*<BriroVanPMBrokerStartHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[16] = (int)(delegate*<BriroVanPMBrokerStopHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[17] = (int)(delegate*<BriroVanPMBrokerGetStringSizeSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[18] = (int)(delegate*<BriroVanPMBrokerGetLabelSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[19] = (int)(delegate*<BriroVanPMBrokerSetLanguageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[20] = (int)(delegate*<BriroVanPMBrokerShowVersionMessageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[21] = (int)(delegate*<BriroVanPMBrokerAddIssueSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[22] = (int)(delegate*<BriroVanPMBrokerAddNoteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[23] = (int)(delegate*<BriroVanPMBrokerPasteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[24] = (int)(delegate*<BriroVanPMBrokerCopySvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[25] = (int)(delegate*<BriroVanPMBrokerDeleteLinkSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[26] = (int)(delegate*<BriroVanPMBrokerPleaseWaitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        for (int index = 0; index != 28; index++)
+        {
+            kz* service = (kz*)((nint)services + index * 8);
+            *(int*)service = handleMessage[index];
+            InsertHandler((std.mi*)handlers, 5 + index * 2, service);
+        }
+        return manager;
+    }
+
+    /// <summary>
+    /// Links a new node under the last node the key search passes. The tree is not rebalanced,
+    /// which lookups do not need.
+    /// </summary>
+    internal static unsafe void InsertHandler(std.mi* self, int key, kz* handler)
+    {
+        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
+        std.abz* parent = head;
+        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        bool addLeft = true;
+        while (*(sbyte*)((nint)node + 13) == 0)
+        {
+            parent = node;
+            addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.mg*)((nint)node + 16)));
+            node = (std.abz*)*(int*)((nint)node + (addLeft ? 0 : 8));
+        }
+        CheckMapGrowth(self);
+        std.abz* added = AllocateTreeNodes(GetNodeAllocator(self), 1u);
+        *(int*)added = (int)head;
+        *(int*)((nint)added + 4) = (int)parent;
+        *(int*)((nint)added + 8) = (int)head;
+        *(sbyte*)((nint)added + 12) = 0;
+        *(sbyte*)((nint)added + 13) = 0;
+        *(int*)((nint)added + 16) = key;
+        *(int*)((nint)added + 20) = (int)handler;
+        if (parent == head)
+        {
+            *(int*)head = (int)added;
+            *(int*)((nint)head + 4) = (int)added;
+            *(int*)((nint)head + 8) = (int)added;
+        }
+        else if (addLeft)
+        {
+            *(int*)parent = (int)added;
+            if (*(int*)head == (int)parent)
+            {
+                *(int*)head = (int)added;
+            }
+        }
+        else
+        {
+            *(int*)((nint)parent + 8) = (int)added;
+            if (*(int*)((nint)head + 8) == (int)parent)
+            {
+                *(int*)((nint)head + 8) = (int)added;
+            }
+        }
+        *(int*)((nint)GetMapHead(self) + 4) = *(int*)((nint)GetMapHead(self) + 4) + 1;
+    }
+
+    /// <summary>
+    /// Appends received bytes to the decoder's buffer, growing it as a vector grows.
+    /// </summary>
+    internal static unsafe void AppendDecoderBytes(ipc.acx* self, sbyte* data, uint size)
+    {
+        std.abv* buffer = (std.abv*)((nint)self + 4);
+        uint oldSize = ByteVectorSize(buffer);
+        if (ByteVectorCapacity(buffer) - oldSize < size)
+        {
+            uint newCapacity = CalculateByteGrowth(buffer, oldSize + size);
+            sbyte* newData = AllocateChars(GetByteAllocator(buffer), newCapacity);
+            CopyCharCount((sbyte*)*(int*)buffer, oldSize, newData);
+            ChangeByteArray(buffer, newData, oldSize, newCapacity);
+        }
+        CopyChars(ByteVectorAt(buffer, oldSize), data, size);
+        *(int*)((nint)buffer + 4) = *(int*)((nint)buffer + 4) + (int)size;
     }
 
     /// <summary>
@@ -4490,6 +5926,103 @@ internal partial class Module1
     }
 
     /// <summary>
+    /// Stage 1: one type tag per argument, then the "MORK" start-of-data mark.
+    /// </summary>
+    internal static unsafe ipc.acx.Result ctf(ipc.acx* self)
+    {
+        int tags = *(int*)((nint)self + 32);
+        if (!HasBytesForInts(self, tags + 1))
+        {
+            return ipc.acx.Result.NeedMoreData;
+        }
+        for (int index = 0; index != tags; index++)
+        {
+            int tag = ReadInt(self);
+            PushBackInt((std.acz*)((nint)self + 16), &tag);
+        }
+        if (ReadInt(self) != 1263685453)
+        {
+            return ipc.acx.Result.Error;
+        }
+        *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (tags + 1);
+        *(int*)((nint)self + 28) = 2;
+        ipc.acx.Result result = HasBytesForInts(self, 1) ? ipc.acx.Result.Continue : ipc.acx.Result.NeedMoreData;
+        return result;
+    }
+
+    /// <summary>
+    /// Stage 3: the "BANG" end-of-data mark completes the message.
+    /// </summary>
+    internal static unsafe ipc.acx.Result ctd(ipc.acx* self)
+    {
+        if (!HasBytesForInts(self, 1))
+        {
+            return ipc.acx.Result.NeedMoreData;
+        }
+        if (ReadInt(self) != 1196310850)
+        {
+            return ipc.acx.Result.Error;
+        }
+        *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
+        return ipc.acx.Result.Done;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ctm(ipc.acx* self, int tag)
+    {
+        bool result = AddStringArg(self, tag, 1);
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool ctl(ipc.acx* self, int tag)
+    {
+        bool result = AddStringArg(self, tag, 2);
+        return result;
+    }
+
+    /// <summary>
+    /// A string argument: its length in chars, then its chars packed into 8-byte slots, 8 narrow
+    /// or 4 wide chars a slot.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool AddStringArg(ipc.acx* self, int tag, int charSize)
+    {
+        ipc.MultiType arg;
+        int length = ReadInt(self);
+        int slots = SlotsForBytes(self, length * charSize);
+        sbyte* chars = ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        ConstructMultiType(&arg, tag);
+        if (charSize == 1)
+        {
+            cfn((std.cw*)((nint)(&arg) + 4), chars, (uint)length);
+        }
+        else
+        {
+            chp((std.cx*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
+        }
+        *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
+        *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
+        bool result = AddArg((ipc.acy*)*(int*)self, (ipc.WireType*)(&arg));
+        btg(&arg);
+        return result;
+    }
+
+    /// <summary>
+    /// A plain argument: the low 4 bytes of its slot, under its type tag.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cto(ipc.la.RxHandler* self, void* slot, int tag)
+    {
+        ipc.MultiType arg;
+        ConstructMultiType(&arg, tag);
+        *(int*)(&arg) = *(int*)slot;
+        bool result = AddArg((ipc.acy*)self, (ipc.WireType*)(&arg));
+        btg(&arg);
+        return result;
+    }
+
+    /// <summary>
     /// Refuses a further argument once the count reaches 21. The new record is copy-constructed in
     /// place in the next 56-byte slot.
     /// </summary>
@@ -4602,6 +6135,59 @@ internal partial class Module1
         {
             result = cuz(self, (int*)*(int*)last, ForwardInt(value));
         }
+        return result;
+    }
+
+    /// <summary>
+    /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
+    /// </summary>
+    internal static unsafe int* cuz(std.acz* self, int* _Whereptr, int* value)
+    {
+        uint oldSize = IntVectorSize(self);
+        if (oldSize == cvh(self))
+        {
+            throw new InvalidOperationException("vector too long");
+        }
+        uint newCapacity = CalculateIntGrowth(self, oldSize + 1u);
+        int* newData = AllocateInts(GetIntAllocator(self), newCapacity);
+        uint whereBytes = (uint)((nint)_Whereptr - *(int*)self);
+        int* added = (int*)((nint)newData + (int)whereBytes);
+        ConstructIntAt(added, value);
+        memcpy((void*)newData, (void*)*(int*)self, whereBytes);
+        memcpy((void*)((nint)added + 4), (void*)_Whereptr, oldSize * 4u - whereBytes);
+        ChangeIntArray(self, newData, oldSize + 1u, newCapacity);
+        return added;
+    }
+
+    internal static unsafe uint cvh(std.acz* self)
+    {
+        uint result = LimitToDifferenceType(MaxIntAllocatorSize(GetIntAllocator(self)));
+        return result;
+    }
+
+    internal static unsafe uint cvl(std.abv* self)
+    {
+        uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetByteAllocator(self)));
+        return result;
+    }
+
+    internal static unsafe sbyte* cva(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    {
+        uint count = (uint)CharDistance(_First, _Last);
+        memmove((void*)_Dest, (void*)_First, count);
+        sbyte* result = (sbyte*)((nint)_Dest + (int)count);
+        return result;
+    }
+
+    internal static unsafe sbyte* cwl(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    {
+        sbyte* result = cva(_First, _Last, _Dest);
+        return result;
+    }
+
+    internal static unsafe sbyte* cwq(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    {
+        sbyte* result = cva(_First, _Last, _Dest);
         return result;
     }
 
@@ -4987,6 +6573,19 @@ internal partial class Module1
     internal static unsafe void DestroyIntegrationWrapper(BriroVanIntegrationWrapper* self)
     {
         czb((msclr.agw*)self);
+    }
+
+    /// <summary>
+    /// Disposes the managed wrapper, if any, and frees its handle.
+    /// </summary>
+    internal static unsafe void czb(msclr.agw* self)
+    {
+        BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+        if (current != null)
+        {
+            ((IDisposable)current).Dispose();
+        }
+        FreeGcRoot((agx*)self);
     }
 
     /// <summary>
@@ -5426,6 +7025,109 @@ internal partial class Module1
         return bne;
     }
 
+    /// <summary>
+    /// Whether the image has per-process initializers. A C# build has no native initializer
+    /// tables, and likewise no native ones (czu).
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool czt()
+    {
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool czu()
+    {
+        return false;
+    }
+
+    /// <summary>
+    /// Runs the default domain's start callback when initialization is needed. The broker itself
+    /// runs in the default domain, so the callback runs here.
+    /// </summary>
+    [SecuritySafeCritical]
+    internal static unsafe void czx()
+    {
+        if (RequiresNativeInitialization())
+        {
+            NoOpDomainCallback(null);
+        }
+    }
+
+    /// <summary>
+    /// The module's start: the default domain, the exit lists of the process and the domain, and
+    /// the unload handler, in that order. The progress fields record how far it came.
+    /// </summary>
+    [SecurityCritical]
+    internal static unsafe void dal(b.LanguageSupport* self)
+    {
+        InitializeDefaultDomain(self);
+        NativeProgress = b.Progress.Started;
+        NativeInitialized = true;
+        bne = true;
+        NativeProgress = b.Progress.Finished;
+        PerProcessProgress = b.Progress.Started;
+        _initatexit_m();
+        PerProcessProgress = b.Progress.Finished;
+        PerAppDomainProgress = b.Progress.Started;
+        _initatexit_app_domain();
+        PerAppDomainProgress = b.Progress.Finished;
+        InitializeUninitializer(self);
+        ModuleInitialized = 1;
+    }
+
+    /// <summary>
+    /// The last module's end: the default domain's exit callback, run here as czx runs the start.
+    /// </summary>
+    [SecurityCritical]
+    internal static unsafe void dao()
+    {
+        DomainExitCallback(null);
+    }
+
+    [SecurityCritical]
+    internal static unsafe void _app_exit_callback()
+    {
+        if (__onexitbegin_app_domain != null)
+        {
+            RunExitList(__onexitbegin_app_domain, __onexitend_app_domain);
+            __onexitbegin_app_domain = null;
+            __onexitend_app_domain = null;
+        }
+    }
+
+    [SecurityCritical]
+    internal static unsafe void _exit_callback()
+    {
+        if (bnx != null)
+        {
+            RunExitList(bnx, bob);
+            bnx = null;
+            bob = null;
+        }
+    }
+
+    /// <summary>
+    /// Calls the functions of an exit list, whose begin and end are encoded, newest first, and
+    /// frees the list.
+    /// </summary>
+    [SecurityCritical]
+    internal static unsafe void RunExitList(delegate*<void>* begin, delegate*<void>* end)
+    {
+        delegate*<void>* first = (delegate*<void>*)DecodePointer((void*)begin);
+        delegate*<void>* last = (delegate*<void>*)DecodePointer((void*)end);
+        while ((nint)last > (nint)first)
+        {
+            last = (delegate*<void>*)((nint)last - 4);
+            delegate*<void> func = (delegate*<void>)*(int*)last;
+            if (func != null)
+            {
+                func();
+            }
+        }
+        Marshal.FreeHGlobal(new IntPtr((void*)first));
+    }
+
     internal static void ResetModuleInitialized()
     {
         ModuleInitialized = 0;
@@ -5670,6 +7372,22 @@ internal partial class Module1
         __ehvec_dtor(ptr, size, (uint)count, destructor);
     }
 
+    /// <summary>
+    /// Destroys count elements of size bytes, the last one first.
+    /// </summary>
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    internal static unsafe void __ehvec_dtor(void* ptr, uint size, uint count, delegate*<void*, void> destructor)
+    {
+        ptr = (void*)((nint)ptr + (int)(size * count));
+        while (count != 0u)
+        {
+            ptr = (void*)((nint)ptr - (int)size);
+            destructor(ptr);
+            count--;
+        }
+    }
+
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe ValueType GetLockHandle()
@@ -5680,6 +7398,34 @@ internal partial class Module1
             return (ValueType)GCHandle.FromIntPtr(handlePointer);
         }
         return null;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void dbb(object value)
+    {
+        LockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static object dbc()
+    {
+        ValueType handle = GetLockHandle();
+        object result = (handle != null) ? ((GCHandle)handle).Target : null;
+        return result;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void dbd()
+    {
+        ValueType handle = GetLockHandle();
+        if (handle != null)
+        {
+            ((GCHandle)handle).Free();
+            LockHandle = null;
+        }
     }
 
     [SecurityCritical]

@@ -88,6 +88,39 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         ewcParamPath = UpdatePathForSeverFormat(new string((char*)_tmIntegWrapper->strPath));
         RegisterServerCommunications(ewcParamPath, new string((char*)lang));
     }
+    /// <summary>
+    /// Hooks the server events that ReleaseServerIntegration unhooks, then starts the connection
+    /// for the document, in the language given (the override file wins, as in GetLabel).
+    /// </summary>
+    private void RegisterServerCommunications(string path, string lang)
+    {
+        try
+        {
+            TmServerIntegration.IsApplicationBlockedEvent += OnIsBlocked;
+            TmServerIntegration.CreateLinkEvent += OnCreateLinkInDocument;
+            TmServerIntegration.DeleteLinkEvent += OnDeleteLinkInDocument;
+            TmServerIntegration.ClipboardEmptyEvent += OnClipboardEmpty;
+            TmServerIntegration.ClientNotRespondingEvent += OnClientNotResponding;
+            TmServerIntegration.ServerMessageEvent += OnServerMessage;
+
+            TmServerIntegration.NavigateToLinkInWpEvent += OnJumpToItemInDocument;
+            TmServerIntegration.DocumentCheckedInEvent += OnDocumentCheckedIn;
+            TmServerIntegration.CheckedOutDocumentEvent += OnDocumentCheckedOut;
+
+            TmServerIntegration.SetBrowserFocusReceivedEvent += OnSetBrowserFocus;
+            TmServerIntegration.SetAddinFocusReceivedEvent += OnSetAddinFocus;
+
+            TmServerIntegration.InitializeComplete += OnServerInitComplete;
+            TmServerIntegration.SaveCompleteEvent += OnSaveAck;
+
+            TmServerIntegration.Initialize(path, new CultureInfo(OverrideLanguageCheck(lang)));
+        }
+        catch (Exception exception)
+        {
+            LogDebug("PDFAddIn", "RegisterServerCommunications caught an exception: " + exception.Message);
+        }
+        GC.KeepAlive(this);
+    }
     public void Shutdown()
     {
         TmServerIntegration.Shutdown();
@@ -211,6 +244,24 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         count = links.Count;
         GC.KeepAlive(this);
         relVal = count;
+        return relVal;
+    }
+    /// <summary>
+    /// The links as a native array of GetHyperlinkCountForWP entries. The array and its strings
+    /// are allocated with AllocHGlobal, so the caller releases each with LocalFree.
+    /// </summary>
+    public unsafe UnHyperlinkData* GetHyperlinksForWP()
+    {
+        List<HyperlinkData> links = TmServerIntegration.Messaging.HyperlinksForWP;
+        UnHyperlinkData* relVal = (UnHyperlinkData*)System.Runtime.InteropServices.Marshal.AllocHGlobal(links.Count * sizeof(UnHyperlinkData));
+
+        for (int index = 0; index < links.Count; index++)
+        {
+            relVal[index].linkGuid = (ushort*)System.Runtime.InteropServices.Marshal.StringToHGlobalUni(links[index].Bookmark);
+            relVal[index].label = (ushort*)System.Runtime.InteropServices.Marshal.StringToHGlobalUni(links[index].Label);
+            relVal[index].workflowState = ConvertWorkflowStateStringToMIMENO_Enum(links[index].WorkflowStateIcon);
+        }
+        GC.KeepAlive(this);
         return relVal;
     }
     public unsafe void NavigateToLinkInBrowser(ushort* linkGuid)
@@ -393,6 +444,29 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         OfficeBaseClass.ShowVersionMessage(new string((char*)versionMessage));
     }
     /// <summary>
+    /// Makes the resource object GetLabel reads in the given UI culture, unless the override file
+    /// names another.
+    /// </summary>
+    public unsafe void SetLanguage(ushort* uiCulture)
+    {
+        CultureInfo culture = new CultureInfo(OverrideLanguageCheck(new string((char*)uiCulture)));
+        tempBaseClassForResources = new OfficeBaseClass(null, String.Empty, string.Empty, String.Empty, culture);
+        GC.KeepAlive(this);
+    }
+    /// <summary>
+    /// Shows the please-wait window over the window found by class and name.
+    /// </summary>
+    public unsafe void ShowPleaseWaitWindow(ushort* windowClassName, ushort* windowName)
+    {
+        PleaseWait.ShowWindow(IntPtr.Zero, new string((char*)windowClassName), new string((char*)windowName));
+        GC.KeepAlive(this);
+    }
+    public void HidePleaseWaitWindow()
+    {
+        PleaseWait.HideWindow();
+        GC.KeepAlive(this);
+    }
+    /// <summary>
     /// Created only once. Calling Start again after Stop does not restart a stopped timer, because
     /// the field stays non-null.
     /// </summary>
@@ -517,6 +591,38 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         {
             NativeMethods.DocumentCheckedIn(_tmIntegWrapper, _tmIntegWrapper);
         }
+    }
+    /// <summary>
+    /// A link made for this working paper joins its links, which the plug-in reads with
+    /// GetHyperlinksForWP. A link without a bookmark is refused.
+    /// </summary>
+    public bool OnCreateLinkInDocument(HyperlinkData linkData)
+    {
+        if (String.IsNullOrEmpty(linkData.Bookmark))
+        {
+            return false;
+        }
+        linkData.IsVisible = true;
+        TmServerIntegration.Messaging.HyperlinksForWP.Add(linkData);
+        GC.KeepAlive(this);
+        return true;
+    }
+    /// <summary>
+    /// Hands native code the localized "ClientNotResponding" text, as OnServerMessage does with the
+    /// server's messages.
+    /// </summary>
+    public unsafe bool OnClientNotResponding()
+    {
+        ushort* ptr;
+        IntPtr temp = System.Runtime.InteropServices.Marshal.StringToCoTaskMemUni(OfficeBaseClass.GetLabelExStatic("ClientNotResponding"));
+        ptr = NativeMethods._wcsdup((ushort*)temp.ToPointer());
+        System.Runtime.InteropServices.Marshal.FreeCoTaskMem(temp);
+        if (_tmIntegWrapper != null)
+        {
+            NativeMethods.ServerMessage(_tmIntegWrapper, _tmIntegWrapper, ptr);
+        }
+        GC.KeepAlive(this);
+        return true;
     }
     public unsafe void OnSetAddinFocus()
     {

@@ -1,0 +1,1433 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Timers;
+using BriroVan.ServerCommunication;
+
+// The types the broker's files use and do not hold. Module1 reaches the native ones only through
+// pointers and byte offsets, so each is declared with its x86 size and no fields. Sizes follow the
+// offsets Module1 uses; a size of 1 marks an empty C++ type (allocators, tags).
+
+/// <summary>
+/// The native half of the integration, one per document. Offsets (x86): the auto_gcroot of the
+/// managed wrapper at 0, the language at 8, state words at 12 to 60 that the constructor zeroes,
+/// and the document path, which the Init service copies in before construction.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4160)]
+[NativeCppClass]
+public unsafe struct BriroVanIntegrationWrapper
+{
+    private fixed int state[16];
+    public fixed ushort strPath[2048];
+}
+
+/// <summary>
+/// One link of the working paper, as the plug-in reads it. The array and its strings are
+/// LocalAlloc memory (Marshal.AllocHGlobal), released by the service with LocalFree.
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+public unsafe struct UnHyperlinkData
+{
+    public ushort* linkGuid;
+    public ushort* label;
+    public MIMENO_WorkflowState workflowState;
+}
+
+public enum MIMENO_WorkflowState
+{
+    MIMENO_WorkflowState_None,
+    MIMENO_WorkflowState_NotStarted,
+    MIMENO_WorkflowState_InProgress,
+    MIMENO_WorkflowState_Completed,
+    MIMENO_WorkflowState_Implemented,
+    MIMENO_WorkflowState_Reviewed,
+    MIMENO_WorkflowState_Closed,
+    MIMENO_WorkflowState_Issued
+}
+
+/// <summary>
+/// The native functions the managed wrapper calls, under the names it uses: the timer handlers and
+/// _wcsdup are Module1's. The notices about the document (IsBlocked to SaveAck) are for the
+/// plug-in, and no message of this broker carries them there: the native side takes each one, and
+/// answers the two questions with the broker's own state: not blocked, and initialization
+/// confirmed.
+/// </summary>
+internal static unsafe class NativeMethods
+{
+    internal static readonly ElapsedEventHandler OnTrackSavedFlagTimerElapsed = Module1.OnTrackSavedFlagTimerElapsed;
+    internal static readonly ElapsedEventHandler OnHeartbeatTimerElapsed = Module1.OnHeartbeatTimerElapsed;
+
+    /// <summary>
+    /// Mono mend: the C runtime's _wcsdup is Windows-only; elsewhere the copy comes from
+    /// Marshal.StringToHGlobalUni.
+    /// </summary>
+    internal static ushort* _wcsdup(ushort* source)
+    {
+        return Environment.OSVersion.Platform == PlatformID.Win32NT ? Module1._wcsdup(source) : (ushort*)Marshal.StringToHGlobalUni(new string((char*)source));
+    }
+
+    internal static bool IsBlocked(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+        return false;
+    }
+
+    internal static bool ServerInitComplete(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+        return true;
+    }
+
+    internal static bool ClipboardEmpty(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+        return false;
+    }
+
+    internal static bool JumpToItemInDocument(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* linkGuid)
+    {
+        return false;
+    }
+
+    internal static bool DeleteLinkInDocument(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* linkGuid)
+    {
+        return false;
+    }
+
+    internal static void DocumentCheckedOut(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, bool docWasCheckedOut, ushort* failureMessage)
+    {
+    }
+
+    internal static void ServerMessage(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* message)
+    {
+    }
+
+    internal static void DocumentCheckedIn(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+    }
+
+    internal static void SetAddinFocus(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+    }
+
+    internal static void SetBrowserFocus(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+    }
+
+    internal static void SaveAck(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    {
+    }
+}
+
+/// <summary>
+/// A timer that carries what its elapsed handler works on: the native wrapper or the server
+/// integration.
+/// </summary>
+public unsafe class CustomTimer : Timer
+{
+    public BriroVanIntegrationWrapper* _tmIntegWrapperCustomTimer;
+    public BriroVanIntegration _tmServerIntegration;
+
+    public CustomTimer(double interval, BriroVanIntegrationWrapper* tmIntegWrapper)
+        : base(interval)
+    {
+        _tmIntegWrapperCustomTimer = tmIntegWrapper;
+    }
+
+    public CustomTimer(double interval, BriroVanIntegration tmServerIntegration)
+        : base(interval)
+    {
+        _tmServerIntegration = tmServerIntegration;
+    }
+}
+
+namespace std
+{
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct cw
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct cx
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct em
+    {
+        [StructLayout(LayoutKind.Explicit, Size = 16)]
+        [NativeCppClass]
+        internal struct _Bxty
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct el
+    {
+        [StructLayout(LayoutKind.Explicit, Size = 16)]
+        [NativeCppClass]
+        internal struct _Bxty
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct ei
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct eh
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct eq
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ep
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct abw
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct acq
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct ach
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct acf
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct abv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct ada
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct acj
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct acz
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct adg
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct ade
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct adc
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct adb
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct kt
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct me
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct mi
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct aca
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct acg
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct acn
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ace
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct acd
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 24)]
+    [NativeCppClass]
+    internal struct abz
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct mf
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct mh
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct acc
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct mg
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct acm
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct acp
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct acr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct acu
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct adf
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct lb
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ks
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct kr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct acv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct adi
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct adj
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct exception
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct bad_alloc
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct bad_array_new_length
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct bad_cast
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct bad_weak_ptr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct bad_variant_access
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct runtime_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 12)]
+    [NativeCppClass]
+    internal struct range_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 20)]
+    [NativeCppClass]
+    internal struct _System_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 20)]
+    [NativeCppClass]
+    internal struct system_error
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ios_base
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 20)]
+        [NativeCppClass]
+        internal struct failure
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct exception_ptr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct nothrow_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct piecewise_construct_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Container_base0
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Iterator_base0
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct _Iterator_base12
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Fake_allocator
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Fake_proxy_ptr_impl
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Exact_args_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _One_then_variadic_args_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Zero_then_variadic_args_t
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct _Value_init_tag
+    {
+    }
+}
+
+namespace ipc
+{
+    [StructLayout(LayoutKind.Sequential, Size = 56)]
+    [NativeCppClass]
+    internal struct WireType
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 56)]
+    [NativeCppClass]
+    internal struct MultiType
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct ByteArray
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 16)]
+    [NativeCppClass]
+    internal struct Encoder
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct la
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 1184)]
+        [NativeCppClass]
+        internal struct RxHandler
+        {
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1180)]
+    [NativeCppClass]
+    internal struct acy
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 48)]
+    [NativeCppClass]
+    internal struct acx
+    {
+        internal enum Result
+        {
+            Continue,
+            NeedMoreData,
+            Error,
+            Done
+        }
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct mk
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct my
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct nm
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct oa
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct oq
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct pg
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct pv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct qj
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct qx
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct rl
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct rz
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct sn
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct tc
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct tr
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct uf
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ut
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct vi
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct vx
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct wl
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct xa
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct xo
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct yc
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct yq
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct ze
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct zs
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct aag
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct aau
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    [NativeCppClass]
+    internal struct abi
+    {
+    }
+}
+
+namespace a
+{
+    [StructLayout(LayoutKind.Sequential, Size = 4096)]
+    [NativeCppClass]
+    internal struct jv
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4000)]
+    [NativeCppClass]
+    internal struct acl
+    {
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 512)]
+    [NativeCppClass]
+    internal struct ju
+    {
+    }
+}
+
+namespace b
+{
+    internal enum Progress
+    {
+        NotStarted,
+        Started,
+        Finished
+    }
+
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct LanguageSupport
+    {
+    }
+
+    internal class ThisModule
+    {
+    }
+
+    [Serializable]
+    internal class ModuleLoadException : Exception
+    {
+        public ModuleLoadException(string message)
+            : base(message)
+        {
+        }
+
+        public ModuleLoadException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+
+    [Serializable]
+    internal class ModuleLoadExceptionHandlerException : ModuleLoadException
+    {
+        public Exception NestedException { get; set; }
+
+        public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException)
+            : base(message, innerException)
+        {
+            NestedException = nestedException;
+        }
+    }
+
+    /// <summary>
+    /// Keeps the module's unload handlers and runs them, newest first, when the domain unloads or
+    /// the process exits.
+    /// </summary>
+    internal class ModuleUninitializer : Stack
+    {
+        internal static ModuleUninitializer _ModuleUninitializer = new ModuleUninitializer();
+
+        private ModuleUninitializer()
+        {
+            AppDomain.CurrentDomain.DomainUnload += SingletonDomainUnload;
+            AppDomain.CurrentDomain.ProcessExit += SingletonDomainUnload;
+        }
+
+        internal void AddHandler(EventHandler handler)
+        {
+            lock (this)
+            {
+                Push(handler);
+            }
+        }
+
+        private void SingletonDomainUnload(object source, EventArgs arguments)
+        {
+            lock (this)
+            {
+                while (Count != 0)
+                {
+                    ((EventHandler)Pop())(source, arguments);
+                }
+            }
+        }
+    }
+}
+
+namespace g
+{
+    internal struct __clr_placement_new_t
+    {
+    }
+}
+
+namespace h
+{
+    internal struct __clr_placement_new_t
+    {
+    }
+}
+
+namespace i
+{
+    internal struct __clr_placement_new_t
+    {
+    }
+}
+
+namespace r
+{
+    internal struct __clr_placement_new_t
+    {
+    }
+}
+
+namespace msclr
+{
+    [StructLayout(LayoutKind.Sequential, Size = 4)]
+    [NativeCppClass]
+    internal struct agw
+    {
+    }
+
+    namespace interop.details
+    {
+        [StructLayout(LayoutKind.Sequential, Size = 4)]
+        [NativeCppClass]
+        internal struct jl
+        {
+        }
+    }
+}
+
+internal enum __scrt_native_startup_state
+{
+    __scrt_uninitialized,
+    __scrt_initializing,
+    __scrt_initialized
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+[NativeCppClass]
+internal struct SandboxPIServer
+{
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    [NativeCppClass]
+    internal struct Context
+    {
+    }
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct SandboxPIServiceManager
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 20)]
+[NativeCppClass]
+internal struct PipeTransportWithMessagePump
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct PipeWinWithMessagePump
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct MessageHandler
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct BadMessageRecv
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct MsgDispatch
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct kz
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HINSTANCE__
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct HWND__
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 28)]
+[NativeCppClass]
+internal struct tagMSG
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct _GUID
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct tagVARIANT
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct _bstr_t
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct _variant_t
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 12)]
+[NativeCppClass]
+internal struct _SECURITY_ATTRIBUTES
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct _EXCEPTION_POINTERS
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 32)]
+[NativeCppClass]
+internal struct EHExceptionRecord
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 16)]
+[NativeCppClass]
+internal struct _s__ThrowInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct __std_exception_data
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ICLRMetaHost
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ICLRRuntimeInfo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ICLRRuntimeHost
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct agx
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ahb
+{
+}
+
+// The 28 services, each a handler the service manager maps to its message id, and their argument
+// readers (the SDK's parameter converters), one per service in the same order.
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerInitSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerShutdownSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetBtnTextSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetBtnStatus2Svc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetBtnStatus3Svc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetHyperlinksForWPSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetHyperlinkDataSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerNavigateToLinkInBrowserSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetWorkpaperIdSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetGroupIdSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetIHaveDocCheckedOutSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerCheckOutDocumentSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerCheckInDocumentSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerStartTrackSavedFlagTimerSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerStopTrackSavedFlagTimerSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerStartHeartbeatTimerSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerStopHeartbeatTimerSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetStringSizeSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerGetLabelSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerSetLanguageSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerShowVersionMessageSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerAddIssueSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerAddNoteSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerPasteSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerCopySvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerDeleteLinkSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerPleaseWaitSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+[NativeCppClass]
+internal struct BriroVanPMBrokerStopCLRSvc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ld
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct le
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lf
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lg
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lh
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct li
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lj
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lk
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ll
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lm
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ln
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lo
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lp
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lq
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lr
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ls
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lt
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lu
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lv
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lw
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lx
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ly
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct lz
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct ma
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct mb
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct mc
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+[NativeCppClass]
+internal struct md
+{
+}
