@@ -743,13 +743,13 @@ namespace BriroVan.OI.OfficeCommon
                     // based on TmObjectType, draw a particular icon stitched onto another bitmap.
                     switch (objType)
                     {
-                        case TmObjectType.Objective:
+                        case TmObjectType.NGObjective:
                             mainImage = GetImage("objective");
                             break;
-                        case TmObjectType.Risk:
+                        case TmObjectType.NGRisk:
                             mainImage = GetImage("risk");
                             break;
-                        case TmObjectType.Control:
+                        case TmObjectType.NGControl:
                             mainImage = GetImage("control");
                             break;
                         case TmObjectType.Procedure:
@@ -761,18 +761,18 @@ namespace BriroVan.OI.OfficeCommon
                         case TmObjectType.Recommendation:
                             mainImage = GetImage("recommendation");
                             break;
-                        case TmObjectType.WorkpaperDocument:
+                        case TmObjectType.NGWorkpaper:
                             // For a workpaper target, the icon is chosen from the file extension.
                             // It falls back to the generic workpaper image when the extension is
                             // empty or the image cannot be found.
                             if (!String.IsNullOrEmpty(appExt)) mainImage = GetImage(GetImageFilenameFromAppExt(appExt));
                             if (mainImage == null) mainImage = GetImage("WorkPaper");
                             break;
-                        case TmObjectType.CoachingNoteCategory:
+                        case TmObjectType.NGCoachingNote:
                         case TmObjectType.CoachingNote:
                             mainImage = GetImage("coachingNote");
                             break;
-                        case TmObjectType.StrategicRisk:
+                        case TmObjectType.NGStrategicRisk:
                             mainImage = GetImage("strategicRisk");
                             break;
 
