@@ -541,7 +541,7 @@ namespace BriroVan.OI.OfficeCommon
                     if (isShowingMessageBox)
                     {
                         IntPtr handle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                        IWin32Window wrapper = new WindowWrapper(handle);
+                        IWin32Window wrapper = Environment.OSVersion.Platform == PlatformID.Win32NT ? new WindowWrapper(handle) : null;
                         SetForegroundWindow(handle.ToInt32());
 
                         errorCaption = String.IsNullOrEmpty(errorCaption) ? BriroVan.OfficeCommon.Resources.Resources.LocalizedResources.ConfirmationTitle : errorCaption;
@@ -585,7 +585,7 @@ namespace BriroVan.OI.OfficeCommon
                     if (isShowingMessageBox)
                     {
                         IntPtr handle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                        IWin32Window wrapper = new WindowWrapper(handle);
+                        IWin32Window wrapper = Environment.OSVersion.Platform == PlatformID.Win32NT ? new WindowWrapper(handle) : null;
                         SetForegroundWindow(handle.ToInt32());
 
                         messageCaption = string.IsNullOrEmpty(messageCaption) ? BriroVan.OfficeCommon.Resources.Resources.LocalizedResources.ConfirmationTitle : messageCaption;
@@ -706,7 +706,7 @@ namespace BriroVan.OI.OfficeCommon
                 }
 
                 IntPtr handle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-                IWin32Window wrapper = new WindowWrapper(handle);
+                IWin32Window wrapper = Environment.OSVersion.Platform == PlatformID.Win32NT ? new WindowWrapper(handle) : null;
                 SetForegroundWindow(handle.ToInt32());
                 dialogResult = MessageBox.Show(wrapper, (GetLabelEx("MessageBoxHyperlinkIsSelected")), BriroVan.OfficeCommon.Resources.Resources.LocalizedResources.ConfirmationTitle,
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
@@ -1517,6 +1517,7 @@ namespace BriroVan.OI.OfficeCommon
                 if (TmServerIntegration != null)
                 {
                     TmServerIntegration.CreateLinkEvent -= OnCreateLinkInDocument;
+                    TmServerIntegration.DeleteLinkEvent -= OnDeleteLinkInDocument;
                     TmServerIntegration.ClientNotRespondingEvent -= OnClientNotResponding;
                     TmServerIntegration.ClipboardEmptyEvent -= OnClipboardEmpty;
                     TmServerIntegration.IsApplicationBlockedEvent -= IsBlocked;
@@ -2404,8 +2405,14 @@ namespace BriroVan.OI.OfficeCommon
         [DllImport("user32.dll")]
         public static extern bool AllowSetForegroundWindow(int dwProcessId);
 
-        [DllImport("user32.dll")]
-        public static extern bool SetForegroundWindow(int dwProcessId);
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        private static extern bool SetForegroundWindowWin32(int dwProcessId);
+
+        // Other systems have no user32, and dialogs there come to the front by themselves.
+        public static bool SetForegroundWindow(int dwProcessId)
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT ? SetForegroundWindowWin32(dwProcessId) : false;
+        }
 
         /// <summary>
         /// Matching is exact and case-sensitive on the extension, without the dot. Any extension
