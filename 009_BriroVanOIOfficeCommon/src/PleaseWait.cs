@@ -59,6 +59,7 @@ namespace BriroVan.OI.OfficeCommon
                         shown.Set();
                     };
                     Application.Run(window);
+                    lock (_lock) if (_window == window) _window = null;
                 });
                 thread.IsBackground = true;
                 thread.SetApartmentState(ApartmentState.STA);
