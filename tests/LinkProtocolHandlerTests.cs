@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Microsoft.Win32;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BriroVan.Tests
@@ -111,6 +112,25 @@ namespace BriroVan.Tests
 
             Assert.True(TestPrograms.WaitFor(() => File.Exists(_record)));
             Assert.Equal(new[] { url }, File.ReadAllLines(_record));
+        }
+
+        [Fact]
+        public void NavigateLink_RelaysTheLinkToTheServer_NotVisibleSendsNothing()
+        {
+            using (var server = new StandInServer())
+            {
+                string bookmark = Guid.NewGuid().ToString();
+                string link = "brirovanlink:http/127.0.0.1:" + server.Port + "/app/678/1-2-678/" + bookmark;
+
+                TestPrograms.Run(Handler, "\"" + link + "/NotVisible\"");
+                TestPrograms.Run(Handler, "\"" + link + "\"");
+
+                JToken navigation = Assert.Single(server.State()["Navigations"]);
+                Assert.Equal("http", navigation["Via"]);
+                Assert.Equal("678", navigation["WorkpaperId"]);
+                Assert.Equal("1-2-678", navigation["GroupId"]);
+                Assert.Equal(bookmark, navigation["BookmarkGuid"]);
+            }
         }
 
         [Theory]
