@@ -104,6 +104,12 @@ namespace BriroVan.Tests
             return (int)Control("send", new { group, method, args })["Reached"];
         }
 
+        /// <summary>Ends the SignalR connections of a workpaper's documents, as a server that drops them.</summary>
+        public int Disconnect(int workpaperId)
+        {
+            return (int)Control("disconnect", new { workpaperId })["Reached"];
+        }
+
         /// <summary>Makes the next document PUT answer this status (e.g. 503, 500, 401) and store nothing.</summary>
         public void NextPutStatus(int status)
         {

@@ -122,7 +122,7 @@ namespace BriroVan.StandIn
             }
             if (s.Length == 9 && s[1].Equals("webdav", StringComparison.OrdinalIgnoreCase))
             {
-                return Document(context, string.Join("/", s[2], s[3], s[4], s[5], s[8]), int.Parse(s[5]));
+                return Document(context, string.Join("/", s[2], s[3], s[4], s[5], s[8]), int.Parse(s[5]), Guid.TryParse(s[6], out _));
             }
             response.StatusCode = 404;
             return null;
@@ -148,7 +148,13 @@ namespace BriroVan.StandIn
             int workpaperId = int.Parse(s[6]);
             if (action == "getintegrationdetails")
             {
-                // The SSO token in the address signs the document in.
+                // The SSO token in the address signs the document in; without one, to sign-in.
+                if (!Guid.TryParse(s[7], out _))
+                {
+                    context.Response.StatusCode = 302;
+                    context.Response.RedirectLocation = "/" + s[0] + "/";
+                    return null;
+                }
                 string session = Session(context, true);
                 lock (_state.Lock)
                 {
@@ -186,14 +192,19 @@ namespace BriroVan.StandIn
         /// A document at its webdav address. GET returns the stored file; PUT stores a new version
         /// from the agent's multipart form (or a plain body) and applies its check-in flags.
         /// </summary>
-        private object Document(HttpListenerContext context, string key, int workpaperId)
+        private object Document(HttpListenerContext context, string key, int workpaperId, bool ssoToken)
         {
             HttpListenerRequest request = context.Request;
             byte[] content = ReadBytes(request);
             lock (_state.Lock)
             {
-                string session = Session(context, request.HttpMethod == "GET");
+                string session = Session(context, request.HttpMethod == "GET" && ssoToken);
                 string file = _state.DocumentFile(key);
+                if (session == null)
+                {
+                    context.Response.StatusCode = 401;
+                    return null;
+                }
                 if (request.HttpMethod == "GET")
                 {
                     context.Response.StatusCode = File.Exists(file) ? 200 : 404;
@@ -204,9 +215,9 @@ namespace BriroVan.StandIn
                     context.Response.StatusCode = 405;
                     return null;
                 }
-                if (session == null || _state.NextPutStatus != null)
+                if (_state.NextPutStatus != null)
                 {
-                    context.Response.StatusCode = _state.NextPutStatus ?? 401;
+                    context.Response.StatusCode = _state.NextPutStatus.Value;
                     _state.NextPutStatus = null;
                     return null;
                 }
@@ -316,8 +327,9 @@ namespace BriroVan.StandIn
                     case "state":
                         return _state.Report();
                     case "send":
-                        string group = (string)body["group"] ?? _state.GroupId((int)body["workpaperId"]);
-                        return new JObject { ["Reached"] = _signalR.SendToGroup(group, (string)body["method"], ((JArray)body["args"] ?? new JArray()).ToArray<object>()) };
+                        return new JObject { ["Reached"] = _signalR.SendToGroup(Group(body), (string)body["method"], ((JArray)body["args"] ?? new JArray()).ToArray<object>()) };
+                    case "disconnect":
+                        return new JObject { ["Reached"] = _signalR.Disconnect(Group(body)) };
                     case "details":
                         _state.Details.Merge(body);
                         return null;
@@ -345,6 +357,8 @@ namespace BriroVan.StandIn
             }
             throw new ArgumentException("There is no control action " + action);
         }
+
+        private string Group(JObject body) => (string)body["group"] ?? _state.GroupId((int)body["workpaperId"]);
 
         internal static string ReadBody(HttpListenerRequest request) => Encoding.UTF8.GetString(ReadBytes(request));
 

@@ -20,6 +20,7 @@ namespace BriroVan.StandIn
         public readonly List<JToken> Queue = new List<JToken>();
         public TaskCompletionSource<bool> Waiting;
         public int MessageId;
+        public bool Ended;
     }
 
     /// <summary>
@@ -54,6 +55,25 @@ namespace BriroVan.StandIn
                 }
             }
             return reached;
+        }
+
+        /// <summary>
+        /// Ends the group's connections, as a server does when it drops them: their next poll
+        /// answers the disconnect command. Returns how many.
+        /// </summary>
+        public int Disconnect(string group)
+        {
+            lock (_connections)
+            {
+                SignalRConnection[] ending = _connections.Values.Where(c => c.Groups.Contains(group)).ToArray();
+                foreach (SignalRConnection connection in ending)
+                {
+                    connection.Ended = true;
+                    connection.Groups.Clear();
+                    connection.Waiting?.TrySetResult(true);
+                }
+                return ending.Length;
+            }
         }
 
         public void Join(SignalRConnection connection, IEnumerable<string> groups, bool join = true)
@@ -136,7 +156,7 @@ namespace BriroVan.StandIn
             lock (_connections)
             {
                 connection.Waiting = new TaskCompletionSource<bool>();
-                if (connection.Queue.Count > 0)
+                if (connection.Queue.Count > 0 || connection.Ended)
                 {
                     connection.Waiting.TrySetResult(true);
                 }
@@ -145,6 +165,11 @@ namespace BriroVan.StandIn
             await Task.WhenAny(waiting, Task.Delay(PollHold));
             lock (_connections)
             {
+                if (connection.Ended)
+                {
+                    _connections.Remove(connection.Id);
+                    return new JObject { ["D"] = 1 };
+                }
                 var messages = new JArray(connection.Queue);
                 connection.Queue.Clear();
                 connection.Waiting = null;
