@@ -159,10 +159,6 @@ namespace BriroVan.ServerCommunication
                 // other than the host's UI thread.
                 this._backgroundWorker.DoWork += (DoWorkEventHandler)((sender, e) =>
                 {
-                    // Messaging.Initialize runs before the handlers are attached, and
-                    // InitializeSignalR runs last. Any reply that arrives between connecting and
-                    // subscribing would therefore have no handler here.
-                    this.Messaging.Initialize(url);
                     this.Messaging.CopyReceived += new CopyReceivedEventDelegate(this.Messaging_CopyReceived);
                     this.Messaging.CopyAckReceived += new CopyAckReceivedEventDelegate(this.Messaging_CopyAckReceived);
                     this.Messaging.CanPasteReceived += new CanPasteReceivedEventDelegate(this.Messaging_CanPasteReceived);
@@ -181,6 +177,9 @@ namespace BriroVan.ServerCommunication
                     this.Messaging.ServerMessageEvent += new BriroVan.ServerCommunication.DisplayServerMessageEventDelegate(this.Messaging_ServerMessageEvent);
                     this.Messaging.SaveAckReceived += new SaveAckRecievedEventDelegate(this.Messaging_SaveAckReceived);
                     this.Messaging.MessagingConnectStatus += new BriroVan.ServerCommunication.MessagingConnectStatusEventDelegate(this.Messaging_MessagingConnectStatus);
+                    // The handlers are attached first, so a server message raised while
+                    // Messaging.Initialize asks for the integration details reaches the host.
+                    this.Messaging.Initialize(url);
                     this.Messaging.InitializeSignalR();
                 });
                 // This runs even when DoWork threw, since the exception only reaches e.Error,
@@ -719,7 +718,7 @@ namespace BriroVan.ServerCommunication
                         // The dialog is parented to whatever window is in the foreground so it
                         // opens over the office application. If the form's constructor or
                         // ShowDialog throws, the form is not disposed.
-                        bool flag = checkInCommentForm.ShowDialog((IWin32Window)NativeWindow.FromHandle(GetForegroundWindow())) == DialogResult.Cancel;
+                        bool flag = checkInCommentForm.ShowDialog(Environment.OSVersion.Platform == PlatformID.Win32NT ? (IWin32Window)NativeWindow.FromHandle(GetForegroundWindow()) : null) == DialogResult.Cancel;
                         checkInCommentForm.Dispose();
                         return flag;
                     }

@@ -378,8 +378,9 @@ namespace BriroVan.ServerCommunication
                     LoggingImpl.LogError(_signalRIntegrationMessaging, $"_hubConnection_Closed attempting restart {++_restartCounter}");
                     Thread.Sleep(1000);
 
-                    // attempt to restart
-                    StartHubConnection(false);
+                    // attempt to restart, off this handler's thread so the start can complete
+                    // before the groups are joined again
+                    Task.Run(() => StartHubConnection());
                 }
             }
         }
@@ -988,7 +989,7 @@ namespace BriroVan.ServerCommunication
             {
                 StopAcknowledgementTimer();
 
-                RaiseAddNoteReceived(workpaperId);
+                RaiseAddIssueReceived(workpaperId);
             }
             catch (Exception ex)
             {
