@@ -95,11 +95,9 @@ namespace BriroVan.StandIn
         /// <summary>The reply: a JToken (JSON), a string (text), bytes, or null (empty).</summary>
         private async Task<object> Route(HttpListenerContext context, string[] s)
         {
-            HttpListenerRequest request = context.Request;
-            HttpListenerResponse response = context.Response;
             if (s.Length == 2 && s[0] == "control")
             {
-                return Control(request, s[1]);
+                return Control(context.Request, s[1]);
             }
             if (s.Length == 1)
             {
@@ -109,11 +107,6 @@ namespace BriroVan.StandIn
             }
             if (s.Length == 3 && s[1].Equals("signalr", StringComparison.OrdinalIgnoreCase))
             {
-                if (s[2] == "negotiate" && Session(context, false) == null)
-                {
-                    response.StatusCode = 401;
-                    return null;
-                }
                 return await _signalR.Handle(context, s[2], "/" + s[0] + "/signalr");
             }
             if (s.Length >= 4 && s[1].Equals("WebdavMsofba", StringComparison.OrdinalIgnoreCase))
@@ -124,7 +117,7 @@ namespace BriroVan.StandIn
             {
                 return Document(context, string.Join("/", s[2], s[3], s[4], s[5], s[8]), int.Parse(s[5]), Guid.TryParse(s[6], out _));
             }
-            response.StatusCode = 404;
+            context.Response.StatusCode = 404;
             return null;
         }
 

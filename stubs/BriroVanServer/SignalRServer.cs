@@ -59,7 +59,7 @@ namespace BriroVan.StandIn
 
         /// <summary>
         /// Ends the group's connections, as a server does when it drops them: their next poll
-        /// answers the disconnect command. Returns how many.
+        /// answers an error, which closes the client's connection. Returns how many.
         /// </summary>
         public int Disconnect(string group)
         {
@@ -168,7 +168,7 @@ namespace BriroVan.StandIn
                 if (connection.Ended)
                 {
                     _connections.Remove(connection.Id);
-                    return new JObject { ["D"] = 1 };
+                    return new JObject { ["E"] = "The server ended this connection" };
                 }
                 var messages = new JArray(connection.Queue);
                 connection.Queue.Clear();
