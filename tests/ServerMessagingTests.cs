@@ -7,6 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using BriroVan.OfficeCommon.Resources;
+using BriroVan.OfficeCommon.Resources.Resources;
 using BriroVan.ServerCommunication;
 using BriroVan.Web.Interfaces;
 using Newtonsoft.Json.Linq;
@@ -214,12 +215,36 @@ namespace BriroVan.Tests
             Assert.False(_integration.Messaging.IHaveDocCheckedOut);
         }
 
+        /// <summary>Plays the user: acts on the first open window of that type once it shows.</summary>
+        private static System.Windows.Forms.Timer User(string formType, Action<Form> act)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == formType);
+                if (form != null)
+                {
+                    timer.Stop();
+                    act(form);
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        private static void Click(Form form, string button)
+        {
+            form.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
+
         [Fact]
-        public void AgentManagedDocument_ChecksOutOverHttp_ChecksInWithTheCommentDialog()
+        public void AgentManagedDocument_ChecksOutOverHttp_ChecksInWithACommentOrClearsTheCheckOut()
         {
             FileMetadata metadata = FileMetadataHelper.ParseMetadata(_server.DocumentUrl(12, 34, 5, Workpaper, "Plan.docx"), Path.Combine(_folder, "BriroVan.Integration.Agent"));
+            Directory.CreateDirectory(Path.GetDirectoryName(metadata.Filepath));
+            File.WriteAllText(metadata.Filepath, "as downloaded");
+            metadata.Downloaded = File.GetLastWriteTimeUtc(metadata.Filepath);
             FileMetadataHelper.SaveMetadata(metadata);
-            File.WriteAllText(metadata.Filepath, "edited since the download");
             Open(_integration, metadata.Filepath);
 
             Assert.True(_integration.CheckOutDocument(metadata.Filepath));
@@ -229,23 +254,26 @@ namespace BriroVan.Tests
             Assert.False(_integration.CheckOutDocument(metadata.Filepath));
             Assert.Equal("CheckedOut False The workpaper is checked out by Alex", Next());
 
-            // The user writes a comment in the dialog and checks in.
-            using (var user = new System.Windows.Forms.Timer { Interval = 300 })
+            // Unchanged since the download: the user agrees to clear the check-out.
+            using (User("MessageBoxForm", box => Click(box, "Yes")))
             {
-                user.Tick += (s, e) =>
-                {
-                    CheckInCommentForm form = Application.OpenForms.OfType<CheckInCommentForm>().FirstOrDefault();
-                    if (form != null)
-                    {
-                        user.Stop();
-                        form.Controls.OfType<TextBox>().Single().Text = "Ready for review";
-                        form.Controls.OfType<Button>().Single(b => b.DialogResult == DialogResult.OK).PerformClick();
-                    }
-                };
-                user.Start();
-                Assert.False(_integration.CheckInDocument(metadata.Filepath));
+                Assert.True(_integration.CheckInDocument(metadata.Filepath));
             }
             FileMetadata saved = FileMetadataHelper.LoadMetadata(metadata.Filepath + ".json");
+            Assert.True(saved.ClearCheckOutRequested);
+            Assert.Equal(FileEventStatus.ClearCheckoutRequest, saved.Status);
+
+            // Edited: the user writes a comment in the dialog and checks in.
+            File.WriteAllText(metadata.Filepath, "edited");
+            using (User("CheckInCommentForm", form =>
+            {
+                form.Controls.OfType<TextBox>().Single().Text = "Ready for review";
+                Click(form, LocalizedResources.CheckIn);
+            }))
+            {
+                Assert.False(_integration.CheckInDocument(metadata.Filepath));
+            }
+            saved = FileMetadataHelper.LoadMetadata(metadata.Filepath + ".json");
             Assert.True(saved.CheckInRequested);
             Assert.Equal("Ready for review", saved.CheckInComment);
             Assert.False(saved.ClearCheckOutRequested);
