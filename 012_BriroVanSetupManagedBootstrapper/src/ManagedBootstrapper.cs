@@ -5,6 +5,8 @@ using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 using System.Windows.Threading;
 
+// Names the class that the Burn engine's managed host creates from this assembly.
+[assembly: BootstrapperApplication(typeof(BriroVan.Setup.ManagedBootstrapper.ManagedBootstrapper))]
 
 namespace BriroVan.Setup.ManagedBootstrapper
 {
