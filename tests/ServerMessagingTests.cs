@@ -232,11 +232,6 @@ namespace BriroVan.Tests
             return timer;
         }
 
-        private static void Click(Form form, string button)
-        {
-            form.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == button).PerformClick();
-        }
-
         [Fact]
         public void AgentManagedDocument_ChecksOutOverHttp_ChecksInWithACommentOrClearsTheCheckOut()
         {
@@ -255,7 +250,7 @@ namespace BriroVan.Tests
             Assert.Equal("CheckedOut False The workpaper is checked out by Alex", Next());
 
             // Unchanged since the download: the user agrees to clear the check-out.
-            using (User("MessageBoxForm", box => Click(box, "Yes")))
+            using (MessageBoxes.Answer(DialogResult.Yes))
             {
                 Assert.True(_integration.CheckInDocument(metadata.Filepath));
             }
@@ -268,7 +263,7 @@ namespace BriroVan.Tests
             using (User("CheckInCommentForm", form =>
             {
                 form.Controls.OfType<TextBox>().Single().Text = "Ready for review";
-                Click(form, LocalizedResources.CheckIn);
+                form.Controls.OfType<Button>().Single(b => b.Text == LocalizedResources.CheckIn).PerformClick();
             }))
             {
                 Assert.False(_integration.CheckInDocument(metadata.Filepath));
