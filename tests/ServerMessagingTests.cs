@@ -65,16 +65,15 @@ namespace BriroVan.Tests
         private string Next() => Next(_events);
 
         /// <summary>Opens a document as an add-in does and waits for InitializeComplete.</summary>
-        private static string Open(BriroVanIntegration integration, string url)
+        private static void Open(BriroVanIntegration integration, string url)
         {
             var complete = new ManualResetEventSlim();
             integration.InitializeComplete += () => { complete.Set(); return true; };
             integration.Initialize(url, null);
             Assert.True(complete.Wait(30000), "InitializeComplete");
-            return url;
         }
 
-        private string Open() => Open(_integration, _server.DocumentUrl(12, 34, 5, Workpaper, "Plan.docx"));
+        private void Open() => Open(_integration, _server.DocumentUrl(12, 34, 5, Workpaper, "Plan.docx"));
 
         private bool ServerSaw(string method, Func<JToken, bool> args = null)
         {
@@ -260,7 +259,7 @@ namespace BriroVan.Tests
 
             // Edited: the user writes a comment in the dialog and checks in.
             File.WriteAllText(metadata.Filepath, "edited");
-            using (User("CheckInCommentForm", form =>
+            using (User(nameof(CheckInCommentForm), form =>
             {
                 form.Controls.OfType<TextBox>().Single().Text = "Ready for review";
                 form.Controls.OfType<Button>().Single(b => b.Text == LocalizedResources.CheckIn).PerformClick();
