@@ -1,7 +1,6 @@
 // STAND-IN: not the product's web server. The hub methods the desktop client invokes, answered
 // from the server's own state and routed to the sender's group.
 using System;
-using System.Linq;
 using BriroVan.Models;
 using BriroVan.Web.Interfaces;
 using Newtonsoft.Json.Linq;

@@ -220,7 +220,7 @@ namespace BriroVan.StandIn
                 {
                     content = ReadMultipart(content, boundary.Groups[1].Value, upload);
                 }
-                bool checkIn = (string)upload["CheckInRequested"] == "True";
+                bool checkIn = "True".Equals((string)upload["CheckInRequested"], StringComparison.OrdinalIgnoreCase);
                 if (content != null)
                 {
                     _state.StoreVersion(key, content, upload);
@@ -233,7 +233,7 @@ namespace BriroVan.StandIn
                         _signalR.SendToGroup(_state.GroupId(workpaperId), "saveAck", workpaperId);
                     }
                 }
-                if (checkIn || (string)upload["ClearCheckOutRequested"] == "True")
+                if (checkIn || "True".Equals((string)upload["ClearCheckOutRequested"], StringComparison.OrdinalIgnoreCase))
                 {
                     _state.Release(workpaperId, "put", checkIn, (string)upload["CheckInComment"]);
                 }
