@@ -784,8 +784,11 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         // GetDirectoryName collapses the doubled leading slash after the scheme, so
         // "http:\\srv\dir" comes back as "http:\srv\dir". The checks below put the second slash
         // back.
-        directoryPath = System.IO.Path.GetDirectoryName(tempEWCPath);
-        fileName = System.IO.Path.GetFileName(tempEWCPath);
+        // Mono mend: '\' separates paths only on Windows; elsewhere the path is split at '/' and
+        // the directory comes back with '\', as on Windows.
+        bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+        directoryPath = windows ? System.IO.Path.GetDirectoryName(tempEWCPath) : System.IO.Path.GetDirectoryName(tempEWCPath.Replace('\\', '/')).Replace('/', '\\');
+        fileName = System.IO.Path.GetFileName(windows ? tempEWCPath : tempEWCPath.Replace('\\', '/'));
 
         // Every "@" in the directory part becomes ":", which is how a port such as srv@8080 turns
         // into srv:8080. The file name is left untouched.
