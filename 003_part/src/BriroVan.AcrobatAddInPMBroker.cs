@@ -1124,12 +1124,9 @@ internal partial class Module1
     /// <summary>
     /// The reference count of a _bstr_t's shared data sits at offset 8.
     /// </summary>
-    internal static void bsd(int data)
+    internal static unsafe void bsd(int data)
     {
-        unsafe
-        {
-            Interlocked.Increment(ref *(int*)(data + 8));
-        }
+        Interlocked.Increment(ref *(int*)(data + 8));
     }
 
     /// <summary>
@@ -2697,19 +2694,43 @@ internal partial class Module1
     /// <summary>
     /// For the services that take one string and answer 0 once the forwarder has run.
     /// </summary>
-    internal static unsafe uint CallWithWideArg(ipc.la* ch, int msg_id, ipc.WireType** args, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
+    internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
     {
         std.cx text;
+        if (!ServiceCallFits(self, msg_id, id, count, 1))
+        {
+            return uint.MaxValue;
+        }
         forwarder(g_integration_wrapper, ReadWideArg(args, 0, &text));
         DestroyWideString(&text);
         uint result = SendIntResult(ch, msg_id, 0);
         return result;
     }
 
-    internal static unsafe uint CallWithoutArg(ipc.la* ch, int msg_id, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
+    /// <summary>
+    /// For the services that take only the placeholder argument and answer 0.
+    /// </summary>
+    internal static unsafe uint CallWithoutArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
     {
+        if (!ServiceCallFits(self, msg_id, id, count, 1))
+        {
+            return uint.MaxValue;
+        }
         forwarder(g_integration_wrapper);
         uint result = SendIntResult(ch, msg_id, 0);
+        return result;
+    }
+
+    /// <summary>
+    /// For the services that take only the placeholder argument and answer one string.
+    /// </summary>
+    internal static unsafe uint SendWideResultOf(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, ushort*> forwarder)
+    {
+        if (!ServiceCallFits(self, msg_id, id, count, 1))
+        {
+            return uint.MaxValue;
+        }
+        uint result = SendWideResult(ch, msg_id, forwarder(g_integration_wrapper));
         return result;
     }
 
@@ -2885,31 +2906,19 @@ internal partial class Module1
 
     internal static unsafe uint cgx(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 19, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &NavigateToLinkInBrowser);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 19, ch, args, count, &NavigateToLinkInBrowser);
         return result;
     }
 
     internal static unsafe uint cgw(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 21, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = SendWideResult(ch, msg_id, GetWorkpaperId(g_integration_wrapper));
+        uint result = SendWideResultOf((MessageHandler*)self, msg_id, 21, ch, count, &GetWorkpaperId);
         return result;
     }
 
     internal static unsafe uint cgv(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 23, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = SendWideResult(ch, msg_id, GetGroupId(g_integration_wrapper));
+        uint result = SendWideResultOf((MessageHandler*)self, msg_id, 23, ch, count, &GetGroupId);
         return result;
     }
 
@@ -2957,41 +2966,25 @@ internal partial class Module1
 
     internal static unsafe uint cgr(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 31, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithoutArg(ch, msg_id, &StartTrackSavedFlagTimer);
+        uint result = CallWithoutArg((MessageHandler*)self, msg_id, 31, ch, count, &StartTrackSavedFlagTimer);
         return result;
     }
 
     internal static unsafe uint cgq(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 33, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithoutArg(ch, msg_id, &StopTrackSavedFlagTimer);
+        uint result = CallWithoutArg((MessageHandler*)self, msg_id, 33, ch, count, &StopTrackSavedFlagTimer);
         return result;
     }
 
     internal static unsafe uint cgp(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 35, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithoutArg(ch, msg_id, &StartHeartbeatTimer);
+        uint result = CallWithoutArg((MessageHandler*)self, msg_id, 35, ch, count, &StartHeartbeatTimer);
         return result;
     }
 
     internal static unsafe uint cgo(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 37, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithoutArg(ch, msg_id, &StopHeartbeatTimer);
+        uint result = CallWithoutArg((MessageHandler*)self, msg_id, 37, ch, count, &StopHeartbeatTimer);
         return result;
     }
 
@@ -3041,11 +3034,7 @@ internal partial class Module1
 
     internal static unsafe uint cgl(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 43, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &SetLanguage);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 43, ch, args, count, &SetLanguage);
         return result;
     }
 
@@ -3070,51 +3059,31 @@ internal partial class Module1
 
     internal static unsafe uint cgj(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 47, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &AddIssue);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 47, ch, args, count, &AddIssue);
         return result;
     }
 
     internal static unsafe uint cgi(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 49, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &AddNote);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 49, ch, args, count, &AddNote);
         return result;
     }
 
     internal static unsafe uint cgh(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 51, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &Paste);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 51, ch, args, count, &Paste);
         return result;
     }
 
     internal static unsafe uint cgg(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 53, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &Copy);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 53, ch, args, count, &Copy);
         return result;
     }
 
     internal static unsafe uint cgf(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        if (!ServiceCallFits((MessageHandler*)self, msg_id, 55, count, 1))
-        {
-            return uint.MaxValue;
-        }
-        uint result = CallWithWideArg(ch, msg_id, args, &DeleteLink);
+        uint result = CallWithWideArg((MessageHandler*)self, msg_id, 55, ch, args, count, &DeleteLink);
         return result;
     }
 
