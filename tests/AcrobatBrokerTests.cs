@@ -106,7 +106,7 @@ namespace BriroVan.Tests
             fixed (char* text = "TMP2") Module1.AddNote(_wrapper, (ushort*)text);
             Assert.True(TestPrograms.WaitFor(() => Module1.GetHyperlinkCountForWP(_wrapper) == 2, 10000));
             fixed (char* text = "TMP3") Module1.Copy(_wrapper, (ushort*)text);
-            Assert.True(TestPrograms.WaitFor(() => (string)_server.State()["Clipboard"]?["TemporaryBookmarkId"] == "TMP3"));
+            Assert.True(TestPrograms.WaitFor(() => (string)_server.State().SelectToken("Clipboard.TemporaryBookmarkId") == "TMP3"));
             fixed (char* text = "TMP4") Module1.Paste(_wrapper, (ushort*)text);
             Assert.True(TestPrograms.WaitFor(() => Module1.GetHyperlinkCountForWP(_wrapper) == 3, 10000));
 
