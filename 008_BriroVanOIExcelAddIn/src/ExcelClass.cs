@@ -817,7 +817,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
 
                 // Asks for the guid to scroll to for this workbook's full path. An empty result
                 // means there is nothing to jump to.
-                if (GetLinkToScroll(Workbook.Path + "\\" + Workbook.Name, ref itemToSelect))
+                if (GetLinkToScroll(Workbook.Path + "\\" + Workbook.Name, out itemToSelect))
                 {
                     if (!string.IsNullOrWhiteSpace(itemToSelect))
                     {
@@ -1480,7 +1480,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 Process[] proc = Process.GetProcessesByName("excel");
                 foreach (Process pr in proc)
                 {
-                    if (pr.MainWindowTitle.Contains("{TM}"))
+                    if ((pr.MainWindowTitle ?? "").Contains("{TM}"))
                     {
                         winToShowOnTop = pr.MainWindowHandle;
                         break;
