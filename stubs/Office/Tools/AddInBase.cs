@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.Office.Core;
 
 [assembly: InternalsVisibleTo("OfficeHost")]
+[assembly: InternalsVisibleTo("BriroVan.Tests")]
 
 namespace Microsoft.Office.Tools
 {
