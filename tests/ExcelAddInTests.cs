@@ -163,11 +163,18 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void CheckOut_ThenCheckIn_SavesTheChangesToTheServerAndChecksIn()
+        public void NotCheckedOut_ASaveIsRefused_AndCheckOutThenCheckInSavesTheChangesAndChecksIn()
         {
             _server.Control("details", new { CheckInOutBtnsVisible = true });
             using (var excel = new ExcelSession(_document))
             {
+                using (var boxes = MessageBoxes.Answer(DialogResult.OK))
+                {
+                    excel.Do(() => excel.Host.Save());
+                    Assert.Equal(new[] { string.Format(LocalizedResources.WorkpaperCheckoutBeforeSave, "Plan 1.xlsx") }, boxes.Texts);
+                }
+                Assert.Empty(_server.State()["Documents"]);
+
                 excel.Press("checkOutBtn");
                 Assert.True(TestPrograms.WaitFor(() => excel.Shown("checkInBtn")));
                 excel.Do(() => excel.Host.Type("A1", "edited"));

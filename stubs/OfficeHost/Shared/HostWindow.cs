@@ -33,8 +33,8 @@ namespace OfficeHost
             var file = new ToolStripMenuItem("&File");
             file.DropDownItems.Add("&New", null, (s, e) => application.New());
             file.DropDownItems.Add("&Open...", null, (s, e) => OpenFile());
-            file.DropDownItems.Add(new ToolStripMenuItem("&Save", null, (s, e) => Save(), Keys.Control | Keys.S));
-            file.DropDownItems.Add("&Close", null, (s, e) => application.Close(true));
+            file.DropDownItems.Add(new ToolStripMenuItem("&Save", null, (s, e) => Try(() => { application.Save(); return true; }), Keys.Control | Keys.S));
+            file.DropDownItems.Add("&Close", null, (s, e) => Try(() => application.Close(true)));
             file.DropDownItems.Add("E&xit", null, (s, e) => Close());
             menu.Items.Add(file);
 
@@ -93,7 +93,7 @@ namespace OfficeHost
         {
             while (HostedApplication.ActiveWindow != null)
             {
-                if (!HostedApplication.Close(true))
+                if (!Try(() => HostedApplication.Close(true)))
                 {
                     e.Cancel = true;
                     return;
@@ -114,15 +114,19 @@ namespace OfficeHost
             }
         }
 
-        private void Save()
+        /// <summary>
+        /// Runs a command of the user's; a failure (e.g. a save the server refused) is shown.
+        /// </summary>
+        private bool Try(Func<bool> command)
         {
             try
             {
-                HostedApplication.Save();
+                return command();
             }
             catch (Exception e)
             {
                 MessageBox.Show(this, e.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }
 
