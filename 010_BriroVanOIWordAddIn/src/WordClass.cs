@@ -31,6 +31,12 @@ namespace BriroVan.OI.WordAddIn
     {
         #region Members
 
+        private Microsoft.Office.Interop.Word.Document _document;
+        private ThisAddIn _addInInst = Globals.ThisAddIn;
+        private IntPtr _hWnd;
+        private WdProtectionType docProtectionType;
+        public bool DocIsNonEditable { get; private set; }
+
         /// <summary>
         /// Hack to reload the docuement if it's dead
         /// </summary>
@@ -89,10 +95,11 @@ namespace BriroVan.OI.WordAddIn
         /// <param name="guid">BriroVan object guid</param>
         /// <param name="name">BriroVan document name</param>
         public WordClass(Microsoft.Office.Interop.Word.Document doc, String guid, String name)
-            : base(guid: guid, name: name, tmDocPath: doc.Path)
+            : base(null, guid, name, doc.Path)
         {
             // Create reference to the application's host (the Word application) for the events that are fired
             document = doc;
+            ((DocumentEvents2_Event)doc).Close += docEvent_Close;
             _hWnd = IntPtr.Zero;
             wordHelpers = new WordClassHelpers();
 
@@ -189,7 +196,7 @@ namespace BriroVan.OI.WordAddIn
                     if (!AgentDeferredCheckInInProgress && BriroVan.Web.Interfaces.IntegrationHelper.IsUsingIntegrationAgent(Path.Combine(oldPath, OriginalName)))
                     {
                         var md = BriroVan.Web.Interfaces.FileMetadataHelper.LoadMetadata(Path.Combine(oldPath, OriginalName) + ".json");
-                        md.Status = FileEventStatus.Completed;
+                        md.Status = FileEventStatus.Complete;
                         FileMetadataHelper.SaveMetadata(md);
                     }
                 }
@@ -235,7 +242,7 @@ namespace BriroVan.OI.WordAddIn
                 // On failure the BriroVan buttons are disabled, because the object may be half
                 // torn down.
                 BriroVanButtonsEnable = false;
-                ShowException(ex: ex);
+                ShowException(ex);
                 ret = false;
             }
             finally
@@ -522,7 +529,7 @@ namespace BriroVan.OI.WordAddIn
 
                 // GetLinkToScroll supplies the link to show. The navigation only runs when it
                 // returns true and a non-blank guid.
-                if (GetLinkToScroll(docName, ref linkGuid) && !string.IsNullOrWhiteSpace(linkGuid))
+                if (GetLinkToScroll(docName, out linkGuid) && !string.IsNullOrWhiteSpace(linkGuid))
                 {
                     return this.OnJumpToItemInDocument(linkGuid);
                 }
@@ -1033,6 +1040,30 @@ namespace BriroVan.OI.WordAddIn
         }
 
         /// <summary>
+        /// The guid of the BriroVan link on the selected picture, or empty when none is selected.
+        /// </summary>
+        public override string IsHyperlinkSelected()
+        {
+            Hyperlink hyperlink = SelectedHyperlink();
+            return hyperlink == null ? string.Empty : GetGuidFromLinkAddress(document.Name, hyperlink.Address);
+        }
+
+        /// <summary>
+        /// As in Excel, true unless the selected picture holds a link without "NotVisible".
+        /// </summary>
+        public override bool DoesSelectedHyperlinkContainNotVisible()
+        {
+            Hyperlink hyperlink = SelectedHyperlink();
+            return hyperlink == null || hyperlink.Address.Contains(BriroVanLinkNotVisible);
+        }
+
+        private Hyperlink SelectedHyperlink()
+        {
+            InlineShapes selected = document.Application.Selection.Range.InlineShapes;
+            return selected.Count == 1 ? selected[1].Hyperlink : null;
+        }
+
+        /// <summary>
         /// Returns true of Word is blocked and can't navigate to a particular item.  i.e., a model dialog 
         /// is open that causes the UI to be unavailable
         /// </summary>
@@ -1190,7 +1221,7 @@ namespace BriroVan.OI.WordAddIn
                             var md = FileMetadataHelper.LoadMetadata(linkedWorkpaper + ".json");
                             md.CheckInRequested = false;
                             md.ClearCheckOutRequested = true;
-                            md.Status = FileEventStatus.Completed;
+                            md.Status = FileEventStatus.Complete;
                             FileMetadataHelper.SaveMetadata(md);
                         }
                         // Set before Close so that close handling sees a deferred agent check-in
@@ -1234,7 +1265,7 @@ namespace BriroVan.OI.WordAddIn
                         // _checkInAlreadyPerformed is set before the check-in, presumably so close
                         // and save handlers do not start a second one.
                         _checkInAlreadyPerformed = true;
-                        CheckInDocument(fileName: null);
+                        CheckInDocument(path: null);
                         return;
                     }
                 }
@@ -1339,7 +1370,7 @@ namespace BriroVan.OI.WordAddIn
                 AfterSaveTimer.Enabled = false;
                 AfterSaveTimer = null;
                 _checkInAlreadyPerformed = true;
-                CheckInDocument(fileName: null);
+                CheckInDocument(path: null);
             }
             else
             {
