@@ -1327,7 +1327,8 @@ namespace BriroVan.OI.WordAddIn
                 _addInInst.Application.Caption += "{TM}";
                 foreach (var p in Process.GetProcessesByName("winword"))
                 {
-                    if (p.MainWindowTitle.Contains("{TM}"))
+                    // Mono gives no window title (null) for another process.
+                    if (p.MainWindowTitle?.Contains("{TM}") == true)
                     {
                         handle = p.MainWindowHandle;
                         break;
