@@ -6,18 +6,123 @@ using BriroVan.OI.WordAddIn;
 
 namespace WordAddIn1
 {
+    /// <summary>
+    /// The add-in that Word loads. Every document opened from the server (a webdav address, or a
+    /// file of the integration agent) gets one WordClass, which connects it to the server; the
+    /// ribbon's callbacks go to the active document's one.
+    /// </summary>
     public partial class ThisAddIn
     {
-        internal Microsoft.Office.Interop.Word.Application Application;
-        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes;
+        private readonly Dictionary<string, WordClass> _wordClasses = new Dictionary<string, WordClass>();
+
+        /// <summary>
+        /// The WordClass of the active document, or null when it is not a server workpaper.
+        /// </summary>
+        internal WordClass ActiveWordClass
+        {
+            get
+            {
+                Document document = Application.ActiveDocument;
+                WordClass wordClass = null;
+                if (document != null)
+                {
+                    _wordClasses.TryGetValue(document.Path + document.Name, out wordClass);
+                }
+                return wordClass;
+            }
+        }
+
+        private void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            Application.DocumentOpen += Application_DocumentOpen;
+            Application.NewDocument += Application_DocumentOpen;
+            Application.DocumentBeforeSave += Application_DocumentBeforeSave;
+            Application.DocumentBeforeClose += Application_DocumentBeforeClose;
+
+            // Documents that Word opened before the add-in started.
+            foreach (Document document in Application.Documents)
+            {
+                Application_DocumentOpen(document);
+            }
+        }
 
         public void DocumentHasClosed(string path, string name)
         {
+            _wordClasses.Remove(path + name);
         }
-    }
 
-    internal static class Globals
-    {
-        internal static ThisAddIn ThisAddIn { get; set; }
+        private void Application_DocumentOpen(Document document)
+        {
+            string key = document.Path + document.Name;
+            if (_wordClasses.ContainsKey(key) || !OfficeBaseClass.IsABriroVanWP(document.Path + "\\" + document.Name))
+            {
+                return;
+            }
+
+            var wordClass = new WordClass(document, Guid.NewGuid().ToString("N"), document.Name);
+            wordClass.OriginalName = document.Name;
+            wordClass.OriginalDictKey = key;
+            _wordClasses[key] = wordClass;
+            wordClass.BriroVanRibbonShow();
+
+            if (document.ReadOnly)
+            {
+                wordClass.CreateReadOnlyTaskPane(CustomTaskPanes, document.ActiveWindow);
+                wordClass.ShowHideReadOnlyTaskPane(true);
+            }
+        }
+
+        /// <summary>
+        /// A workpaper that is not checked out to this user is not saved to the server. A save-as
+        /// goes ahead: the timer that watches the Saved flag then finishes it.
+        /// </summary>
+        private void Application_DocumentBeforeSave(Document document, ref bool saveAsUI, ref bool cancel)
+        {
+            if (!_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass))
+            {
+                return;
+            }
+
+            if (saveAsUI)
+            {
+                wordClass.CompletedSaveAs = false;
+                if (wordClass.CheckInOutBtnsVisible && !wordClass.IHaveDocCheckedOut)
+                {
+                    wordClass.RestartTrackSavedFlagTimer_SaveAs();
+                }
+            }
+            else if (wordClass.CheckInOutBtnsVisible && !wordClass.IHaveDocCheckedOut)
+            {
+                wordClass.ShowCheckoutBeforeSaveMessage();
+                cancel = true;
+            }
+            else
+            {
+                // With ServerSendsSaveAck the server acknowledges the save (OnSaveComplete).
+                wordClass.IsSaveAckPending = wordClass.ServerSendsSaveAck;
+            }
+        }
+
+        private void Application_DocumentBeforeClose(Document document, ref bool cancel)
+        {
+            if (_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass))
+            {
+                cancel = !wordClass.OnIsOkToExit();
+            }
+        }
+
+        protected override Microsoft.Office.Core.IRibbonExtensibility CreateRibbonExtensibilityObject()
+        {
+            return new WordRibbon();
+        }
+
+        #region VSTO generated code
+
+        private void InternalStartup()
+        {
+            this.Startup += new System.EventHandler(ThisAddIn_Startup);
+        }
+
+        #endregion
     }
 }

@@ -3,13 +3,14 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using OfficeHost.Excel;
+using OfficeHost.Word;
 
 namespace OfficeHost
 {
     internal static class Program
     {
         /// <summary>
-        /// OfficeHost.exe excel &lt;add-in assembly&gt; [/r] [document]: loads the add-in, then opens the
+        /// OfficeHost.exe excel|word &lt;add-in assembly&gt; [/r] [document]: loads the add-in, then opens the
         /// document (a file or a webdav address; /r read-only).
         /// </summary>
         [STAThread]
@@ -18,7 +19,7 @@ namespace OfficeHost
             IHostedApplication application = args.Length < 2 ? null : NewApplication(args[0]);
             if (application == null)
             {
-                Console.Error.WriteLine("Usage: OfficeHost.exe excel <add-in assembly> [/r] [document]");
+                Console.Error.WriteLine("Usage: OfficeHost.exe excel|word <add-in assembly> [/r] [document]");
                 return 2;
             }
             bool readOnly = args.Skip(2).Contains("/r", StringComparer.OrdinalIgnoreCase);
@@ -40,6 +41,8 @@ namespace OfficeHost
             {
                 case "excel":
                     return new ExcelHost();
+                case "word":
+                    return new WordHost();
                 default:
                     return null;
             }

@@ -1,12 +1,14 @@
 // Stand-in for the Word application of Microsoft.Office.Interop.Word: its open documents, the active
-// window and selection, and the application events that an add-in subscribes. The host program
-// creates it on its UI thread; documents are stand-in Documents (see Document.cs).
+// window and selection, and the application events that an add-in subscribes. Not a word processor:
+// the host program (stubs/OfficeHost) creates it on its UI thread and opens, shows and stores the
+// documents. As Word's COM objects: calls from other threads that raise events (Save, Close,
+// Activate) run on the host's UI thread, and calls from other threads are refused while a modal
+// dialog is open.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Threading;
+using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Word
 {
@@ -17,11 +19,17 @@ namespace Microsoft.Office.Interop.Word
 
     public class Application
     {
+        private readonly SynchronizationContext _ui;
         private readonly Thread _uiThread = Thread.CurrentThread;
+        private string _caption;
 
-        public Application()
+        /// <summary>
+        /// Created on the host's UI thread, which then runs every call that raises events.
+        /// </summary>
+        internal Application()
         {
-            Documents = new Documents(this);
+            _ui = SynchronizationContext.Current;
+            Documents = new Documents();
         }
 
         public event ApplicationEvents4_DocumentOpenEventHandler DocumentOpen;
@@ -29,39 +37,32 @@ namespace Microsoft.Office.Interop.Word
         public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
         public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
 
-        /// <summary>
-        /// Raised by Activate, for the host to bring its window to the front.
-        /// </summary>
-        public event EventHandler Activated;
-
         public Documents Documents { get; private set; }
-        public Document ActiveDocument { get; internal set; }
+        public Document ActiveDocument { get; private set; }
+        public Window ActiveWindow => ActiveDocument?.ActiveWindow;
+        public Selection Selection => ActiveDocument?.Selection;
 
-        public Window ActiveWindow
+        /// <summary>
+        /// An empty caption gives back the default one.
+        /// </summary>
+        public string Caption
         {
-            get { return ActiveDocument?.ActiveWindow; }
+            get { return string.IsNullOrEmpty(_caption) ? "Word" : _caption; }
+            set { _caption = value; OnChanged(); }
         }
 
-        public Selection Selection
-        {
-            get { return ActiveDocument?.Selection; }
-        }
-
-        public string Caption { get; set; } = "Word";
         public bool ScreenUpdating { get; set; } = true;
-        public string Version { get; } = "16.0";
+        public string Version => "16.0";
         public bool Visible { get; set; } = true;
         public WdWindowState WindowState { get; set; } = WdWindowState.wdWindowStateNormal;
 
+        /// <summary>
+        /// Brings Word's window to the front (the host is told through Changed).
+        /// </summary>
         public void Activate()
         {
-            Activated?.Invoke(this, EventArgs.Empty);
+            OnChanged();
         }
-
-        /// <summary>
-        /// The session of the http(s) documents' server, as the sign-in of an address gives it.
-        /// </summary>
-        internal CookieContainer Cookies { get; } = new CookieContainer();
 
         /// <summary>
         /// The text that Selection.Copy took.
@@ -69,85 +70,100 @@ namespace Microsoft.Office.Interop.Word
         internal string Clipboard { get; set; }
 
         /// <summary>
+        /// The host's part of a save: writes the document to its file. Throws when that fails.
+        /// </summary>
+        internal Action<Document> Store { get; set; }
+
+        /// <summary>
+        /// Raised, on the thread that made it, after any change the host's view shows.
+        /// </summary>
+        internal event EventHandler Changed;
+
+        /// <summary>
         /// True while the host shows a modal dialog and the caller is not on the host's UI thread:
-        /// COM then refuses calls with RPC_E_SERVERCALL_RETRYLATER.
+        /// COM then refuses the call with RPC_E_SERVERCALL_RETRYLATER.
         /// </summary>
         internal bool Busy
         {
             get { return Thread.CurrentThread != _uiThread && System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().Any(f => f.Modal); }
         }
 
-        internal void OnDocumentBeforeSave(Document document, ref bool saveAsUI, ref bool cancel)
+        internal void OnChanged()
         {
-            DocumentBeforeSave?.Invoke(document, ref saveAsUI, ref cancel);
+            Changed?.Invoke(this, EventArgs.Empty);
         }
 
-        internal void OnDocumentBeforeClose(Document document, ref bool cancel)
+        /// <summary>
+        /// Runs an action on Word's UI thread, as COM runs a call from another thread.
+        /// </summary>
+        internal void OnUiThread(Action action)
         {
-            DocumentBeforeClose?.Invoke(document, ref cancel);
+            if (_ui == null || SynchronizationContext.Current == _ui)
+            {
+                action();
+                return;
+            }
+            Exception failure = null;
+            _ui.Send(state =>
+            {
+                try { action(); }
+                catch (Exception e) { failure = e; }
+            }, null);
+            if (failure != null) throw failure;
         }
 
-        internal void OnDocumentOpen(Document document, bool isNew)
+        /// <summary>
+        /// Adds an opened or a new document, makes it active and raises DocumentOpen or NewDocument.
+        /// </summary>
+        internal void Add(Document document, bool isNew)
         {
+            Documents.List.Add(document);
             ActiveDocument = document;
+            OnChanged();
             if (isNew) NewDocument?.Invoke(document);
             else DocumentOpen?.Invoke(document);
+        }
+
+        internal void Activate(Document document)
+        {
+            ActiveDocument = document;
+            OnChanged();
+        }
+
+        internal bool OnBeforeSave(Document document)
+        {
+            bool saveAsUI = false, cancel = false;
+            DocumentBeforeSave?.Invoke(document, ref saveAsUI, ref cancel);
+            return !cancel;
+        }
+
+        internal bool OnBeforeClose(Document document)
+        {
+            bool cancel = false;
+            DocumentBeforeClose?.Invoke(document, ref cancel);
+            return !cancel;
+        }
+
+        internal void Remove(Document document)
+        {
+            Documents.List.Remove(document);
+            if (ActiveDocument == document)
+            {
+                ActiveDocument = Documents.List.Items.LastOrDefault();
+            }
+            OnChanged();
         }
     }
 
     public class Documents : IEnumerable
     {
-        private readonly Application _application;
-        private readonly List<Document> _documents = new List<Document>();
-        private int _created;
+        internal readonly ItemList<Document> List = new ItemList<Document>();
 
-        internal Documents(Application application)
-        {
-            _application = application;
-        }
-
-        public int Count
-        {
-            get { return _documents.Count; }
-        }
-
-        /// <summary>
-        /// Opens a file or an http(s) address (the document already open there is activated instead).
-        /// </summary>
-        public Document Open(object FileName, object ConfirmConversions = null, object ReadOnly = null)
-        {
-            Document document = _documents.FirstOrDefault(d => d.FullName == (string)FileName);
-            if (document != null)
-            {
-                document.Activate();
-                return document;
-            }
-            document = new Document(_application, (string)FileName, Document.Given(ReadOnly) && (bool)ReadOnly);
-            _documents.Add(document);
-            _application.OnDocumentOpen(document, false);
-            return document;
-        }
-
-        /// <summary>
-        /// A new empty document.
-        /// </summary>
-        public Document Add(object Template = null)
-        {
-            var document = new Document(_application, null, false) { Number = ++_created };
-            _documents.Add(document);
-            _application.OnDocumentOpen(document, true);
-            return document;
-        }
-
-        internal void Remove(Document document)
-        {
-            _documents.Remove(document);
-            if (_application.ActiveDocument == document) _application.ActiveDocument = _documents.LastOrDefault();
-        }
+        public int Count => List.Items.Count;
 
         public IEnumerator GetEnumerator()
         {
-            return _documents.ToList().GetEnumerator();
+            return List.Items.GetEnumerator();
         }
     }
 
@@ -159,16 +175,29 @@ namespace Microsoft.Office.Interop.Word
         internal Window(Document document)
         {
             Document = document;
+            View = new View(document.Application);
         }
 
         public Document Document { get; private set; }
-        public View View { get; } = new View();
+        public View View { get; private set; }
         public bool Visible { get; set; } = true;
         public WdWindowState WindowState { get; set; } = WdWindowState.wdWindowStateNormal;
     }
 
     public class View
     {
-        public WdViewType Type { get; set; } = WdViewType.wdPrintView;
+        private readonly Application _application;
+        private WdViewType _type = WdViewType.wdPrintView;
+
+        internal View(Application application)
+        {
+            _application = application;
+        }
+
+        public WdViewType Type
+        {
+            get { return _type; }
+            set { _type = value; _application.OnChanged(); }
+        }
     }
 }

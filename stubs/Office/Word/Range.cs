@@ -79,9 +79,9 @@ namespace Microsoft.Office.Interop.Word
 
         public void Select()
         {
-            Document.Activate();
             Document.Selection.Span.Start = Start;
             Document.Selection.Span.End = End;
+            Document.Application.OnChanged();
         }
 
         /// <summary>
