@@ -7,7 +7,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Excel
@@ -18,7 +17,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Application
     {
-        private readonly SynchronizationContext _ui;
+        private readonly UiThread _ui = new UiThread();
         private string _caption;
         private bool _interactive = true;
 
@@ -27,7 +26,6 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal Application(int hwnd)
         {
-            _ui = SynchronizationContext.Current;
             Hwnd = hwnd;
             Workbooks = new Workbooks();
         }
@@ -107,18 +105,7 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal void OnUiThread(Action action)
         {
-            if (_ui == null || SynchronizationContext.Current == _ui)
-            {
-                action();
-                return;
-            }
-            Exception failure = null;
-            _ui.Send(state =>
-            {
-                try { action(); }
-                catch (Exception e) { failure = e; }
-            }, null);
-            if (failure != null) throw failure;
+            _ui.Run(action);
         }
 
         /// <summary>

@@ -7,7 +7,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Threading;
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Word
@@ -19,8 +18,7 @@ namespace Microsoft.Office.Interop.Word
 
     public class Application
     {
-        private readonly SynchronizationContext _ui;
-        private readonly Thread _uiThread = Thread.CurrentThread;
+        private readonly UiThread _ui = new UiThread();
         private string _caption;
 
         /// <summary>
@@ -28,7 +26,6 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         internal Application()
         {
-            _ui = SynchronizationContext.Current;
             Documents = new Documents();
         }
 
@@ -85,7 +82,7 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         internal bool Busy
         {
-            get { return Thread.CurrentThread != _uiThread && System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().Any(f => f.Modal); }
+            get { return !_ui.IsCurrent && System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList().Any(f => f.Modal); }
         }
 
         internal void OnChanged()
@@ -98,18 +95,7 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         internal void OnUiThread(Action action)
         {
-            if (_ui == null || SynchronizationContext.Current == _ui)
-            {
-                action();
-                return;
-            }
-            Exception failure = null;
-            _ui.Send(state =>
-            {
-                try { action(); }
-                catch (Exception e) { failure = e; }
-            }, null);
-            if (failure != null) throw failure;
+            _ui.Run(action);
         }
 
         /// <summary>
