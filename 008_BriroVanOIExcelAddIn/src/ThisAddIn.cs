@@ -118,11 +118,14 @@ namespace BriroVan.OI.ExcelAddIn
             }
         }
 
+        /// <summary>
+        /// A read-only workpaper with changes stays open.
+        /// </summary>
         private void Application_WorkbookBeforeClose(Workbook workbook, ref bool cancel)
         {
-            if (_excelClasses.TryGetValue(workbook.Path + workbook.Name, out ExcelClass excelClass))
+            if (_excelClasses.TryGetValue(workbook.Path + workbook.Name, out ExcelClass excelClass) && !excelClass.OnIsOkToExit())
             {
-                cancel = !excelClass.OnIsOkToExit();
+                cancel = true;
             }
         }
 
