@@ -9,30 +9,45 @@ namespace BriroVan.Tests
 {
     /// <summary>
     /// The Office host (stubs/OfficeHost) in this process, as a user starts it: its main window with
-    /// an add-in loaded, on a thread of its own that runs the message loop. Closed on Dispose, which
-    /// drops unsaved changes.
+    /// an add-in loaded, on the UI thread, which runs the message loop for every host of the test
+    /// run, as Office's one UI thread does. Closed on Dispose, which drops unsaved changes.
     /// </summary>
     internal sealed class HostedOffice : IDisposable
     {
-        private readonly Thread _thread;
+        private static readonly Control UiThread = StartUiThread();
 
         /// <summary>
         /// The application's part is made on the UI thread too: its controls must belong to it.
         /// </summary>
         public HostedOffice(Func<IHostedApplication> newApplication, string addInFile)
         {
-            var loaded = new ManualResetEventSlim();
-            _thread = new Thread(() =>
+            Window = (HostWindow)UiThread.EndInvoke(UiThread.BeginInvoke(new Func<HostWindow>(() =>
             {
-                WindowsFormsSynchronizationContext.AutoInstall = false;
-                SynchronizationContext.SetSynchronizationContext(new ThreadContext());
-                Window = new HostWindow(newApplication(), Path.Combine(TestPrograms.BinFolder, addInFile));
-                Window.Load += (sender, e) => loaded.Set();
-                System.Windows.Forms.Application.Run(Window);
-            });
-            _thread.SetApartmentState(ApartmentState.STA);
-            _thread.Start();
-            Assert.True(loaded.Wait(30000), "The host did not start");
+                var window = new HostWindow(newApplication(), Path.Combine(TestPrograms.BinFolder, addInFile));
+                window.Show();
+                return window;
+            })));
+        }
+
+        private static Control StartUiThread()
+        {
+            Control control = null;
+            using (var started = new ManualResetEventSlim())
+            {
+                var thread = new Thread(() =>
+                {
+                    WindowsFormsSynchronizationContext.AutoInstall = false;
+                    SynchronizationContext.SetSynchronizationContext(new ThreadContext());
+                    control = new Control();
+                    control.CreateControl();
+                    started.Set();
+                    System.Windows.Forms.Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                started.Wait();
+            }
+            return control;
         }
 
         public HostWindow Window { get; private set; }
@@ -79,7 +94,7 @@ namespace BriroVan.Tests
         /// <summary>
         /// What WindowsFormsSynchronizationContext is on Windows: it runs what is posted on this
         /// thread's message loop. Mono's sends everything to the thread that made the process's
-        /// first control, which in a test run is another test's thread.
+        /// first control, which in a test run may be another test's thread.
         /// </summary>
         private sealed class ThreadContext : SynchronizationContext
         {
@@ -112,8 +127,7 @@ namespace BriroVan.Tests
         {
             using (MessageBoxes.Answer(DialogResult.No))
             {
-                Window.BeginInvoke(new MethodInvoker(Window.Close));
-                _thread.Join(30000);
+                Run(() => Window.Close());
             }
         }
     }

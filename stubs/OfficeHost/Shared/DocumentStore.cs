@@ -60,6 +60,9 @@ namespace OfficeHost
             request.Method = method;
             request.Proxy = null;
             request.CookieContainer = _cookies;
+            // The application's own transfers, apart from the add-in's connections to the same
+            // server (2 at most, one of them held by its long poll).
+            request.ConnectionGroupName = "OfficeHost";
             if (content != null)
             {
                 request.ContentType = "application/octet-stream";
