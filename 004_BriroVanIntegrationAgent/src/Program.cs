@@ -33,6 +33,20 @@ namespace BriroVan.Integration.Agent
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
 
+                // Initialize culture information.
+                LocalSettingsManager localSettingsMgr = new LocalSettingsManager("BriroVan.Integration.Agent");
+
+                var userPrefCulture = CultureInfo.CurrentCulture.Name;
+                // An empty saved preference means none was chosen, so the current
+                // system culture name is kept.
+                var savedPrefCulture = localSettingsMgr.GetPreferredCulture();
+                if (savedPrefCulture.Length > 0)
+                {
+                    userPrefCulture = savedPrefCulture;
+                }
+
+                SetApplicationCulture(userPrefCulture);
+
                 using (var mainForm = new UI.MainForm())
                 {
                     var storageFolder = UI.Agent.GetStorageFolder("BriroVan.Integration.Agent");
@@ -85,20 +99,6 @@ namespace BriroVan.Integration.Agent
                             {
                                 UI.Agent.CreateAgentInstance(storageFolder, metadata);
                             }
-
-                            // Initialize culture information.
-                            LocalSettingsManager localSettingsMgr = new LocalSettingsManager("BriroVan.Integration.Agent");
-
-                            var userPrefCulture = CultureInfo.CurrentCulture.Name;
-                            // An empty saved preference means none was chosen, so the current
-                            // system culture name is kept.
-                            var savedPrefCulture = localSettingsMgr.GetPreferredCulture();
-                            if (savedPrefCulture.Length > 0)
-                            {
-                                userPrefCulture = savedPrefCulture;
-                            }
-
-                            SetApplicationCulture(userPrefCulture);
 
                             Application.Run(mainForm);
                         }

@@ -3,7 +3,7 @@ using BriroVan.Helpers;
 using BriroVan.Web.Interfaces;
 using System.IO;
 using System.Windows.Forms;
-using static BriroVan.Integration.Agent.Agent;
+using static BriroVan.Integration.Agent.UI.Agent;
 using System.Reflection;
 using System.Configuration;
 using System.Collections.Concurrent;
@@ -91,7 +91,8 @@ namespace BriroVan.Integration.Agent.UI {
         /// Initialize a notify icon
         /// </summary>
         private void MainForm_Load(object sender, EventArgs e) {
-           
+            // Mono raises Load a second time when the window starts hidden: set up only once.
+            if (this.notifyIcon != null) return;
             // The window is shown when the monitor was requested or the agent was started without
             // parameters. Otherwise it starts hidden in the tray.
             if (this.showUI || Agent.IsAgentRunningWithoutParams) {
