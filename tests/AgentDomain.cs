@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using BriroVan.Integration.Agent.UI;
+using Newtonsoft.Json.Linq;
 
 namespace BriroVan.Tests
 {
@@ -20,6 +22,7 @@ namespace BriroVan.Tests
     internal static class AgentDomain
     {
         private static Thread program;
+        private static MainForm window;
 
         public static void Run(CrossAppDomainDelegate body, IDictionary<string, object> data = null, params string[] settings)
         {
@@ -48,25 +51,38 @@ namespace BriroVan.Tests
             }
             finally
             {
-                AppDomain.Unload(domain);
+                // A domain whose window thread still runs cannot be unloaded under Mono: it is left.
+                if (!(bool)domain.GetData("running"))
+                {
+                    AppDomain.Unload(domain);
+                }
                 Directory.Delete(folder, true);
             }
         }
 
         public static T Get<T>(string name) => (T)AppDomain.CurrentDomain.GetData(name);
 
-        /// <summary>Starts Program.Main with these arguments on its own UI thread.</summary>
+        /// <summary>
+        /// Starts Program.Main with these arguments on its own UI thread, and waits until its
+        /// window has started the agent (the window is the agent's log handler; it may be hidden).
+        /// </summary>
         public static void Start(params string[] args)
         {
             program = new Thread(() => typeof(BriroVan.Integration.Agent.Program).Assembly.EntryPoint.Invoke(null, new object[] { args }));
             program.SetApartmentState(ApartmentState.STA);
             program.Start();
+            FieldInfo logEvent = typeof(Agent).GetField("LogEvent", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (!TestPrograms.WaitFor(() => Agent.GetAgent() != null && (window = (logEvent.GetValue(Agent.GetAgent()) as Delegate)?.Target as MainForm) != null))
+            {
+                throw new TimeoutException("The agent's window did not start it");
+            }
         }
 
         /// <summary>Waits for the program to end.</summary>
         public static bool Ended(int timeoutMs = 15000) => program.Join(timeoutMs);
 
-        public static MainForm Window => Find<MainForm>();
+        /// <summary>The program's window, also while it is hidden (hidden forms are not in OpenForms).</summary>
+        public static MainForm Window => window;
 
         /// <summary>Waits for an open form of this type and returns it.</summary>
         public static T Find<T>(int timeoutMs = 20000) where T : Form
@@ -92,9 +108,22 @@ namespace BriroVan.Tests
         }
 
         /// <summary>Runs on the window's thread and returns the result.</summary>
-        public static T Ui<T>(Func<T> func) => (T)Window.Invoke(func);
+        public static T Ui<T>(Func<T> func) => (T)Wait(Window.BeginInvoke(func));
 
-        public static void Ui(Action action) => Window.Invoke(action);
+        public static void Ui(Action action) => Wait(Window.BeginInvoke(action));
+
+        /// <summary>
+        /// Mono loses a call posted to a window while the window makes its handle anew (as it does
+        /// when it hides itself to the tray): such a call fails here instead of waiting forever.
+        /// </summary>
+        private static object Wait(IAsyncResult call)
+        {
+            if (!call.AsyncWaitHandle.WaitOne(15000))
+            {
+                throw new TimeoutException("The window did not run the call");
+            }
+            return Window.EndInvoke(call);
+        }
 
         /// <summary>
         /// Clicks a menu or tool strip item of a form without waiting, as a dialog it opens keeps
@@ -138,7 +167,7 @@ namespace BriroVan.Tests
 
         public static bool WaitForLine(string listName, string text, int timeoutMs = 20000)
         {
-            return TestPrograms.WaitFor(() => Lines(listName).Any(l => l.Contains(text)), timeoutMs);
+            return TestPrograms.WaitFor(() => Lines(listName).Any(l => l.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0), timeoutMs);
         }
 
         /// <summary>Answers Mono's message box (a form of its own) with one of its buttons.</summary>
@@ -165,6 +194,19 @@ namespace BriroVan.Tests
             }
         }
 
+        /// <summary>
+        /// Calls the stand-in server's control endpoint (data "server" is its base address) from
+        /// inside the agent's domain, e.g. Server("control/state") or Server("control/signout", "{}").
+        /// </summary>
+        public static JObject Server(string path, string json = null)
+        {
+            using (var client = new WebClient { Proxy = null })
+            {
+                string reply = json == null ? client.DownloadString(Get<string>("server") + path) : client.UploadString(Get<string>("server") + path, json);
+                return reply.Length == 0 ? null : JObject.Parse(reply);
+            }
+        }
+
         private class Runner : MarshalByRefObject
         {
             public string Run(CrossAppDomainDelegate body)
@@ -180,14 +222,23 @@ namespace BriroVan.Tests
                     {
                         if (program != null && program.IsAlive)
                         {
-                            OpenForm<MainForm>()?.BeginInvoke(new Action(Application.Exit));
-                            program.Join(5000);
+                            // Nothing open, so the program exits without asking.
+                            window?.BeginInvoke(new Action(() =>
+                            {
+                                Agent.GetAgent().Stop();
+                                Application.Exit();
+                            }));
+                            program.Join(10000);
                         }
                     }
                     catch (Exception)
                     {
                     }
                     return e.ToString();
+                }
+                finally
+                {
+                    AppDomain.CurrentDomain.SetData("running", program != null && program.IsAlive);
                 }
             }
         }

@@ -212,7 +212,7 @@ namespace BriroVan.Integration.Agent.UI
             {
                 try
                 {
-                    ProcessStartInfo info = new ProcessStartInfo("curl", "-v -I --max-time 30 \"" + request.Host + "\"")
+                    ProcessStartInfo info = new ProcessStartInfo("curl", "-sS -v -I --max-time 30 \"" + request.Host + "\"")
                     {
                         UseShellExecute = false,
                         CreateNoWindow = true,
@@ -262,7 +262,7 @@ namespace BriroVan.Integration.Agent.UI
             {
                 this.LogDebug(string.Format("{0}: {1} = {2}", key.Name, name, key.GetValue(name)), "GetTrustedZones");
             }
-            return key.ValueCount;
+            return key.ValueCount > 0 ? 1 : 0;
         }
 
         private void InactivityTimer_Tick(object sender, EventArgs e)

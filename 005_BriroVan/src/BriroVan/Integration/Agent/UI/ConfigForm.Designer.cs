@@ -83,7 +83,9 @@ namespace BriroVan.Integration.Agent.UI
             // saveButton
             // 
             resources.ApplyResources(this.saveButton, "saveButton");
-            this.saveButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            // Mono closes a modal form as soon as a button sets its DialogResult, before the Click
+            // handler has validated the input; the handler sets OK itself once the input is valid.
+            this.saveButton.DialogResult = System.Environment.OSVersion.Platform == System.PlatformID.Win32NT ? System.Windows.Forms.DialogResult.OK : System.Windows.Forms.DialogResult.None;
             this.saveButton.Name = "saveButton";
             this.saveButton.UseVisualStyleBackColor = true;
             this.saveButton.Click += new System.EventHandler(this.saveButton_Click);

@@ -24,6 +24,7 @@ namespace BriroVan.Integration.Agent.UI {
         private NotifyIcon notifyIcon;
         private IntPtr windowHandle;
         private object reauthenticateLock = new object();
+        private bool loaded;
         bool showUI = CommandHelper.GetShowMonitor();
         public MainForm() {
             InitializeComponent();
@@ -91,8 +92,10 @@ namespace BriroVan.Integration.Agent.UI {
         /// Initialize a notify icon
         /// </summary>
         private void MainForm_Load(object sender, EventArgs e) {
-            // Mono raises Load a second time when the window starts hidden: set up only once.
-            if (this.notifyIcon != null) return;
+            // Mono raises Load again each time it makes the window's handle anew (ShowInTaskbar
+            // does), also from within this handler: the window is set up once.
+            if (this.loaded) return;
+            this.loaded = true;
             // The window is shown when the monitor was requested or the agent was started without
             // parameters. Otherwise it starts hidden in the tray.
             if (this.showUI || Agent.IsAgentRunningWithoutParams) {
@@ -106,6 +109,8 @@ namespace BriroVan.Integration.Agent.UI {
                 this.Opacity = 0;               
                 this.WindowState = FormWindowState.Minimized;
                 this.ShowInTaskbar = false;
+                // Mono shows the window once Load is done in any case: it is hidden after that.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT) this.BeginInvoke(new Action(this.Hide));
             }
 
             // The flag is cleared once it has been read, so it only affects this first show/hide
@@ -443,7 +448,7 @@ namespace BriroVan.Integration.Agent.UI {
                         "BriroVan\\Integration\\");
 
             if (System.IO.Directory.Exists(folder)) {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo {
+                this.OpenFolder(new System.Diagnostics.ProcessStartInfo {
                     FileName = folder,
                     UseShellExecute = true,
                     Verb = "open"
@@ -455,7 +460,7 @@ namespace BriroVan.Integration.Agent.UI {
             string folder = Agent.GetAgent().StorageFolder;
 
             if (System.IO.Directory.Exists(folder)) {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo {
+                this.OpenFolder(new System.Diagnostics.ProcessStartInfo {
                     FileName = folder,
                     UseShellExecute = true,
                     Verb = "open"
@@ -472,11 +477,25 @@ namespace BriroVan.Integration.Agent.UI {
                          "BriroVan\\Advanced Integration\\Logs\\");
 
             if (System.IO.Directory.Exists(folder)) {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo {
+                this.OpenFolder(new System.Diagnostics.ProcessStartInfo {
                     FileName = folder,
                     UseShellExecute = true,
                     Verb = "open"
                 });
+            }
+        }
+
+        /// <summary>
+        /// Opens a folder in the desktop's file manager (off Windows through xdg-open). Where the
+        /// desktop has none the error is logged.
+        /// </summary>
+        private void OpenFolder(System.Diagnostics.ProcessStartInfo folder) {
+            try {
+                System.Diagnostics.Process.Start(Environment.OSVersion.Platform == PlatformID.Win32NT ? folder
+                    : new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + folder.FileName.Replace('\\', '/') + "\"") { UseShellExecute = false });
+            }
+            catch (System.ComponentModel.Win32Exception ex) {
+                Agent.GetAgent().LogDebug("The folder " + folder.FileName + " could not be opened: " + ex.Message, "OpenFolder");
             }
         }
 
