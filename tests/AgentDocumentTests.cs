@@ -121,6 +121,9 @@ namespace BriroVan.Tests
                 string path = AgentDocument.Open();
                 AgentDocument.Save(path, "version 2", FileEventStatus.FileSaved);
                 Assert.Equal("version 2", AgentDocument.ServerContent());
+                // The agent's own write of the .json sends nothing more.
+                Thread.Sleep(2500);
+                Assert.Equal(2, AgentDocument.Versions().Count);
                 Assert.Equal(File.GetLastWriteTimeUtc(path), FileMetadataHelper.LoadMetadata(path + ".json").Uploaded);
                 ExitAnswering("Yes");
             }, _document.Data);
@@ -234,6 +237,52 @@ namespace BriroVan.Tests
                 Assert.Null(OpenForm<ProgressBarForm>());
                 ExitAnswering("Yes");
             }, _document.Data, "ShowProgressBar=true");
+        }
+
+        [Fact]
+        public void OpenErrors_AreShownAndLeaveNoDocumentOpen()
+        {
+            string other = _document.Server.DocumentUrl(12, 34, 5, 679, "Data.xyz");
+            _document.Server.StoreDocument(other, Encoding.UTF8.GetBytes("data"));
+            Dictionary<string, object> data = _document.Data;
+            data["other"] = other;
+            Run(() =>
+            {
+                Start();
+                string storage = Agent.GetAgent().StorageFolder;
+                void Request(string url) => FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(url, storage));
+
+                // Not on the server.
+                Request(Get<string>("url").Replace("Audit plan.docx", "Missing.docx"));
+                Assert.Contains("Missing.docx", AnswerMessageBox("OK"));
+                Assert.True(WaitForLine("listViewStatus", "Missing.docx ErrorDownloading"));
+                Assert.Empty(Directory.GetFiles(storage, "Missing.docx*", SearchOption.AllDirectories));
+
+                // No program is registered for its type.
+                Request(Get<string>("other"));
+                Assert.Contains(string.Format(LocalizedResources.NoAssociatedProgram, ".xyz"), AnswerMessageBox("OK"));
+                Assert.True(WaitForLine("listViewStatus", "Data.xyz Error"));
+                string path = Directory.GetFiles(storage, "Data.xyz", SearchOption.AllDirectories).Single();
+                Assert.Equal(FileEventStatus.Error, FileMetadataHelper.LoadMetadata(path + ".json").Status);
+                Assert.False(File.Exists(Get<string>("record")));
+                ExitAnswering("Yes");
+            }, data, "ShowMessageBox=true");
+        }
+
+        [Fact]
+        public void OpenDocument_RequestedAgain_IsOpenedWithoutDownloadingAgain()
+        {
+            Run(() =>
+            {
+                string path = AgentDocument.Open();
+                File.Delete(Get<string>("record"));
+                string storage = Agent.GetAgent().StorageFolder;
+                FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(Get<string>("url"), storage));
+                Assert.True(TestPrograms.WaitFor(() => File.Exists(Get<string>("record"))));
+                Assert.Equal(path, File.ReadAllLines(Get<string>("record")).Single());
+                Assert.Single(Server("control/state")["Requests"], r => (string)r["Method"] == "GET" && ((string)r["Path"]).EndsWith(".docx"));
+                ExitAnswering("Yes");
+            }, _document.Data);
         }
 
         [Fact]

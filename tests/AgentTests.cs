@@ -284,14 +284,17 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void TriggerFile_IsPickedUpByTheRunningAgent()
+        public void SecondLaunch_HandsTheRequestToTheRunningAgentInATriggerFile()
         {
             Run(() =>
             {
                 Start();
                 string storage = Agent.GetAgent().StorageFolder;
-                // As a second launch of the program writes it.
-                FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(Get<string>("url"), storage));
+                // A second launch in this process (its own domain) finds the named mutex held and
+                // hands the request over in a trigger file.
+                AppDomain second = AppDomain.CreateDomain("second launch", null, AppDomain.CurrentDomain.SetupInformation);
+                second.ExecuteAssembly(typeof(Agent).Assembly.Location, new[] { Get<string>("url") });
+                AppDomain.Unload(second);
                 Assert.True(WaitForLine("listViewStatus", ".docx Plan.docx ErrorDownloading"));
                 Assert.Empty(Directory.GetFiles(storage, "*.new"));
                 Exit();
