@@ -176,6 +176,23 @@ namespace BriroVan.Tests
         }
 
         [Fact]
+        public void ClosedInTheMetadata_TheDocumentIsNoLongerOpen()
+        {
+            Run(() =>
+            {
+                string path = AgentDocument.Open();
+                Assert.False(Ui(() => Agent.GetAgent().CanShutdown()));
+                // As the messaging library writes it when a PDF closes.
+                FileMetadata metadata = FileMetadataHelper.LoadMetadata(path + ".json");
+                metadata.Status = FileEventStatus.Closed;
+                FileMetadataHelper.SaveMetadata(metadata, false);
+                Assert.True(WaitForLine("listViewStatus", "Audit plan.docx Closed"));
+                Assert.True(Ui(() => Agent.GetAgent().CanShutdown()));
+                Exit();
+            }, _document.Data);
+        }
+
+        [Fact]
         public void ServerErrors_ShowServiceUnavailableOrFileSubmissionErrorInRed()
         {
             Run(() =>

@@ -225,12 +225,13 @@ namespace BriroVan.Tests
                     Assert.Equal(Get<string>("integration"), Opened("integrationToolStripMenuItem"));
                     Assert.EndsWith("Logs", Opened("logsToolStripMenuItem"));
 
-                    Environment.SetEnvironmentVariable("PATH", Get<string>("path"));
+                    // No opener at all, as on a machine without a desktop.
+                    Environment.SetEnvironmentVariable("PATH", "/nonexistent");
                     Click("storageToolStripMenuItem");
                     Assert.True(WaitForLine("listBoxLog", "could not be opened"));
                     Assert.Equal(new[] { "MainForm" }, Ui(() => Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name).ToArray()));
                     Exit();
-                }, new Dictionary<string, object> { ["record"] = record, ["path"] = path, ["integration"] = integration });
+                }, new Dictionary<string, object> { ["record"] = record, ["integration"] = integration });
             }
             finally
             {

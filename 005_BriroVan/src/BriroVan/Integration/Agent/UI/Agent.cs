@@ -416,7 +416,8 @@ namespace BriroVan.Integration.Agent.UI
         /// <summary>
         /// Acts on what changed since the agent last acted: a check-in or check-out clear that an
         /// add-in requested in the .json, or else a save of the document. A check-in or a clear
-        /// that the server accepts ends the tracking of the document.
+        /// that the server accepts ends the tracking of the document, and so does a Complete or
+        /// Closed status that an add-in writes.
         /// </summary>
         private async Task SyncDocumentAsync(string filepath)
         {
@@ -434,6 +435,13 @@ namespace BriroVan.Integration.Agent.UI
                     return;
                 }
                 FileMetadata metadata = FileMetadataHelper.LoadMetadata(json);
+                // An add-in marks a document it no longer edits here (saved elsewhere, or closed).
+                if (metadata.Status == FileEventStatus.Complete || metadata.Status == FileEventStatus.Closed)
+                {
+                    this.Untrack(filepath);
+                    this.RaiseFileEvent(filepath, metadata.Status);
+                    return;
+                }
                 bool checkIn = metadata.CheckInRequested;
                 bool clearCheckOut = metadata.ClearCheckOutRequested && !checkIn;
                 document.DocumentSeen = written;
