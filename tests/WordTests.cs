@@ -265,7 +265,7 @@ namespace BriroVan.Tests
 
             _host.Run(() => _word.Close(true));
 
-            Assert.False(_host.IsShown("TabBriroVan"));
+            Assert.Empty(_host.Run(() => _host.Window.TaskPanes.Panes));
             WaitFor(() => _server.Invocations("documentclosed").Any(), "The server was not told");
         }
     }
