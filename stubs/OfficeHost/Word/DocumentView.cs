@@ -28,8 +28,8 @@ namespace OfficeHost.Word
             _print.Click += (s, e) => Document.ActiveWindow.View.Type = WdViewType.wdPrintView;
             _read.Click += (s, e) => Document.ActiveWindow.View.Type = WdViewType.wdReadingView;
             _text.TextChanged += (s, e) => { if (!_showing) Edit(); };
-            _text.MouseUp += (s, e) => Select();
-            _text.KeyUp += (s, e) => Select();
+            _text.MouseUp += (s, e) => SelectInDocument();
+            _text.KeyUp += (s, e) => SelectInDocument();
             Controls.Add(_text);
             Controls.Add(status);
         }
@@ -87,13 +87,21 @@ namespace OfficeHost.Word
             while (start < now.Length && start < _shown.Length && now[start] == _shown[start]) start++;
             int end = 0;
             while (end < now.Length - start && end < _shown.Length - start && now[now.Length - 1 - end] == _shown[_shown.Length - 1 - end]) end++;
-            string shown = _shown;
-            _shown = now;
-            Document.Range(start, shown.Length - end).Text = now.Substring(start, now.Length - end - start);
-            Select();
+            try
+            {
+                Document.Range(start, _shown.Length - end).Text = now.Substring(start, now.Length - end - start);
+                _shown = now;
+                SelectInDocument();
+            }
+            catch (System.Runtime.InteropServices.COMException e)
+            {
+                // A document protected for reading refuses the edit: it is shown as it is.
+                ShowDocument();
+                MessageBox.Show(this, e.Message, _application.Caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
-        private new void Select()
+        private void SelectInDocument()
         {
             if (!_showing && Document != null) Document.Range(_text.SelectionStart, _text.SelectionStart + _text.SelectionLength).Select();
         }
