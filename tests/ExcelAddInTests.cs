@@ -289,38 +289,33 @@ namespace BriroVan.Tests
         }
 
         /// <summary>
-        /// Excel, as the stand-in host runs it with the Excel add-in on the UI thread, with one
-        /// workbook open and connected to the server.
+        /// Excel, as the stand-in host runs it with the Excel add-in, with one workbook open and
+        /// connected to the server.
         /// </summary>
         private sealed class ExcelSession : IDisposable
         {
+            private readonly HostedOffice _office;
             private DateTime _lastPress;
 
             public ExcelSession(string document, bool readOnly = false)
             {
-                Window = OfficeUiThread.Invoke(() =>
-                {
-                    Host = new ExcelHost();
-                    var window = new HostWindow(Host, Path.Combine(TestPrograms.BinFolder, "BriroVan.OI.ExcelAddIn.dll"));
-                    window.Show();
-                    return window;
-                });
+                _office = new HostedOffice(() => Host = new ExcelHost(), "BriroVan.OI.ExcelAddIn.dll");
                 Do(() => Host.Open(document, readOnly));
                 Assert.True(TestPrograms.WaitFor(() => Shown("AddIssueBtn")), "the add-in did not connect");
             }
 
-            public HostWindow Window { get; private set; }
+            public HostWindow Window => _office.Window;
             public ExcelHost Host { get; private set; }
-            public Workbook Workbook => Do(() => Host.Application.ActiveWorkbook);
+            public Workbook Workbook => Host.Application.ActiveWorkbook;
 
             public T Do<T>(Func<T> action)
             {
-                return (T)Window.Invoke(action);
+                return _office.Run(action);
             }
 
             public void Do(Action action)
             {
-                Window.Invoke(action);
+                _office.Run(action);
             }
 
             /// <summary>
@@ -330,13 +325,13 @@ namespace BriroVan.Tests
             public void Press(string id)
             {
                 Thread.Sleep((int)Math.Max(0, 600 - (DateTime.Now - _lastPress).TotalMilliseconds));
-                Do(() => Window.Ribbon.Press(id));
+                _office.Press(id);
                 _lastPress = DateTime.Now;
             }
 
             public bool Shown(string id)
             {
-                return Do(() => Window.Ribbon.IsShown(id));
+                return _office.IsShown(id);
             }
 
             /// <summary>
@@ -359,13 +354,7 @@ namespace BriroVan.Tests
 
             public void Dispose()
             {
-                Do(() =>
-                {
-                    while (Host.Application.ActiveWorkbook != null && Host.Close(false))
-                    {
-                    }
-                    Window.Close();
-                });
+                _office.Dispose();
             }
         }
     }
