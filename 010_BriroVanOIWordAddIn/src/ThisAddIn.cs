@@ -103,11 +103,14 @@ namespace WordAddIn1
             }
         }
 
+        /// <summary>
+        /// A read-only workpaper with changes stays open.
+        /// </summary>
         private void Application_DocumentBeforeClose(Document document, ref bool cancel)
         {
-            if (_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass))
+            if (_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass) && !wordClass.OnIsOkToExit())
             {
-                cancel = !wordClass.OnIsOkToExit();
+                cancel = true;
             }
         }
 
