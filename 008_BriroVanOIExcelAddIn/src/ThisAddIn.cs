@@ -88,33 +88,13 @@ namespace BriroVan.OI.ExcelAddIn
         }
 
         /// <summary>
-        /// A workpaper that is not checked out to this user is not saved to the server. A save-as
-        /// goes ahead: the timer that watches the Saved flag then finishes it.
+        /// The workpaper's rules before a save (OfficeBaseClass.CancelSave).
         /// </summary>
         private void Application_WorkbookBeforeSave(Workbook workbook, bool saveAsUI, ref bool cancel)
         {
-            if (!_excelClasses.TryGetValue(workbook.Path + workbook.Name, out ExcelClass excelClass))
+            if (_excelClasses.TryGetValue(workbook.Path + workbook.Name, out ExcelClass excelClass) && excelClass.CancelSave(saveAsUI))
             {
-                return;
-            }
-
-            if (saveAsUI)
-            {
-                excelClass.CompletedSaveAs = false;
-                if (excelClass.CheckInOutBtnsVisible && !excelClass.IHaveDocCheckedOut)
-                {
-                    excelClass.RestartTrackSavedFlagTimer_SaveAs();
-                }
-            }
-            else if (excelClass.CheckInOutBtnsVisible && !excelClass.IHaveDocCheckedOut)
-            {
-                excelClass.ShowCheckoutBeforeSaveMessage();
                 cancel = true;
-            }
-            else
-            {
-                // With ServerSendsSaveAck the server acknowledges the save (OnSaveComplete).
-                excelClass.IsSaveAckPending = excelClass.ServerSendsSaveAck;
             }
         }
 

@@ -1727,6 +1727,34 @@ namespace BriroVan.OI.OfficeCommon
         }
 
         /// <summary>
+        /// The add-ins' part before Office saves a workpaper; true when the save must not go ahead: a
+        /// workpaper that is not checked out to this user is not saved to the server. A save-as goes
+        /// ahead: the timer that watches the Saved flag then finishes it. With ServerSendsSaveAck the
+        /// server acknowledges the save (OnSaveComplete).
+        /// </summary>
+        public bool CancelSave(bool saveAsUI)
+        {
+            if (saveAsUI)
+            {
+                CompletedSaveAs = false;
+                if (CheckInOutBtnsVisible && !IHaveDocCheckedOut)
+                {
+                    RestartTrackSavedFlagTimer_SaveAs();
+                }
+            }
+            else if (CheckInOutBtnsVisible && !IHaveDocCheckedOut)
+            {
+                ShowCheckoutBeforeSaveMessage();
+                return true;
+            }
+            else
+            {
+                IsSaveAckPending = ServerSendsSaveAck;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Runs the self-update only when this add-in was loaded from the auto-update folder. The
         /// update runs on a background worker. The notification callback is attached inside DoWork
         /// and detached after completion, so it only lives while the update runs. After completion

@@ -73,33 +73,13 @@ namespace WordAddIn1
         }
 
         /// <summary>
-        /// A workpaper that is not checked out to this user is not saved to the server. A save-as
-        /// goes ahead: the timer that watches the Saved flag then finishes it.
+        /// The workpaper's rules before a save (OfficeBaseClass.CancelSave).
         /// </summary>
         private void Application_DocumentBeforeSave(Document document, ref bool saveAsUI, ref bool cancel)
         {
-            if (!_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass))
+            if (_wordClasses.TryGetValue(document.Path + document.Name, out WordClass wordClass) && wordClass.CancelSave(saveAsUI))
             {
-                return;
-            }
-
-            if (saveAsUI)
-            {
-                wordClass.CompletedSaveAs = false;
-                if (wordClass.CheckInOutBtnsVisible && !wordClass.IHaveDocCheckedOut)
-                {
-                    wordClass.RestartTrackSavedFlagTimer_SaveAs();
-                }
-            }
-            else if (wordClass.CheckInOutBtnsVisible && !wordClass.IHaveDocCheckedOut)
-            {
-                wordClass.ShowCheckoutBeforeSaveMessage();
                 cancel = true;
-            }
-            else
-            {
-                // With ServerSendsSaveAck the server acknowledges the save (OnSaveComplete).
-                wordClass.IsSaveAckPending = wordClass.ServerSendsSaveAck;
             }
         }
 
