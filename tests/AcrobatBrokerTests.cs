@@ -154,6 +154,11 @@ namespace BriroVan.Tests
         {
             Init();
             Module1.StartHeartbeatTimer(_wrapper);
+            // Every 200 ms instead of the 5 minutes of the shared Office setting, whose App.config
+            // value this domain can't read once System.Web has been loaded in it (Mono hands the
+            // settings of a non-default domain to its web configuration then).
+            FieldInfo timer = typeof(BriroVanIntegrationManagedWrapper).GetField("HeartbeatTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((System.Timers.Timer)timer.GetValue(Module1.GetManagedWrapper((msclr.agw*)_wrapper))).Interval = 200;
             Assert.True(ServerSaw("workpaperHeartbeat", 2));
 
             Module1.StopHeartbeatTimer(_wrapper);

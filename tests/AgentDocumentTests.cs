@@ -148,8 +148,9 @@ namespace BriroVan.Tests
                 Assert.Equal("Reviewed", (string)state["CheckIns"][0]["Comment"]);
                 Assert.Empty(state["CheckedOutBy"]);
                 Assert.Equal("version 2", AgentDocument.ServerContent());
-                Assert.False(FileMetadataHelper.LoadMetadata(path + ".json").CheckInRequested);
+                // The agent writes the metadata before it shows FileSaved.
                 Assert.True(WaitForLine("listViewStatus", "Audit plan.docx FileSaved"));
+                Assert.False(FileMetadataHelper.LoadMetadata(path + ".json").CheckInRequested);
                 Assert.True(Ui(() => Agent.GetAgent().CanShutdown()));
                 Exit();
             }, _document.Data);

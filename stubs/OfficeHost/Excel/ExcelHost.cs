@@ -59,9 +59,8 @@ namespace OfficeHost.Excel
         /// </summary>
         public void Open(string path, bool readOnly)
         {
-            int last = path.LastIndexOfAny(DocumentStore.IsWebAddress(path) ? new[] { '/' } : new[] { '/', '\\' });
-            string name = DocumentStore.IsWebAddress(path) ? Uri.UnescapeDataString(path.Substring(last + 1)) : path.Substring(last + 1);
-            Workbook workbook = WorkbookFile.Read(Application, path, path.Substring(0, Math.Max(last, 0)), name, _store.Read(path), readOnly || _store.IsReadOnly(path));
+            string name = DocumentStore.SplitPath(path, out string folder);
+            Workbook workbook = WorkbookFile.Read(Application, path, folder, name, _store.Read(path), readOnly || _store.IsReadOnly(path));
             Application.Add(workbook, false);
         }
 

@@ -16,6 +16,16 @@ namespace OfficeHost
         }
 
         /// <summary>
+        /// The document's name, unescaped from a web address, and its folder.
+        /// </summary>
+        public static string SplitPath(string path, out string folder)
+        {
+            int last = path.LastIndexOfAny(IsWebAddress(path) ? new[] { '/' } : new[] { '/', '\\' });
+            folder = path.Substring(0, Math.Max(last, 0));
+            return IsWebAddress(path) ? Uri.UnescapeDataString(path.Substring(last + 1)) : path.Substring(last + 1);
+        }
+
+        /// <summary>
         /// A missing file or document reads as empty, a new document.
         /// </summary>
         public byte[] Read(string path)

@@ -55,9 +55,8 @@ namespace OfficeHost.Word
         /// </summary>
         public void Open(string path, bool readOnly)
         {
-            int last = path.LastIndexOfAny(DocumentStore.IsWebAddress(path) ? new[] { '/' } : new[] { '/', '\\' });
-            string name = DocumentStore.IsWebAddress(path) ? Uri.UnescapeDataString(path.Substring(last + 1)) : path.Substring(last + 1);
-            Document document = DocumentFile.Read(Application, path, path.Substring(0, Math.Max(last, 0)), name, _store.Read(path), readOnly || _store.IsReadOnly(path));
+            string name = DocumentStore.SplitPath(path, out string folder);
+            Document document = DocumentFile.Read(Application, path, folder, name, _store.Read(path), readOnly || _store.IsReadOnly(path));
             Application.Add(document, false);
         }
 
