@@ -16,13 +16,15 @@ namespace OfficeHost
         }
 
         /// <summary>
-        /// The document's name, unescaped from a web address, and its folder.
+        /// The document's name and its folder: a webdav address's folder is the address up to its
+        /// last '/', its name the last segment, unescaped; a file path splits at '/' or '\\'.
         /// </summary>
         public static string SplitPath(string path, out string folder)
         {
-            int last = path.LastIndexOfAny(IsWebAddress(path) ? new[] { '/' } : new[] { '/', '\\' });
+            bool web = IsWebAddress(path);
+            int last = path.LastIndexOfAny(web ? new[] { '/' } : new[] { '/', '\\' });
             folder = path.Substring(0, Math.Max(last, 0));
-            return IsWebAddress(path) ? Uri.UnescapeDataString(path.Substring(last + 1)) : path.Substring(last + 1);
+            return web ? Uri.UnescapeDataString(path.Substring(last + 1)) : path.Substring(last + 1);
         }
 
         /// <summary>

@@ -49,10 +49,6 @@ namespace OfficeHost.Word
             Application.Add(DocumentFile.Read(Application, "", "", name, new byte[0], false), true);
         }
 
-        /// <summary>
-        /// A webdav address's path is the address up to its last '/', its name the last segment,
-        /// unescaped.
-        /// </summary>
         public void Open(string path, bool readOnly)
         {
             string name = DocumentStore.SplitPath(path, out string folder);
