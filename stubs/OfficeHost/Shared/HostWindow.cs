@@ -4,6 +4,7 @@
 // document's view and the task panes of its window, and raises the add-in's Shutdown at the end.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -77,6 +78,14 @@ namespace OfficeHost
             HostedApplication.Changed += (sender, args) => PostChange();
             TaskPanes.Changed += (sender, args) => PostChange();
 
+            // As the add-in runtime does, the add-in's own assemblies come from its folder, in the
+            // version found there.
+            string addInFolder = Path.GetDirectoryName(Path.GetFullPath(_addInPath));
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            {
+                string file = Path.Combine(addInFolder, new AssemblyName(args.Name).Name + ".dll");
+                return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+            };
             Type addInType = Assembly.LoadFrom(_addInPath).GetTypes().First(t => typeof(AddInBase).IsAssignableFrom(t) && !t.IsAbstract);
             _addIn = (AddInBase)Activator.CreateInstance(addInType, true);
             Ribbon.Load(_addIn.Load(this), HostedApplication.RibbonId);
