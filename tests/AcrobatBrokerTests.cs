@@ -121,7 +121,26 @@ namespace BriroVan.Tests
             Marshal.FreeHGlobal((IntPtr)links);
 
             fixed (char* guid = (string)serverLinks[0]["Bookmark"]) Module1.DeleteLink(_wrapper, (ushort*)guid);
-            Assert.True(TestPrograms.WaitFor(() => _server.State()["Links"]["678"].Count() == 2, 10000));
+            Assert.True(TestPrograms.WaitFor(() => _server.State()["Links"]["678"].Count() == 2 && Module1.GetHyperlinkCountForWP(_wrapper) == 2, 10000));
+
+            // The browser deletes the second: the broker is not blocked, so it goes.
+            _server.Send(678, "candelete", 678, (string)serverLinks[1]["Bookmark"]);
+            Assert.True(TestPrograms.WaitFor(() => Module1.GetHyperlinkCountForWP(_wrapper) == 1, 10000));
+            links = Module1.GetHyperlinksForWP(_wrapper);
+            Assert.Equal((string)serverLinks[2]["Bookmark"], Take(links[0].linkGuid));
+            Marshal.FreeHGlobal((IntPtr)links[0].label);
+            Marshal.FreeHGlobal((IntPtr)links);
+        }
+
+        [Fact]
+        public void ServerMessage_IsShownToTheUser()
+        {
+            Init();
+            using (var boxes = MessageBoxes.Answer(DialogResult.OK))
+            {
+                _server.Send(678, "displayMessage", 2, 1);
+                Assert.True(TestPrograms.WaitFor(() => boxes.Texts.Contains(OI.OfficeCommon.OfficeBaseClass.GetLabelEx(Models.ServerMessageCode.WorkpaperCheckoutBeforeSave)), 10000));
+            }
         }
 
         [Fact]
@@ -239,6 +258,17 @@ namespace BriroVan.Tests
             Shutdown();
 
             Assert.True(TestPrograms.WaitFor(() => _server.State()["Requests"].Any(r => ((string)r["Path"]).EndsWith("/abort")), 5000));
+        }
+
+        /// <summary>
+        /// .NET Framework refuses to load a type with a method that has neither code nor an import:
+        /// native code of the image, which a managed build does not have.
+        /// </summary>
+        [Fact]
+        public void Module1_EveryMethodHasCodeOrIsAnImport()
+        {
+            Assert.Empty(typeof(Module1).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Where(m => (m.GetMethodImplementationFlags() & MethodImplAttributes.Unmanaged) != 0 && (m.Attributes & MethodAttributes.PinvokeImpl) == 0).Select(m => m.Name));
         }
 
         [Fact]

@@ -3,6 +3,9 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Timers;
+using System.Windows.Forms;
+using BriroVan.OfficeCommon.Resources.Resources;
+using BriroVan.OI.OfficeCommon;
 using BriroVan.ServerCommunication;
 
 // The types the broker's files use and do not hold. Module1 reaches the native ones only through
@@ -48,10 +51,9 @@ public enum MIMENO_WorkflowState
 
 /// <summary>
 /// The native functions the managed wrapper calls, under the names it uses: the timer handlers and
-/// _wcsdup are Module1's. The notices about the document (IsBlocked to SaveAck) are for the
-/// plug-in, and no message of this broker carries them there: the native side takes each one, and
-/// answers the two questions with the broker's own state: not blocked, and initialization
-/// confirmed.
+/// _wcsdup are Module1's. The server's events about the document (IsBlocked to SaveAck): what the
+/// broker can show, it shows; the rest it posts to the plug-in's window, or asks it, as registered
+/// window messages. Each takes over the string copies it is given.
 /// </summary>
 internal static unsafe class NativeMethods
 {
@@ -67,53 +69,174 @@ internal static unsafe class NativeMethods
         return Environment.OSVersion.Platform == PlatformID.Win32NT ? Module1._wcsdup(source) : (ushort*)Marshal.StringToHGlobalUni(new string((char*)source));
     }
 
+    /// <summary>
+    /// Releases a _wcsdup copy. Mono mend: off Windows the copy is Marshal.StringToHGlobalUni's.
+    /// </summary>
+    internal static void free(ushort* copy)
+    {
+        if (Environment.OSVersion.Platform == PlatformID.Win32NT) Module1.free(copy); else Marshal.FreeHGlobal((IntPtr)copy);
+    }
+
+    /// <summary>
+    /// The window that hears the broker's notices and questions: the frame of the Acrobat that the
+    /// plug-in runs in. Window handles exist only on Windows; elsewhere there is none.
+    /// </summary>
+    private static HWND__* PlugInWindow()
+    {
+        if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+        {
+            return null;
+        }
+        fixed (char* frameClass = "AcrobatSDIWindow") return Module1.FindWindowW((ushort*)frameClass, null);
+    }
+
+    /// <summary>
+    /// The broker's registered window message "BriroVanPMBroker.&lt;name&gt;", which the plug-in
+    /// registers too.
+    /// </summary>
+    private static uint Message(string name)
+    {
+        fixed (char* text = "BriroVanPMBroker." + name) return Module1.RegisterWindowMessageW((ushort*)text);
+    }
+
+    /// <summary>
+    /// Posts the plug-in's window a notice, with a value; false when there is no window to tell.
+    /// </summary>
+    private static bool Notify(string name, uint value = 0u)
+    {
+        HWND__* window = PlugInWindow();
+        return window != null && Module1.PostMessageW(window, Message(name), value, 0) != 0;
+    }
+
+    /// <summary>
+    /// The plug-in's window's answer to a question: -1 when it does not answer within a second
+    /// (Acrobat hangs), 0 when there is no window.
+    /// </summary>
+    internal static int Ask(string question)
+    {
+        HWND__* window = PlugInWindow();
+        uint answer = 0u;
+        // SMTO_ABORTIFHUNG
+        if (window != null && Module1.SendMessageTimeoutW(window, Message(question), 0u, 0, 2u, 1000u, &answer) == 0)
+        {
+            return -1;
+        }
+        return (int)answer;
+    }
+
+    /// <summary>
+    /// Shows the user a message over Acrobat's window, as the Office add-ins show theirs; an empty
+    /// one is not shown.
+    /// </summary>
+    internal static DialogResult Show(string message, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+    {
+        if (string.IsNullOrEmpty(message))
+        {
+            return DialogResult.None;
+        }
+        HWND__* window = PlugInWindow();
+        return MessageBox.Show(window == null ? null : new WindowWrapper((IntPtr)window), message, caption, buttons, icon);
+    }
+
+    /// <summary>
+    /// Whether Acrobat can't take the server's request now: its window does not answer, or answers
+    /// that it is blocked.
+    /// </summary>
     internal static bool IsBlocked(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
-        return false;
+        return Ask("IsBlocked") != 0;
     }
 
+    /// <summary>
+    /// The connection is ready: the plug-in is told, to read its buttons and links again. True
+    /// when it was told, and so may be updated.
+    /// </summary>
     internal static bool ServerInitComplete(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
-        return true;
+        return Notify("ServerInitComplete");
     }
 
+    /// <summary>
+    /// The clipboard held nothing to paste: the user is told. True once they have read it.
+    /// </summary>
     internal static bool ClipboardEmpty(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
-        return false;
+        return Show(OfficeBaseClass.GetLabelExStatic("ClipboardEmpty"), LocalizedResources.ConfirmationTitle, MessageBoxButtons.OK, MessageBoxIcon.Stop) == DialogResult.OK;
     }
 
+    /// <summary>
+    /// The server shows a link: the plug-in's window is told which one, by its index among the
+    /// links that GetHyperlinkData hands out. False when the document has no such link.
+    /// </summary>
     internal static bool JumpToItemInDocument(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* linkGuid)
     {
-        return false;
+        string guid = new string((char*)linkGuid);
+        free(linkGuid);
+        int count = Module1.GetHyperlinkCountForWP(self);
+        UnHyperlinkData* links = Module1.GetHyperlinksForWP(self);
+        int found = -1;
+        for (int index = 0; index < count; index++)
+        {
+            if (found < 0 && new string((char*)links[index].linkGuid) == guid)
+            {
+                found = index;
+            }
+            Marshal.FreeHGlobal((IntPtr)links[index].linkGuid);
+            Marshal.FreeHGlobal((IntPtr)links[index].label);
+        }
+        Marshal.FreeHGlobal((IntPtr)links);
+        return found >= 0 && Notify("JumpToItemInDocument", (uint)found);
     }
 
+    /// <summary>
+    /// A link was deleted, and has left the links: the plug-in's window is told, to read them
+    /// again.
+    /// </summary>
     internal static bool DeleteLinkInDocument(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* linkGuid)
     {
-        return false;
+        free(linkGuid);
+        return Notify("DeleteLinkInDocument");
     }
 
+    /// <summary>
+    /// The server's answer to a check-out, as the Office add-ins take it: the please-wait window
+    /// goes, a refusal's message is shown, and the plug-in's window is told (1: checked out).
+    /// </summary>
     internal static void DocumentCheckedOut(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, bool docWasCheckedOut, ushort* failureMessage)
     {
+        Module1.HidePleaseWaitWindow(self);
+        if (!docWasCheckedOut)
+        {
+            Show(new string((char*)failureMessage), LocalizedResources.ConfirmationTitle, MessageBoxButtons.OK, MessageBoxIcon.Stop);
+        }
+        free(failureMessage);
+        Notify("DocumentCheckedOut", docWasCheckedOut ? 1u : 0u);
     }
 
     internal static void ServerMessage(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper, ushort* message)
     {
+        Show(new string((char*)message), LocalizedResources.ConfirmationTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+        free(message);
     }
 
     internal static void DocumentCheckedIn(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
+        Notify("DocumentCheckedIn");
     }
 
     internal static void SetAddinFocus(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
+        Notify("SetAddinFocus");
     }
 
     internal static void SetBrowserFocus(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
+        Notify("SetBrowserFocus");
     }
 
     internal static void SaveAck(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
+        Notify("SaveAck");
     }
 }
 
@@ -121,7 +244,7 @@ internal static unsafe class NativeMethods
 /// A timer that carries what its elapsed handler works on: the native wrapper or the server
 /// integration.
 /// </summary>
-public unsafe class CustomTimer : Timer
+public unsafe class CustomTimer : System.Timers.Timer
 {
     public BriroVanIntegrationWrapper* _tmIntegWrapperCustomTimer;
     public BriroVanIntegration _tmServerIntegration;

@@ -82,6 +82,10 @@ internal partial class Module1
 
     internal static ulong bho;
 
+    internal static uint __security_cookie;
+
+    private static readonly object InitThreadLock = new object();
+
     [DllImport("KERNEL32.dll", EntryPoint = "DecodePointer")]
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SuppressUnmanagedCodeSecurity]
@@ -94,9 +98,28 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void* EncodePointer(void* _Ptr);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The C runtime's start: the security cookie, the C++/CLI module support, then wWinMain with
+    /// this module's instance handle.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern uint _wWinMainCRTStartup();
+    internal static unsafe uint _wWinMainCRTStartup()
+    {
+        __security_init_cookie();
+        int exitCode;
+        b.LanguageSupport languageSupport;
+        ConstructLanguageSupport(&languageSupport);
+        try
+        {
+            InitializeLanguageSupport(&languageSupport);
+        }
+        finally
+        {
+            DestroyLanguageSupport(&languageSupport);
+        }
+        exitCode = wWinMain((HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module1).Module).ToPointer(), null, null, 1);
+        return (uint)exitCode;
+    }
 
     [DllImport("kernel32.dll", EntryPoint = "GetCommandLineW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -118,9 +141,11 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __ExceptionPtrDestroy(void* p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0, uint p1);
+    internal static unsafe void delete(void* p0, uint p1)
+    {
+        delete(p0);
+    }
 
     [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_copy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -138,9 +163,15 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void __ExceptionPtrCopy(void* p0, void* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// operator new, on the heap that LocalFree releases (Marshal.AllocHGlobal), as the services
+    /// release what the managed wrapper allocates there.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* @new(uint p0);
+    internal static unsafe void* @new(uint p0)
+    {
+        return Marshal.AllocHGlobal((int)p0).ToPointer();
+    }
 
     [DllImport("kernel32.dll", EntryPoint = "GetModuleFileNameW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -152,9 +183,11 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void DeleteArray(void* p0, uint p1);
+    internal static unsafe void DeleteArray(void* p0, uint p1)
+    {
+        delete(p0);
+    }
 
     [DllImport("vcruntime140.dll", EntryPoint = "__std_exception_destroy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -181,13 +214,20 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int VariantCopy(tagVARIANT* p0, tagVARIANT* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0);
+    internal static unsafe void delete(void* p0)
+    {
+        Marshal.FreeHGlobal((IntPtr)p0);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// Throws the COM error of the HRESULT, with the system's text for it.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _com_issue_error(int p0);
+    internal static void _com_issue_error(int p0)
+    {
+        throw new COMException(Marshal.GetExceptionForHR(p0)?.Message, p0);
+    }
 
     [DllImport("ucrtbase.dll", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -204,9 +244,11 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern int __CxxQueryExceptionSize();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* NewArray(uint p0);
+    internal static unsafe void* NewArray(uint p0)
+    {
+        return @new(p0);
+    }
 
     [DllImport("vcruntime140.dll", EntryPoint = "__CxxDetectRethrow", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -243,9 +285,11 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void DeleteArray(void* p0);
+    internal static unsafe void DeleteArray(void* p0)
+    {
+        delete(p0);
+    }
 
     [DllImport("ucrtbase.dll", EntryPoint = "wcsrchr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -332,18 +376,34 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int PeekMessageW(tagMSG* p0, HWND__* p1, uint p2, uint p3, uint p4);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The service that the manager registered for a message id, or null.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1);
+    internal static unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
+    {
+        std.mf where;
+        std.mf end;
+        kz* result = null;
+        std.mi* handlers = (std.mi*)*(int*)p0;
+        FindInMap(handlers, &where, &p1);
+        if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
+        {
+            result = (kz*)*(int*)((nint)GetMapValue(&where) + 4);
+        }
+        return result;
+    }
 
     [DllImport("kernel32.dll", EntryPoint = "MultiByteToWideChar", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, ushort* p4, int p5);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void delete(void* p0, std.nothrow_t* p1);
+    internal static unsafe void delete(void* p0, std.nothrow_t* p1)
+    {
+        delete(p0);
+    }
 
     [DllImport("kernel32.dll", EntryPoint = "CreateEventW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -360,9 +420,15 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe int wcscpy_s(ushort* p0, uint p1, ushort* p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The transport's next bytes from the plug-in, from the SDK's pipe class (its stand-in in
+    /// stubs/AcrobatSdk); the transport starts with its pipe.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe sbyte* GetReceiveBuffer(PipeTransportWithMessagePump* p0, uint* p1);
+    internal static unsafe sbyte* GetReceiveBuffer(PipeTransportWithMessagePump* p0, uint* p1)
+    {
+        return PipeWinStandIn.Receive((PipeWinWithMessagePump*)p0, p1);
+    }
 
     [DllImport("user32.dll", EntryPoint = "TranslateMessage", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -385,9 +451,21 @@ internal partial class Module1
         OutputDebugStringA(p0);
     }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// operator new (nothrow): null when the memory can't be had.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* @new(uint p0, std.nothrow_t* p1);
+    internal static unsafe void* @new(uint p0, std.nothrow_t* p1)
+    {
+        try
+        {
+            return @new(p0);
+        }
+        catch (OutOfMemoryException)
+        {
+            return null;
+        }
+    }
 
     [DllImport("kernel32.dll", EntryPoint = "WaitForMultipleObjects", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -404,32 +482,48 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void* memmove(void* p0, void* p1, uint p2);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The SDK's pipe class, from its stand-in in stubs/AcrobatSdk.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe PipeWinWithMessagePump* ConstructPipeWin(PipeWinWithMessagePump* p0);
+    internal static unsafe PipeWinWithMessagePump* ConstructPipeWin(PipeWinWithMessagePump* p0)
+    {
+        return PipeWinStandIn.Construct(p0);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void DestroyPipeWin(PipeWinWithMessagePump* p0);
+    internal static unsafe void DestroyPipeWin(PipeWinWithMessagePump* p0)
+    {
+        PipeWinStandIn.Destroy(p0);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern unsafe bool OpenPipeWin(PipeWinWithMessagePump* p0, void* p1, [MarshalAs(UnmanagedType.U1)] bool p2, void* p3);
+    internal static unsafe bool OpenPipeWin(PipeWinWithMessagePump* p0, void* p1, [MarshalAs(UnmanagedType.U1)] bool p2, void* p3)
+    {
+        return PipeWinStandIn.Open(p0, p1, p2);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static extern unsafe bool WritePipeWin(PipeWinWithMessagePump* p0, void* p1, uint p2);
+    internal static unsafe bool WritePipeWin(PipeWinWithMessagePump* p0, void* p1, uint p2)
+    {
+        return PipeWinStandIn.Write(p0, p1, p2);
+    }
 
     [DllImport("user32.dll", EntryPoint = "RegisterWindowMessageW", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe uint RegisterWindowMessageW(ushort* p0);
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The id of the fiber that runs: here the managed thread's.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern unsafe void* _getFiberPtrId();
+    internal static unsafe void* _getFiberPtrId()
+    {
+        return (void*)Thread.CurrentThread.ManagedThreadId;
+    }
 
     [DllImport("ucrtbase.dll", EntryPoint = "_cexit", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -446,9 +540,14 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern void abort();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// Gives the security cookie a value of this process's own.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void __security_init_cookie();
+    internal static void __security_init_cookie()
+    {
+        __security_cookie = (uint)Guid.NewGuid().GetHashCode() | 1u;
+    }
 
     [DllImport("vcruntime140.dll", EntryPoint = "__FrameUnwindFilter", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
@@ -470,21 +569,33 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static extern unsafe void** __current_exception();
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    /// <summary>
+    /// The thread-safe statics' lock, on a monitor: a thread that finds another initializing the
+    /// static waits, with the lock held, until that one notifies.
+    /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _Init_thread_wait_v2();
+    internal static void _Init_thread_wait_v2()
+    {
+        Monitor.Wait(InitThreadLock);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _Init_thread_notify();
+    internal static void _Init_thread_notify()
+    {
+        Monitor.PulseAll(InitThreadLock);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _Init_thread_unlock();
+    internal static void _Init_thread_unlock()
+    {
+        Monitor.Exit(InitThreadLock);
+    }
 
-    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
-    internal static extern void _Init_thread_lock();
+    internal static void _Init_thread_lock()
+    {
+        Monitor.Enter(InitThreadLock);
+    }
 
     /// <summary>
     /// Entry point. The command line comes from GetCommandLineW rather than the wWinMain argument,
@@ -499,24 +610,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The program's entry, in place of the C runtime's: starts the C++/CLI module support, then
-    /// calls wWinMain with this module's instance handle.
+    /// The program's entry: the C runtime's start.
     /// </summary>
-    internal static unsafe int Main()
+    internal static int Main()
     {
-        int exitCode;
-        b.LanguageSupport languageSupport;
-        ConstructLanguageSupport(&languageSupport);
-        try
-        {
-            InitializeLanguageSupport(&languageSupport);
-        }
-        finally
-        {
-            DestroyLanguageSupport(&languageSupport);
-        }
-        exitCode = wWinMain((HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module1).Module).ToPointer(), null, null, 1);
-        return exitCode;
+        return (int)_wWinMainCRTStartup();
     }
 
     /// <summary>
@@ -558,24 +656,13 @@ internal partial class Module1
                     SandboxPIServer server;
                     SandboxPIServer.Context context;
                     void** events = stackalloc void*[2];
-                    tagMSG msg;
-                    uint wait;
                     ConstructSandboxPIServer(&server);
                     ConstructServerContext(&context, &server, pipe);
                     new Thread(p => ServerThreadProc(((IntPtr)p).ToPointer())) { IsBackground = true }.Start((IntPtr)(&context));
                     events[0] = (void*)*(int*)((nint)(&server) + 4);
                     events[1] = (void*)*(int*)((nint)(&server) + 8);
-                    // Result 2 means window messages are waiting (QS_ALLINPUT); 0 is the start
-                    // event, 1 the failure or end of the service thread.
-                    while ((wait = MsgWaitForMultipleObjects(2u, events, 0, uint.MaxValue, 1279u)) == 2u)
-                    {
-                        while (PeekMessageW(&msg, (HWND__*)null, 0u, 0u, 1u) != 0)
-                        {
-                            TranslateMessage(&msg);
-                            DispatchMessage(&msg);
-                        }
-                    }
-                    if (wait == 0u)
+                    // 0 is the start event, 1 the failure or end of the service thread.
+                    if (WaitDispatchingMessages(2u, events) == 0u)
                     {
                         events[0] = parent;
                         WaitForMultipleObjects(2u, events, 0, uint.MaxValue);
@@ -592,6 +679,25 @@ internal partial class Module1
         DestroyWideString(&pipeName);
         DestroyWideString(&line);
         return result;
+    }
+
+    /// <summary>
+    /// Waits until one of the handles is signalled, and returns its index, dispatching the
+    /// thread's window messages meanwhile (result count: messages are waiting, QS_ALLINPUT).
+    /// </summary>
+    internal static unsafe uint WaitDispatchingMessages(uint count, void** handles)
+    {
+        uint wait;
+        tagMSG msg;
+        while ((wait = MsgWaitForMultipleObjects(count, handles, 0, uint.MaxValue, 1279u)) == count)
+        {
+            while (PeekMessageW(&msg, (HWND__*)null, 0u, 0u, 1u) != 0)
+            {
+                TranslateMessage(&msg);
+                DispatchMessage(&msg);
+            }
+        }
+        return wait;
     }
 
     internal static unsafe void* @new(uint __unnamed000, void* _Where, h.__clr_placement_new_t __unnamed002)
@@ -1211,11 +1317,20 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The saved-flag check of each tick. The document and its saved flag are the plug-in's, and
-    /// no message of this broker brings them, so there is nothing to check here.
+    /// The saved-flag check of each tick, as the Office add-ins' tick: once the plug-in's window
+    /// answers that the document has changes while it is not checked out to this user, the ticks
+    /// stop and, once (the state word at 12), the user is asked to check the document out.
     /// </summary>
     internal static unsafe void cyo(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
+        if (NativeMethods.Ask("IsDirty") > 0 && GetCheckInOutBtnsVisible(self) && !GetIHaveDocCheckedOut(self) && Interlocked.Exchange(ref *(int*)((nint)self + 12), 1) == 0)
+        {
+            StopTrackSavedFlagTimer(self);
+            if (NativeMethods.Show(BriroVan.OI.OfficeCommon.OfficeBaseClass.GetLabelExStatic("MessageBoxCheckOutDocument"), BriroVan.OI.OfficeCommon.OfficeBaseClass.GetLabelExStatic("CheckOut"), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Information) == System.Windows.Forms.DialogResult.Yes)
+            {
+                CheckOutDocument(self, (ushort*)((nint)self + 64));
+            }
+        }
     }
 
     /// <summary>
@@ -1739,16 +1854,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe kz* btv(int msg_id)
     {
-        std.mf where;
-        std.mf end;
-        kz* result = null;
-        std.mi* handlers = (std.mi*)*(int*)g_service_manager;
-        FindInMap(handlers, &where, &msg_id);
-        if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
-        {
-            result = (kz*)*(int*)((nint)GetMapValue(&where) + 4);
-        }
-        return result;
+        return GetServiceHandler(g_service_manager, msg_id);
     }
 
     internal static unsafe void* GetDefaultContext(MsgDispatch* self)

@@ -674,10 +674,15 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
             return false;
         }
     }
+    /// <summary>
+    /// A deleted link leaves the working paper's links, as a created one joins them, before native
+    /// code hears of it.
+    /// </summary>
     public unsafe bool OnDeleteLinkInDocument(string linkGuid)
     {
         bool relVal;
         ushort* uptr;
+        TmServerIntegration.Messaging.HyperlinksForWP.RemoveAll(link => link.Bookmark == linkGuid);
         IntPtr temp = System.Runtime.InteropServices.Marshal.StringToCoTaskMemUni(linkGuid);
         uptr = NativeMethods._wcsdup((ushort*)temp.ToPointer());
         System.Runtime.InteropServices.Marshal.FreeCoTaskMem(temp);
