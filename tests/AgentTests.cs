@@ -133,6 +133,14 @@ namespace BriroVan.Tests
                     Start();
                     Assert.Equal("fr-FR", Ui(() => CultureInfo.CurrentUICulture.Name));
                     Assert.Equal("fr-FR", LocalizedResources.Culture.Name);
+                    // Reopened, the dialog shows the saved language and Save keeps it.
+                    Click("preferencesToolStripMenuItem");
+                    Preferences preferences = Find<Preferences>();
+                    object shown = Ui(() => Control<ComboBox>(preferences, "language").SelectedValue);
+                    ClickButton(preferences, LocalizedResources.Save);
+                    Assert.True(TestPrograms.WaitFor(() => OpenForm<Preferences>() == null));
+                    Assert.Equal("fr-FR", shown);
+                    Assert.Equal("fr-FR", new LocalSettingsManager("BriroVan.Integration.Agent").GetPreferredCulture());
                     Exit();
                 });
             }

@@ -41,6 +41,8 @@ namespace BriroVan.Integration.Agent.UI {
             language = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(120, 12), Size = new Size(268, 21), Name = "language" };
             language.DisplayMember = "Value";
             language.ValueMember = "Key";
+            // The box takes its list, and so the saved choice, once it has a binding context.
+            language.BindingContext = BindingContext;
             language.DataSource = choices;
             CultureHelper.CultureNames.Lookup.TryGetValue(settings.GetPreferredCulture(), out string saved);
             language.SelectedValue = saved ?? string.Empty;
