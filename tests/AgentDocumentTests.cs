@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -239,19 +240,25 @@ namespace BriroVan.Tests
                     var progress = (Agent.ProgressBarEventArgs)e;
                     ProgressBarForm form = OpenForm<ProgressBarForm>();
                     lock (shown) shown.Add(progress.Progress + (form == null ? " none" : " shown"));
-                    if (progress.Progress == 0 && progress.Message == string.Format(LocalizedResources.UploadingFile, "Audit plan.docx"))
+                    if (progress.Progress > 0 && progress.Progress < 100 && progress.Message == string.Format(LocalizedResources.UploadingFile, "Audit plan.docx"))
                     {
                         form.Invoke(new Action(() => Control<Button>(form, "cancel").PerformClick()));
                     }
                 });
                 string storage = Agent.GetAgent().StorageFolder;
                 FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(Get<string>("url"), storage));
+                // This domain's App.config settings are gone once System.Web is loaded (ParseMetadata
+                // loads it; see the broker's heartbeat test): the upload's progress needs this one.
+                ConfigurationManager.AppSettings.Set("ProgressBarUpdateInterval", "5");
                 Assert.True(TestPrograms.WaitFor(() => File.Exists(Get<string>("record"))));
                 lock (shown) Assert.Equal(new[] { "0 shown", "100 none" }, new[] { shown.First(), shown.Last() });
 
                 string path = File.ReadAllLines(Get<string>("record")).Single();
-                AgentDocument.Save(path, "version 2", FileEventStatus.FileSubmissionError);
-                Assert.Equal("version 1", AgentDocument.ServerContent());
+                // Large enough that Cancel comes while the upload's progress moves.
+                File.WriteAllBytes(path, new byte[30 << 20]);
+                Assert.True(WaitForLine("listViewStatus", "Audit plan.docx FileSubmissionError"));
+                Assert.True(TestPrograms.WaitFor(() => Server("control/state")["Requests"].Any(r => (string)r["Method"] == "PUT")));
+                Assert.Single(AgentDocument.Versions());
                 Assert.Null(OpenForm<ProgressBarForm>());
                 ExitAnswering("Yes");
             }, _document.Data, "ShowProgressBar=true");

@@ -360,6 +360,8 @@ namespace BriroVan.StandIn
             using (var memory = new MemoryStream())
             {
                 request.InputStream.CopyTo(memory);
+                // A body cut short (its sender aborted the request) is no request, as for a web server.
+                if (memory.Length < request.ContentLength64) throw new IOException("The request's body was cut short");
                 return memory.ToArray();
             }
         }
