@@ -190,7 +190,9 @@ namespace BriroVan.Tests
                     Thread.Sleep(1000);
                 }
                 Do(window.Close);
-                Assert.True(Ui(() => !window.Visible && !window.ShowInTaskbar));
+                // Also as shown on the display: under Mono the window made anew could be shown there.
+                MethodInfo shown = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("IsVisible", BindingFlags.NonPublic | BindingFlags.Static);
+                Assert.True(Ui(() => !window.Visible && !window.ShowInTaskbar && !(bool)shown.Invoke(null, new object[] { window.Handle })));
                 Assert.False(Ended(500));
 
                 Do(() => typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) }));

@@ -361,6 +361,9 @@ namespace BriroVan.Integration.Agent.UI {
                     break;
                 case CloseReason.UserClosing:
                     e.Cancel = true;
+                    // Mono makes the window anew, shown, when ShowInTaskbar changes (see Load): there
+                    // it changes before Hide, so that the new window is the one hidden.
+                    if (Environment.OSVersion.Platform != PlatformID.Win32NT) this.ShowInTaskbar = false;
                     this.Hide();
                     this.ShowInTaskbar = false;
                     break;
