@@ -34,16 +34,8 @@ namespace BriroVan.Tests
             _document = _server.DocumentUrl(12, 34, 5, Workpaper, "Plan 1.xlsx");
         }
 
-        /// <summary>
-        /// The add-in's connections end before the server stops, as they do when Excel closes.
-        /// </summary>
         public void Dispose()
         {
-            TestPrograms.WaitFor(() =>
-            {
-                JObject state = _server.State();
-                return state["Requests"].Count(r => ((string)r["Path"]).EndsWith("/abort")) >= state["Invocations"].Count(i => (string)i["Method"] == "documentinitialize");
-            }, 10000);
             _server.Dispose();
         }
 

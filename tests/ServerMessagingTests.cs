@@ -34,8 +34,8 @@ namespace BriroVan.Tests
 
         public void Dispose()
         {
-            _integration.Shutdown();
-            TestPrograms.WaitFor(() => _server.State()["Requests"].Any(r => ((string)r["Path"]).EndsWith("/abort")), 5000);
+            // Not twice: a second Shutdown would retry documentclosed on its stopped connection for the rest of the run.
+            if (_server.State()["Connections"].Any()) _integration.Shutdown();
             _server.Dispose();
             Directory.Delete(_folder, true);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -152,6 +153,9 @@ namespace BriroVan.Tests
 
         public void Dispose()
         {
+            // The integrations that the test started finish closing first (their documentclosed sent,
+            // their connections stopped): against a server that is gone they would go on retrying.
+            if (Port != 0) TestPrograms.WaitFor(() => _process.HasExited || !State()["Connections"].Any(), 15000);
             try
             {
                 _process.Kill();

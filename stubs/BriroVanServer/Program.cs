@@ -318,7 +318,9 @@ namespace BriroVan.StandIn
                 switch (action)
                 {
                     case "state":
-                        return _state.Report();
+                        JObject report = _state.Report();
+                        report["Connections"] = _signalR.OpenConnections();
+                        return report;
                     case "send":
                         return new JObject { ["Reached"] = _signalR.SendToGroup(Group(body), (string)body["method"], ((JArray)body["args"] ?? new JArray()).ToArray<object>()) };
                     case "disconnect":

@@ -76,6 +76,15 @@ namespace BriroVan.StandIn
             }
         }
 
+        /// <summary>The ids of the connections that neither their client stopped nor the server ended.</summary>
+        public JArray OpenConnections()
+        {
+            lock (_connections)
+            {
+                return new JArray(_connections.Values.Where(c => !c.Ended).Select(c => c.Id));
+            }
+        }
+
         public void Join(SignalRConnection connection, IEnumerable<string> groups, bool join = true)
         {
             lock (_connections)
