@@ -164,7 +164,9 @@ namespace BriroVan.StandIn
             Task waiting;
             lock (_connections)
             {
-                connection.Waiting = new TaskCompletionSource<bool>();
+                // The poll's reply goes on elsewhere: run where it is woken, under this lock, it would
+                // take the state lock for the request log, against a control request holding it.
+                connection.Waiting = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 if (connection.Queue.Count > 0 || connection.Ended)
                 {
                     connection.Waiting.TrySetResult(true);
