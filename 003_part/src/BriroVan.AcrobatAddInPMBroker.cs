@@ -7676,7 +7676,7 @@ internal partial class Module1
                         {
                             // If the larger grow fails, it retries with just 4 more entries. A
                             // failure there too leaves registered null and returns -1.
-                            IntPtr newBlock = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*(int*)__pexit_list_size * 4 + 8));
+                            IntPtr newBlock = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*(int*)__pexit_list_size * 4 + 16));
                             end = (delegate*<void>*)((nint)newBlock.ToPointer() - (nint)begin + (nint)end);
                             begin = (delegate*<void>*)newBlock.ToPointer();
                             *(int*)__pexit_list_size = *(int*)__pexit_list_size + 4;
