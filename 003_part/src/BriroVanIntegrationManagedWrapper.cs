@@ -354,6 +354,9 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
         // 1.5, and so on up to 5.0 at 480 and above. Example: 150 measured pixels at 144 DPI gives
         // 150 / 1.5 = 100. Casting to int truncates toward zero.
         vertical = (int)graphics.DpiX;
+        graphics.Dispose();
+        bmp.Dispose();
+        f.Dispose();
 
         if (vertical < 120)
         {
