@@ -188,6 +188,29 @@ namespace BriroVan.Tests
         }
 
         [Fact]
+        public void HeartbeatTimer_EndsWithItsWrapper()
+        {
+            Init();
+            BriroVanIntegrationManagedWrapper managed = Module1.GetManagedWrapper((msclr.agw*)_wrapper);
+            var integration = (BriroVanIntegration)typeof(BriroVanIntegrationManagedWrapper).GetField("TmServerIntegration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(managed);
+            Module1.StartHeartbeatTimer(_wrapper);
+            ((System.Timers.Timer)typeof(BriroVanIntegrationManagedWrapper).GetField("HeartbeatTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(managed)).Interval = 200;
+            Assert.True(ServerSaw("workpaperHeartbeat", 2));
+
+            // A new Init releases the wrapper without a Shutdown: its connection stays, its timer goes.
+            Module1.DestroyIntegrationWrapper(_wrapper);
+            System.Threading.Thread.Sleep(500);
+            int sent = _server.Invocations("workpaperHeartbeat").Count;
+            System.Threading.Thread.Sleep(1000);
+            int sentLater = _server.Invocations("workpaperHeartbeat").Count;
+            integration.Shutdown();
+            Marshal.FreeHGlobal((IntPtr)_wrapper);
+            Marshal.FreeHGlobal(_lang);
+            _wrapper = null;
+            Assert.Equal(sent, sentLater);
+        }
+
+        [Fact]
         public void GetStringSize_MeasuresTheText_AtThisScreensDpi()
         {
             Init();

@@ -63,6 +63,8 @@ public partial class BriroVanIntegrationManagedWrapper : IDisposable
     {
         if (disposing)
         {
+            TrackSavedFlagTimer?.Dispose();
+            HeartbeatTimer?.Dispose();
             ReleaseServerIntegration();
         }
     }
