@@ -37,7 +37,7 @@ namespace BriroVan.Tests
         private string DocumentPath => @"\\127.0.0.1@" + _server.Port + @"\app\webdav\12\34\5\678\" + Guid.NewGuid() + @"\" + _linkGuid + @"\Plan.pdf";
 
         /// <summary>
-        /// As the Init service: a zeroed wrapper, its gcroot, the path copied in, then constructed;
+        /// As the Init service: a zeroed wrapper, the path copied in, then constructed (with its gcroot);
         /// waits until the connection is made.
         /// </summary>
         private void Init()
@@ -47,7 +47,6 @@ namespace BriroVan.Tests
             {
                 ((byte*)_wrapper)[index] = 0;
             }
-            Module1.ConstructAutoGcRoot((msclr.agw*)_wrapper, null);
             string path = DocumentPath;
             for (int index = 0; index < path.Length; index++)
             {

@@ -2870,7 +2870,6 @@ internal partial class Module1
         ReleaseIntegrationWrapper();
         BriroVanIntegrationWrapper* wrapper = (BriroVanIntegrationWrapper*)@new(4160u);
         memset((void*)wrapper, 0, 4160u);
-        ConstructAutoGcRoot((msclr.agw*)wrapper, null);
         CopyWideString((a.jv*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
         // The wrapper keeps the language pointer, so it gets a copy of its own.
         ConstructIntegrationWrapper(wrapper, _wcsdup(ReadWideArg(args, 1, &lang)));
@@ -6669,6 +6668,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ConstructIntegrationWrapper(BriroVanIntegrationWrapper* self, ushort* lang)
     {
+        ConstructAutoGcRoot((msclr.agw*)self, null);
         *(int*)((nint)self + 8) = (int)lang;
         *(int*)((nint)self + 12) = 0;
         *(int*)((nint)self + 16) = 0;
