@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BriroVan.OfficeCommon.Resources;
@@ -34,7 +35,7 @@ namespace BriroVan.Tests
 
         public void Dispose()
         {
-            // Not twice: a second Shutdown would retry documentclosed on its stopped connection for the rest of the run.
+            // Only while a connection is open: the tests that shut their integration down have closed it.
             if (_server.State()["Connections"].Any()) _integration.Shutdown();
             _server.Dispose();
             Directory.Delete(_folder, true);
@@ -302,9 +303,12 @@ namespace BriroVan.Tests
             using (var zip = new MemoryStream())
             {
                 using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-                using (var writer = new StreamWriter(archive.CreateEntry("notes.txt").Open()))
                 {
-                    writer.Write("what is new");
+                    archive.CreateEntry("help/"); // a folder's own entry, as archivers write one
+                    using (var writer = new StreamWriter(archive.CreateEntry("notes.txt").Open()))
+                    {
+                        writer.Write("what is new");
+                    }
                 }
                 _server.StoreUpdateZip(zip.ToArray());
             }
@@ -337,6 +341,11 @@ namespace BriroVan.Tests
             Assert.True(ServerSaw("documentclosed", a => a.ToString(Newtonsoft.Json.Formatting.None) == "[\"1-2-678\",\"5\",\"678\"]"));
             Assert.True(TestPrograms.WaitFor(() => _server.State()["Requests"].Any(r => ((string)r["Path"]).EndsWith("/abort"))));
             Assert.Equal(0, _server.Send(Workpaper, "navigatelink", Workpaper, Guid.NewGuid().ToString()));
+
+            // Shut down again, on the closed connection: documentclosed is not retried for ever.
+            _integration.Shutdown();
+            var retries = typeof(SignalRIntegrationMessaging).GetField("_shutdownTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True(TestPrograms.WaitFor(() => retries.GetValue(_integration.Messaging) == null, 5000));
         }
     }
 }

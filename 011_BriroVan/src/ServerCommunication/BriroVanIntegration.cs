@@ -182,18 +182,24 @@ namespace BriroVan.ServerCommunication
                     this.Messaging.Initialize(url);
                     this.Messaging.InitializeSignalR();
                 });
-                // This runs even when DoWork threw, since the exception only reaches e.Error,
-                // which is not checked. _initialized then becomes true after a failed connect.
+                // This runs even when DoWork threw; the exception only reaches e.Error. A failed
+                // connect leaves the component uninitialized (a second call still returns above)
+                // and InitializeComplete is not raised.
                 this._backgroundWorker.RunWorkerCompleted += (RunWorkerCompletedEventHandler)((sender, e) =>
                 {
+                    if (e.Error != null)
+                    {
+                        LoggingImpl.LogError("BriroVanIntegration", "Initialize error: " + e.Error.Message);
+                        return;
+                    }
                     this._initializing = false;
                     this._initialized = true;
                     InitializeCompleteEventDelegate completeEvent = this.InitializeComplete;
                     if (completeEvent != null)
                         completeEvent();
                 });
-                // Failures inside DoWork never reach the catch below. That catch only covers
-                // setting up the worker.
+                // Failures inside DoWork never reach the catch below, only e.Error above. That
+                // catch only covers setting up the worker.
                 this._backgroundWorker.RunWorkerAsync();
             }
             catch (Exception ex)

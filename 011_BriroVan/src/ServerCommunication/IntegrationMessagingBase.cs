@@ -157,7 +157,7 @@ namespace BriroVan.ServerCommunication
                         string zipPath = Path.Combine(_rootAutoUpdatePath, string.Concat("BriroVan_Integration.", newVersion, ".zip"));
                         if(!File.Exists(zipPath))
                         {
-                            this.NotifyUserOfAutoUpdateCB(false);
+                            this.NotifyUserOfAutoUpdateCB?.Invoke(false);
                             return false;
                         }
                         result = CreateEmptyTempFolder() && ExtractZipFiles(zipPath) && IsZipContentSigned();
@@ -226,10 +226,13 @@ namespace BriroVan.ServerCommunication
                         var pathWithEntry = Path.GetFullPath(Path.Combine(_tempFolderPath, entry.FullName));
                         if(pathWithEntry.StartsWith(extractFolder, StringComparison.OrdinalIgnoreCase))
                         {
-                            //extract with directory
+                            //extract with directory; a folder's own entry (no name) only makes the folder
                             var directoryInfo = new FileInfo(pathWithEntry);
                             directoryInfo.Directory.Create();
-                            entry.ExtractToFile(pathWithEntry);
+                            if (entry.Name.Length > 0)
+                            {
+                                entry.ExtractToFile(pathWithEntry);
+                            }
                         }
                     }
                 }

@@ -315,7 +315,9 @@ namespace BriroVan.ServerCommunication
                 }
                 else
                 {
-                    this._hubConnection.Start();
+                    // not waited for here: the start completes on another thread before the groups are joined
+                    Task.Run(() => StartHubConnection());
+                    return;
                 }
 
                 List<String> GroupIds = new List<string>();
@@ -379,8 +381,8 @@ namespace BriroVan.ServerCommunication
                     Thread.Sleep(1000);
 
                     // attempt to restart, off this handler's thread so the start can complete
-                    // before the groups are joined again
-                    Task.Run(() => StartHubConnection());
+                    // before the groups are joined again; not once the document has been shut down
+                    Task.Run(() => { if (!_intentionalShutdown) StartHubConnection(); });
                 }
             }
         }
@@ -507,6 +509,14 @@ namespace BriroVan.ServerCommunication
             catch (Exception ex)
             {
                 LoggingImpl.LogError(_signalRIntegrationMessaging, "_shutdownTimer_Elapsed error: " + ex.Message);
+
+                // a closed connection never takes the message: stop trying and stop the connection
+                if (_hubConnection.State == ConnectionState.Disconnected)
+                {
+                    _shutdownTimer?.Stop();
+                    _shutdownTimer = null;
+                    StopConnection();
+                }
             }
         }
 
@@ -514,6 +524,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
+                TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
                 if (this._hubConnection != null)
                 {
                     this._hubConnection.Error -= _hubConnection_Error;
@@ -524,7 +535,10 @@ namespace BriroVan.ServerCommunication
                     this._hubConnection.StateChanged -= _hubConnection_StateChanged;
 
                     this._hubConnection.Stop(TimeSpan.FromSeconds(250));
-                    this._hubConnection.TraceWriter?.Flush();
+                    // the trace file closes with the connection; anything traced later goes nowhere
+                    TextWriter traceWriter = this._hubConnection.TraceWriter;
+                    this._hubConnection.TraceWriter = TextWriter.Null;
+                    traceWriter.Dispose();
                 }
             }
             catch (Exception ex)
@@ -1134,6 +1148,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
+                FocusTimer?.Dispose();
                 FocusTimer = new System.Threading.Timer(FocusTimerTick, browserWindowTitle, 700, 700);
                 FocusTimerCount = 0;
             }
