@@ -174,6 +174,12 @@ namespace BriroVan.Tests
                     Assert.Equal(new[] { string.Format(LocalizedResources.WorkpaperCheckoutBeforeSave, "Plan 1.xlsx") }, boxes.Texts);
                 }
                 Assert.Empty(_server.State()["Documents"]);
+                // Add Issue whose check-out prompt is answered No is not done by the later check-out.
+                using (var boxes = MessageBoxes.Answer(DialogResult.No))
+                {
+                    excel.Press("AddIssueBtn");
+                    Assert.Equal(new[] { LocalizedResources.MessageBoxCheckOutDocument }, boxes.Texts);
+                }
 
                 excel.Press("checkOutBtn");
                 Assert.True(TestPrograms.WaitFor(() => excel.Shown("checkInBtn")));
@@ -181,6 +187,7 @@ namespace BriroVan.Tests
                 excel.Press("checkInBtn");
 
                 Assert.True(TestPrograms.WaitFor(() => _server.State()["CheckIns"].Any()));
+                Assert.Empty(_server.Invocations("addissue"));
                 JToken saved = _server.State()["Documents"].Children<JProperty>().Single().Value["Versions"].Single();
                 Assert.Contains("\"edited\"", File.ReadAllText((string)saved["File"]));
                 Assert.True((DateTime)saved["Time"] < (DateTime)_server.State()["CheckIns"][0]["Time"]);

@@ -1129,9 +1129,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnAddIssueBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromAddIssue))
             {
-                _docCheckoutFromAddIssue = true;
                 return false;
             }
             return true;
@@ -1140,9 +1139,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnAddNoteBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromAddNote))
             {
-                _docCheckoutFromAddNote = true;
                 return false;
             }
             return true;
@@ -1153,9 +1151,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnCopyForHyperlinkBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromCopyLink))
             {
-                _docCheckoutFromCopyLink = true;
                 return false;
             }
             return true;
@@ -1163,15 +1160,17 @@ namespace BriroVan.OI.OfficeCommon
 
         /// <summary>
         /// Runs before every editing action. When checkout buttons are shown and this user does not
-        /// hold the checkout, it prompts for checkout and returns false. The caller then records
-        /// which action to replay once the checkout completes.
+        /// hold the checkout, it sets the caller's flag, which records the action to replay once the
+        /// checkout completes, prompts for checkout and returns false. The flag is set before the
+        /// prompt, so a No, which clears every flag, leaves nothing to replay.
         /// </summary>
-        bool CheckedOutAndDirtyCheck()
+        bool CheckedOutAndDirtyCheck(ref bool docCheckoutFrom)
         {
             // if we do not have the document checkedout, don't do the Issue.
 
             if (!IHaveDocCheckedOut && CheckInOutBtnsVisible)
             {
+                docCheckoutFrom = true;
                 TrackSavedWentDirty();
                 return false;
             }
@@ -1213,9 +1212,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnPasteHyperlinkBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromPasteLink))
             {
-                _docCheckoutFromPasteLink = true;
                 return false;
             }
             return true;
@@ -1260,9 +1258,8 @@ namespace BriroVan.OI.OfficeCommon
                     return false;
                 }
                 if (CheckOutProcessingInProgress()) return false;
-                if (!CheckedOutAndDirtyCheck())
+                if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromDeleteLink))
                 {
-                    _docCheckoutFromDeleteLink = true;
                     return false;
                 }
                 if (CanDeleteHyperlink(link))
