@@ -2517,10 +2517,11 @@ namespace BriroVan.OI.OfficeCommon
             return filenameGuidOnly;
         }
 
+        static readonly Random _bookmarkRandom = new Random();
+
         /// <summary>
-        /// Returns a random number from 1 to Int32.MaxValue - 1, as text. The seed uses only the
-        /// low 16 bits of the clock ticks, so only 65,536 different sequences are possible. Two
-        /// calls whose ticks match in those bits return the same name.
+        /// Returns a random number from 1 to Int32.MaxValue - 1, as text. Every call draws the next
+        /// number of one shared generator, so calls within the same clock tick get different names.
         /// </summary>
         public static string GetBookmarkName()
         {
@@ -2528,7 +2529,8 @@ namespace BriroVan.OI.OfficeCommon
 
             try
             {
-                int id = new Random((int)DateTime.Now.Ticks & 0x0000ffff).Next(1, Int32.MaxValue);
+                int id;
+                lock (_bookmarkRandom) id = _bookmarkRandom.Next(1, Int32.MaxValue);
                 name = id.ToString();
             }
             catch (Exception exception)
