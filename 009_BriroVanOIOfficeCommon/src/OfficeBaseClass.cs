@@ -818,6 +818,7 @@ namespace BriroVan.OI.OfficeCommon
             catch (Exception ex)
             {
                 LogError("OfficeBaseClass.CreateHyperlinkImage", "OfficeBaseClass.CreateHyperlinkImage caught an exception: ", ex);
+                path = "";
             }
 
             return path;
@@ -868,6 +869,7 @@ namespace BriroVan.OI.OfficeCommon
             catch (Exception ex)
             {
                 this.LogError("OfficeBaseClass.CreateHyperlinkImage caught an exception: ", ex);
+                path = "";
             }
 
             return path;
@@ -1827,6 +1829,8 @@ namespace BriroVan.OI.OfficeCommon
                         // stays hovering over the message the balloon tip does not go away.
                         // Not sure if there would be an issue if the user just left the 
                         // hover there all day (so this is the reason fro 70 sec timeout.
+                        notifcation.BalloonTipClosed += (sender, e) => notifcation.Dispose();
+                        notifcation.BalloonTipClicked += (sender, e) => notifcation.Dispose();
                         notifcation.ShowBalloonTip(70000);
                     }
                 }
@@ -2272,7 +2276,9 @@ namespace BriroVan.OI.OfficeCommon
                 rear = ResizeImage(rear, new Size(rear.Width, rear.Height)); // resize the secondary image if needed.
 
                 mygraph.DrawImage(front, 0, y); // draw the front item first, at 0.
-                mygraph.DrawImage(rear, front.Width + 1, 0); //nb front.Width could be 16, which is where we start the horizontal placement of the rear.
+                mygraph.DrawImage(rear, front.Width, 0); //nb front.Width could be 16, which is where we start the horizontal placement of the rear.
+                mygraph.Dispose();
+                rear.Dispose();
 
             }
             catch (Exception ex)
@@ -2315,9 +2321,11 @@ namespace BriroVan.OI.OfficeCommon
         /// <returns></returns>
         public static System.Drawing.Bitmap ConvertStringToBitmap(String text)
         {
-            System.Drawing.Font font = new System.Drawing.Font("Arial", 11);
-            int argb = 0;// black
-            return ConvertStringToBitmap(text, font, argb);
+            using (System.Drawing.Font font = new System.Drawing.Font("Arial", 11))
+            {
+                int argb = 0;// black
+                return ConvertStringToBitmap(text, font, argb);
+            }
         }
 
         /// <summary>
@@ -2334,6 +2342,8 @@ namespace BriroVan.OI.OfficeCommon
                 Image img = new Bitmap(1000, 2000);
                 Graphics graphic = Graphics.FromImage(img);
                 SizeF size1 = graphic.MeasureString(text, font);
+                graphic.Dispose();
+                img.Dispose();
 
                 int width = (int)Math.Ceiling(size1.Width);
                 int height = (int)Math.Ceiling(size1.Height);
@@ -2349,6 +2359,8 @@ namespace BriroVan.OI.OfficeCommon
                 // we want the background to be white
                 mygraph.FillRectangle(System.Drawing.Brushes.White, 0, 0, width, height);
                 mygraph.DrawString(text, font, blueBrush, 0, 0);
+                blueBrush.Dispose();
+                mygraph.Dispose();
             }
             catch (Exception ex)
             {
@@ -2467,7 +2479,7 @@ namespace BriroVan.OI.OfficeCommon
                 case "gif":
                 case "jpg":
                 case "png":
-                case "jpge":
+                case "jpeg":
                     filename = "teamimage16x16";
                     break;
                 case "vss":
