@@ -51,8 +51,9 @@ namespace BriroVan.LoggerAddInLite
                 {
                     if (_instance == null)
                     {
-                        _instance = new LoggingFactory();
-                        _instance.CreateLogger();
+                        LoggingFactory instance = new LoggingFactory();
+                        instance.CreateLogger();
+                        _instance = instance;
                     }
                 }
             }
