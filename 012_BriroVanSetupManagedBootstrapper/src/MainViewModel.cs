@@ -221,8 +221,9 @@ namespace BriroVan.Setup.ManagedBootstrapper
                         int posStart = commandLineArgs.IndexOf(checkForVariable + "=") + checkForVariable.Length + 1;
                         if (commandLineArgs[posStart] == '"')
                         {
-                            // Find the matching closing quote
+                            // Find the matching closing quote; without one the value runs to the end of the line
                             int posEnd = commandLineArgs.IndexOf('"', posStart + 1);
+                            if (posEnd < 0) posEnd = commandLineArgs.Length;
                             value = commandLineArgs.Substring(posStart + 1, posEnd - (posStart + 1));
                             Bootstrapper.Engine.Log(LogLevel.Standard, checkForVariable + " argument found, value " + value + ", setting variable");
                             Bootstrapper.Engine.StringVariables[checkForVariable] = value;
@@ -287,7 +288,7 @@ namespace BriroVan.Setup.ManagedBootstrapper
             try
             {
                 string regpath = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Ranges\";
-                RegistryKey rangekeys = Registry.CurrentUser.OpenSubKey(regpath, false);
+                using (RegistryKey rangekeys = Registry.CurrentUser.OpenSubKey(regpath, false))
                     if (rangekeys != null)
                 {
                     string[] subkeynames = rangekeys.GetSubKeyNames();
