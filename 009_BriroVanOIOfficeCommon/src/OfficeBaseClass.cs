@@ -818,6 +818,7 @@ namespace BriroVan.OI.OfficeCommon
             catch (Exception ex)
             {
                 LogError("OfficeBaseClass.CreateHyperlinkImage", "OfficeBaseClass.CreateHyperlinkImage caught an exception: ", ex);
+                path = "";
             }
 
             return path;
@@ -868,6 +869,7 @@ namespace BriroVan.OI.OfficeCommon
             catch (Exception ex)
             {
                 this.LogError("OfficeBaseClass.CreateHyperlinkImage caught an exception: ", ex);
+                path = "";
             }
 
             return path;
@@ -1129,9 +1131,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnAddIssueBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromAddIssue))
             {
-                _docCheckoutFromAddIssue = true;
                 return false;
             }
             return true;
@@ -1140,9 +1141,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnAddNoteBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromAddNote))
             {
-                _docCheckoutFromAddNote = true;
                 return false;
             }
             return true;
@@ -1153,9 +1153,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnCopyForHyperlinkBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromCopyLink))
             {
-                _docCheckoutFromCopyLink = true;
                 return false;
             }
             return true;
@@ -1163,15 +1162,17 @@ namespace BriroVan.OI.OfficeCommon
 
         /// <summary>
         /// Runs before every editing action. When checkout buttons are shown and this user does not
-        /// hold the checkout, it prompts for checkout and returns false. The caller then records
-        /// which action to replay once the checkout completes.
+        /// hold the checkout, it sets the caller's flag, which records the action to replay once the
+        /// checkout completes, prompts for checkout and returns false. The flag is set before the
+        /// prompt, so a No, which clears every flag, leaves nothing to replay.
         /// </summary>
-        bool CheckedOutAndDirtyCheck()
+        bool CheckedOutAndDirtyCheck(ref bool docCheckoutFrom)
         {
             // if we do not have the document checkedout, don't do the Issue.
 
             if (!IHaveDocCheckedOut && CheckInOutBtnsVisible)
             {
+                docCheckoutFrom = true;
                 TrackSavedWentDirty();
                 return false;
             }
@@ -1213,9 +1214,8 @@ namespace BriroVan.OI.OfficeCommon
         public virtual bool OnPasteHyperlinkBtn()
         {
             if (CheckOutProcessingInProgress()) return false;
-            if (!CheckedOutAndDirtyCheck())
+            if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromPasteLink))
             {
-                _docCheckoutFromPasteLink = true;
                 return false;
             }
             return true;
@@ -1260,9 +1260,8 @@ namespace BriroVan.OI.OfficeCommon
                     return false;
                 }
                 if (CheckOutProcessingInProgress()) return false;
-                if (!CheckedOutAndDirtyCheck())
+                if (!CheckedOutAndDirtyCheck(ref _docCheckoutFromDeleteLink))
                 {
-                    _docCheckoutFromDeleteLink = true;
                     return false;
                 }
                 if (CanDeleteHyperlink(link))
@@ -1830,6 +1829,8 @@ namespace BriroVan.OI.OfficeCommon
                         // stays hovering over the message the balloon tip does not go away.
                         // Not sure if there would be an issue if the user just left the 
                         // hover there all day (so this is the reason fro 70 sec timeout.
+                        notifcation.BalloonTipClosed += (sender, e) => notifcation.Dispose();
+                        notifcation.BalloonTipClicked += (sender, e) => notifcation.Dispose();
                         notifcation.ShowBalloonTip(70000);
                     }
                 }
@@ -2275,7 +2276,9 @@ namespace BriroVan.OI.OfficeCommon
                 rear = ResizeImage(rear, new Size(rear.Width, rear.Height)); // resize the secondary image if needed.
 
                 mygraph.DrawImage(front, 0, y); // draw the front item first, at 0.
-                mygraph.DrawImage(rear, front.Width + 1, 0); //nb front.Width could be 16, which is where we start the horizontal placement of the rear.
+                mygraph.DrawImage(rear, front.Width, 0); //nb front.Width could be 16, which is where we start the horizontal placement of the rear.
+                mygraph.Dispose();
+                rear.Dispose();
 
             }
             catch (Exception ex)
@@ -2318,9 +2321,11 @@ namespace BriroVan.OI.OfficeCommon
         /// <returns></returns>
         public static System.Drawing.Bitmap ConvertStringToBitmap(String text)
         {
-            System.Drawing.Font font = new System.Drawing.Font("Arial", 11);
-            int argb = 0;// black
-            return ConvertStringToBitmap(text, font, argb);
+            using (System.Drawing.Font font = new System.Drawing.Font("Arial", 11))
+            {
+                int argb = 0;// black
+                return ConvertStringToBitmap(text, font, argb);
+            }
         }
 
         /// <summary>
@@ -2337,6 +2342,8 @@ namespace BriroVan.OI.OfficeCommon
                 Image img = new Bitmap(1000, 2000);
                 Graphics graphic = Graphics.FromImage(img);
                 SizeF size1 = graphic.MeasureString(text, font);
+                graphic.Dispose();
+                img.Dispose();
 
                 int width = (int)Math.Ceiling(size1.Width);
                 int height = (int)Math.Ceiling(size1.Height);
@@ -2352,6 +2359,8 @@ namespace BriroVan.OI.OfficeCommon
                 // we want the background to be white
                 mygraph.FillRectangle(System.Drawing.Brushes.White, 0, 0, width, height);
                 mygraph.DrawString(text, font, blueBrush, 0, 0);
+                blueBrush.Dispose();
+                mygraph.Dispose();
             }
             catch (Exception ex)
             {
@@ -2470,7 +2479,7 @@ namespace BriroVan.OI.OfficeCommon
                 case "gif":
                 case "jpg":
                 case "png":
-                case "jpge":
+                case "jpeg":
                     filename = "teamimage16x16";
                     break;
                 case "vss":
@@ -2520,10 +2529,11 @@ namespace BriroVan.OI.OfficeCommon
             return filenameGuidOnly;
         }
 
+        static readonly Random _bookmarkRandom = new Random();
+
         /// <summary>
-        /// Returns a random number from 1 to Int32.MaxValue - 1, as text. The seed uses only the
-        /// low 16 bits of the clock ticks, so only 65,536 different sequences are possible. Two
-        /// calls whose ticks match in those bits return the same name.
+        /// Returns a random number from 1 to Int32.MaxValue - 1, as text. Every call draws the next
+        /// number of one shared generator, so calls within the same clock tick get different names.
         /// </summary>
         public static string GetBookmarkName()
         {
@@ -2531,7 +2541,8 @@ namespace BriroVan.OI.OfficeCommon
 
             try
             {
-                int id = new Random((int)DateTime.Now.Ticks & 0x0000ffff).Next(1, Int32.MaxValue);
+                int id;
+                lock (_bookmarkRandom) id = _bookmarkRandom.Next(1, Int32.MaxValue);
                 name = id.ToString();
             }
             catch (Exception exception)
