@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using BriroVan.Models;
 using BriroVan.OfficeCommon.Resources;
 using BriroVan.OfficeCommon.Resources.Resources;
+using BriroVan.OI.OfficeCommon;
 using Microsoft.Office.Core;
 using BriroVan.Web.Interfaces;
 using Microsoft.Office.Interop.Excel;
@@ -75,6 +76,9 @@ namespace BriroVan.Tests
                 JToken copied = _server.State()["Clipboard"];
                 Assert.Equal(Workpaper, (int)copied["ObjectId"]);
                 Assert.Equal("C3", excel.Do(() => NamedCell(excel.Workbook, "TMP" + copied["TemporaryBookmarkId"])));
+                // The server's update of the copied link's bookmark confirms the named cell.
+                Assert.True(excel.Do(() => BriroVan.OI.ExcelAddIn.Globals.ThisAddIn.ActiveExcelClass.OnUpdatedBookmarkInDocument((string)copied["TemporaryBookmarkId"])));
+                Assert.Equal("C3", excel.Do(() => NamedCell(excel.Workbook, "TMB" + copied["TemporaryBookmarkId"])));
 
                 // The browser copies a risk, which the paste links to the selected cell.
                 _server.Control("clipboard", new { AssessmentId = 12, ProjectId = 34, ObjectId = 77, ObjectType = (int)TmObjectType.NGRisk });
@@ -154,7 +158,22 @@ namespace BriroVan.Tests
             using (var boxes = MessageBoxes.Answer(DialogResult.Yes))
             {
                 Assert.True(excel.Shown("checkOutBtn"));
-                excel.Do(() => excel.Host.Type("A1", "edited"));
+                // The edit is made while the cursor rests over a link on B2: it stays unsaved, and
+                // is asked about once the cursor has left the link.
+                excel.Do(() =>
+                {
+                    Worksheet sheet = excel.Workbook.ActiveWorksheet;
+                    sheet.Hyperlinks.Add(sheet.Cell("B2"), OfficeBaseClass.GetUrlForHyperlink(excel.Workbook.Path + "\\" + excel.Workbook.Name, Guid.NewGuid().ToString(), Workpaper.ToString(), "1-2-" + Workpaper));
+                    excel.Workbook.Saved = true;
+                    DataGridView grid = excel.Host.View.Controls.OfType<DataGridView>().Single();
+                    System.Drawing.Rectangle cell = grid.GetCellDisplayRectangle(1, 1, false);
+                    Cursor.Position = grid.PointToScreen(new System.Drawing.Point(cell.X + cell.Width / 2, cell.Y + cell.Height / 2));
+                    excel.Host.Type("A1", "edited");
+                });
+                Thread.Sleep(1000);
+                Assert.False(excel.Do(() => excel.Workbook.Saved));
+                Assert.Empty(boxes.Texts);
+                excel.Do(() => Cursor.Position = System.Drawing.Point.Empty);
 
                 Assert.True(TestPrograms.WaitFor(() => excel.Shown("checkInBtn")));
                 Assert.Equal(new[] { LocalizedResources.MessageBoxCheckOutDocument }, boxes.Texts);

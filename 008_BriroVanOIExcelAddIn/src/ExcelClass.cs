@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
@@ -299,9 +300,9 @@ namespace BriroVan.OI.ExcelAddIn
                         if (IsTMHyperlinkUnderCursor())
                         {
                             // Hovering over or clicking a link can clear Saved without a real
-                            // edit. Saved is forced back so the link is not reported as a change.
-                            Workbook.Saved = true;
-
+                            // edit, but so can a real edit made while the cursor rests there.
+                            // Saved is left as it is and the report waits until the cursor has
+                            // left the link.
                             TrackSavedFlagTimer.Start();
                         }
                         else if (!isPromptingForCheckout)
@@ -690,7 +691,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
             catch (COMException comEx)
             {
                 // This error code is handled as a protected worksheet and shown to the user. Other
-                // COM errors are swallowed without logging.
+                // COM errors are logged.
                 if (comEx.ErrorCode == -2146827284)
                 {
                     LogInformation("ExcelClass.InsertHyperlinkObject caught " + comEx + ". Is your worksheet protected?");
@@ -700,6 +701,10 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                         msgToShow = LocalizedResources.MessageBoxErrorInitializingExcel;
                     }
                     ShowMessageBox(msgToShow, LocalizedResources.ConfirmationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                }
+                else
+                {
+                    LogError("ExcelClass.InsertHyperlinkObject caught exception " + comEx);
                 }
             }
             catch (Exception e)
@@ -1291,11 +1296,12 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
             {
                 foreach (Name nameObj in Workbook.Names)
                 {
-                    // Renames temporary names to confirmed ones. Names already prefixed TMB are
-                    // left alone.
+                    // Renames temporary names to confirmed ones and returns the new name. Names
+                    // already prefixed TMB are left alone.
                     if (nameObj != null && nameObj.Name == "TMP" + tempBookmarkId)
                     {
                         nameObj.Name = "TMB" + tempBookmarkId;
+                        bookmark = "TMB" + tempBookmarkId;
                     }
                 }
 
@@ -1305,7 +1311,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 LogError("ExcelClass.ChangeTempBookmark caught exception", e);
             }
 
-            LogDebug("ExcelClass.ChangeTempBookmark End, returning " + tempBookmarkId);
+            LogDebug("ExcelClass.ChangeTempBookmark End, returning " + bookmark);
 
             return bookmark;
         }
@@ -1448,10 +1454,11 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
             }
             catch (Exception e)
             {
-                // Dropping the reference does not stop a System.Timers.Timer, so it can still
-                // fire.
+                // Dropping the reference does not stop a System.Timers.Timer, so it is stopped
+                // first.
                 if (AfterSaveTimer != null)
                 {
+                    AfterSaveTimer.Enabled = false;
                     AfterSaveTimer = null;
                 }
 
@@ -1707,7 +1714,9 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 // look through all the Hyperlinks
                 foreach (Worksheet sheet in Workbook.Worksheets)
                 {
-                    foreach (Hyperlink link in sheet.Hyperlinks)
+                    // A copy of the sheet's links: redrawing or deleting a link's shape below
+                    // changes sheet.Hyperlinks, whose enumeration would then skip the next link.
+                    foreach (Hyperlink link in sheet.Hyperlinks.Cast<Hyperlink>().ToList())
                     {
                         try
                         {

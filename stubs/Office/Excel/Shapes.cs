@@ -224,9 +224,16 @@ namespace Microsoft.Office.Interop.Excel
             return link;
         }
 
+        /// <summary>
+        /// By position, as a COM collection's enumerator: a link deleted during a foreach moves the
+        /// next one into its place, which the foreach then skips; links added come at the end.
+        /// </summary>
         public IEnumerator GetEnumerator()
         {
-            return Items.GetEnumerator();
+            for (int index = 0; index < Count; index++)
+            {
+                yield return Items[index];
+            }
         }
 
         private static string Given(object argument)
