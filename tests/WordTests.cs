@@ -256,6 +256,18 @@ namespace BriroVan.Tests
         }
 
         [Fact]
+        public void RemoveNonEditable_LiftsTheProtectionOfMakeNonEditable()
+        {
+            Document document = Open("Plan");
+            BriroVan.OI.WordAddIn.WordClass word = _host.Run(() => WordAddIn1.Globals.ThisAddIn.ActiveWordClass);
+
+            _host.Run(() => word.MakeNonEditable());
+            Assert.Equal(WdProtectionType.wdAllowOnlyReading, document.ProtectionType);
+            _host.Run(() => word.RemoveNonEditable());
+            Assert.Equal(WdProtectionType.wdNoProtection, document.ProtectionType);
+        }
+
+        [Fact]
         public void ReadOnlyDocument_ShowsTheReadOnlyPane_AndClosingCleansUp()
         {
             Open("Plan", readOnly: true);

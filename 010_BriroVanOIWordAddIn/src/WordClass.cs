@@ -1301,8 +1301,8 @@ namespace BriroVan.OI.WordAddIn
             {
                 if (AfterSaveTimer != null)
                 {
-                    // The timer reference is dropped without disabling it, so a timer that already
-                    // started may still fire.
+                    // The timer is stopped before its reference is dropped, so it no longer fires.
+                    AfterSaveTimer.Enabled = false;
                     AfterSaveTimer = null;
                 }
                 _checkInAlreadyPerformed = false;
@@ -1693,14 +1693,14 @@ namespace BriroVan.OI.WordAddIn
 
 
         /// <summary>
-        /// Remove the protection from the document - set the document protection to previously set 
+        /// Remove the protection that MakeNonEditable set from the document
         /// </summary>
         public void RemoveNonEditable()
         {
             try
             {
                 LogDebug("WordClass.RemoveNonEditable - Begin");
-                document.Protect(docProtectionType, Type.Missing, "TMPassword", Type.Missing, Type.Missing);
+                document.Unprotect("TMPassword");
             }
             catch (Exception ex)
             {

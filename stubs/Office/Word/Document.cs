@@ -150,6 +150,18 @@ namespace Microsoft.Office.Interop.Word
         }
 
         /// <summary>
+        /// Removing the protection needs its password; a document without protection refuses it.
+        /// </summary>
+        public void Unprotect(object Password = null)
+        {
+            if (ProtectionType == WdProtectionType.wdNoProtection)
+            {
+                throw new COMException("The document is not protected.");
+            }
+            Protect(WdProtectionType.wdNoProtection, Password: Password);
+        }
+
+        /// <summary>
         /// After DocumentBeforeSave, unless it is cancelled, the host writes the file. A read-only
         /// document can only be saved under another name.
         /// </summary>
