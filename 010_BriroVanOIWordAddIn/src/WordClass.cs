@@ -1693,14 +1693,22 @@ namespace BriroVan.OI.WordAddIn
 
 
         /// <summary>
-        /// Remove the protection that MakeNonEditable set from the document
+        /// Remove the protection that MakeNonEditable set from the document, or set back the
+        /// protection that it removed (previously set)
         /// </summary>
         public void RemoveNonEditable()
         {
             try
             {
                 LogDebug("WordClass.RemoveNonEditable - Begin");
-                document.Unprotect("TMPassword");
+                if (document.ProtectionType != WdProtectionType.wdNoProtection)
+                {
+                    document.Unprotect("TMPassword");
+                }
+                else
+                {
+                    document.Protect(docProtectionType, Type.Missing, "TMPassword", Type.Missing, Type.Missing);
+                }
             }
             catch (Exception ex)
             {
