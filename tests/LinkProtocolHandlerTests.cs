@@ -2,7 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
+using BriroVan.Integration.Agent.UI;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -10,12 +14,49 @@ using Xunit;
 namespace BriroVan.Tests
 {
     /// <summary>
+    /// The integration's configuration file (CommonApplicationData/BriroVan/Integration, /usr/share
+    /// under Mono), written with these items as the agent's Configure writes them; disposing puts
+    /// back what was there.
+    /// </summary>
+    internal sealed class IntegrationConfiguration : IDisposable
+    {
+        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BriroVan", "Integration");
+        private static readonly string FileName = Path.Combine(Folder, "BriroVan.Integration.config");
+        private readonly bool _made = !Directory.Exists(Folder);
+        private readonly byte[] _before = File.Exists(FileName) ? File.ReadAllBytes(FileName) : null;
+
+        public IntegrationConfiguration(string items) => Write(items);
+
+        public static void Write(string items)
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(FileName, "<root><items>" + items + "</items></root>");
+        }
+
+        public void Dispose()
+        {
+            if (_before != null)
+            {
+                File.WriteAllBytes(FileName, _before);
+                return;
+            }
+            File.Delete(FileName);
+            if (_made && !Directory.EnumerateFileSystemEntries(Folder).Any())
+            {
+                Directory.Delete(Folder);
+            }
+        }
+    }
+
+    /// <summary>
     /// LinkProtocolHandler.exe, started as a browser starts it for a brirovanlink: address. The
     /// associations it looks up are registered in Mono's own registry.
     /// </summary>
     public class LinkProtocolHandlerTests : IDisposable
     {
         private readonly string _folder = TestPrograms.NewFolder();
+        // The handler opens only the files of the integration's storage folder.
+        private readonly string _documents = Path.Combine(Agent.GetStorageFolder("BriroVan.Integration.Agent"), "127.0.0.1", Guid.NewGuid().ToString("N"));
         private readonly string _record;
         private readonly string _viewer;
         private static string Handler => Path.Combine(TestPrograms.BinFolder, "LinkProtocolHandler.exe");
@@ -33,12 +74,24 @@ namespace BriroVan.Tests
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Classes\.pdf", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Adobe\Adobe Acrobat\DC", false);
             Directory.Delete(_folder, true);
+            if (Directory.Exists(_documents))
+            {
+                Directory.Delete(_documents, true);
+            }
         }
 
         internal static void Associate(string extension, string command)
         {
             TestPrograms.SetRegistryValue(@"Software\Classes\" + extension, "", "BrvTest.Document");
             TestPrograms.SetRegistryValue(@"Software\Classes\BrvTest.Document\shell\open\command", "", command);
+        }
+
+        /// <summary>A document of the storage folder, as the agent downloads it.</summary>
+        private string Document(string name, string content)
+        {
+            Directory.CreateDirectory(_documents);
+            File.WriteAllText(Path.Combine(_documents, name), content);
+            return Path.Combine(_documents, name);
         }
 
         [Fact]
@@ -57,11 +110,14 @@ namespace BriroVan.Tests
         }
 
         [Fact]
-        public void OpenFileEdit_StartsTheRegisteredProgramWithTheFile()
+        public void OpenFileEdit_StartsTheRegisteredProgramWithAFileOfTheStorageFolderOnly()
         {
             Associate(".brvtest", _viewer + " \"%1\"");
-            string document = Path.Combine(_folder, "Audit plan.brvtest");
-            File.WriteAllText(document, "plan");
+            string document = Document("Audit plan.brvtest", "plan");
+            // The same file elsewhere is not opened.
+            string elsewhere = Path.Combine(_folder, "Audit plan.brvtest");
+            File.WriteAllText(elsewhere, "plan");
+            Assert.DoesNotContain("Executing", TestPrograms.Run(Handler, "\"brirovanlink:ofe|u|" + elsewhere + "\""));
 
             TestPrograms.Run(Handler, "\"brirovanlink:ofe|u|" + document + "\"");
 
@@ -73,8 +129,7 @@ namespace BriroVan.Tests
         public void OpenFileEdit_Pdf_SetsAcrobatRegistryUnlessTheAppSettingTurnsItOff()
         {
             Associate(".pdf", _viewer + " \"%1\"");
-            string document = Path.Combine(_folder, "report.pdf");
-            File.WriteAllText(document, "%PDF-1.4");
+            string document = Document("report.pdf", "%PDF-1.4");
             const string key = @"Software\Adobe\Adobe Acrobat\DC\AVGeneral";
 
             // A copy of the program whose own configuration turns the setting off.
@@ -133,6 +188,30 @@ namespace BriroVan.Tests
             }
         }
 
+        [Fact]
+        public async Task NavigateLink_WithTheProxySetting_GoesThroughTheSystemProxy()
+        {
+            // The system's proxy (http_proxy under Mono) records the request's first line.
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            Task<string> request = Task.Run(() => { using (TcpClient client = proxy.AcceptTcpClient()) return new StreamReader(client.GetStream()).ReadLine(); });
+            string systemProxy = Environment.GetEnvironmentVariable("http_proxy");
+            using (new IntegrationConfiguration("<item key=\"prxEnableDefaultProxy\" value=\"True\" />"))
+            {
+                try
+                {
+                    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/");
+                    TestPrograms.Run(Handler, "\"brirovanlink:http/audit.example.com/app/678/1-2-678/" + Guid.NewGuid() + "\"");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("http_proxy", systemProxy);
+                    proxy.Stop();
+                }
+            }
+            Assert.StartsWith("POST http://audit.example.com/app/WebdavMsofba/RelayNavigateLink/678/1-2-678/", await request);
+        }
+
         [Theory]
         [InlineData("\"ofe|u|{0}\"")]
         [InlineData("\"brirovanlink:ofe|u|{0}\" second")]
@@ -140,8 +219,7 @@ namespace BriroVan.Tests
         public void OtherArguments_AreIgnored(string arguments)
         {
             Associate(".brvtest", _viewer + " \"%1\"");
-            string document = Path.Combine(_folder, "a.brvtest");
-            File.WriteAllText(document, "a");
+            string document = Document("a.brvtest", "a");
 
             string trace = TestPrograms.Run(Handler, string.Format(arguments, document));
 

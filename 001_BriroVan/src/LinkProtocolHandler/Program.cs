@@ -162,6 +162,14 @@ namespace LinkProtocolHandler
 
         private static void LaunchCommand(String path)
         {
+            // A link may name any path: only a file in the integration's storage folder is opened.
+            string storageFolder = Path.GetFullPath(CommandHelper.GetStorageFolder("BriroVan.Integration.Agent")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            if (!Path.GetFullPath(path.Replace('/', Path.DirectorySeparatorChar).Replace("\"", "")).StartsWith(storageFolder, StringComparison.OrdinalIgnoreCase))
+            {
+                Trace.WriteLine("BriroVan.LinkProtocolHanlder - not in the storage folder " + storageFolder + ", ignoring " + path);
+                return;
+            }
+
             Trace.WriteLine("BriroVan.LinkProtocolHanlder - looking up registered app for " + path);
             string searchPath = "";
             string command = ProgramLinkProtocol.FindAssociatedCommand(Path.GetFileName(path), out searchPath);

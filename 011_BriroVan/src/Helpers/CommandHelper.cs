@@ -28,8 +28,7 @@ namespace BriroVan.Helpers
         /// Finds the shell open command registered for the file's extension, searching the current
         /// user classes, then the local machine classes, then the merged classes root, and returns
         /// the first non-empty command. Returns an empty string when none of the three yields a
-        /// command. An override from appCollection for ".pdf" is applied only on the local machine
-        /// branch.
+        /// command. An application from appCollection for ".pdf" comes before the registry.
         /// </summary>
         public static string FindAssociatedCommand(string pvStrFilename, Dictionary<string, string> appCollection = null)
 
@@ -70,6 +69,19 @@ namespace BriroVan.Helpers
                     }
 
                 }
+
+            }
+
+
+
+            // A configured application replaces whatever the registry would return. Builds a
+            // quoted command such as "C:\Apps\viewer.exe" "%1" so paths with spaces survive, with
+            // %1 left for the file name.
+            if ( string.IsNullOrWhiteSpace(cmd)== false)
+
+            {
+
+                return "\"" + cmd + "\" \"%1\"";
 
             }
 
@@ -224,21 +236,6 @@ namespace BriroVan.Helpers
                 strCmd = Microsoft.Win32.Registry.GetValue(
 
                     hkey, string.Empty, string.Empty) as string;
-
-
-
-                // A configured application replaces whatever the registry returned, but only when
-                // the local machine extension key names a class; if that key is missing the
-                // override is never reached.
-                if ( string.IsNullOrWhiteSpace(cmd)== false)
-
-                {
-
-                    // Builds a quoted command such as "C:\Apps\viewer.exe" "%1" so paths with
-                    // spaces survive, with %1 left for the file name.
-                    strCmd = "\"" + cmd + "\" \"%1\"";
-
-                }
 
 
 
@@ -648,10 +645,9 @@ namespace BriroVan.Helpers
 
             string strValue = x.SelectSingleNode(
 
-                "//item[@key='appUseDefaultPdf']/@value").Value;
+                "//item[@key='appUseDefaultPdf']/@value")?.Value;
 
-            // Missing appUseDefaultPdf throws before this point, since .Value is read without a
-            // null check.
+            // A missing appUseDefaultPdf item leaves strValue null, which keeps the default.
             bool useDefaultPdf = false;
 
 
@@ -778,7 +774,11 @@ namespace BriroVan.Helpers
 
 
 
-            WebProxy webProxy = new WebProxy();
+            // With the system default the proxy is the system's own; one without an address goes
+            // direct.
+#pragma warning disable CS0618
+            WebProxy webProxy = useSystemDefault ? WebProxy.GetDefaultProxy() : new WebProxy();
+#pragma warning restore CS0618
 
 
 

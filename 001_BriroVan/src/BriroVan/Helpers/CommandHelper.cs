@@ -25,6 +25,12 @@ namespace BriroVan.Helpers
                 use_pdf = appCollection[".pdf"];
             }
 
+            // The configured PDF application comes before any association in the registry.
+            if (!string.IsNullOrWhiteSpace(use_pdf))
+            {
+                return "\"" + use_pdf + "\" \"%1\"";
+            }
+
             string registryPath = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", extension);
             string str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
             if (!string.IsNullOrEmpty(str2))
@@ -68,11 +74,6 @@ namespace BriroVan.Helpers
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
                 string path = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", str2);
                 string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrWhiteSpace(use_pdf))
-                {
-                    str4 = "\"" + use_pdf + "\" \"%1\"";
-                }
-
                 if (!string.IsNullOrEmpty(str4))
                 {
                     if (!str4.StartsWith("\""))
@@ -191,7 +192,7 @@ namespace BriroVan.Helpers
             var config = new XmlDocument();
             config.Load(GetConfigurationFileName());
 
-            var use_pdf = config.SelectSingleNode("//item[@key='appUseDefaultPdf']/@value").Value;
+            var use_pdf = config.SelectSingleNode("//item[@key='appUseDefaultPdf']/@value")?.Value;
             if (bool.TryParse(use_pdf, out bool result) && result == false)
             {
                 use_pdf = config.SelectSingleNode("//item[@key='appPathPdf']/@value").Value;
@@ -236,7 +237,10 @@ namespace BriroVan.Helpers
             if (!enableDefaultProxy)
                 return null;
 
-            var webProxy = new WebProxy();
+            // With the system default the proxy is the system's own; one without an address goes direct.
+#pragma warning disable CS0618
+            var webProxy = useSystemDefault ? WebProxy.GetDefaultProxy() : new WebProxy();
+#pragma warning restore CS0618
 
             if (useDefaultCredentials)
             {

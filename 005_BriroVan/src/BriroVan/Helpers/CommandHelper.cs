@@ -23,7 +23,8 @@ namespace BriroVan.Helpers
             string launchPath = string.Empty;
 
             // IndexOf(".pdf") == 0 matches any extension that starts with ".pdf". The configured
-            // viewer is used only in the HKLM branch below.
+            // viewer comes before any association in the registry, with the file placeholder
+            // quoted as "%1".
             if (ext.IndexOf(".pdf") == 0 && appCollection?.Count > 0)
             {
                 if (appCollection.ContainsKey(".pdf"))
@@ -32,6 +33,11 @@ namespace BriroVan.Helpers
 
                 }
 
+            }
+
+            if (!string.IsNullOrWhiteSpace(launchPath))
+            {
+                return "\"" + launchPath + "\" " + "\"%1\"";
             }
 
             // First, check HKEY_CURRENT_USER
@@ -72,13 +78,6 @@ namespace BriroVan.Helpers
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
                 string registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", appCmd);
                 string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
-
-                // A configured PDF viewer replaces the registry command, with the file placeholder
-                // quoted as "%1".
-                if (!string.IsNullOrWhiteSpace(launchPath))
-                {
-                    cmd = "\"" + launchPath + "\" " + "\"%1\"";
-                }
 
                 if (!string.IsNullOrEmpty(cmd))
                 {
@@ -212,9 +211,9 @@ namespace BriroVan.Helpers
 
             XmlDocument config = new XmlDocument();
             config.Load(configFile);
-            // The appUseDefaultPdf item must exist in the file. When it is "false", appPathPdf
-            // must also exist.
-            string useDefaultPdf = config.SelectSingleNode("//item[@key='appUseDefaultPdf']/@value").Value;
+            // Without an appUseDefaultPdf item the default program is used. When it is "false",
+            // appPathPdf must also exist.
+            string useDefaultPdf = config.SelectSingleNode("//item[@key='appUseDefaultPdf']/@value")?.Value;
             if (bool.TryParse(useDefaultPdf, out bool useDefaultPdfValue))
             {
                 if (!useDefaultPdfValue)
@@ -266,7 +265,11 @@ namespace BriroVan.Helpers
 
             if (!enableDefaultProxy) return null;
 
-            WebProxy webProxy = new WebProxy();
+            // With the system default the proxy is the system's own; one without an address goes
+            // direct.
+#pragma warning disable CS0618
+            WebProxy webProxy = useSystemDefault ? WebProxy.GetDefaultProxy() : new WebProxy();
+#pragma warning restore CS0618
             if (useDefaultCredentails)
             {
                 webProxy.UseDefaultCredentials = true;
