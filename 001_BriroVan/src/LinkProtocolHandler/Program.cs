@@ -29,7 +29,7 @@ namespace LinkProtocolHandler
         [DllImport("Advapi32.dll", SetLastError = true)]
         public static extern unsafe UInt32 EventWrite(
             long RegHandle,
-            ref EVENT_DESCRIPTOR EventDescriptor,
+            EVENT_DESCRIPTOR EventDescriptor,
             uint UserDataCount,
             EventData* UserData);
 
@@ -260,6 +260,7 @@ namespace LinkProtocolHandler
                             Trace.WriteLine("BriroVan.LinkProtocolHanlder - ConfigureAcrobatRegistrySettings: Adding " + fullSubKey + @"\" + valueNameHKCU + " to 1");
                             CUkey.SetValue(valueNameHKCU, 1, RegistryValueKind.DWord);
                         }
+                        CUkey.Close();
                     }
 
                     // The user's value must be set to the number set for the system
@@ -280,8 +281,10 @@ namespace LinkProtocolHandler
                                     Trace.WriteLine(string.Format("BriroVan.LinkProtocolHanlder - ConfigureAcrobatRegistrySettings: Changing {0}\\{1} from {2} to {3}", fullSubKey, valueNameHKLM, existingLMValue, systemSettingValue));
                                     CUkey.SetValue(valueNameHKLM, systemSettingValue, RegistryValueKind.DWord);
                                 }
+                                CUkey.Close();
                             }
                         }
+                        LMkey.Close();
                     }
                 }
             }
@@ -335,7 +338,7 @@ namespace LinkProtocolHandler
                 Trace.WriteLine("BriroVan.LinkProtocolHanlder StartWebclientService sending event");
                 EVENT_DESCRIPTOR descriptor = new EVENT_DESCRIPTOR();
 
-                EventWrite(regHandle, ref descriptor, 0, null);
+                EventWrite(regHandle, descriptor, 0, null);
                 EventUnregister(regHandle);
             }
             else

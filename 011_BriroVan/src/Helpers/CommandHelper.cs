@@ -51,8 +51,8 @@ namespace BriroVan.Helpers
 
 
             // IndexOf == 0 means the extension starts with ".pdf", so ".pdfx" also matches; the
-            // comparison is case-sensitive, so ".PDF" does not.
-            if (ext.IndexOf(".pdf") == 0)
+            // comparison ignores case, so ".PDF" does too.
+            if (ext.IndexOf(".pdf", StringComparison.OrdinalIgnoreCase) == 0)
 
             {
 

@@ -20,7 +20,7 @@ namespace BriroVan.Helpers
             string extension = Path.GetExtension(pvStrFilename);
 
             string use_pdf = string.Empty;
-            if (extension.IndexOf(".pdf") == 0 && (appCollection?.Count > 0 && appCollection.ContainsKey(".pdf")))
+            if (extension.IndexOf(".pdf", StringComparison.OrdinalIgnoreCase) == 0 && (appCollection?.Count > 0 && appCollection.ContainsKey(".pdf")))
             {
                 use_pdf = appCollection[".pdf"];
             }

@@ -22,10 +22,10 @@ namespace BriroVan.Helpers
             string ext = Path.GetExtension(pvStrFilename);
             string launchPath = string.Empty;
 
-            // IndexOf(".pdf") == 0 matches any extension that starts with ".pdf". The configured
-            // viewer comes before any association in the registry, with the file placeholder
-            // quoted as "%1".
-            if (ext.IndexOf(".pdf") == 0 && appCollection?.Count > 0)
+            // IndexOf(".pdf") == 0 matches any extension that starts with ".pdf", in any case. The
+            // configured viewer comes before any association in the registry, with the file
+            // placeholder quoted as "%1".
+            if (ext.IndexOf(".pdf", StringComparison.OrdinalIgnoreCase) == 0 && appCollection?.Count > 0)
             {
                 if (appCollection.ContainsKey(".pdf"))
                 {
