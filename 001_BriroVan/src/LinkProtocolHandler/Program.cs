@@ -162,11 +162,15 @@ namespace LinkProtocolHandler
 
         private static void LaunchCommand(String path)
         {
-            // A link may name any path: only a file in the integration's storage folder is opened.
+            // A link may name any path: only a file in the integration's storage folder, or in a
+            // server's webdav folder (\\host@SSL\app\webdav\..., reached through the webclient service
+            // below), is opened.
             string storageFolder = Path.GetFullPath(CommandHelper.GetStorageFolder("BriroVan.Integration.Agent")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            if (!Path.GetFullPath(path.Replace('/', Path.DirectorySeparatorChar).Replace("\"", "")).StartsWith(storageFolder, StringComparison.OrdinalIgnoreCase))
+            string fullPath = Path.GetFullPath(path.Replace('/', Path.DirectorySeparatorChar).Replace("\"", ""));
+            if (!fullPath.StartsWith(storageFolder, StringComparison.OrdinalIgnoreCase) &&
+                !(fullPath.StartsWith(@"\\") && fullPath.IndexOf(@"\webdav\", StringComparison.OrdinalIgnoreCase) > 0))
             {
-                Trace.WriteLine("BriroVan.LinkProtocolHanlder - not in the storage folder " + storageFolder + ", ignoring " + path);
+                Trace.WriteLine("BriroVan.LinkProtocolHanlder - not in the storage folder " + storageFolder + " or a webdav folder, ignoring " + path);
                 return;
             }
 
