@@ -127,7 +127,7 @@ namespace BriroVan.Tests
             Assert.Equal("ClipboardEmpty", Next());
 
             _integration.Copy("TMP1");
-            Assert.True(TestPrograms.WaitFor(() => (string)_server.State()["Clipboard"]?["TemporaryBookmarkId"] == "TMP1"));
+            Assert.True(TestPrograms.WaitFor(() => _server.State()["Clipboard"] is JObject copied && (string)copied["TemporaryBookmarkId"] == "TMP1"));
             _integration.Paste("TMP2");
             string[] created = Next().Split(' ');
             Assert.Equal(new[] { "CreateLink", "TMP2" }, created.Take(2));
