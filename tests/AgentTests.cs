@@ -36,6 +36,13 @@ namespace BriroVan.Tests
         [Fact]
         public void NoArguments_ShowsTheWindowWithItsListsMenusToolStripAndTrayIcon()
         {
+            // A request that is not valid (workpaper 0) starts the agent as without one.
+            Run(() =>
+            {
+                Start(Get<string>("url"));
+                Assert.True(TestPrograms.WaitFor(() => Ui(() => Window.Visible && Window.ShowInTaskbar)));
+                Exit();
+            }, new Dictionary<string, object> { ["url"] = Unreachable.Replace("/5/3/", "/5/0/") });
             Run(() =>
             {
                 Start();

@@ -90,11 +90,16 @@ namespace BriroVan.Integration.Agent
                     else
                     {
                         // If the request is not valid, continue normally as if no parameters were supplied.
+                        if (!requestIsValid)
+                        {
+                            metadata = null;
+                            UI.Agent.IsAgentRunningWithoutParams = true;
+                        }
                         // If no request, continue normally, as if no parameters were supplied.
                         if (metadata == null || requestIsValid)
                         {
                             // The agent is created only once per process, and it receives the
-                            // parsed request, or null when none was given.
+                            // parsed request, or null when none was given or it is not valid.
                             if (UI.Agent.GetAgent() == null)
                             {
                                 UI.Agent.CreateAgentInstance(storageFolder, metadata);
