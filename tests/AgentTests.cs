@@ -70,6 +70,8 @@ namespace BriroVan.Tests
             string configFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BriroVan", "Integration");
             bool made = !Directory.Exists(configFolder);
             Directory.CreateDirectory(configFolder);
+            string configFile = Path.Combine(configFolder, "BriroVan.Integration.config");
+            string before = File.Exists(configFile) ? File.ReadAllText(configFile) : null;
             string folder = TestPrograms.NewFolder();
             try
             {
@@ -106,12 +108,25 @@ namespace BriroVan.Tests
                     Assert.Equal(Get<string>("folder"), Ui(() => Control<TextBox>(config, "stgSelectedFolder").Text));
                     ClickButton(config, "cancelButton");
                     Assert.True(TestPrograms.WaitFor(() => OpenForm<ConfigForm>() == null));
+
+                    // A file without the PDF items keeps the dialog's own choice, the default program.
+                    // (Each dialog is waited out until disposed: a click run in its closing modal
+                    // loop would open the next inside it, or lose Exit's quit message.)
+                    string file = Get<string>("configFile");
+                    File.WriteAllLines(file, File.ReadAllLines(file).Where(l => !l.Contains("Pdf\"")));
+                    Assert.True(TestPrograms.WaitFor(() => config.IsDisposed));
+                    Click("configureToolStripMenuItem");
+                    config = Find<ConfigForm>();
+                    Assert.True(Ui(() => Control<CheckBox>(config, "appUseDefaultPdf").Checked));
+                    ClickButton(config, "cancelButton");
+                    Assert.True(TestPrograms.WaitFor(() => config.IsDisposed));
                     Exit();
-                }, new Dictionary<string, object> { ["folder"] = folder });
+                }, new Dictionary<string, object> { ["folder"] = folder, ["configFile"] = configFile });
             }
             finally
             {
-                File.Delete(Path.Combine(configFolder, "BriroVan.Integration.config"));
+                // Another test may have left its own file: it is put back.
+                if (before == null) File.Delete(configFile); else File.WriteAllText(configFile, before);
                 if (made)
                 {
                     Directory.Delete(configFolder, true);

@@ -43,8 +43,10 @@ namespace BriroVan.Integration.Agent.UI
                 ///Since we have both the access to the file system false
                 ///we will reset to the default file system access
                 this.stgUseDefaultFolder.Checked = true;
-                // The PDF choice is reset to the default program in the same case.
-                this.appUseDefaultPdf.Checked = true;
+                // The PDF choice is reset to the default program in the same case, unless a
+                // program is set.
+                if (string.IsNullOrWhiteSpace(this.appPathPdf.Text))
+                    this.appUseDefaultPdf.Checked = true;
             }
         }
         private void strgUseSpecificFolder_CheckedChanged(object sender, EventArgs e)

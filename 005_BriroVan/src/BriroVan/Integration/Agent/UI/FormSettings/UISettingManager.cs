@@ -230,7 +230,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
             // With a custom path set, that path is the whole file name; otherwise the name is
             // "settings.<key>.xml" in the working directory.
             string fileName = string.IsNullOrWhiteSpace(_settingsFilePath) ? "settings." + state.Key + ".xml" : _settingsFilePath;
-            return Path.Combine(_settingsFilePath, fileName);
+            return fileName;
         }
 
         public static void Save(Form form)
@@ -247,6 +247,8 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
 
         private static void SaveSettings(Form form)
         {
+            // An unregistered form keeps its closing and key handlers, but has nothing to save.
+            if (GetSettingState(form) == null) return;
             OnEventImpl(form, UISettingManagerEventType.BeforeSave);
 
             UISettingState state = GetSettingState(form);
@@ -408,26 +410,26 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                     GetSettingsImpl(state, control.Controls);
                     if (control is TextBox)
                     {
-                        ((TextBox)control).Text = GetSetting(state, ((TextBox)control).Name, "");
+                        ((TextBox)control).Text = GetSetting(state, ((TextBox)control).Name, ((TextBox)control).Text);
                     }
                     else if (control is CheckBox)
                     {
-                        ((CheckBox)control).Checked = GetSetting(state, ((CheckBox)control).Name, false);
+                        ((CheckBox)control).Checked = GetSetting(state, ((CheckBox)control).Name, ((CheckBox)control).Checked);
 
                     }
                     else if (control is RadioButton)
                     {
-                        ((RadioButton)control).Checked = GetSetting(state, ((RadioButton)control).Name, false);
+                        ((RadioButton)control).Checked = GetSetting(state, ((RadioButton)control).Name, ((RadioButton)control).Checked);
                     }
                     else if (control is TabControl)
                     {
-                        ((TabControl)control).SelectedIndex = GetSetting(state, ((TabControl)control).Name, 0);
+                        ((TabControl)control).SelectedIndex = GetSetting(state, ((TabControl)control).Name, ((TabControl)control).SelectedIndex);
 
                     }
                     else if (control is ComboBox)
                     {
                         ComboBox cbo = (ComboBox)control;
-                        string selItem = GetSetting(state, cbo.Name, "");
+                        string selItem = GetSetting(state, cbo.Name, cbo.Text);
                         
                         if (cbo.DropDownStyle != ComboBoxStyle.DropDownList)
                         {
@@ -435,10 +437,10 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                             string[] items = itemsText.Split('\x01');
                             foreach (string item in items)
                             {
-                                if (item.Length > 0)
+                                if (item.Length > 0 && !cbo.Items.Contains(item))
                                 {
                                     // Saved items are added after any items the designer already
-                                    // holds, so reopening a form can list the same item twice.
+                                    // holds; an item already listed is not added again.
                                     cbo.Items.Add(item);
                                 }
                             }
@@ -456,11 +458,13 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                             }
                         }
                         cbo.SelectedIndex = selectedIndex; // -1 if not found
+                        // An editable box keeps saved text that is not among its items.
+                        if (selectedIndex == -1 && cbo.DropDownStyle != ComboBoxStyle.DropDownList) cbo.Text = selItem;
 
                     }
                     else if (control is NumericUpDown)
                     {
-                        ((NumericUpDown)control).Value = GetSetting(state, ((NumericUpDown)control).Name, 0m);
+                        ((NumericUpDown)control).Value = GetSetting(state, ((NumericUpDown)control).Name, ((NumericUpDown)control).Value);
                     }
                 }
             }
