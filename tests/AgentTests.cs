@@ -190,6 +190,10 @@ namespace BriroVan.Tests
                     Click("exitToolStripMenuItem");
                     Assert.Contains(LocalizedResources.MessageBoxDocumentsAreStillOpen, AnswerMessageBox("No"));
                     Assert.False(Ended(1000));
+                    // Closed for another reason (here the application's exit), it asks the same.
+                    Window.BeginInvoke(new Action(() => Application.Exit()));
+                    Assert.Contains(LocalizedResources.MessageBoxDocumentsAreStillOpen, AnswerMessageBox("No"));
+                    Assert.False(Ended(1000));
                     Click("exitToolStripMenuItem");
                     AnswerMessageBox("Yes");
                     Assert.True(Ended());

@@ -373,6 +373,9 @@ namespace BriroVan.Integration.Agent.UI {
                         if (e.CloseReason == CloseReason.WindowsShutDown)
                             Application.Exit();
                     }
+                    else {
+                        e.Cancel = true;
+                    }
                     break;
             }
 
@@ -503,8 +506,9 @@ namespace BriroVan.Integration.Agent.UI {
         }
 
         private void preferencesToolStripMenuItem_Click(object sender, EventArgs e) {
-            Preferences preferencesForm = new Preferences();
-            preferencesForm.ShowDialog(this);
+            using (Preferences preferencesForm = new Preferences()) {
+                preferencesForm.ShowDialog(this);
+            }
         }
 
         private void toolStripButton1_Click(object sender, EventArgs e) {
