@@ -104,17 +104,19 @@ namespace BriroVan.Tests
         [Fact]
         public void Open_DownloadsWritesTheMetadataAndStartsTheRegisteredProgram()
         {
+            // More than one read's worth, without a progress interval in the configuration.
+            _document.Server.StoreDocument(_document.Url, Encoding.UTF8.GetBytes("version 1" + new string('.', 100000)));
             Run(() =>
             {
                 string path = AgentDocument.Open();
                 Assert.Equal(Path.Combine(AgentDocument.StorageFolder, "127.0.0.1", "12-34-5-678", "Audit plan.docx"), path);
-                Assert.Equal("version 1", File.ReadAllText(path));
+                Assert.Equal("version 1" + new string('.', 100000), File.ReadAllText(path));
                 FileMetadata metadata = FileMetadataHelper.LoadMetadata(path + ".json");
                 Assert.Equal(File.GetLastWriteTimeUtc(path), metadata.Downloaded);
                 Assert.Equal(FileEventStatus.Downloaded, metadata.Status);
                 Assert.True(WaitForLine("listViewStatus", ".docx Audit plan.docx Editing"));
                 ExitAnswering("Yes");
-            }, _document.Data);
+            }, _document.Data, "ProgressBarUpdateInterval=");
         }
 
         [Fact]
@@ -123,14 +125,15 @@ namespace BriroVan.Tests
             Run(() =>
             {
                 string path = AgentDocument.Open();
-                AgentDocument.Save(path, "version 2", FileEventStatus.FileSaved);
-                Assert.Equal("version 2", AgentDocument.ServerContent());
+                // More than one read's worth, without a progress interval in the configuration.
+                AgentDocument.Save(path, "version 2" + new string('.', 100000), FileEventStatus.FileSaved);
+                Assert.Equal("version 2" + new string('.', 100000), AgentDocument.ServerContent());
                 // The agent's own write of the .json sends nothing more.
                 Thread.Sleep(2500);
                 Assert.Equal(2, AgentDocument.Versions().Count);
                 Assert.Equal(File.GetLastWriteTimeUtc(path), FileMetadataHelper.LoadMetadata(path + ".json").Uploaded);
                 ExitAnswering("Yes");
-            }, _document.Data);
+            }, _document.Data, "ProgressBarUpdateInterval=");
         }
 
         [Fact]

@@ -38,14 +38,15 @@ namespace System.Net.Http
 
             int progressBarUpdateInterval = 0;
 
-            // A missing or unparsable setting leaves the interval at 0, and that value is then
-            // used as a divisor further down.
+            // A missing or unparsable setting leaves the interval at 0; as it is used as a divisor
+            // further down, every percentage then counts (an interval of 1).
             _ = int.TryParse(ConfigurationManager.AppSettings["ProgressBarUpdateInterval"], out progressBarUpdateInterval);
+            if (progressBarUpdateInterval == 0) progressBarUpdateInterval = 1;
 
 
             // the client reads the content asynchronously to return its progress
             // in the client's from the connection resource specified.
-            using (HttpResponseMessage response = await client.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead))
+            using (HttpResponseMessage response = await client.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken))
             {
                 // A non-success status throws here, before anything is written to the destination.
                 response.EnsureSuccessStatusCode();
@@ -142,6 +143,8 @@ namespace System.Net.Http
             int progressBarUpdateInterval = 0;
 
             _ = int.TryParse(ConfigurationManager.AppSettings["ProgressBarUpdateInterval"], out progressBarUpdateInterval);
+            // A missing or unparsable setting leaves 0, which divides below: every percentage counts.
+            if (progressBarUpdateInterval == 0) progressBarUpdateInterval = 1;
 
             using (MultipartFormDataContent multiContent = new MultipartFormDataContent())
             {
@@ -202,11 +205,12 @@ namespace System.Net.Http
                 // The returned status is passed back as an int, so a failure status is returned to
                 // the caller rather than thrown. It stays 0 only if no response object is
                 // produced.
-                var response = await client.PutAsync(requestUri, multiContent, cancellationToken);
-
-                if (response != null)
+                using (var response = await client.PutAsync(requestUri, multiContent, cancellationToken))
                 {
-                    statusCode = Convert.ToInt32(response.StatusCode);
+                    if (response != null)
+                    {
+                        statusCode = Convert.ToInt32(response.StatusCode);
+                    }
                 }
             }
 
