@@ -120,7 +120,7 @@ namespace BriroVan.Web.Interfaces
         {
             lock (fileLock)
             {
-                var directory = Path.GetDirectoryName(storagePath);
+                var directory = storagePath;
                 if (!Directory.Exists(directory))
                     Directory.CreateDirectory(directory);
 
