@@ -36,6 +36,13 @@ namespace BriroVan.Tests
         [Fact]
         public void NoArguments_ShowsTheWindowWithItsListsMenusToolStripAndTrayIcon()
         {
+            // A request that is not valid (workpaper 0) starts the agent as without one.
+            Run(() =>
+            {
+                Start(Get<string>("url"));
+                Assert.True(TestPrograms.WaitFor(() => Ui(() => Window.Visible && Window.ShowInTaskbar)));
+                Exit();
+            }, new Dictionary<string, object> { ["url"] = Unreachable.Replace("/5/3/", "/5/0/") });
             Run(() =>
             {
                 Start();
@@ -63,6 +70,8 @@ namespace BriroVan.Tests
             string configFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BriroVan", "Integration");
             bool made = !Directory.Exists(configFolder);
             Directory.CreateDirectory(configFolder);
+            string configFile = Path.Combine(configFolder, "BriroVan.Integration.config");
+            string before = File.Exists(configFile) ? File.ReadAllText(configFile) : null;
             string folder = TestPrograms.NewFolder();
             try
             {
@@ -99,12 +108,25 @@ namespace BriroVan.Tests
                     Assert.Equal(Get<string>("folder"), Ui(() => Control<TextBox>(config, "stgSelectedFolder").Text));
                     ClickButton(config, "cancelButton");
                     Assert.True(TestPrograms.WaitFor(() => OpenForm<ConfigForm>() == null));
+
+                    // A file without the PDF items keeps the dialog's own choice, the default program.
+                    // (Each dialog is waited out until disposed: a click run in its closing modal
+                    // loop would open the next inside it, or lose Exit's quit message.)
+                    string file = Get<string>("configFile");
+                    File.WriteAllLines(file, File.ReadAllLines(file).Where(l => !l.Contains("Pdf\"")));
+                    Assert.True(TestPrograms.WaitFor(() => config.IsDisposed));
+                    Click("configureToolStripMenuItem");
+                    config = Find<ConfigForm>();
+                    Assert.True(Ui(() => Control<CheckBox>(config, "appUseDefaultPdf").Checked));
+                    ClickButton(config, "cancelButton");
+                    Assert.True(TestPrograms.WaitFor(() => config.IsDisposed));
                     Exit();
-                }, new Dictionary<string, object> { ["folder"] = folder });
+                }, new Dictionary<string, object> { ["folder"] = folder, ["configFile"] = configFile });
             }
             finally
             {
-                File.Delete(Path.Combine(configFolder, "BriroVan.Integration.config"));
+                // Another test may have left its own file: it is put back.
+                if (before == null) File.Delete(configFile); else File.WriteAllText(configFile, before);
                 if (made)
                 {
                     Directory.Delete(configFolder, true);
@@ -166,6 +188,10 @@ namespace BriroVan.Tests
                     Assert.True(TestPrograms.WaitFor(() => Lines("listBoxLog").Length == 0));
 
                     Click("exitToolStripMenuItem");
+                    Assert.Contains(LocalizedResources.MessageBoxDocumentsAreStillOpen, AnswerMessageBox("No"));
+                    Assert.False(Ended(1000));
+                    // Closed for another reason (here the application's exit), it asks the same.
+                    Window.BeginInvoke(new Action(() => Application.Exit()));
                     Assert.Contains(LocalizedResources.MessageBoxDocumentsAreStillOpen, AnswerMessageBox("No"));
                     Assert.False(Ended(1000));
                     Click("exitToolStripMenuItem");
