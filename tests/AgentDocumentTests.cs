@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -324,38 +322,25 @@ namespace BriroVan.Tests
             Dictionary<string, object> data = _document.Data;
             data["pdf"] = pdf;
             data["viewer"] = TestPrograms.RecordingProgram(Path.Combine(Path.GetDirectoryName(_document.Record), "viewer.sh"), _document.Record + ".pdf");
-            // The system's proxy (http_proxy under Mono) records the request's first line.
-            var proxy = new TcpListener(IPAddress.Loopback, 0);
-            proxy.Start();
-            Task<string> proxied = Task.Run(() => { using (TcpClient client = proxy.AcceptTcpClient()) return new StreamReader(client.GetStream()).ReadLine(); });
-            string systemProxy = Environment.GetEnvironmentVariable("http_proxy");
+            Task<string> proxied;
             using (new IntegrationConfiguration("<item key=\"prxEnableDefaultProxy\" value=\"True\" />"))
             {
-                try
+                proxied = TestPrograms.ThroughSystemProxy(() => Run(() =>
                 {
-                    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/");
-                    Run(() =>
-                    {
-                        // No PDF item in the configuration: the registered program opens the document.
-                        AgentDocument.Open();
-                        string storage = Agent.GetAgent().StorageFolder;
-                        void Request(string url) => FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(url, storage));
-                        // Another server's document is asked for through the proxy.
-                        Request(Get<string>("url").Replace(Get<string>("server"), "http://audit.example.com/"));
-                        Assert.True(WaitForLine("listViewStatus", "Audit plan.docx ErrorDownloading"));
-                        // The PDF program chosen in Configure opens a PDF, with no association for .pdf.
-                        IntegrationConfiguration.Write("<item key=\"appUseDefaultPdf\" value=\"False\" /><item key=\"appPathPdf\" value=\"" + Get<string>("viewer") + "\" />");
-                        Request(Get<string>("pdf"));
-                        Assert.True(TestPrograms.WaitFor(() => File.Exists(Get<string>("record") + ".pdf")), "the PDF program was not started");
-                        Assert.EndsWith("Report.pdf", File.ReadAllLines(Get<string>("record") + ".pdf").Single());
-                        ExitAnswering("Yes");
-                    }, data);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("http_proxy", systemProxy);
-                    proxy.Stop();
-                }
+                    // No PDF item in the configuration: the registered program opens the document.
+                    AgentDocument.Open();
+                    string storage = Agent.GetAgent().StorageFolder;
+                    void Request(string url) => FileMetadataHelper.SaveMetadataTriggerFile(storage, FileMetadataHelper.ParseMetadata(url, storage));
+                    // Another server's document is asked for through the proxy.
+                    Request(Get<string>("url").Replace(Get<string>("server"), "http://audit.example.com/"));
+                    Assert.True(WaitForLine("listViewStatus", "Audit plan.docx ErrorDownloading"));
+                    // The PDF program chosen in Configure opens a PDF, with no association for .pdf.
+                    IntegrationConfiguration.Write("<item key=\"appUseDefaultPdf\" value=\"False\" /><item key=\"appPathPdf\" value=\"" + Get<string>("viewer") + "\" />");
+                    Request(Get<string>("pdf"));
+                    Assert.True(TestPrograms.WaitFor(() => File.Exists(Get<string>("record") + ".pdf")), "the PDF program was not started");
+                    Assert.EndsWith("Report.pdf", File.ReadAllLines(Get<string>("record") + ".pdf").Single());
+                    ExitAnswering("Yes");
+                }, data));
             }
             Assert.StartsWith("GET http://audit.example.com/app/webdav/12/34/5/678/", await proxied);
         }

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using BriroVan.Integration.Agent.UI;
@@ -191,23 +189,10 @@ namespace BriroVan.Tests
         [Fact]
         public async Task NavigateLink_WithTheProxySetting_GoesThroughTheSystemProxy()
         {
-            // The system's proxy (http_proxy under Mono) records the request's first line.
-            var proxy = new TcpListener(IPAddress.Loopback, 0);
-            proxy.Start();
-            Task<string> request = Task.Run(() => { using (TcpClient client = proxy.AcceptTcpClient()) return new StreamReader(client.GetStream()).ReadLine(); });
-            string systemProxy = Environment.GetEnvironmentVariable("http_proxy");
+            Task<string> request;
             using (new IntegrationConfiguration("<item key=\"prxEnableDefaultProxy\" value=\"True\" />"))
             {
-                try
-                {
-                    Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)proxy.LocalEndpoint).Port + "/");
-                    TestPrograms.Run(Handler, "\"brirovanlink:http/audit.example.com/app/678/1-2-678/" + Guid.NewGuid() + "\"");
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("http_proxy", systemProxy);
-                    proxy.Stop();
-                }
+                request = TestPrograms.ThroughSystemProxy(() => TestPrograms.Run(Handler, "\"brirovanlink:http/audit.example.com/app/678/1-2-678/" + Guid.NewGuid() + "\""));
             }
             Assert.StartsWith("POST http://audit.example.com/app/WebdavMsofba/RelayNavigateLink/678/1-2-678/", await request);
         }
