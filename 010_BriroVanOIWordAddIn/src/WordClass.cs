@@ -1489,19 +1489,18 @@ namespace BriroVan.OI.WordAddIn
             FontFamily fontFamily = new FontFamily(wordFont.Name);
             FontStyle fontStyle = FontStyle.Regular;
             fontStyle = FontStyle.Regular;
-            // Only one style flag survives: Italic overrides Underline, which overrides Bold. Bold
-            // italic text, for example, comes out as Italic only.
-            if (wordFont.Bold == 1)
+            // Word reports True as -1; the styles found are combined.
+            if (wordFont.Bold == -1)
             {
-                fontStyle = FontStyle.Bold;
+                fontStyle |= FontStyle.Bold;
             }
             if (wordFont.Underline != WdUnderline.wdUnderlineNone)
             {
-                fontStyle = FontStyle.Underline;
+                fontStyle |= FontStyle.Underline;
             }
-            if (wordFont.Italic == 1)
+            if (wordFont.Italic == -1)
             {
-                fontStyle = FontStyle.Italic;
+                fontStyle |= FontStyle.Italic;
             }
 
             System.Drawing.Font newFont = new System.Drawing.Font(fontFamily, wordFont.Size, fontStyle);
