@@ -247,11 +247,11 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
 
         private static void SaveSettings(Form form)
         {
+            UISettingState state = GetSettingState(form);
             // An unregistered form keeps its closing and key handlers, but has nothing to save.
-            if (GetSettingState(form) == null) return;
+            if (state == null) return;
             OnEventImpl(form, UISettingManagerEventType.BeforeSave);
 
-            UISettingState state = GetSettingState(form);
             // The file is rebuilt only from the current controls, so values for controls that are
             // gone are dropped.
             state.KeyValues.Clear();
