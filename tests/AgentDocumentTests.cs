@@ -82,7 +82,7 @@ namespace BriroVan.Tests
     }
 
     /// <summary>
-    /// The agent's document flow (issue 6) against the stand-in server, through Program and
+    /// The agent's document flow against the stand-in server, through Program and
     /// MainForm as the program joins them.
     /// </summary>
     public class AgentDocumentTests : IDisposable

@@ -17,7 +17,7 @@ using static BriroVan.Tests.AgentDomain;
 namespace BriroVan.Tests
 {
     /// <summary>
-    /// The Integration Agent's window and tools (issue 5), through Program, MainForm, ConfigForm
+    /// The Integration Agent's window and tools, through Program, MainForm, ConfigForm
     /// and the Agent as the program joins them.
     /// </summary>
     public class AgentTests : IDisposable

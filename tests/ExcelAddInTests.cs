@@ -21,7 +21,7 @@ using Xunit;
 namespace BriroVan.Tests
 {
     /// <summary>
-    /// The Excel add-in's jobs (008 on 009), in the stand-in Excel (stubs/OfficeHost) against the
+    /// The Excel add-in's jobs, in the stand-in Excel (stubs/OfficeHost) against the
     /// stand-in server: the ribbon pressed as a user does, the server playing the browser.
     /// </summary>
     public class ExcelAddInTests : IDisposable

@@ -17,7 +17,7 @@ using Xunit;
 namespace BriroVan.Tests
 {
     /// <summary>
-    /// The server messaging (011) as an add-in uses it: BriroVanIntegration's public calls and
+    /// The server messaging as an add-in uses it: BriroVanIntegration's public calls and
     /// events, against the stand-in server.
     /// </summary>
     public class ServerMessagingTests : IDisposable
