@@ -101,7 +101,6 @@ namespace BriroVan.LoggerAddInLite
                 // application's.
                 System.Configuration.Configuration config = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Uri.UnescapeDataString(uri.Path));
 
-                KeyValueConfigurationCollection section = config.AppSettings.Settings;
                 string[] keys = config.AppSettings.Settings.AllKeys;
                 foreach (string key in keys)
                 {
