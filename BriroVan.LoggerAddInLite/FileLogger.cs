@@ -7,7 +7,7 @@ using System.Linq;
 namespace BriroVan.LoggerAddInLite
 {
 	/// <summary>
-	/// ILogger implementation using file logging.
+	/// IAddInLogger implementation using file logging.
 	/// </summary>
 	/// <remarks>
 	/// Our default log directory is C:\Users\Username\AppData\Roaming\BriroVan\Advanced Integration\Logs
