@@ -25,7 +25,7 @@ namespace BriroVan.LoggerAddInLite
 		/// Set to True if initialization fails.
 		/// </summary>
 		/// <remarks>
-		/// We can set the flag when log writeer initialization fails and decide whether to continue beyond the failure or not.
+		/// We can set the flag when log writer initialization fails and decide whether to continue beyond the failure or not.
 		/// </remarks>
 		private bool _fail = false;
 
@@ -233,7 +233,7 @@ namespace BriroVan.LoggerAddInLite
 		}
 
 		/// <summary>
-		/// Ensures the target log directory contains no greater than _maxFIles and 
+		/// Ensures the target log directory contains no greater than _maxFiles and 
 		/// no files older than _maxDays.
 		/// </summary>
 		/// <param name="path"></param>
