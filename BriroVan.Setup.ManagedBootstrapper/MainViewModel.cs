@@ -24,7 +24,7 @@ namespace BriroVan.Setup.ManagedBootstrapper
         private bool _uninstallEnabled;
         private bool _showVersionMismatch = false;
         private bool _isThinking = false;
-        private WindowState _currrentWindowState;
+        private WindowState _currentWindowState;
         public bool QuietArgument = false;
         public bool InstallArgument = false;
         public bool UninstallArgument = false;
@@ -144,10 +144,10 @@ namespace BriroVan.Setup.ManagedBootstrapper
 
         public WindowState CurrentWindowState
         {
-            get => _currrentWindowState;
+            get => _currentWindowState;
             set
             {
-                _currrentWindowState = value;
+                _currentWindowState = value;
                 RaisePropertyChanged(nameof(CurrentWindowState));
             }
         }
