@@ -25,14 +25,14 @@ namespace BriroVan.Setup.ManagedBootstrapper
             // Create the current dispatcher for the current thread
             BootstrapperDispatcher = Dispatcher.CurrentDispatcher;
 
-            bool IsQuietMode = false;
+            bool isQuietMode = false;
             foreach (string commandLineArg in Environment.GetCommandLineArgs())
             {
                 // Any argument containing "quiet", in any case, hides the window. The same test in
                 // the view model enables automatic actions.
                 if(commandLineArg.ToLower().Contains("quiet"))
                 {
-                    IsQuietMode = true;
+                    isQuietMode = true;
                     break;
                 }
             }
@@ -44,11 +44,11 @@ namespace BriroVan.Setup.ManagedBootstrapper
 
             MainView view = new MainView();
             view.DataContext = viewModel;
-            view.Closed += (xsender, xe) =>
+            view.Closed += (sender, e) =>
             {
                 BootstrapperDispatcher.InvokeShutdown();
             };
-            if(!IsQuietMode)
+            if(!isQuietMode)
             {
                 view.Show();
             }
