@@ -284,7 +284,7 @@ namespace BriroVan.Setup.ManagedBootstrapper
         /// </summary>
         private string FindRangeKey()
         {
-            string defaultrange = string.Empty;
+            string freeRangeName = string.Empty;
             try
             {
                 string regpath = @"Software\Microsoft\Windows\CurrentVersion\Internet Settings\ZoneMap\Ranges\";
@@ -296,7 +296,7 @@ namespace BriroVan.Setup.ManagedBootstrapper
                     {
                         if (!subkeynames.Contains("Range" + i.ToString()))
                         {
-                            defaultrange = "Range" + i.ToString();
+                            freeRangeName = "Range" + i.ToString();
                             break;
                         }
                     }
@@ -306,7 +306,7 @@ namespace BriroVan.Setup.ManagedBootstrapper
             {
                 Bootstrapper.Engine.Log(LogLevel.Error, "FindRangeKey exception " + ex.Message);
             }
-            return defaultrange;
+            return freeRangeName;
        }
         private void UninstallExecute()
         {
