@@ -65,12 +65,12 @@ namespace BriroVan.Web.Interfaces
             metadata.Url = requestUrl;
             // Only the last path segment is encoded. UrlEncode writes spaces as '+', which are
             // swapped for %20 to suit a path.
-            var offset = Path.GetFileName(requestUrl);
-            var encodedFilename = HttpUtility.UrlEncode(offset);
+            var fileName = Path.GetFileName(requestUrl);
+            var encodedFilename = HttpUtility.UrlEncode(fileName);
             encodedFilename = encodedFilename.Replace("+", "%20");
             // Replace swaps every occurrence of the file name in the URL, not only the last
             // segment.
-            metadata.Url = metadata.Url.Replace(offset, encodedFilename);
+            metadata.Url = metadata.Url.Replace(fileName, encodedFilename);
 
             // Parse URI
             var uri = new Uri(requestUrl);
@@ -84,7 +84,7 @@ namespace BriroVan.Web.Interfaces
             Int32.TryParse(uri.Segments[6].Replace("/", ""), out metadata.WorkpaperId);
             metadata.SsoToken = uri.Segments[7].Replace("/", "");
             metadata.LinkGuid = uri.Segments[8].Replace("/", "");
-            metadata.DocumentName = offset;
+            metadata.DocumentName = fileName;
 
             // Set filename path with temp folder
             var pathName = string.Join("_", uri.Host.Split(Path.GetInvalidPathChars(),
