@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Web;
 using Newtonsoft.Json;
+using BriroVan.Models;
 
 namespace BriroVan.Web.Interfaces
 {
@@ -74,16 +75,16 @@ namespace BriroVan.Web.Interfaces
 
             // Parse URI
             var uri = new Uri(requestUrl);
-            metadata.Host = new UriBuilder(uri.Scheme, uri.Host, uri.Port, uri.Segments[1]).ToString();
+            metadata.Host = new UriBuilder(uri.Scheme, uri.Host, uri.Port, uri.Segments[(int)WebDavOffsets.Host]).ToString();
             // Expects at least nine segments: root, folder, one skipped, then assessment, project,
             // object type, workpaper, token and link GUID. Fewer segments throw, and ids that fail
             // to parse stay 0.
-            Int32.TryParse(uri.Segments[3].Replace("/", ""), out metadata.AssessmentId);
-            Int32.TryParse(uri.Segments[4].Replace("/", ""), out metadata.ProjectId);
-            Int32.TryParse(uri.Segments[5].Replace("/", ""), out metadata.ObjectTypeId);
-            Int32.TryParse(uri.Segments[6].Replace("/", ""), out metadata.WorkpaperId);
-            metadata.SsoToken = uri.Segments[7].Replace("/", "");
-            metadata.LinkGuid = uri.Segments[8].Replace("/", "");
+            Int32.TryParse(uri.Segments[(int)WebDavOffsets.AssessmentId].Replace("/", ""), out metadata.AssessmentId);
+            Int32.TryParse(uri.Segments[(int)WebDavOffsets.ProjectId].Replace("/", ""), out metadata.ProjectId);
+            Int32.TryParse(uri.Segments[(int)WebDavOffsets.ObjectTypeId].Replace("/", ""), out metadata.ObjectTypeId);
+            Int32.TryParse(uri.Segments[(int)WebDavOffsets.WorkpaperId].Replace("/", ""), out metadata.WorkpaperId);
+            metadata.SsoToken = uri.Segments[(int)WebDavOffsets.SSOToken].Replace("/", "");
+            metadata.LinkGuid = uri.Segments[(int)WebDavOffsets.LinkGuidToSelect].Replace("/", "");
             metadata.DocumentName = fileName;
 
             // Set filename path with temp folder
