@@ -121,9 +121,8 @@ namespace BriroVan.Web.Interfaces
         {
             lock (fileLock)
             {
-                var directory = storagePath;
-                if (!Directory.Exists(directory))
-                    Directory.CreateDirectory(directory);
+                if (!Directory.Exists(storagePath))
+                    Directory.CreateDirectory(storagePath);
 
                 // Save or overwrite json file with metadata
                 var jsonOutput = JsonConvert.SerializeObject(metadata, Formatting.Indented);
