@@ -141,12 +141,12 @@ namespace BriroVan.Web.Interfaces
             {
                 try
                 {
-                    string metadata = null;
+                    string json = null;
                     lock (fileLock)
                     {
-                        metadata = File.ReadAllText(filepath);
+                        json = File.ReadAllText(filepath);
                     }
-                    return JsonConvert.DeserializeObject<FileMetadata>(metadata);
+                    return JsonConvert.DeserializeObject<FileMetadata>(json);
                 }
                 catch (IOException)
                 {
