@@ -29,9 +29,9 @@ namespace BriroVan.Web.Interfaces
                 string[] zipFiles = Directory.GetFiles(rootPath, "*.zip", SearchOption.TopDirectoryOnly);
                 if (zipFiles.Length > 0)
                 {
-                    Version hVersion = null;
+                    Version highestVersion = null;
                     Version proposedVersion = null;
-                    int hIndex = 0;
+                    int highestIndex = 0;
                     for (int i = 0; i < zipFiles.Length; i++)
                     {
                         // A file whose name does not parse as a version yields null and is never
@@ -39,15 +39,15 @@ namespace BriroVan.Web.Interfaces
                         proposedVersion = GetZipAddInVersion(zipFiles[i]);
                         // The comparison is strictly greater, so with equal versions the first
                         // file in listing order wins.
-                        if (IsProposedVersionHigher(hVersion, proposedVersion))
+                        if (IsProposedVersionHigher(highestVersion, proposedVersion))
                         {
-                            hVersion = proposedVersion;
-                            hIndex = i;
+                            highestVersion = proposedVersion;
+                            highestIndex = i;
                         }
                     }
-                    if (hVersion != null)
+                    if (highestVersion != null)
                     {
-                        result = zipFiles[hIndex];
+                        result = zipFiles[highestIndex];
                     }
                 }
             }
