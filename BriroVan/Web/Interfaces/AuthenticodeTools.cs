@@ -109,14 +109,14 @@ namespace BriroVan.Web.Interfaces
             // The using blocks release the unmanaged buffers and the GUID copy even if the call
             // throws.
             using (var wintrust_file_info = new WINTRUST_FILE_INFO(fileName, Guid.Empty))
-            using (var unmanagedPointer = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid))), AllocMethod.HGlobal))
+            using (var action_guid_ptr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Guid))), AllocMethod.HGlobal))
             using (var wintrust_data_ptr = new UnmanagedPointer(Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_DATA))), AllocMethod.HGlobal))
             {
                 // create WINTRUST_DATA Structure
                 var wd = new WINTRUST_DATA(wintrust_file_info);
 
                 // copy structures to memory
-                var action_ptr = (IntPtr)unmanagedPointer;
+                var action_ptr = (IntPtr)action_guid_ptr;
                 // WinVerifyTrust takes pointers, so the action GUID and WINTRUST_DATA are copied
                 // into unmanaged buffers before the call.
                 var data_ptr = (IntPtr)wintrust_data_ptr;
