@@ -1,6 +1,6 @@
 namespace BriroVan.Web.Interfaces
 {
-    #region Interfaces
+    #region Enumerations
 
     /// <summary>
     /// Uses a UnionChoice to identify the state to verify the data on.
