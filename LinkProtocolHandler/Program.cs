@@ -357,11 +357,11 @@ namespace LinkProtocolHandler
 
             string extension = Path.GetExtension(pvStrFilename);
             string registryPath = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", extension);
-            string str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            string progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string path2 = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -373,7 +373,7 @@ namespace LinkProtocolHandler
                 else
                 {
                     Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
-                    path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                    path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                     str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                     if (!string.IsNullOrEmpty(str4))
                     {
@@ -394,11 +394,11 @@ namespace LinkProtocolHandler
             }
 
             registryPath = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -418,11 +418,11 @@ namespace LinkProtocolHandler
             }
 
             registryPath = string.Format(@"HKEY_CLASSES_ROOT\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", str2);
+                string path2 = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {

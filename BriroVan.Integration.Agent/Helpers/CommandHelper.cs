@@ -42,11 +42,11 @@ namespace BriroVan.Helpers
 
             // First, check HKEY_CURRENT_USER
             string registeryLocation = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}", ext);
-            string appCmd = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(appCmd))
+            string progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", appCmd);
+                string registeryKey = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {
@@ -55,7 +55,7 @@ namespace BriroVan.Helpers
                     return cmd;
                 }
                 Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryKey);
-                registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", appCmd);
+                registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {
@@ -72,11 +72,11 @@ namespace BriroVan.Helpers
 
             // Then, check HKEY_LOCAL_MACHINE
             registeryLocation = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}", ext);
-            appCmd = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(appCmd))
+            progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", appCmd);
+                string registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
 
                 if (!string.IsNullOrEmpty(cmd))
@@ -111,11 +111,11 @@ namespace BriroVan.Helpers
 
             // Then, check HKEY_CLASSES_ROOT
             registeryLocation = string.Format("HKEY_CLASSES_ROOT\\{0}", ext);
-            appCmd = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(appCmd))
+            progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", appCmd);
+                string registeryKey = string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", progId);
                 string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {

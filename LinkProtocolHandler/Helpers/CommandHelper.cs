@@ -32,11 +32,11 @@ namespace BriroVan.Helpers
             }
 
             string registryPath = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", extension);
-            string str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            string progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string path = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -48,7 +48,7 @@ namespace BriroVan.Helpers
                 {
                     Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
 
-                    path = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                    path = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                     str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
                     if (!string.IsNullOrEmpty(str4))
                     {
@@ -68,11 +68,11 @@ namespace BriroVan.Helpers
             }
 
             registryPath = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", str2);
+                string path = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", progId);
                 string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -102,11 +102,11 @@ namespace BriroVan.Helpers
             }
 
             registryPath = string.Format(@"HKEY_CLASSES_ROOT\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", str2);
+                string path = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
                 string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
