@@ -128,26 +128,26 @@ namespace LinkProtocolHandler
 
                 TlsSecurityProtocol.TlsInitialize();
 
-                var postResponse = HttpWebRequest.Create(newUrl) as HttpWebRequest;
-                if (postResponse != null)
+                var request = HttpWebRequest.Create(newUrl) as HttpWebRequest;
+                if (request != null)
                 {
                     // link to proxy
                     var webProxy = CommandHelper.GetProxyInstance();
                     if (webProxy != null)
                     {
-                        postResponse.Proxy = webProxy;
+                        request.Proxy = webProxy;
                     }
 
-                    postResponse.Method = "POST";
-                    postResponse.ContentType = "application/x-www-form-urlencoded";
-                    postResponse.AllowAutoRedirect = false;
+                    request.Method = "POST";
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    request.AllowAutoRedirect = false;
                     var data = Encoding.UTF8.GetBytes(postData);
-                    postResponse.ContentLength = data.Length;
+                    request.ContentLength = data.Length;
 
-                    using (var stream = postResponse.GetRequestStream())
+                    using (var stream = request.GetRequestStream())
                         stream.Write(data, 0, data.Length);
 
-                    using (var response = postResponse.GetResponse() as HttpWebResponse)
+                    using (var response = request.GetResponse() as HttpWebResponse)
                     {
                         if (response != null)
                             Trace.WriteLine(response.StatusDescription);
