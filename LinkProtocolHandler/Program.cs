@@ -63,15 +63,15 @@ namespace LinkProtocolHandler
                     return;
                 }
 
-                var fields = WebUtility.UrlDecode(args[0].Replace("+", "%2B"));
+                var link = WebUtility.UrlDecode(args[0].Replace("+", "%2B"));
 
-                if (fields.Substring(0, TmLinkPrefix.Length) != TmLinkPrefix)
+                if (link.Substring(0, TmLinkPrefix.Length) != TmLinkPrefix)
                 {
                     Trace.WriteLine("BriroVan.LinkProtocolHanlder - doesn't begin with TM link prefix");
                     return;
                 }
 
-                var url = fields.Remove(0, TmLinkPrefix.Length);
+                var url = link.Remove(0, TmLinkPrefix.Length);
                 if (url.Substring(0, 2) == "//" && url.Length > 2)
                     url = url.Substring(2);
                 if (url.Substring(0, 5).Equals("https"))
