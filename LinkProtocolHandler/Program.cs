@@ -207,14 +207,14 @@ namespace LinkProtocolHandler
                 Trace.WriteLine("BriroVan.LinkProtocolHanlder - filename " + StartInfo.FileName + " arguments " + StartInfo.Arguments);
 
                 // The webclient service exists only on Windows; elsewhere ServiceController is not implemented.
-                ServiceController sc = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ServiceController("webclient") : null;
-                if (sc == null)
+                ServiceController webclientService = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ServiceController("webclient") : null;
+                if (webclientService == null)
                 {
                     Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service is Windows-only");
                 }
-                else if (sc.Status != ServiceControllerStatus.Running)
+                else if (webclientService.Status != ServiceControllerStatus.Running)
                 {
-                    Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service does not appear to be running: " + sc.Status.ToString());
+                    Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service does not appear to be running: " + webclientService.Status.ToString());
                     StartWebclientService();
                 }
                 else
