@@ -142,10 +142,10 @@ namespace BriroVan.Helpers
                 return string.Empty;
             }
 
-            var closeQuoteIndex = launchPath.IndexOf(' ', switchIndex);
-            if (closeQuoteIndex >= 0 && launchPath[switchIndex] == '/' && launchPath[closeQuoteIndex] == ' ')
+            var spaceIndex = launchPath.IndexOf(' ', switchIndex);
+            if (spaceIndex >= 0 && launchPath[switchIndex] == '/' && launchPath[spaceIndex] == ' ')
             {
-                return launchPath.Substring(switchIndex, closeQuoteIndex - switchIndex);
+                return launchPath.Substring(switchIndex, spaceIndex - switchIndex);
             }
 
             return string.Empty;

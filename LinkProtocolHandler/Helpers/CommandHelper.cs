@@ -129,11 +129,10 @@ namespace BriroVan.Helpers
         public static String GetCommandSwitch(String launchPath)
         {
             int index = launchPath.IndexOf('/');
-            int length = index >= 0 ? launchPath.IndexOf(' ', index) : -1;
-            if (index >= 0 && length >= 0 && launchPath[index] == '/' && launchPath[length] == ' ')
+            int spaceIndex = index >= 0 ? launchPath.IndexOf(' ', index) : -1;
+            if (index >= 0 && spaceIndex >= 0 && launchPath[index] == '/' && launchPath[spaceIndex] == ' ')
             {
-                String output = launchPath.Substring(index, length - index);
-                return output;
+                return launchPath.Substring(index, spaceIndex - index);
             }
 
             return String.Empty;
