@@ -245,7 +245,7 @@ namespace BriroVan.Helpers
                 // The value must be "true" or "false", ignoring case, or bool.Parse throws. One
                 // flag sets all three outputs, and when there are duplicate items the last one
                 // wins.
-                var boolValue = bool.Parse(node.Attributes["value"].Value.ToString());
+                var boolValue = bool.Parse(node.Attributes["value"].Value);
                 if (key == "prxEnableDefaultProxy")
                 {
                     enableDefaultProxy = boolValue;

@@ -721,7 +721,7 @@ namespace BriroVan.Helpers
 
                 string strKey = node.Attributes["key"].Value;
 
-                bool value = bool.Parse(node.Attributes["value"].Value.ToString());
+                bool value = bool.Parse(node.Attributes["value"].Value);
 
                 if (strKey == "prxEnableDefaultProxy")
 

@@ -217,7 +217,7 @@ namespace BriroVan.Helpers
             foreach (XmlNode node in settingsNodes)
             {
                 var key = node.Attributes["key"].Value;
-                var value = bool.Parse(node.Attributes["value"].Value.ToString());
+                var value = bool.Parse(node.Attributes["value"].Value);
 
                 if (key == "prxEnableDefaultProxy")
                 {
