@@ -63,15 +63,15 @@ namespace LinkProtocolHandler
                     return;
                 }
 
-                var fields = WebUtility.UrlDecode(args[0].Replace("+", "%2B"));
+                var link = WebUtility.UrlDecode(args[0].Replace("+", "%2B"));
 
-                if (fields.Substring(0, TmLinkPrefix.Length) != TmLinkPrefix)
+                if (link.Substring(0, TmLinkPrefix.Length) != TmLinkPrefix)
                 {
                     Trace.WriteLine("BriroVan.LinkProtocolHanlder - doesn't begin with TM link prefix");
                     return;
                 }
 
-                var url = fields.Remove(0, TmLinkPrefix.Length);
+                var url = link.Remove(0, TmLinkPrefix.Length);
                 if (url.Substring(0, 2) == "//" && url.Length > 2)
                     url = url.Substring(2);
                 if (url.Substring(0, 5).Equals("https"))
@@ -128,26 +128,26 @@ namespace LinkProtocolHandler
 
                 TlsSecurityProtocol.TlsInitialize();
 
-                var postResponse = HttpWebRequest.Create(newUrl) as HttpWebRequest;
-                if (postResponse != null)
+                var request = HttpWebRequest.Create(newUrl) as HttpWebRequest;
+                if (request != null)
                 {
                     // link to proxy
                     var webProxy = CommandHelper.GetProxyInstance();
                     if (webProxy != null)
                     {
-                        postResponse.Proxy = webProxy;
+                        request.Proxy = webProxy;
                     }
 
-                    postResponse.Method = "POST";
-                    postResponse.ContentType = "application/x-www-form-urlencoded";
-                    postResponse.AllowAutoRedirect = false;
+                    request.Method = "POST";
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    request.AllowAutoRedirect = false;
                     var data = Encoding.UTF8.GetBytes(postData);
-                    postResponse.ContentLength = data.Length;
+                    request.ContentLength = data.Length;
 
-                    using (var stream = postResponse.GetRequestStream())
+                    using (var stream = request.GetRequestStream())
                         stream.Write(data, 0, data.Length);
 
-                    using (var response = postResponse.GetResponse() as HttpWebResponse)
+                    using (var response = request.GetResponse() as HttpWebResponse)
                     {
                         if (response != null)
                             Trace.WriteLine(response.StatusDescription);
@@ -207,14 +207,14 @@ namespace LinkProtocolHandler
                 Trace.WriteLine("BriroVan.LinkProtocolHanlder - filename " + StartInfo.FileName + " arguments " + StartInfo.Arguments);
 
                 // The webclient service exists only on Windows; elsewhere ServiceController is not implemented.
-                ServiceController sc = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ServiceController("webclient") : null;
-                if (sc == null)
+                ServiceController webclientService = Environment.OSVersion.Platform == PlatformID.Win32NT ? new ServiceController("webclient") : null;
+                if (webclientService == null)
                 {
                     Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service is Windows-only");
                 }
-                else if (sc.Status != ServiceControllerStatus.Running)
+                else if (webclientService.Status != ServiceControllerStatus.Running)
                 {
-                    Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service does not appear to be running: " + sc.Status.ToString());
+                    Trace.WriteLine("BriroVan.LinkProtocolHanlder webclient service does not appear to be running: " + webclientService.Status.ToString());
                     StartWebclientService();
                 }
                 else
@@ -357,11 +357,11 @@ namespace LinkProtocolHandler
 
             string extension = Path.GetExtension(pvStrFilename);
             string registryPath = string.Format(@"HKEY_CURRENT_USER\Software\Classes\{0}", extension);
-            string str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            string progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string path2 = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -373,7 +373,7 @@ namespace LinkProtocolHandler
                 else
                 {
                     Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
-                    path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                    path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                     str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                     if (!string.IsNullOrEmpty(str4))
                     {
@@ -394,11 +394,11 @@ namespace LinkProtocolHandler
             }
 
             registryPath = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", str2);
+                string path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
@@ -418,11 +418,11 @@ namespace LinkProtocolHandler
             }
 
             registryPath = string.Format(@"HKEY_CLASSES_ROOT\{0}", extension);
-            str2 = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
-            if (!string.IsNullOrEmpty(str2))
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
+            if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", str2);
+                string path2 = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
                 string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(str4))
                 {
