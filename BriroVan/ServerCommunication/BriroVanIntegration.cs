@@ -548,19 +548,19 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Paste temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
                 // The ids are held as strings and converted per call. A null id becomes 0, and a
                 // non-numeric one throws FormatException, which is logged and drops the paste.
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData targetClipboardData = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
                 this.Messaging.SendMessageWithAcknowledgement("paste", "pasteAck", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) int32,
+          (object) workpaperId,
           (object) targetClipboardData
                 });
             }
@@ -577,12 +577,12 @@ namespace BriroVan.ServerCommunication
                 if (!this._initialized)
                     return;
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Copy temporaryBookmarkId: {0} WorkpaperId: {1}", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
@@ -590,7 +590,7 @@ namespace BriroVan.ServerCommunication
                 this.Messaging.SendMessageWithAcknowledgement("copy", "copyack", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) int32,
+          (object) workpaperId,
           (object) data
                 });
             }
@@ -649,12 +649,12 @@ namespace BriroVan.ServerCommunication
                 if (!this._initialized)
                     return;
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddIssue temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
@@ -680,12 +680,12 @@ namespace BriroVan.ServerCommunication
                 if (!this._initialized)
                     return;
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddNote temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
