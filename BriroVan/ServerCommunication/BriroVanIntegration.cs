@@ -417,16 +417,16 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanPasteReceived workpaperId: {0} targetWorkpaperId: {1}", (object)workpaperId, (object)targetWorkpaperId));
                 // Defaults to allowing the paste. It is refused only when a blocked-application
                 // handler exists and returns true.
-                bool flag = true;
+                bool canPaste = true;
                 if (this.IsApplicationBlockedEvent != null)
-                    flag = !this.IsApplicationBlockedEvent();
+                    canPaste = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("canpasteack", new object[5]
                 {
           (object) this.Messaging.GroupId,
           (object) workpaperId,
           (object) targetWorkpaperId,
           (object) targetClipboardData,
-          (object) flag
+          (object) canPaste
                 });
             }
             catch (Exception ex)
@@ -499,15 +499,15 @@ namespace BriroVan.ServerCommunication
             {
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanDeleteReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
                 // Defaults to allowing the delete, on the same rule as the can-paste reply.
-                bool flag = true;
+                bool canDelete = true;
                 if (this.IsApplicationBlockedEvent != null)
-                    flag = !this.IsApplicationBlockedEvent();
+                    canDelete = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("candeleteack", new object[4]
                 {
           (object) this.Messaging.GroupId,
           (object) workpaperId,
           (object) bookmarkGuid,
-          (object) flag
+          (object) canDelete
                 });
             }
             catch (Exception ex)
@@ -724,9 +724,9 @@ namespace BriroVan.ServerCommunication
                         // The dialog is parented to whatever window is in the foreground so it
                         // opens over the office application. If the form's constructor or
                         // ShowDialog throws, the form is not disposed.
-                        bool flag = checkInCommentForm.ShowDialog(Environment.OSVersion.Platform == PlatformID.Win32NT ? (IWin32Window)NativeWindow.FromHandle(GetForegroundWindow()) : null) == DialogResult.Cancel;
+                        bool cancelled = checkInCommentForm.ShowDialog(Environment.OSVersion.Platform == PlatformID.Win32NT ? (IWin32Window)NativeWindow.FromHandle(GetForegroundWindow()) : null) == DialogResult.Cancel;
                         checkInCommentForm.Dispose();
-                        return flag;
+                        return cancelled;
                     }
                     if (this.Messaging.ShowMessageBox(LocalizedResources.NoChangesClearCheckout, LocalizedResources.ConfirmationTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                         return false;
