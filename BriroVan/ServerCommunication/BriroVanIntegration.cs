@@ -481,10 +481,10 @@ namespace BriroVan.ServerCommunication
                 });
                 if (this.CreateLinkEvent == null)
                     return;
-                foreach (HyperlinkData linnkData in (IEnumerable<HyperlinkData>)linklist)
+                foreach (HyperlinkData linkData in (IEnumerable<HyperlinkData>)linklist)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", (object)linnkData.TemporaryBookmarkId));
-                    this.CreateLinkEvent(linnkData);
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", (object)linkData.TemporaryBookmarkId));
+                    this.CreateLinkEvent(linkData);
                 }
             }
             catch (Exception ex)
@@ -886,7 +886,7 @@ namespace BriroVan.ServerCommunication
             return (Uri)null;
         }
 
-        public delegate bool CreateLinkEventDelegate(HyperlinkData linnkData);
+        public delegate bool CreateLinkEventDelegate(HyperlinkData linkData);
 
         public delegate bool DeleteLinkEventDelegate(string bookmarkGuid);
 
