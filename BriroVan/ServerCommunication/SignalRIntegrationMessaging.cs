@@ -285,11 +285,11 @@ namespace BriroVan.ServerCommunication
         }
 
 
-        private void _hubConnection_StateChanged(StateChange obj)
+        private void _hubConnection_StateChanged(StateChange stateChange)
         {
-            if (obj != null)
+            if (stateChange != null)
             {
-                if (obj.NewState == ConnectionState.Connected)
+                if (stateChange.NewState == ConnectionState.Connected)
                 {
                     RaiseMessagingConnectStatus(true, _hubConnection.Transport.Name, Convert.ToInt32(connectionStopwatch.ElapsedMilliseconds));
                     LoggingImpl.LogDebug(_signalRIntegrationMessaging, $"_hubConnection_Connected {_hubConnection.Transport.Name} {Convert.ToInt32(connectionStopwatch.ElapsedMilliseconds)} ms");
