@@ -1326,8 +1326,8 @@ namespace BriroVan.ServerCommunication
         private String FindAssociatedCommand(String pvStrFilename)
         {
             Trace.WriteLine("FindAssociatedCommand called for " + pvStrFilename);
-            String strPicRoot = Path.GetExtension(pvStrFilename);
-            String strKeyName = string.Format("HKEY_CLASSES_ROOT\\{0}", strPicRoot);
+            String strExtension = Path.GetExtension(pvStrFilename);
+            String strKeyName = string.Format("HKEY_CLASSES_ROOT\\{0}", strExtension);
 
             String strFiletype = Microsoft.Win32.Registry.GetValue(strKeyName, String.Empty, String.Empty) as string;
 
@@ -1337,7 +1337,7 @@ namespace BriroVan.ServerCommunication
 
                 if (!String.IsNullOrEmpty(openCommand))
                 {
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", openCommand, strPicRoot));
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", openCommand, strExtension));
                     return openCommand;
                 }
             }
