@@ -227,8 +227,8 @@ namespace BriroVan.ServerCommunication
                         if(pathWithEntry.StartsWith(extractFolder, StringComparison.OrdinalIgnoreCase))
                         {
                             //extract with directory; a folder's own entry (no name) only makes the folder
-                            var directoryInfo = new FileInfo(pathWithEntry);
-                            directoryInfo.Directory.Create();
+                            var fileInfo = new FileInfo(pathWithEntry);
+                            fileInfo.Directory.Create();
                             if (entry.Name.Length > 0)
                             {
                                 entry.ExtractToFile(pathWithEntry);
