@@ -282,10 +282,10 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var files = GetFiles(_tempFolderPath, "*.exe|*.dll", SearchOption.AllDirectories);
-                var fileLength = files.Length;
+                var fileCount = files.Length;
                 string file;
                 var retStatus = true;
-                for (var i = 0; i < fileLength; i++)
+                for (var i = 0; i < fileCount; i++)
                 {
                     file = files[i];
                     retStatus = IsFileSigned(file);
