@@ -315,13 +315,13 @@ namespace BriroVan.ServerCommunication
             {
 
                 var hkcu = Registry.CurrentUser;
-                var key1 = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
-                var regWordKey = hkcu.OpenSubKey(key1);
+                var wordKeyPath = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
+                var regWordKey = hkcu.OpenSubKey(wordKeyPath);
                 var vstoPathWordResult = !string.IsNullOrWhiteSpace(regWordKey.GetValue("Manifest").ToString());
 
                 //******************Excel
-                var key2 = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
-                var regExcelKey = hkcu.OpenSubKey(key2);
+                var excelKeyPath = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
+                var regExcelKey = hkcu.OpenSubKey(excelKeyPath);
                 var vstoPathExcelResult = !string.IsNullOrWhiteSpace(regExcelKey.GetValue("Manifest").ToString());
                 result = vstoPathWordResult && vstoPathExcelResult;
             }
@@ -343,8 +343,8 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var hkcu = Registry.CurrentUser;
-                var key1 = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
-                var regWordKey = hkcu.OpenSubKey(key1);
+                var wordKeyPath = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
+                var regWordKey = hkcu.OpenSubKey(wordKeyPath);
                 var vstoPathWord = regWordKey.GetValue("Manifest").ToString();
                 var vstoPathWordResult = false;
                 if (string.IsNullOrWhiteSpace(vstoPathWord))
@@ -357,8 +357,8 @@ namespace BriroVan.ServerCommunication
                     vstoPathWordResult = (UpdateAddInZipHelper.GetVersionNumberFromRegistryPath(vstoPathWord) == newVersion);
                 }
                 //******************Excel
-                var key2 = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
-                var regExcelKey = hkcu.OpenSubKey(key2);
+                var excelKeyPath = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
+                var regExcelKey = hkcu.OpenSubKey(excelKeyPath);
                 var vstoPathExcel = regExcelKey.GetValue("Manifest").ToString();
                 var vstoPathExcelResult = false;
                 if (string.IsNullOrWhiteSpace(vstoPathExcel))
