@@ -47,12 +47,12 @@ namespace BriroVan.ServerCommunication
         public event MessagingConnectStatusEventDelegate MessagingConnectStatus;
 
         /// <summary>
-        /// The argument is cast to IIntegrationMessaging, so a subclass of IntegrationMessagingBase
-        /// that does not implement that interface fails here with an InvalidCastException.
+        /// Uses the given messaging object instead of the SignalRIntegrationMessaging that the
+        /// Messaging property would create.
         /// </summary>
         public BriroVanIntegration(IntegrationMessagingBase messageImpl)
         {
-            this._messagingImpl = (IIntegrationMessaging)messageImpl;
+            this._messagingImpl = messageImpl;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace BriroVan.ServerCommunication
             get
             {
                 if (this._messagingImpl == null)
-                    this._messagingImpl = (IIntegrationMessaging)new SignalRIntegrationMessaging();
+                    this._messagingImpl = new SignalRIntegrationMessaging();
                 return this._messagingImpl;
             }
         }
@@ -157,7 +157,7 @@ namespace BriroVan.ServerCommunication
                 this._backgroundWorker = new BackgroundWorker();
                 // This runs off the calling thread, so the handlers below may be raised on threads
                 // other than the host's UI thread.
-                this._backgroundWorker.DoWork += (DoWorkEventHandler)((sender, e) =>
+                this._backgroundWorker.DoWork += (sender, e) =>
                 {
                     this.Messaging.CopyReceived += new CopyReceivedEventDelegate(this.Messaging_CopyReceived);
                     this.Messaging.CopyAckReceived += new CopyAckReceivedEventDelegate(this.Messaging_CopyAckReceived);
@@ -181,11 +181,11 @@ namespace BriroVan.ServerCommunication
                     // Messaging.Initialize asks for the integration details reaches the host.
                     this.Messaging.Initialize(url);
                     this.Messaging.InitializeSignalR();
-                });
+                };
                 // This runs even when DoWork threw; the exception only reaches e.Error. A failed
                 // connect leaves the component uninitialized (a second call still returns above)
                 // and InitializeComplete is not raised.
-                this._backgroundWorker.RunWorkerCompleted += (RunWorkerCompletedEventHandler)((sender, e) =>
+                this._backgroundWorker.RunWorkerCompleted += (sender, e) =>
                 {
                     if (e.Error != null)
                     {
@@ -197,7 +197,7 @@ namespace BriroVan.ServerCommunication
                     InitializeCompleteEventDelegate completeEvent = this.InitializeComplete;
                     if (completeEvent != null)
                         completeEvent();
-                });
+                };
                 // Failures inside DoWork never reach the catch below, only e.Error above. That
                 // catch only covers setting up the worker.
                 this._backgroundWorker.RunWorkerAsync();
@@ -481,7 +481,7 @@ namespace BriroVan.ServerCommunication
                 });
                 if (this.CreateLinkEvent == null)
                     return;
-                foreach (HyperlinkData linkData in (IEnumerable<HyperlinkData>)linklist)
+                foreach (HyperlinkData linkData in linklist)
                 {
                     LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", (object)linkData.TemporaryBookmarkId));
                     this.CreateLinkEvent(linkData);
@@ -781,14 +781,14 @@ namespace BriroVan.ServerCommunication
                             // The timer is declared before it is assigned so the callback can
                             // dispose it. The 500 ms one-shot delay (period -1) makes the event
                             // fire after this method has returned, on a thread-pool thread.
-                            System.Threading.Timer timer = (System.Threading.Timer)null;
-                            timer = new System.Threading.Timer((TimerCallback)(obj =>
+                            System.Threading.Timer timer = null;
+                            timer = new System.Threading.Timer(state =>
                             {
                                 // The callback has no try/catch, so an exception from the handler
                                 // is unhandled on the thread-pool thread.
                                 this.CheckedOutDocumentEvent(result, failureMessage);
                                 timer.Dispose();
-                            }), (object)null, 500, -1);
+                            }, null, 500, Timeout.Infinite);
                         }
                     }
                     else
@@ -844,7 +844,7 @@ namespace BriroVan.ServerCommunication
                 if (IntegrationHelper.IsUsingIntegrationAgent(path))
                     path = FileMetadataHelper.LoadMetadata(path + ".json").Url;
                 Uri uriFromPath = BriroVanIntegration.GetUriFromPath(path);
-                if (uriFromPath != (Uri)null)
+                if (uriFromPath != null)
                 {
                     linkGuid = uriFromPath.Segments[8];
                     linkGuid = linkGuid.Replace("/", "");
@@ -874,8 +874,8 @@ namespace BriroVan.ServerCommunication
             try
             {
                 if (string.IsNullOrWhiteSpace(path))
-                    return (Uri)null;
-                Uri result = (Uri)null;
+                    return null;
+                Uri result = null;
                 if (Uri.TryCreate(path, UriKind.Absolute, out result))
                     return result;
             }
@@ -883,7 +883,7 @@ namespace BriroVan.ServerCommunication
             {
                 LoggingImpl.LogDebug("BriroVanIntegration", "BriroVanIntegration.GetUriFromPath caught an exception, ex: " + ex.Message);
             }
-            return (Uri)null;
+            return null;
         }
 
         public delegate bool CreateLinkEventDelegate(HyperlinkData linkData);
