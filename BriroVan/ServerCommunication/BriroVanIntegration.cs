@@ -147,7 +147,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("InitMessageCommunication Initialized: {0} Version {1} Url {2}", (object)this._initialized, (object)Assembly.GetExecutingAssembly().GetName().Version, (object)url));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("InitMessageCommunication Initialized: {0} Version {1} Url {2}", this._initialized, Assembly.GetExecutingAssembly().GetName().Version, url));
                 // A second call, made while the worker is still running or after it has finished,
                 // returns here, so the handlers are never attached twice.
                 if (this._initialized || this._initializing)
@@ -220,7 +220,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_SaveAckReceived: workpaperId: {0}", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_SaveAckReceived: workpaperId: {0}", workpaperId));
                 SaveCompleteEventDelegate saveCompleteEvent = this.SaveCompleteEvent;
                 if (saveCompleteEvent == null)
                     return;
@@ -228,7 +228,7 @@ namespace BriroVan.ServerCommunication
             }
             catch (Exception ex)
             {
-                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_SaveAckReceived error: {0} workpaperId: {1}", (object)ex.Message, (object)workpaperId));
+                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_SaveAckReceived error: {0} workpaperId: {1}", ex.Message, workpaperId));
             }
         }
 
@@ -249,7 +249,7 @@ namespace BriroVan.ServerCommunication
             try
             {
                 // Every server message is logged at error level, whatever its msgLevel.
-                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_ServerMessageEvent message: {0} {1}", (object)messageCode.ToString(), string.IsNullOrWhiteSpace(errorMsg) ? (object)"" : (object)errorMsg));
+                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_ServerMessageEvent message: {0} {1}", messageCode.ToString(), string.IsNullOrWhiteSpace(errorMsg) ? "" : errorMsg));
                 DisplayServerMessageEventDelegate serverMessageEvent = this.ServerMessageEvent;
                 if (serverMessageEvent == null)
                     return;
@@ -281,7 +281,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddNoteAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddNoteAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckInDocumentAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckInDocumentAckReceived workpaperId: {0} ", workpaperId));
                 DocumentCheckedInDelegate documentCheckedInEvent = this.DocumentCheckedInEvent;
                 if (documentCheckedInEvent == null)
                     return;
@@ -342,7 +342,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddIssueAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddIssueAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_DeleteLinkAckReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_DeleteLinkAckReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 DeleteLinkEventDelegate deleteLinkEvent = this.DeleteLinkEvent;
                 if (deleteLinkEvent == null)
                     return;
@@ -370,7 +370,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_NavigateLinkReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_NavigateLinkReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 // The navigation is acknowledged before the host handles it, so the server gets
                 // the ack even if no handler is attached or the handler fails.
                 this.Messaging.SendMessage("navigatelinkack", new object[2]
@@ -393,14 +393,14 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived workpaperId: {0} ", workpaperId));
                 // Nothing is raised when the paste is allowed. ClipboardEmptyEvent fires only when
                 // the server reports canPaste false.
                 if (canPaste)
                     return;
                 if (this.ClipboardEmptyEvent != null)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived raising ClipboardEmptyEvent workpaperId: {0}", (object)workpaperId));
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived raising ClipboardEmptyEvent workpaperId: {0}", workpaperId));
                     this.ClipboardEmptyEvent();
                 }
             }
@@ -414,7 +414,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanPasteReceived workpaperId: {0} targetWorkpaperId: {1}", (object)workpaperId, (object)targetWorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanPasteReceived workpaperId: {0} targetWorkpaperId: {1}", workpaperId, targetWorkpaperId));
                 // Defaults to allowing the paste. It is refused only when a blocked-application
                 // handler exists and returns true.
                 bool canPaste = true;
@@ -426,7 +426,7 @@ namespace BriroVan.ServerCommunication
           (object) workpaperId,
           (object) targetWorkpaperId,
           (object) targetClipboardData,
-          (object) canPaste
+          canPaste
                 });
             }
             catch (Exception ex)
@@ -439,7 +439,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("copyack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -456,7 +456,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -473,7 +473,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("linkcreatedack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -483,7 +483,7 @@ namespace BriroVan.ServerCommunication
                     return;
                 foreach (HyperlinkData linkData in linklist)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", (object)linkData.TemporaryBookmarkId));
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", linkData.TemporaryBookmarkId));
                     this.CreateLinkEvent(linkData);
                 }
             }
@@ -497,7 +497,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanDeleteReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanDeleteReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 // Defaults to allowing the delete, on the same rule as the can-paste reply.
                 bool canDelete = true;
                 if (this.IsApplicationBlockedEvent != null)
@@ -507,7 +507,7 @@ namespace BriroVan.ServerCommunication
           (object) this.Messaging.GroupId,
           (object) workpaperId,
           (object) bookmarkGuid,
-          (object) canDelete
+          canDelete
                 });
             }
             catch (Exception ex)
@@ -520,7 +520,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckedOutDocumentReceived workpaperId: {0} wasDocChecedOut: {1}, failureMessage: {2}", (object)workpaperId, (object)wasDocCheckedOut, (object)failureMessage));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckedOutDocumentReceived workpaperId: {0} wasDocChecedOut: {1}, failureMessage: {2}", workpaperId, wasDocCheckedOut, failureMessage));
                 this.Messaging.SendMessage("checkedoutdocumentreturnack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -545,7 +545,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Paste temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Paste temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
                 // The ids are held as strings and converted per call. A null id becomes 0, and a
                 // non-numeric one throws FormatException, which is logged and drops the paste.
                 int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
@@ -560,7 +560,7 @@ namespace BriroVan.ServerCommunication
                 this.Messaging.SendMessageWithAcknowledgement("paste", "pasteAck", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) workpaperId,
+          workpaperId,
           (object) targetClipboardData
                 });
             }
@@ -576,7 +576,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Copy temporaryBookmarkId: {0} WorkpaperId: {1}", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Copy temporaryBookmarkId: {0} WorkpaperId: {1}", temporaryBookmarkId, this.Messaging.WorkpaperId));
                 int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
@@ -590,7 +590,7 @@ namespace BriroVan.ServerCommunication
                 this.Messaging.SendMessageWithAcknowledgement("copy", "copyack", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) workpaperId,
+          workpaperId,
           (object) data
                 });
             }
@@ -606,7 +606,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("DeleteLink  WorkpaperId: {0} bookmarkGuid: {1}", (object)this.Messaging.WorkpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("DeleteLink  WorkpaperId: {0} bookmarkGuid: {1}", this.Messaging.WorkpaperId, bookmarkGuid));
                 // The working-paper id is passed as a string here, not converted to int as in Copy
                 // and Paste.
                 this.Messaging.SendMessageWithAcknowledgement("deletelink", "deletelinkack", new object[3]
@@ -628,7 +628,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("RelayNavigateLink  WorkpaperId: {0} bookmarkGuid: {1}", (object)this.Messaging.WorkpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("RelayNavigateLink  WorkpaperId: {0} bookmarkGuid: {1}", this.Messaging.WorkpaperId, bookmarkGuid));
                 this.Messaging.SendMessage("relaynavigatelink", new object[3]
                 {
           (object) this.Messaging.GroupId,
@@ -648,7 +648,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddIssue temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddIssue temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
                 int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
@@ -679,7 +679,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddNote temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddNote temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
                 int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
@@ -740,7 +740,7 @@ namespace BriroVan.ServerCommunication
                     FileMetadataHelper.SaveMetadata(fileMetadata, false);
                     return true;
                 }
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckInDocument for WorkpaperId: {0} ", (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckInDocument for WorkpaperId: {0} ", this.Messaging.WorkpaperId));
                 this.Messaging.SendMessageWithAcknowledgement("checkindocument", "checkindocumentack", new object[5]
                 {
           (object) this.Messaging.GroupId,
@@ -770,7 +770,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (this._initialized)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckOutDocument for WorkpaperId: {0} ", (object)this.Messaging.WorkpaperId));
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckOutDocument for WorkpaperId: {0} ", this.Messaging.WorkpaperId));
                     if (!string.IsNullOrEmpty(path) && IntegrationHelper.IsUsingIntegrationAgent(path))
                     {
                         string failureMessage;
