@@ -773,7 +773,7 @@ namespace BriroVan.ServerCommunication
 
         public override bool PostCheckoutDocument(out string message)
         {
-            bool succcess = false;
+            bool success = false;
             message = string.Empty;
             try
             {
@@ -831,7 +831,7 @@ namespace BriroVan.ServerCommunication
 
                             if (string.IsNullOrEmpty(message))
                             {
-                                succcess = true;
+                                success = true;
                             }
                         }
                     }
@@ -842,7 +842,7 @@ namespace BriroVan.ServerCommunication
                 message = ex.Message;
                 LoggingImpl.LogError(_signalRIntegrationMessaging, "PostCheckoutDocument error: " + ex.Message);
             }
-            return succcess;
+            return success;
         }
         #endregion
 
