@@ -390,9 +390,9 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var keyProtocolhandler = @"brirovanlink\shell\open\command";
-                var regProtocolHanlerKey = Registry.ClassesRoot.OpenSubKey(keyProtocolhandler);
+                var regProtocolHandlerKey = Registry.ClassesRoot.OpenSubKey(keyProtocolhandler);
                 // ReSharper disable once PossibleNullReferenceException
-                var handlerPath = regProtocolHanlerKey.GetValue("").ToString();
+                var handlerPath = regProtocolHandlerKey.GetValue("").ToString();
                 if (string.IsNullOrWhiteSpace(handlerPath))
                 {
                     result = true;
