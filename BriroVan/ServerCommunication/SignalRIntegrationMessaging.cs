@@ -582,7 +582,7 @@ namespace BriroVan.ServerCommunication
                     request.ContentType = "application/x-www-form-urlencoded";
                     request.CookieContainer = new CookieContainer();
                     System.Reflection.AssemblyName myAssemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                    request.UserAgent = myAssemblyName.Name.ToString() + " " + myAssemblyName.Version.ToString();
+                    request.UserAgent = myAssemblyName.Name + " " + myAssemblyName.Version.ToString();
                     request.AllowAutoRedirect = false;
                     if (this.Culture != null)
                     {
@@ -794,7 +794,7 @@ namespace BriroVan.ServerCommunication
                     request.Method = "POST";
                     request.ContentType = "application/x-www-form-urlencoded";
                     System.Reflection.AssemblyName myAssemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                    request.UserAgent = myAssemblyName.Name.ToString() + " " + myAssemblyName.Version.ToString();
+                    request.UserAgent = myAssemblyName.Name + " " + myAssemblyName.Version.ToString();
                     request.CookieContainer = new CookieContainer();
                     request.AllowAutoRedirect = false;
                     if (this.Culture != null)
