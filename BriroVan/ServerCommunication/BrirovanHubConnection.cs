@@ -20,7 +20,7 @@ namespace BriroVan.ServerCommunication
         }
 
 
-        public  virtual  IHubProxy CreateHubProxy(string hubName)
+        public new virtual IHubProxy CreateHubProxy(string hubName)
         {
             throw new Exception("DEV EXCEPTION: DO NOT USE THIS METHOD");
         }
