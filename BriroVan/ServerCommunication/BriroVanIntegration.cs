@@ -47,12 +47,12 @@ namespace BriroVan.ServerCommunication
         public event MessagingConnectStatusEventDelegate MessagingConnectStatus;
 
         /// <summary>
-        /// The argument is cast to IIntegrationMessaging, so a subclass of IntegrationMessagingBase
-        /// that does not implement that interface fails here with an InvalidCastException.
+        /// Uses the given messaging object instead of the SignalRIntegrationMessaging that the
+        /// Messaging property would create.
         /// </summary>
         public BriroVanIntegration(IntegrationMessagingBase messageImpl)
         {
-            this._messagingImpl = (IIntegrationMessaging)messageImpl;
+            this._messagingImpl = messageImpl;
         }
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace BriroVan.ServerCommunication
             get
             {
                 if (this._messagingImpl == null)
-                    this._messagingImpl = (IIntegrationMessaging)new SignalRIntegrationMessaging();
+                    this._messagingImpl = new SignalRIntegrationMessaging();
                 return this._messagingImpl;
             }
         }
@@ -147,7 +147,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("InitMessageCommunication Initialized: {0} Version {1} Url {2}", (object)this._initialized, (object)Assembly.GetExecutingAssembly().GetName().Version, (object)url));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("InitMessageCommunication Initialized: {0} Version {1} Url {2}", this._initialized, Assembly.GetExecutingAssembly().GetName().Version, url));
                 // A second call, made while the worker is still running or after it has finished,
                 // returns here, so the handlers are never attached twice.
                 if (this._initialized || this._initializing)
@@ -157,7 +157,7 @@ namespace BriroVan.ServerCommunication
                 this._backgroundWorker = new BackgroundWorker();
                 // This runs off the calling thread, so the handlers below may be raised on threads
                 // other than the host's UI thread.
-                this._backgroundWorker.DoWork += (DoWorkEventHandler)((sender, e) =>
+                this._backgroundWorker.DoWork += (sender, e) =>
                 {
                     this.Messaging.CopyReceived += new CopyReceivedEventDelegate(this.Messaging_CopyReceived);
                     this.Messaging.CopyAckReceived += new CopyAckReceivedEventDelegate(this.Messaging_CopyAckReceived);
@@ -181,11 +181,11 @@ namespace BriroVan.ServerCommunication
                     // Messaging.Initialize asks for the integration details reaches the host.
                     this.Messaging.Initialize(url);
                     this.Messaging.InitializeSignalR();
-                });
+                };
                 // This runs even when DoWork threw; the exception only reaches e.Error. A failed
                 // connect leaves the component uninitialized (a second call still returns above)
                 // and InitializeComplete is not raised.
-                this._backgroundWorker.RunWorkerCompleted += (RunWorkerCompletedEventHandler)((sender, e) =>
+                this._backgroundWorker.RunWorkerCompleted += (sender, e) =>
                 {
                     if (e.Error != null)
                     {
@@ -197,7 +197,7 @@ namespace BriroVan.ServerCommunication
                     InitializeCompleteEventDelegate completeEvent = this.InitializeComplete;
                     if (completeEvent != null)
                         completeEvent();
-                });
+                };
                 // Failures inside DoWork never reach the catch below, only e.Error above. That
                 // catch only covers setting up the worker.
                 this._backgroundWorker.RunWorkerAsync();
@@ -220,7 +220,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_SaveAckReceived: workpaperId: {0}", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_SaveAckReceived: workpaperId: {0}", workpaperId));
                 SaveCompleteEventDelegate saveCompleteEvent = this.SaveCompleteEvent;
                 if (saveCompleteEvent == null)
                     return;
@@ -228,7 +228,7 @@ namespace BriroVan.ServerCommunication
             }
             catch (Exception ex)
             {
-                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_SaveAckReceived error: {0} workpaperId: {1}", (object)ex.Message, (object)workpaperId));
+                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_SaveAckReceived error: {0} workpaperId: {1}", ex.Message, workpaperId));
             }
         }
 
@@ -249,7 +249,7 @@ namespace BriroVan.ServerCommunication
             try
             {
                 // Every server message is logged at error level, whatever its msgLevel.
-                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_ServerMessageEvent message: {0} {1}", (object)messageCode.ToString(), string.IsNullOrWhiteSpace(errorMsg) ? (object)"" : (object)errorMsg));
+                LoggingImpl.LogError("BriroVanIntegration", string.Format("Messaging_ServerMessageEvent message: {0} {1}", messageCode.ToString(), string.IsNullOrWhiteSpace(errorMsg) ? "" : errorMsg));
                 DisplayServerMessageEventDelegate serverMessageEvent = this.ServerMessageEvent;
                 if (serverMessageEvent == null)
                     return;
@@ -281,7 +281,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddNoteAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddNoteAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -293,7 +293,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckInDocumentAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckInDocumentAckReceived workpaperId: {0} ", workpaperId));
                 DocumentCheckedInDelegate documentCheckedInEvent = this.DocumentCheckedInEvent;
                 if (documentCheckedInEvent == null)
                     return;
@@ -342,7 +342,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddIssueAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_AddIssueAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -354,7 +354,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_DeleteLinkAckReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_DeleteLinkAckReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 DeleteLinkEventDelegate deleteLinkEvent = this.DeleteLinkEvent;
                 if (deleteLinkEvent == null)
                     return;
@@ -370,7 +370,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_NavigateLinkReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_NavigateLinkReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 // The navigation is acknowledged before the host handles it, so the server gets
                 // the ack even if no handler is attached or the handler fails.
                 this.Messaging.SendMessage("navigatelinkack", new object[2]
@@ -393,14 +393,14 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived workpaperId: {0} ", workpaperId));
                 // Nothing is raised when the paste is allowed. ClipboardEmptyEvent fires only when
                 // the server reports canPaste false.
                 if (canPaste)
                     return;
                 if (this.ClipboardEmptyEvent != null)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived raising ClipboardEmptyEvent workpaperId: {0}", (object)workpaperId));
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_PasteAckReceived raising ClipboardEmptyEvent workpaperId: {0}", workpaperId));
                     this.ClipboardEmptyEvent();
                 }
             }
@@ -414,19 +414,19 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanPasteReceived workpaperId: {0} targetWorkpaperId: {1}", (object)workpaperId, (object)targetWorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanPasteReceived workpaperId: {0} targetWorkpaperId: {1}", workpaperId, targetWorkpaperId));
                 // Defaults to allowing the paste. It is refused only when a blocked-application
                 // handler exists and returns true.
-                bool flag = true;
+                bool canPaste = true;
                 if (this.IsApplicationBlockedEvent != null)
-                    flag = !this.IsApplicationBlockedEvent();
+                    canPaste = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("canpasteack", new object[5]
                 {
           (object) this.Messaging.GroupId,
           (object) workpaperId,
           (object) targetWorkpaperId,
           (object) targetClipboardData,
-          (object) flag
+          canPaste
                 });
             }
             catch (Exception ex)
@@ -439,7 +439,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("copyack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -456,7 +456,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyAckReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyAckReceived workpaperId: {0} ", workpaperId));
             }
             catch (Exception ex)
             {
@@ -473,7 +473,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived workpaperId: {0} ", (object)workpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("linkcreatedack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -481,10 +481,10 @@ namespace BriroVan.ServerCommunication
                 });
                 if (this.CreateLinkEvent == null)
                     return;
-                foreach (HyperlinkData linnkData in (IEnumerable<HyperlinkData>)linklist)
+                foreach (HyperlinkData linkData in linklist)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", (object)linnkData.TemporaryBookmarkId));
-                    this.CreateLinkEvent(linnkData);
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived raising CreateLinkEvent _TemporaryBookmarkId: {0}", linkData.TemporaryBookmarkId));
+                    this.CreateLinkEvent(linkData);
                 }
             }
             catch (Exception ex)
@@ -497,17 +497,17 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanDeleteReceived workpaperId: {0} bookmarkGuid: {1}", (object)workpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CanDeleteReceived workpaperId: {0} bookmarkGuid: {1}", workpaperId, bookmarkGuid));
                 // Defaults to allowing the delete, on the same rule as the can-paste reply.
-                bool flag = true;
+                bool canDelete = true;
                 if (this.IsApplicationBlockedEvent != null)
-                    flag = !this.IsApplicationBlockedEvent();
+                    canDelete = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("candeleteack", new object[4]
                 {
           (object) this.Messaging.GroupId,
           (object) workpaperId,
           (object) bookmarkGuid,
-          (object) flag
+          canDelete
                 });
             }
             catch (Exception ex)
@@ -520,7 +520,7 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckedOutDocumentReceived workpaperId: {0} wasDocChecedOut: {1}, failureMessage: {2}", (object)workpaperId, (object)wasDocCheckedOut, (object)failureMessage));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckedOutDocumentReceived workpaperId: {0} wasDocChecedOut: {1}, failureMessage: {2}", workpaperId, wasDocCheckedOut, failureMessage));
                 this.Messaging.SendMessage("checkedoutdocumentreturnack", new object[2]
                 {
           (object) this.Messaging.GroupId,
@@ -545,22 +545,22 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Paste temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Paste temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
                 // The ids are held as strings and converted per call. A null id becomes 0, and a
                 // non-numeric one throws FormatException, which is logged and drops the paste.
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData targetClipboardData = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
                 this.Messaging.SendMessageWithAcknowledgement("paste", "pasteAck", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) int32,
+          workpaperId,
           (object) targetClipboardData
                 });
             }
@@ -576,13 +576,13 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Copy temporaryBookmarkId: {0} WorkpaperId: {1}", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Copy temporaryBookmarkId: {0} WorkpaperId: {1}", temporaryBookmarkId, this.Messaging.WorkpaperId));
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
@@ -590,7 +590,7 @@ namespace BriroVan.ServerCommunication
                 this.Messaging.SendMessageWithAcknowledgement("copy", "copyack", new object[3]
                 {
           (object) this.Messaging.GroupId,
-          (object) int32,
+          workpaperId,
           (object) data
                 });
             }
@@ -606,7 +606,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("DeleteLink  WorkpaperId: {0} bookmarkGuid: {1}", (object)this.Messaging.WorkpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("DeleteLink  WorkpaperId: {0} bookmarkGuid: {1}", this.Messaging.WorkpaperId, bookmarkGuid));
                 // The working-paper id is passed as a string here, not converted to int as in Copy
                 // and Paste.
                 this.Messaging.SendMessageWithAcknowledgement("deletelink", "deletelinkack", new object[3]
@@ -628,7 +628,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("RelayNavigateLink  WorkpaperId: {0} bookmarkGuid: {1}", (object)this.Messaging.WorkpaperId, (object)bookmarkGuid));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("RelayNavigateLink  WorkpaperId: {0} bookmarkGuid: {1}", this.Messaging.WorkpaperId, bookmarkGuid));
                 this.Messaging.SendMessage("relaynavigatelink", new object[3]
                 {
           (object) this.Messaging.GroupId,
@@ -648,13 +648,13 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddIssue temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddIssue temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
@@ -679,13 +679,13 @@ namespace BriroVan.ServerCommunication
             {
                 if (!this._initialized)
                     return;
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddNote temporaryBookmarkId: {0} WorkpaperId: {1} ", (object)temporaryBookmarkId, (object)this.Messaging.WorkpaperId));
-                int int32 = Convert.ToInt32(this.Messaging.WorkpaperId);
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("AddNote temporaryBookmarkId: {0} WorkpaperId: {1} ", temporaryBookmarkId, this.Messaging.WorkpaperId));
+                int workpaperId = Convert.ToInt32(this.Messaging.WorkpaperId);
                 ClipboardData data = new ClipboardData()
                 {
                     AssessmentId = Convert.ToInt32(this.AssessmentId),
                     ProjectId = Convert.ToInt32(this.ProjectId),
-                    ObjectId = int32,
+                    ObjectId = workpaperId,
                     ObjectType = TmObjectType.Workpaper,
                     TemporaryBookmarkId = temporaryBookmarkId
                 };
@@ -724,9 +724,9 @@ namespace BriroVan.ServerCommunication
                         // The dialog is parented to whatever window is in the foreground so it
                         // opens over the office application. If the form's constructor or
                         // ShowDialog throws, the form is not disposed.
-                        bool flag = checkInCommentForm.ShowDialog(Environment.OSVersion.Platform == PlatformID.Win32NT ? (IWin32Window)NativeWindow.FromHandle(GetForegroundWindow()) : null) == DialogResult.Cancel;
+                        bool cancelled = checkInCommentForm.ShowDialog(Environment.OSVersion.Platform == PlatformID.Win32NT ? (IWin32Window)NativeWindow.FromHandle(GetForegroundWindow()) : null) == DialogResult.Cancel;
                         checkInCommentForm.Dispose();
-                        return flag;
+                        return cancelled;
                     }
                     if (this.Messaging.ShowMessageBox(LocalizedResources.NoChangesClearCheckout, LocalizedResources.ConfirmationTitle, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                         return false;
@@ -740,7 +740,7 @@ namespace BriroVan.ServerCommunication
                     FileMetadataHelper.SaveMetadata(fileMetadata, false);
                     return true;
                 }
-                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckInDocument for WorkpaperId: {0} ", (object)this.Messaging.WorkpaperId));
+                LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckInDocument for WorkpaperId: {0} ", this.Messaging.WorkpaperId));
                 this.Messaging.SendMessageWithAcknowledgement("checkindocument", "checkindocumentack", new object[5]
                 {
           (object) this.Messaging.GroupId,
@@ -770,7 +770,7 @@ namespace BriroVan.ServerCommunication
             {
                 if (this._initialized)
                 {
-                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckOutDocument for WorkpaperId: {0} ", (object)this.Messaging.WorkpaperId));
+                    LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckOutDocument for WorkpaperId: {0} ", this.Messaging.WorkpaperId));
                     if (!string.IsNullOrEmpty(path) && IntegrationHelper.IsUsingIntegrationAgent(path))
                     {
                         string failureMessage;
@@ -781,14 +781,14 @@ namespace BriroVan.ServerCommunication
                             // The timer is declared before it is assigned so the callback can
                             // dispose it. The 500 ms one-shot delay (period -1) makes the event
                             // fire after this method has returned, on a thread-pool thread.
-                            System.Threading.Timer timer = (System.Threading.Timer)null;
-                            timer = new System.Threading.Timer((TimerCallback)(obj =>
+                            System.Threading.Timer timer = null;
+                            timer = new System.Threading.Timer(state =>
                             {
                                 // The callback has no try/catch, so an exception from the handler
                                 // is unhandled on the thread-pool thread.
                                 this.CheckedOutDocumentEvent(result, failureMessage);
                                 timer.Dispose();
-                            }), (object)null, 500, -1);
+                            }, null, 500, Timeout.Infinite);
                         }
                     }
                     else
@@ -844,7 +844,7 @@ namespace BriroVan.ServerCommunication
                 if (IntegrationHelper.IsUsingIntegrationAgent(path))
                     path = FileMetadataHelper.LoadMetadata(path + ".json").Url;
                 Uri uriFromPath = BriroVanIntegration.GetUriFromPath(path);
-                if (uriFromPath != (Uri)null)
+                if (uriFromPath != null)
                 {
                     linkGuid = uriFromPath.Segments[8];
                     linkGuid = linkGuid.Replace("/", "");
@@ -874,8 +874,8 @@ namespace BriroVan.ServerCommunication
             try
             {
                 if (string.IsNullOrWhiteSpace(path))
-                    return (Uri)null;
-                Uri result = (Uri)null;
+                    return null;
+                Uri result = null;
                 if (Uri.TryCreate(path, UriKind.Absolute, out result))
                     return result;
             }
@@ -883,10 +883,10 @@ namespace BriroVan.ServerCommunication
             {
                 LoggingImpl.LogDebug("BriroVanIntegration", "BriroVanIntegration.GetUriFromPath caught an exception, ex: " + ex.Message);
             }
-            return (Uri)null;
+            return null;
         }
 
-        public delegate bool CreateLinkEventDelegate(HyperlinkData linnkData);
+        public delegate bool CreateLinkEventDelegate(HyperlinkData linkData);
 
         public delegate bool DeleteLinkEventDelegate(string bookmarkGuid);
 

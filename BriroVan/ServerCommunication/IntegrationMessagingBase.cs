@@ -227,8 +227,8 @@ namespace BriroVan.ServerCommunication
                         if(pathWithEntry.StartsWith(extractFolder, StringComparison.OrdinalIgnoreCase))
                         {
                             //extract with directory; a folder's own entry (no name) only makes the folder
-                            var directoryInfo = new FileInfo(pathWithEntry);
-                            directoryInfo.Directory.Create();
+                            var fileInfo = new FileInfo(pathWithEntry);
+                            fileInfo.Directory.Create();
                             if (entry.Name.Length > 0)
                             {
                                 entry.ExtractToFile(pathWithEntry);
@@ -282,10 +282,10 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var files = GetFiles(_tempFolderPath, "*.exe|*.dll", SearchOption.AllDirectories);
-                var fileLength = files.Length;
+                var fileCount = files.Length;
                 string file;
                 var retStatus = true;
-                for (var i = 0; i < fileLength; i++)
+                for (var i = 0; i < fileCount; i++)
                 {
                     file = files[i];
                     retStatus = IsFileSigned(file);
@@ -315,13 +315,13 @@ namespace BriroVan.ServerCommunication
             {
 
                 var hkcu = Registry.CurrentUser;
-                var key1 = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
-                var regWordKey = hkcu.OpenSubKey(key1);
+                var wordKeyPath = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
+                var regWordKey = hkcu.OpenSubKey(wordKeyPath);
                 var vstoPathWordResult = !string.IsNullOrWhiteSpace(regWordKey.GetValue("Manifest").ToString());
 
                 //******************Excel
-                var key2 = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
-                var regExcelKey = hkcu.OpenSubKey(key2);
+                var excelKeyPath = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
+                var regExcelKey = hkcu.OpenSubKey(excelKeyPath);
                 var vstoPathExcelResult = !string.IsNullOrWhiteSpace(regExcelKey.GetValue("Manifest").ToString());
                 result = vstoPathWordResult && vstoPathExcelResult;
             }
@@ -343,8 +343,8 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var hkcu = Registry.CurrentUser;
-                var key1 = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
-                var regWordKey = hkcu.OpenSubKey(key1);
+                var wordKeyPath = @"Software\Microsoft\Office\Word\Addins\BriroVan.OI.WordAddIn";
+                var regWordKey = hkcu.OpenSubKey(wordKeyPath);
                 var vstoPathWord = regWordKey.GetValue("Manifest").ToString();
                 var vstoPathWordResult = false;
                 if (string.IsNullOrWhiteSpace(vstoPathWord))
@@ -357,8 +357,8 @@ namespace BriroVan.ServerCommunication
                     vstoPathWordResult = (UpdateAddInZipHelper.GetVersionNumberFromRegistryPath(vstoPathWord) == newVersion);
                 }
                 //******************Excel
-                var key2 = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
-                var regExcelKey = hkcu.OpenSubKey(key2);
+                var excelKeyPath = @"Software\Microsoft\Office\Excel\Addins\BriroVan.OI.ExcelAddIn";
+                var regExcelKey = hkcu.OpenSubKey(excelKeyPath);
                 var vstoPathExcel = regExcelKey.GetValue("Manifest").ToString();
                 var vstoPathExcelResult = false;
                 if (string.IsNullOrWhiteSpace(vstoPathExcel))
@@ -390,9 +390,9 @@ namespace BriroVan.ServerCommunication
             try
             {
                 var keyProtocolhandler = @"brirovanlink\shell\open\command";
-                var regProtocolHanlerKey = Registry.ClassesRoot.OpenSubKey(keyProtocolhandler);
+                var regProtocolHandlerKey = Registry.ClassesRoot.OpenSubKey(keyProtocolhandler);
                 // ReSharper disable once PossibleNullReferenceException
-                var handlerPath = regProtocolHanlerKey.GetValue("").ToString();
+                var handlerPath = regProtocolHandlerKey.GetValue("").ToString();
                 if (string.IsNullOrWhiteSpace(handlerPath))
                 {
                     result = true;

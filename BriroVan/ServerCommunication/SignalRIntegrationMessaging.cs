@@ -285,11 +285,11 @@ namespace BriroVan.ServerCommunication
         }
 
 
-        private void _hubConnection_StateChanged(StateChange obj)
+        private void _hubConnection_StateChanged(StateChange stateChange)
         {
-            if (obj != null)
+            if (stateChange != null)
             {
-                if (obj.NewState == ConnectionState.Connected)
+                if (stateChange.NewState == ConnectionState.Connected)
                 {
                     RaiseMessagingConnectStatus(true, _hubConnection.Transport.Name, Convert.ToInt32(connectionStopwatch.ElapsedMilliseconds));
                     LoggingImpl.LogDebug(_signalRIntegrationMessaging, $"_hubConnection_Connected {_hubConnection.Transport.Name} {Convert.ToInt32(connectionStopwatch.ElapsedMilliseconds)} ms");
@@ -582,7 +582,7 @@ namespace BriroVan.ServerCommunication
                     request.ContentType = "application/x-www-form-urlencoded";
                     request.CookieContainer = new CookieContainer();
                     System.Reflection.AssemblyName myAssemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                    request.UserAgent = myAssemblyName.Name.ToString() + " " + myAssemblyName.Version.ToString();
+                    request.UserAgent = myAssemblyName.Name + " " + myAssemblyName.Version.ToString();
                     request.AllowAutoRedirect = false;
                     if (this.Culture != null)
                     {
@@ -773,7 +773,7 @@ namespace BriroVan.ServerCommunication
 
         public override bool PostCheckoutDocument(out string message)
         {
-            bool succcess = false;
+            bool success = false;
             message = string.Empty;
             try
             {
@@ -794,7 +794,7 @@ namespace BriroVan.ServerCommunication
                     request.Method = "POST";
                     request.ContentType = "application/x-www-form-urlencoded";
                     System.Reflection.AssemblyName myAssemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                    request.UserAgent = myAssemblyName.Name.ToString() + " " + myAssemblyName.Version.ToString();
+                    request.UserAgent = myAssemblyName.Name + " " + myAssemblyName.Version.ToString();
                     request.CookieContainer = new CookieContainer();
                     request.AllowAutoRedirect = false;
                     if (this.Culture != null)
@@ -831,7 +831,7 @@ namespace BriroVan.ServerCommunication
 
                             if (string.IsNullOrEmpty(message))
                             {
-                                succcess = true;
+                                success = true;
                             }
                         }
                     }
@@ -842,7 +842,7 @@ namespace BriroVan.ServerCommunication
                 message = ex.Message;
                 LoggingImpl.LogError(_signalRIntegrationMessaging, "PostCheckoutDocument error: " + ex.Message);
             }
-            return succcess;
+            return success;
         }
         #endregion
 
@@ -1326,8 +1326,8 @@ namespace BriroVan.ServerCommunication
         private String FindAssociatedCommand(String pvStrFilename)
         {
             Trace.WriteLine("FindAssociatedCommand called for " + pvStrFilename);
-            String strPicRoot = Path.GetExtension(pvStrFilename);
-            String strKeyName = string.Format("HKEY_CLASSES_ROOT\\{0}", strPicRoot);
+            String strExtension = Path.GetExtension(pvStrFilename);
+            String strKeyName = string.Format("HKEY_CLASSES_ROOT\\{0}", strExtension);
 
             String strFiletype = Microsoft.Win32.Registry.GetValue(strKeyName, String.Empty, String.Empty) as string;
 
@@ -1337,7 +1337,7 @@ namespace BriroVan.ServerCommunication
 
                 if (!String.IsNullOrEmpty(openCommand))
                 {
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", openCommand, strPicRoot));
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", openCommand, strExtension));
                     return openCommand;
                 }
             }
