@@ -105,7 +105,7 @@ namespace BriroVan.Integration.Agent.UI
             resources.ApplyResources(this.stgUseSpecificFolder, "stgUseSpecificFolder");
             this.stgUseSpecificFolder.Name = "stgUseSpecificFolder";
             this.stgUseSpecificFolder.UseVisualStyleBackColor = true;
-            this.stgUseSpecificFolder.CheckedChanged += new System.EventHandler(this.strgUseSpecificFolder_CheckedChanged);
+            this.stgUseSpecificFolder.CheckedChanged += new System.EventHandler(this.stgUseSpecificFolder_CheckedChanged);
             // 
             // stgUseDefaultFolder
             // 

@@ -49,7 +49,7 @@ namespace BriroVan.Integration.Agent.UI
                     this.appUseDefaultPdf.Checked = true;
             }
         }
-        private void strgUseSpecificFolder_CheckedChanged(object sender, EventArgs e)
+        private void stgUseSpecificFolder_CheckedChanged(object sender, EventArgs e)
         {
             this.stgSelectedFolder.Enabled = this.stgUseSpecificFolder.Checked;
             this.buttonSelectFolder.Enabled = this.stgUseSpecificFolder.Checked;
@@ -110,17 +110,17 @@ namespace BriroVan.Integration.Agent.UI
             }
         }
         /// <summary>
-        /// Checks run only when the "use default" box is unchecked; enabled is that box's state.
+        /// Checks run only when the "use default" box is unchecked; useDefault is that box's state.
         /// </summary>
-        private void VerifyValidApplication(bool enabled, string filePath, string applicationName)
+        private void VerifyValidApplication(bool useDefault, string filePath, string extension)
         {
-            if (!enabled && string.IsNullOrWhiteSpace(filePath))
+            if (!useDefault && string.IsNullOrWhiteSpace(filePath))
             {
-                throw new Exception(string.Format(Resources.LocalizedResources.FoundEmptyValue, applicationName));
+                throw new Exception(string.Format(Resources.LocalizedResources.FoundEmptyValue, extension));
             }
-            if (!enabled && !IsValidEXEType(filePath))
+            if (!useDefault && !IsValidEXEType(filePath))
             {
-                throw new Exception(string.Format(Resources.LocalizedResources.AppIsNotEXE, applicationName));
+                throw new Exception(string.Format(Resources.LocalizedResources.AppIsNotEXE, extension));
             }
         }
         /// <summary>
