@@ -48,7 +48,6 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
 
         public static void Register(Form form, UISettingManagerEventHandler handler)
         {
-            Assembly asm = System.Reflection.Assembly.GetCallingAssembly();
             Register(form, handler, null, null);
         }
         
@@ -81,9 +80,9 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                 // run twice per close.
                 if (!_data.ContainsKey(form))
                 {
-                    UISettingState varData = new UISettingState(form, key);
-                    varData.OnUISettingManagerEvent += handler;
-                    _data.Add(form, varData);
+                    UISettingState state = new UISettingState(form, key);
+                    state.OnUISettingManagerEvent += handler;
+                    _data.Add(form, state);
 
                     form.FormClosing += delegate(object sender, FormClosingEventArgs e)
                     {
@@ -123,7 +122,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                         {
                             // Exclusion is by control name, so every control sharing that name is
                             // skipped, and so are all its child controls.
-                            varData.ExcludedControls.Add(exclude.Name);
+                            state.ExcludedControls.Add(exclude.Name);
                         }
                     }
 
@@ -141,10 +140,10 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
         public static bool IsLoading(Form form)
         {
             bool returnValue = false;
-            UISettingState uisVar = null;
-            if (_data.TryGetValue(form, out uisVar))
+            UISettingState state = null;
+            if (_data.TryGetValue(form, out state))
             {
-                returnValue = uisVar.IsLoading;
+                returnValue = state.IsLoading;
             }
             return returnValue;
            
@@ -229,8 +228,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
             UISettingState state = GetSettingState(form);
             // With a custom path set, that path is the whole file name; otherwise the name is
             // "settings.<key>.xml" in the working directory.
-            string fileName = string.IsNullOrWhiteSpace(_settingsFilePath) ? "settings." + state.Key + ".xml" : _settingsFilePath;
-            return fileName;
+            return string.IsNullOrWhiteSpace(_settingsFilePath) ? "settings." + state.Key + ".xml" : _settingsFilePath;
         }
 
         public static void Save(Form form)
@@ -325,7 +323,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                     }
                     else if (control is NumericUpDown)
                     {
-                        state.AddValue(((NumericUpDown)control).Name, ((NumericUpDown)control).Value);
+                        state.AddValue(control.Name, ((NumericUpDown)control).Value);
                     }
                 }
             }
@@ -410,20 +408,20 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                     GetSettingsImpl(state, control.Controls);
                     if (control is TextBox)
                     {
-                        ((TextBox)control).Text = GetSetting(state, ((TextBox)control).Name, ((TextBox)control).Text);
+                        ((TextBox)control).Text = GetSetting(state, control.Name, ((TextBox)control).Text);
                     }
                     else if (control is CheckBox)
                     {
-                        ((CheckBox)control).Checked = GetSetting(state, ((CheckBox)control).Name, ((CheckBox)control).Checked);
+                        ((CheckBox)control).Checked = GetSetting(state, control.Name, ((CheckBox)control).Checked);
 
                     }
                     else if (control is RadioButton)
                     {
-                        ((RadioButton)control).Checked = GetSetting(state, ((RadioButton)control).Name, ((RadioButton)control).Checked);
+                        ((RadioButton)control).Checked = GetSetting(state, control.Name, ((RadioButton)control).Checked);
                     }
                     else if (control is TabControl)
                     {
-                        ((TabControl)control).SelectedIndex = GetSetting(state, ((TabControl)control).Name, ((TabControl)control).SelectedIndex);
+                        ((TabControl)control).SelectedIndex = GetSetting(state, control.Name, ((TabControl)control).SelectedIndex);
 
                     }
                     else if (control is ComboBox)
@@ -464,7 +462,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                     }
                     else if (control is NumericUpDown)
                     {
-                        ((NumericUpDown)control).Value = GetSetting(state, ((NumericUpDown)control).Name, ((NumericUpDown)control).Value);
+                        ((NumericUpDown)control).Value = GetSetting(state, control.Name, ((NumericUpDown)control).Value);
                     }
                 }
             }
