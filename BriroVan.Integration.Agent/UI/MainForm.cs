@@ -77,7 +77,6 @@ namespace BriroVan.Integration.Agent.UI {
                 for (int i = listViewStatus.Items.Count - 1; i >= 0; i--) {
                     System.Windows.Forms.ListViewItem lvi = listViewStatus.Items[i];
                     FileEventArgs lvfe = lvi.Tag as FileEventArgs;
-                    _ = ((System.Windows.Forms.ListViewItem.ListViewSubItem)lvi.SubItems[2]).Tag;
                     // Only rows whose status is FileSaved are removed. Rows in any other status
                     // stay however old they are.
                     if (lvfe.Status == FileEventStatus.FileSaved && DateTime.Compare(lvfe.EventDateTime, oldTime) < 0) {
@@ -170,7 +169,7 @@ namespace BriroVan.Integration.Agent.UI {
             lock (reauthenticateLock) {
                 ReauthenticateEventArgs re = e as ReauthenticateEventArgs;
                 using (WebViewForm loginForm = (WebViewForm)this.Invoke(new Func<WebViewForm>( () => { return new WebViewForm(re.Message, re.Host); })) ) {
-                    Agent.GetAgent().LogDebug("Showing reauthentiate dialog", $"Watcher_ReauthenticateEvent");
+                    Agent.GetAgent().LogDebug("Showing reauthentiate dialog", "Watcher_ReauthenticateEvent");
                     re.DialogResult = loginForm.ShowDialog();
                     // The result and the cookies are written back into the event args, which is
                     // how the code that raised the event gets the outcome.
@@ -180,7 +179,7 @@ namespace BriroVan.Integration.Agent.UI {
                             re.Cookies.Add(c);
                         }
                     }
-                    Agent.GetAgent().LogDebug("Closing reauthentiate dialog", $"Watcher_ReauthenticateEvent");
+                    Agent.GetAgent().LogDebug("Closing reauthentiate dialog", "Watcher_ReauthenticateEvent");
                     loginForm.Close();
                 }
             }
