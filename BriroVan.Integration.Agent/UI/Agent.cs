@@ -327,7 +327,7 @@ namespace BriroVan.Integration.Agent.UI
                         {
                             using (FileStream file = new FileStream(metadata.Filepath, FileMode.Create, FileAccess.Write))
                             {
-                                await this.client.DownloadAsync2(metadata.Url, file, progress, token);
+                                await this.client.DownloadAsync(metadata.Url, file, progress, token);
                             }
                             return 0;
                         });

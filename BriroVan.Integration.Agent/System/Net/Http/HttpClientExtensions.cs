@@ -23,7 +23,7 @@ namespace System.Net.Http
         /// <param name="progress">The progress.</param>
         /// <param name="cancellationToken">The cancellation token.</param>
         /// <returns>The <see cref="Task"/>.</returns>
-        public static async Task DownloadAsync2(this HttpClient client, string requestUri, Stream destination, IProgress<int> progress = null, CancellationToken cancellationToken = default)
+        public static async Task DownloadAsync(this HttpClient client, string requestUri, Stream destination, IProgress<int> progress = null, CancellationToken cancellationToken = default)
         {
             // 81920 bytes matches the default buffer size of Stream.CopyTo and stays below the
             // large object heap threshold.
@@ -272,9 +272,9 @@ namespace System.Net.Http
                 // The headers of the inner content, such as Content-Type and Content-Length, are
                 // copied so the wrapper presents itself to HttpClient exactly like the content it
                 // wraps.
-                foreach (var h in content.Headers)
+                foreach (var header in content.Headers)
                 {
-                    this.Headers.Add(h.Key, h.Value);
+                    this.Headers.Add(header.Key, header.Value);
                 }
             }
 
@@ -296,16 +296,16 @@ namespace System.Net.Http
                     TryComputeLength(out long size);
                     var uploaded = 0;
 
-                    using (var sinput = await content.ReadAsStreamAsync())
+                    using (var input = await content.ReadAsStreamAsync())
                     {
                         while (true)
                         {
-                            var length = sinput.Read(buffer, 0, buffer.Length);
+                            var length = input.Read(buffer, 0, buffer.Length);
                             if (length <= 0) break;
 
                             // The running count is an int, so it holds up to about 2 GB before
                             // wrapping.
-                            uploaded += (int)length;
+                            uploaded += length;
                             // Progress is reported before the chunk is written, so it runs one
                             // buffer ahead of the bytes actually sent.
                             this.progress?.Invoke(uploaded, size);
