@@ -50,7 +50,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
             {
                 // Attributes come as name/value pairs; an odd count throws on the last name,
                 // because its value is missing.
-                for (int i = 0; i < attributes.Length; i += 2 /* get only every other (or use the step) */)
+                for (int i = 0; i < attributes.Length; i += 2)
                 {
                     XmlAttribute a = doc.CreateAttribute(attributes[i]);
                     a.Value = attributes[i + 1];
