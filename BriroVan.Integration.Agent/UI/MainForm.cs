@@ -224,10 +224,10 @@ namespace BriroVan.Integration.Agent.UI {
                             progressBarForm.UpdateProgress(pbe.Progress);
                         }
                         else {
-                            Lazy<ProgressBarForm> lf = null;
-                            if (progressBarDict.TryGetValue(pbe.Filepath, out lf)) {
-                                lf.Value.HideProgressBar();
-                                progressBarDict.TryRemove(pbe.Filepath, out lf);
+                            Lazy<ProgressBarForm> lazyForm = null;
+                            if (progressBarDict.TryGetValue(pbe.Filepath, out lazyForm)) {
+                                lazyForm.Value.HideProgressBar();
+                                progressBarDict.TryRemove(pbe.Filepath, out lazyForm);
                             }
                         }
                     }));
@@ -309,25 +309,25 @@ namespace BriroVan.Integration.Agent.UI {
         /// ShowingForm and FileSaved share the grey colour, FileSubmissionError and
         /// ServiceUnavailable share the red one, and every other status is white.
         /// </summary>
-        private static void UpdateListViewRowBackColor(System.Windows.Forms.ListViewItem lv, FileEventArgs lvfe) {
+        private static void UpdateListViewRowBackColor(System.Windows.Forms.ListViewItem lvi, FileEventArgs lvfe) {
             System.Drawing.Color cErrorRow = System.Drawing.Color.FromArgb(255, 192, 192);
             System.Drawing.Color cShowingProcessStatusRow = System.Drawing.Color.FromArgb(230, 230, 230);
             System.Drawing.Color cNormalRow = System.Drawing.Color.White;
             switch (lvfe.Status) {
                 case FileEventStatus.ShowingForm:
-                    lv.BackColor = cShowingProcessStatusRow;
+                    lvi.BackColor = cShowingProcessStatusRow;
                     break;
                 case FileEventStatus.FileSaved:
-                    lv.BackColor = cShowingProcessStatusRow;
+                    lvi.BackColor = cShowingProcessStatusRow;
                     break;
                 case FileEventStatus.FileSubmissionError:
-                    lv.BackColor = cErrorRow;
+                    lvi.BackColor = cErrorRow;
                     break;
                 case FileEventStatus.ServiceUnavailable:
-                    lv.BackColor = cErrorRow;
+                    lvi.BackColor = cErrorRow;
                     break;
                 default:
-                    lv.BackColor = cNormalRow;
+                    lvi.BackColor = cNormalRow;
                     break;
             }
         }
