@@ -77,7 +77,6 @@ namespace BriroVan.Integration.Agent.UI {
                 for (int i = listViewStatus.Items.Count - 1; i >= 0; i--) {
                     System.Windows.Forms.ListViewItem lvi = listViewStatus.Items[i];
                     FileEventArgs lvfe = lvi.Tag as FileEventArgs;
-                    _ = ((System.Windows.Forms.ListViewItem.ListViewSubItem)lvi.SubItems[2]).Tag;
                     // Only rows whose status is FileSaved are removed. Rows in any other status
                     // stay however old they are.
                     if (lvfe.Status == FileEventStatus.FileSaved && DateTime.Compare(lvfe.EventDateTime, oldTime) < 0) {
@@ -170,7 +169,7 @@ namespace BriroVan.Integration.Agent.UI {
             lock (reauthenticateLock) {
                 ReauthenticateEventArgs re = e as ReauthenticateEventArgs;
                 using (WebViewForm loginForm = (WebViewForm)this.Invoke(new Func<WebViewForm>( () => { return new WebViewForm(re.Message, re.Host); })) ) {
-                    Agent.GetAgent().LogDebug("Showing reauthentiate dialog", $"Watcher_ReauthenticateEvent");
+                    Agent.GetAgent().LogDebug("Showing reauthentiate dialog", "Watcher_ReauthenticateEvent");
                     re.DialogResult = loginForm.ShowDialog();
                     // The result and the cookies are written back into the event args, which is
                     // how the code that raised the event gets the outcome.
@@ -180,7 +179,7 @@ namespace BriroVan.Integration.Agent.UI {
                             re.Cookies.Add(c);
                         }
                     }
-                    Agent.GetAgent().LogDebug("Closing reauthentiate dialog", $"Watcher_ReauthenticateEvent");
+                    Agent.GetAgent().LogDebug("Closing reauthentiate dialog", "Watcher_ReauthenticateEvent");
                     loginForm.Close();
                 }
             }
@@ -225,10 +224,10 @@ namespace BriroVan.Integration.Agent.UI {
                             progressBarForm.UpdateProgress(pbe.Progress);
                         }
                         else {
-                            Lazy<ProgressBarForm> lf = null;
-                            if (progressBarDict.TryGetValue(pbe.Filepath, out lf)) {
-                                lf.Value.HideProgressBar();
-                                progressBarDict.TryRemove(pbe.Filepath, out lf);
+                            Lazy<ProgressBarForm> lazyForm = null;
+                            if (progressBarDict.TryGetValue(pbe.Filepath, out lazyForm)) {
+                                lazyForm.Value.HideProgressBar();
+                                progressBarDict.TryRemove(pbe.Filepath, out lazyForm);
                             }
                         }
                     }));
@@ -310,25 +309,25 @@ namespace BriroVan.Integration.Agent.UI {
         /// ShowingForm and FileSaved share the grey colour, FileSubmissionError and
         /// ServiceUnavailable share the red one, and every other status is white.
         /// </summary>
-        private static void UpdateListViewRowBackColor(System.Windows.Forms.ListViewItem lv, FileEventArgs lvfe) {
+        private static void UpdateListViewRowBackColor(System.Windows.Forms.ListViewItem lvi, FileEventArgs lvfe) {
             System.Drawing.Color cErrorRow = System.Drawing.Color.FromArgb(255, 192, 192);
             System.Drawing.Color cShowingProcessStatusRow = System.Drawing.Color.FromArgb(230, 230, 230);
             System.Drawing.Color cNormalRow = System.Drawing.Color.White;
             switch (lvfe.Status) {
                 case FileEventStatus.ShowingForm:
-                    lv.BackColor = cShowingProcessStatusRow;
+                    lvi.BackColor = cShowingProcessStatusRow;
                     break;
                 case FileEventStatus.FileSaved:
-                    lv.BackColor = cShowingProcessStatusRow;
+                    lvi.BackColor = cShowingProcessStatusRow;
                     break;
                 case FileEventStatus.FileSubmissionError:
-                    lv.BackColor = cErrorRow;
+                    lvi.BackColor = cErrorRow;
                     break;
                 case FileEventStatus.ServiceUnavailable:
-                    lv.BackColor = cErrorRow;
+                    lvi.BackColor = cErrorRow;
                     break;
                 default:
-                    lv.BackColor = cNormalRow;
+                    lvi.BackColor = cNormalRow;
                     break;
             }
         }
