@@ -1186,8 +1186,7 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (TmServerIntegration != null)
             {
-                var dt = DateTime.Now;
-                this._docCheckOutStartedTime = dt;
+                this._docCheckOutStartedTime = DateTime.Now;
                 if (TmServerIntegration.CheckOutDocument(path))
                 {
                     CancelPleaseWait();
@@ -2237,7 +2236,7 @@ namespace BriroVan.OI.OfficeCommon
         /// </summary>
         public static Image ResizeImage(Image imgToResize, Size size)
         {
-            return (Image)(new Bitmap(imgToResize, size));
+            return new Bitmap(imgToResize, size);
         }
 
         /// <summary>
@@ -2381,10 +2380,8 @@ namespace BriroVan.OI.OfficeCommon
             this.LogDebug("OfficeBaseClass.CreateReadOnlyTaskPane Begin");
             try
             {
-                System.Windows.Forms.UserControl usrCntrl = null;
                 this.ReadOnlyTaskPaneWinForm = new ReadOnlyTaskPaneWinForm(this.Name, this.GetLabelEx("MessageReadOnlyTaskPane"));
-                usrCntrl = this.ReadOnlyTaskPaneWinForm;
-                var ctp = this.ReadOnlyTaskPaneWinForm.OfficeTaskPane = CustomTaskPanes.Add(usrCntrl, this.GetLabelEx("TitleReadOnlyCTP"), window);
+                var ctp = this.ReadOnlyTaskPaneWinForm.OfficeTaskPane = CustomTaskPanes.Add(this.ReadOnlyTaskPaneWinForm, this.GetLabelEx("TitleReadOnlyCTP"), window);
                 ctp.DockPosition = Microsoft.Office.Core.MsoCTPDockPosition.msoCTPDockPositionRight;
                 ctp.Visible = false;
                 ctp.Width = 300;
