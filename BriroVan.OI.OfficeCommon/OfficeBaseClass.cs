@@ -786,19 +786,19 @@ namespace BriroVan.OI.OfficeCommon
                     mainImage = GetImage("partialLink");
                 }
 
-                System.Drawing.Image tempImage = ConvertStringToBitmap(title);
+                System.Drawing.Image titleImage = ConvertStringToBitmap(title);
 
                 if (wfImage != null)
                 {
                     // Three images are joined in two steps: first workflow icon plus object icon,
                     // then that result plus the title.
-                    System.Drawing.Image tempImage2 = null;         // temp bitmap. We want to cancatenate three images, so we store the result of wfImage + mainImage here, then stitch the result with the title image.
-                    StitchImagesTogether(wfImage, mainImage, out tempImage2);
-                    StitchImagesTogether(tempImage2, tempImage, out final);
+                    System.Drawing.Image iconsImage = null;         // temp bitmap. We want to cancatenate three images, so we store the result of wfImage + mainImage here, then stitch the result with the title image.
+                    StitchImagesTogether(wfImage, mainImage, out iconsImage);
+                    StitchImagesTogether(iconsImage, titleImage, out final);
                 }
                 else
                 {
-                    StitchImagesTogether(mainImage, tempImage, out final);
+                    StitchImagesTogether(mainImage, titleImage, out final);
                 }
 
                 // GetEWPTempPath returns "" when the temp folder is missing. The combined path
@@ -973,15 +973,15 @@ namespace BriroVan.OI.OfficeCommon
 
             try
             {
-                string dotAppMinusWord = "";
+                string progIdPrefix = "";
                 if (isWord)
                 {
-                    dotAppMinusWord = "Word.Application.";
+                    progIdPrefix = "Word.Application.";
                     keyCurVer = @"HKEY_CLASSES_ROOT\Word.Application\CurVer";
                 }
                 else
                 {
-                    dotAppMinusWord = "Excel.Application.";
+                    progIdPrefix = "Excel.Application.";
                     keyCurVer = @"HKEY_CLASSES_ROOT\Excel.Application\CurVer";
                 }
 
@@ -993,7 +993,7 @@ namespace BriroVan.OI.OfficeCommon
 
                 // Removes the "Word.Application." or "Excel.Application." prefix by its length. A
                 // value shorter than that prefix throws and is handled by the catch.
-                curVerStr = curVerStr.Substring(dotAppMinusWord.Length, (curVerStr.Length - dotAppMinusWord.Length)); // subtract the first chars, get the major version ie 15
+                curVerStr = curVerStr.Substring(progIdPrefix.Length, (curVerStr.Length - progIdPrefix.Length)); // subtract the first chars, get the major version ie 15
                 curVerStr += ".0"; // the Office registry key uses the form 15.0
             }
             catch (Exception ex)
@@ -1046,36 +1046,36 @@ namespace BriroVan.OI.OfficeCommon
 
         public static bool GetDisableHyperlinkWarningExcel()
         {
-            bool isExcel = false;
+            bool warningDisabled = false;
 
             try
             {
                 string curVerStr = GetCurrentVersion(false);
-                isExcel = GetDisableHyperlinkWarning(curVerStr);
+                warningDisabled = GetDisableHyperlinkWarning(curVerStr);
             }
             catch (Exception ex)
             {
                 LogDebug("OfficeBaseClass.GetDisableHyperlinkWarningExcel", "caught exception " + ex.Message);
             }
 
-            return isExcel;
+            return warningDisabled;
         }
 
         public static bool GetDisableHyperlinkWarningWord()
         {
-            bool isWord = false;
+            bool warningDisabled = false;
 
             try
             {
                 string curVerStr = GetCurrentVersion(true);
-                isWord = GetDisableHyperlinkWarning(curVerStr);
+                warningDisabled = GetDisableHyperlinkWarning(curVerStr);
             }
             catch (Exception ex)
             {
                 LogDebug("OfficeBaseClass.GetDisableHyperlinkWarningWord", "caught exception " + ex.Message);
             }
 
-            return isWord;
+            return warningDisabled;
         }
 
         /// <summary>
@@ -1436,8 +1436,8 @@ namespace BriroVan.OI.OfficeCommon
             // The difference in ticks is turned into a TimeSpan. For example, 30,000,000 ticks is
             // 3 seconds, which falls inside the 5-second window.
             var currTime = DateTime.Now.Ticks;
-            long presentageTimeDiff = currTime - this._docCheckOutStartedTime.Ticks;
-            TimeSpan secondsElapsedSinceLastCheckOut = new TimeSpan(presentageTimeDiff);
+            long ticksSinceCheckOut = currTime - this._docCheckOutStartedTime.Ticks;
+            TimeSpan secondsElapsedSinceLastCheckOut = new TimeSpan(ticksSinceCheckOut);
 
             if (_docCheckoutFromAddIssue || _docCheckoutFromAddNote || _docCheckoutFromCopyLink || _docCheckoutFromDeleteLink || _docCheckoutFromPasteLink)
             {
