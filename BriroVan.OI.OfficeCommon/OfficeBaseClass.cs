@@ -1760,11 +1760,11 @@ namespace BriroVan.OI.OfficeCommon
         /// </summary>
         public void UpdateAddInVersion()
         {
-            var tmpDir = UpdateAddInZipHelper.GetTargetDirectoryAutoUpdate();
+            var autoUpdateDir = UpdateAddInZipHelper.GetTargetDirectoryAutoUpdate();
 
-            if (AssemblyDirectory.Contains(tmpDir))
+            if (AssemblyDirectory.Contains(autoUpdateDir))
             {
-                var res = false;
+                var updated = false;
                 try
                 {
                     _backgroundWorkerAutoUpdate = new BackgroundWorker();
@@ -1774,13 +1774,13 @@ namespace BriroVan.OI.OfficeCommon
                         // We've got to delay this until we've got the TempDir returned.
                         TmServerIntegration.Messaging.NotifyUserOfAutoUpdateCB += NotifyUserOfAutoUpdate;
 
-                        res = TmServerIntegration.Messaging.RunAutoUpdateAddInProcess();
+                        updated = TmServerIntegration.Messaging.RunAutoUpdateAddInProcess();
 
                     };
 
                     _backgroundWorkerAutoUpdate.RunWorkerCompleted += (sender, e) =>
                     {
-                        NotifyUserOfAutoUpdate(res);
+                        NotifyUserOfAutoUpdate(updated);
 
                         TmServerIntegration.Messaging.NotifyUserOfAutoUpdateCB -= NotifyUserOfAutoUpdate;
                     };
@@ -1817,7 +1817,7 @@ namespace BriroVan.OI.OfficeCommon
                     if (!String.IsNullOrWhiteSpace(title) && !String.IsNullOrWhiteSpace(body))
                     {
                         // Show a Tray Notification
-                        var notifcation = new NotifyIcon()
+                        var notification = new NotifyIcon()
                         {
                             BalloonTipTitle = title,
                             BalloonTipText = body,
@@ -1828,9 +1828,9 @@ namespace BriroVan.OI.OfficeCommon
                         // stays hovering over the message the balloon tip does not go away.
                         // Not sure if there would be an issue if the user just left the 
                         // hover there all day (so this is the reason fro 70 sec timeout.
-                        notifcation.BalloonTipClosed += (sender, e) => notifcation.Dispose();
-                        notifcation.BalloonTipClicked += (sender, e) => notifcation.Dispose();
-                        notifcation.ShowBalloonTip(70000);
+                        notification.BalloonTipClosed += (sender, e) => notification.Dispose();
+                        notification.BalloonTipClicked += (sender, e) => notification.Dispose();
+                        notification.ShowBalloonTip(70000);
                     }
                 }
                 else
@@ -2340,12 +2340,12 @@ namespace BriroVan.OI.OfficeCommon
             {
                 Image img = new Bitmap(1000, 2000);
                 Graphics graphic = Graphics.FromImage(img);
-                SizeF size1 = graphic.MeasureString(text, font);
+                SizeF textSize = graphic.MeasureString(text, font);
                 graphic.Dispose();
                 img.Dispose();
 
-                int width = (int)Math.Ceiling(size1.Width);
-                int height = (int)Math.Ceiling(size1.Height);
+                int width = (int)Math.Ceiling(textSize.Width);
+                int height = (int)Math.Ceiling(textSize.Height);
 
                 bitmap = new Bitmap(width, height);
 
