@@ -2678,7 +2678,7 @@ namespace BriroVan.OI.OfficeCommon
             if (linkIsVisible)
                 return string.Join("|", new object[] { linkLabel, linkGuid, linkAppEx, linkObjType, workflowState });
             else
-                return "NotVisible";
+                return BriroVanLinkNotVisible;
         }
         #endregion
 
