@@ -449,8 +449,8 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (logger == null)
                 logger = LoggingFactory.GetInstance();
-            var thread = Thread.CurrentThread.ManagedThreadId;
-            message = "{" + thread + "} " + message;
+            var threadId = Thread.CurrentThread.ManagedThreadId;
+            message = "{" + threadId + "} " + message;
             logger.Logger.DebugLog(this._name, message);
         }
 
@@ -458,8 +458,8 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (logger == null)
                 logger = LoggingFactory.GetInstance();
-            var thread = Thread.CurrentThread.ManagedThreadId;
-            message = "{" + thread + "} " + message;
+            var threadId = Thread.CurrentThread.ManagedThreadId;
+            message = "{" + threadId + "} " + message;
             logger.Logger.DebugLog(this._name, message + @"Exception Message: " + ex.Message);
         }
 
@@ -985,9 +985,9 @@ namespace BriroVan.OI.OfficeCommon
                     keyCurVer = @"HKEY_CLASSES_ROOT\Excel.Application\CurVer";
                 }
 
-                Object key = curVerStr;
-                key = Registry.GetValue(keyCurVer, "", key);
-                curVerStr = (String)key;
+                Object curVer = curVerStr;
+                curVer = Registry.GetValue(keyCurVer, "", curVer);
+                curVerStr = (String)curVer;
 
                 if (String.IsNullOrEmpty(curVerStr)) return String.Empty;
 
