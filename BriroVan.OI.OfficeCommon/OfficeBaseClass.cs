@@ -449,8 +449,8 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (logger == null)
                 logger = LoggingFactory.GetInstance();
-            var thread = Thread.CurrentThread.ManagedThreadId;
-            message = "{" + thread + "} " + message;
+            var threadId = Thread.CurrentThread.ManagedThreadId;
+            message = "{" + threadId + "} " + message;
             logger.Logger.DebugLog(this._name, message);
         }
 
@@ -458,8 +458,8 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (logger == null)
                 logger = LoggingFactory.GetInstance();
-            var thread = Thread.CurrentThread.ManagedThreadId;
-            message = "{" + thread + "} " + message;
+            var threadId = Thread.CurrentThread.ManagedThreadId;
+            message = "{" + threadId + "} " + message;
             logger.Logger.DebugLog(this._name, message + @"Exception Message: " + ex.Message);
         }
 
@@ -786,19 +786,19 @@ namespace BriroVan.OI.OfficeCommon
                     mainImage = GetImage("partialLink");
                 }
 
-                System.Drawing.Image tempImage = ConvertStringToBitmap(title);
+                System.Drawing.Image titleImage = ConvertStringToBitmap(title);
 
                 if (wfImage != null)
                 {
                     // Three images are joined in two steps: first workflow icon plus object icon,
                     // then that result plus the title.
-                    System.Drawing.Image tempImage2 = null;         // temp bitmap. We want to cancatenate three images, so we store the result of wfImage + mainImage here, then stitch the result with the title image.
-                    StitchImagesTogether(wfImage, mainImage, out tempImage2);
-                    StitchImagesTogether(tempImage2, tempImage, out final);
+                    System.Drawing.Image iconsImage = null;         // temp bitmap. We want to cancatenate three images, so we store the result of wfImage + mainImage here, then stitch the result with the title image.
+                    StitchImagesTogether(wfImage, mainImage, out iconsImage);
+                    StitchImagesTogether(iconsImage, titleImage, out final);
                 }
                 else
                 {
-                    StitchImagesTogether(mainImage, tempImage, out final);
+                    StitchImagesTogether(mainImage, titleImage, out final);
                 }
 
                 // GetEWPTempPath returns "" when the temp folder is missing. The combined path
@@ -973,27 +973,27 @@ namespace BriroVan.OI.OfficeCommon
 
             try
             {
-                string dotAppMinusWord = "";
+                string progIdPrefix = "";
                 if (isWord)
                 {
-                    dotAppMinusWord = "Word.Application.";
+                    progIdPrefix = "Word.Application.";
                     keyCurVer = @"HKEY_CLASSES_ROOT\Word.Application\CurVer";
                 }
                 else
                 {
-                    dotAppMinusWord = "Excel.Application.";
+                    progIdPrefix = "Excel.Application.";
                     keyCurVer = @"HKEY_CLASSES_ROOT\Excel.Application\CurVer";
                 }
 
-                Object key = curVerStr;
-                key = Registry.GetValue(keyCurVer, "", key);
-                curVerStr = (String)key;
+                Object curVer = curVerStr;
+                curVer = Registry.GetValue(keyCurVer, "", curVer);
+                curVerStr = (String)curVer;
 
                 if (String.IsNullOrEmpty(curVerStr)) return String.Empty;
 
                 // Removes the "Word.Application." or "Excel.Application." prefix by its length. A
                 // value shorter than that prefix throws and is handled by the catch.
-                curVerStr = curVerStr.Substring(dotAppMinusWord.Length, (curVerStr.Length - dotAppMinusWord.Length)); // subtract the first chars, get the major version ie 15
+                curVerStr = curVerStr.Substring(progIdPrefix.Length, (curVerStr.Length - progIdPrefix.Length)); // subtract the first chars, get the major version ie 15
                 curVerStr += ".0"; // the Office registry key uses the form 15.0
             }
             catch (Exception ex)
@@ -1046,36 +1046,36 @@ namespace BriroVan.OI.OfficeCommon
 
         public static bool GetDisableHyperlinkWarningExcel()
         {
-            bool isExcel = false;
+            bool warningDisabled = false;
 
             try
             {
                 string curVerStr = GetCurrentVersion(false);
-                isExcel = GetDisableHyperlinkWarning(curVerStr);
+                warningDisabled = GetDisableHyperlinkWarning(curVerStr);
             }
             catch (Exception ex)
             {
                 LogDebug("OfficeBaseClass.GetDisableHyperlinkWarningExcel", "caught exception " + ex.Message);
             }
 
-            return isExcel;
+            return warningDisabled;
         }
 
         public static bool GetDisableHyperlinkWarningWord()
         {
-            bool isWord = false;
+            bool warningDisabled = false;
 
             try
             {
                 string curVerStr = GetCurrentVersion(true);
-                isWord = GetDisableHyperlinkWarning(curVerStr);
+                warningDisabled = GetDisableHyperlinkWarning(curVerStr);
             }
             catch (Exception ex)
             {
                 LogDebug("OfficeBaseClass.GetDisableHyperlinkWarningWord", "caught exception " + ex.Message);
             }
 
-            return isWord;
+            return warningDisabled;
         }
 
         /// <summary>
@@ -1186,8 +1186,7 @@ namespace BriroVan.OI.OfficeCommon
         {
             if (TmServerIntegration != null)
             {
-                var dt = DateTime.Now;
-                this._docCheckOutStartedTime = dt;
+                this._docCheckOutStartedTime = DateTime.Now;
                 if (TmServerIntegration.CheckOutDocument(path))
                 {
                     CancelPleaseWait();
@@ -1437,8 +1436,8 @@ namespace BriroVan.OI.OfficeCommon
             // The difference in ticks is turned into a TimeSpan. For example, 30,000,000 ticks is
             // 3 seconds, which falls inside the 5-second window.
             var currTime = DateTime.Now.Ticks;
-            long presentageTimeDiff = currTime - this._docCheckOutStartedTime.Ticks;
-            TimeSpan secondsElapsedSinceLastCheckOut = new TimeSpan(presentageTimeDiff);
+            long ticksSinceCheckOut = currTime - this._docCheckOutStartedTime.Ticks;
+            TimeSpan secondsElapsedSinceLastCheckOut = new TimeSpan(ticksSinceCheckOut);
 
             if (_docCheckoutFromAddIssue || _docCheckoutFromAddNote || _docCheckoutFromCopyLink || _docCheckoutFromDeleteLink || _docCheckoutFromPasteLink)
             {
@@ -1761,11 +1760,11 @@ namespace BriroVan.OI.OfficeCommon
         /// </summary>
         public void UpdateAddInVersion()
         {
-            var tmpDir = UpdateAddInZipHelper.GetTargetDirectoryAutoUpdate();
+            var autoUpdateDir = UpdateAddInZipHelper.GetTargetDirectoryAutoUpdate();
 
-            if (AssemblyDirectory.Contains(tmpDir))
+            if (AssemblyDirectory.Contains(autoUpdateDir))
             {
-                var res = false;
+                var updated = false;
                 try
                 {
                     _backgroundWorkerAutoUpdate = new BackgroundWorker();
@@ -1775,13 +1774,13 @@ namespace BriroVan.OI.OfficeCommon
                         // We've got to delay this until we've got the TempDir returned.
                         TmServerIntegration.Messaging.NotifyUserOfAutoUpdateCB += NotifyUserOfAutoUpdate;
 
-                        res = TmServerIntegration.Messaging.RunAutoUpdateAddInProcess();
+                        updated = TmServerIntegration.Messaging.RunAutoUpdateAddInProcess();
 
                     };
 
                     _backgroundWorkerAutoUpdate.RunWorkerCompleted += (sender, e) =>
                     {
-                        NotifyUserOfAutoUpdate(res);
+                        NotifyUserOfAutoUpdate(updated);
 
                         TmServerIntegration.Messaging.NotifyUserOfAutoUpdateCB -= NotifyUserOfAutoUpdate;
                     };
@@ -1818,7 +1817,7 @@ namespace BriroVan.OI.OfficeCommon
                     if (!String.IsNullOrWhiteSpace(title) && !String.IsNullOrWhiteSpace(body))
                     {
                         // Show a Tray Notification
-                        var notifcation = new NotifyIcon()
+                        var notification = new NotifyIcon()
                         {
                             BalloonTipTitle = title,
                             BalloonTipText = body,
@@ -1829,9 +1828,9 @@ namespace BriroVan.OI.OfficeCommon
                         // stays hovering over the message the balloon tip does not go away.
                         // Not sure if there would be an issue if the user just left the 
                         // hover there all day (so this is the reason fro 70 sec timeout.
-                        notifcation.BalloonTipClosed += (sender, e) => notifcation.Dispose();
-                        notifcation.BalloonTipClicked += (sender, e) => notifcation.Dispose();
-                        notifcation.ShowBalloonTip(70000);
+                        notification.BalloonTipClosed += (sender, e) => notification.Dispose();
+                        notification.BalloonTipClicked += (sender, e) => notification.Dispose();
+                        notification.ShowBalloonTip(70000);
                     }
                 }
                 else
@@ -2237,7 +2236,7 @@ namespace BriroVan.OI.OfficeCommon
         /// </summary>
         public static Image ResizeImage(Image imgToResize, Size size)
         {
-            return (Image)(new Bitmap(imgToResize, size));
+            return new Bitmap(imgToResize, size);
         }
 
         /// <summary>
@@ -2341,12 +2340,12 @@ namespace BriroVan.OI.OfficeCommon
             {
                 Image img = new Bitmap(1000, 2000);
                 Graphics graphic = Graphics.FromImage(img);
-                SizeF size1 = graphic.MeasureString(text, font);
+                SizeF textSize = graphic.MeasureString(text, font);
                 graphic.Dispose();
                 img.Dispose();
 
-                int width = (int)Math.Ceiling(size1.Width);
-                int height = (int)Math.Ceiling(size1.Height);
+                int width = (int)Math.Ceiling(textSize.Width);
+                int height = (int)Math.Ceiling(textSize.Height);
 
                 bitmap = new Bitmap(width, height);
 
@@ -2381,10 +2380,8 @@ namespace BriroVan.OI.OfficeCommon
             this.LogDebug("OfficeBaseClass.CreateReadOnlyTaskPane Begin");
             try
             {
-                System.Windows.Forms.UserControl usrCntrl = null;
                 this.ReadOnlyTaskPaneWinForm = new ReadOnlyTaskPaneWinForm(this.Name, this.GetLabelEx("MessageReadOnlyTaskPane"));
-                usrCntrl = this.ReadOnlyTaskPaneWinForm;
-                var ctp = this.ReadOnlyTaskPaneWinForm.OfficeTaskPane = CustomTaskPanes.Add(usrCntrl, this.GetLabelEx("TitleReadOnlyCTP"), window);
+                var ctp = this.ReadOnlyTaskPaneWinForm.OfficeTaskPane = CustomTaskPanes.Add(this.ReadOnlyTaskPaneWinForm, this.GetLabelEx("TitleReadOnlyCTP"), window);
                 ctp.DockPosition = Microsoft.Office.Core.MsoCTPDockPosition.msoCTPDockPositionRight;
                 ctp.Visible = false;
                 ctp.Width = 300;
@@ -2681,7 +2678,7 @@ namespace BriroVan.OI.OfficeCommon
             if (linkIsVisible)
                 return string.Join("|", new object[] { linkLabel, linkGuid, linkAppEx, linkObjType, workflowState });
             else
-                return "NotVisible";
+                return BriroVanLinkNotVisible;
         }
         #endregion
 
