@@ -958,7 +958,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 {
                     if (nameObj != null)
                     {
-                        if (nameObj.Name == "TMB" + namedCell || nameObj.Name == "TMP" + namedCell)
+                        if (nameObj.Name == TMBookmarkPrefix + namedCell || nameObj.Name == TMTempBookmarkPrefix + namedCell)
                         {
                             // Names referring to chart sheets or other non-worksheet parents are
                             // skipped.
@@ -1219,7 +1219,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                     if (shape.Type == selectedType && shape.Name == selectedName)
                                     {
                                         Microsoft.Office.Interop.Excel.Hyperlink shapeHyperlink = shape.Hyperlink;
-                                        if (shapeHyperlink != null && !shapeHyperlink.Address.Contains("NotVisible"))
+                                        if (shapeHyperlink != null && !shapeHyperlink.Address.Contains(BriroVanLinkNotVisible))
                                         {
                                             retValue = false;
                                         }
@@ -1298,10 +1298,10 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 {
                     // Renames temporary names to confirmed ones and returns the new name. Names
                     // already prefixed TMB are left alone.
-                    if (nameObj != null && nameObj.Name == "TMP" + tempBookmarkId)
+                    if (nameObj != null && nameObj.Name == TMTempBookmarkPrefix + tempBookmarkId)
                     {
-                        nameObj.Name = "TMB" + tempBookmarkId;
-                        bookmark = "TMB" + tempBookmarkId;
+                        nameObj.Name = TMBookmarkPrefix + tempBookmarkId;
+                        bookmark = TMBookmarkPrefix + tempBookmarkId;
                     }
                 }
 
@@ -1555,10 +1555,10 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                     {
                         // Only links using this add-in's link scheme are shown or hidden. Cell
                         // links have no shape and are left alone.
-                        if (link != null && (link.Address != null) && link.Address.Contains("brirovanlink://"))
+                        if (link != null && (link.Address != null) && link.Address.Contains(TMLinkPrefix))
                         {
                             Shape shape = link.Shape as Shape;
-                            if (shape != null && link.Address.Contains("brirovanlink://"))
+                            if (shape != null && link.Address.Contains(TMLinkPrefix))
                             {
                                 shape.Visible = (hideLinks) ? Microsoft.Office.Core.MsoTriState.msoFalse : Microsoft.Office.Core.MsoTriState.msoTrue;
                             }
@@ -1742,7 +1742,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                 }
                             }
 
-                            if ((link.Address != null) && link.Address.Contains("brirovanlink://") &&
+                            if ((link.Address != null) && link.Address.Contains(TMLinkPrefix) &&
                                 linksFromServer != null)
                             {
                                 Shape shape = link.Shape as Shape;

@@ -760,8 +760,8 @@ namespace BriroVan.OI.WordAddIn
             {
                 // Both the pasted form (TMP) and the promoted form (TMB) of the same id are
                 // accepted, so a link works before and after ChangeTempBookmark.
-                string bookmarkName = "TMP" + bookmarkId;
-                string tempBookmarkName = "TMB" + bookmarkId;
+                string tempBookmarkName = TMTempBookmarkPrefix + bookmarkId;
+                string bookmarkName = TMBookmarkPrefix + bookmarkId;
                 foreach (Microsoft.Office.Interop.Word.Bookmark bookmark in document.Bookmarks)
                 {
                     if (bookmarkName == bookmark.Name || tempBookmarkName == bookmark.Name)
@@ -844,7 +844,7 @@ namespace BriroVan.OI.WordAddIn
                 foreach (Microsoft.Office.Interop.Word.Bookmark wordBookmark in document.Bookmarks)
                 {
                     if (wordBookmark != null 
-                        && wordBookmark.Name == "TMP" + tempBookmarkId)
+                        && wordBookmark.Name == TMTempBookmarkPrefix + tempBookmarkId)
                     {
                         // The range is captured before Delete so that the TMB bookmark can be
                         // re-added over exactly the same span.
@@ -853,7 +853,7 @@ namespace BriroVan.OI.WordAddIn
                         {
                             wordBookmark.Delete();
 
-                            newBookmarkId = "TMB" + tempBookmarkId;
+                            newBookmarkId = TMBookmarkPrefix + tempBookmarkId;
                             object rangeObj = range;
                             document.Bookmarks.Add(newBookmarkId, ref rangeObj);
                             // Only the first TMP match is renamed. If none exists, the return is
@@ -1472,7 +1472,7 @@ namespace BriroVan.OI.WordAddIn
                 && inlineShape.Hyperlink != null
                 && inlineShape.Hyperlink.Address != null
                 && inlineShape.AlternativeText != null
-                && inlineShape.Hyperlink.Address.Contains("brirovanlink://"))
+                && inlineShape.Hyperlink.Address.Contains(TMLinkPrefix))
             {
                 // in case the image is replaced
                 inlineShape.Range.Font.Hidden = (hideLinks == true) ? -1 : 0;
@@ -1789,7 +1789,7 @@ namespace BriroVan.OI.WordAddIn
                             else
                             {
                                 string workpaperid = hyperlink.SubAddress;
-                                string newFormatAddress = $"brirovanlink://{workpaperid}/{_guid}/";
+                                string newFormatAddress = $"{TMLinkPrefix}{workpaperid}/{_guid}/";
                                 hyperlink.Address = newFormatAddress;
                                 hyperlink.SubAddress = string.Empty;
                             }
@@ -1797,7 +1797,7 @@ namespace BriroVan.OI.WordAddIn
 
                         // Links rewritten above fall through to here too, so they are reconciled
                         // in the same pass.
-                        if (hyperlink.Address != null && hyperlink.Address.Contains("brirovanlink://"))
+                        if (hyperlink.Address != null && hyperlink.Address.Contains(TMLinkPrefix))
                         {
                                 string linkGuid = OfficeBaseClass.GetGuidFromLinkAddress(document.Name, hyperlink.Address);
                                 if (string.IsNullOrWhiteSpace(linkGuid))
