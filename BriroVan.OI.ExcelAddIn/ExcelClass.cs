@@ -1557,7 +1557,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                         // links have no shape and are left alone.
                         if (link != null && (link.Address != null) && link.Address.Contains(TMLinkPrefix))
                         {
-                            Shape shape = link.Shape as Shape;
+                            Shape shape = link.Shape;
                             if (shape != null && link.Address.Contains(TMLinkPrefix))
                             {
                                 shape.Visible = (hideLinks) ? Microsoft.Office.Core.MsoTriState.msoFalse : Microsoft.Office.Core.MsoTriState.msoTrue;
@@ -1618,8 +1618,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
             PostMessage(
                 new IntPtr(Workbook.Application.Hwnd),
                 (UInt32)NativeMethods.WindowMessages.WM_KEYDOWN,
-                (UInt32)13, // ENTER key.
-                (UInt32)0);
+                13, // ENTER key.
+                0);
         }
 
         protected override void OnSetAddinFocus()
@@ -1745,7 +1745,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                             if ((link.Address != null) && link.Address.Contains(TMLinkPrefix) &&
                                 linksFromServer != null)
                             {
-                                Shape shape = link.Shape as Shape;
+                                Shape shape = link.Shape;
                                 if (shape != null)
                                 {
                                     string addr = link.Address;
@@ -1784,7 +1784,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                                         wasActiveCell = Workbook.Application.ActiveCell;
                                                     }
 
-                                                    if (Workbook.ActiveSheet != (Worksheet)sheet)
+                                                    if (Workbook.ActiveSheet != sheet)
                                                     {
                                                         // The sheet must be active before its shapes and
                                                         // cells can be selected.
@@ -1836,7 +1836,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                     if (!foundBm && !errOccured)
                                     {
                                         // if the hyperlink has been deleted from the workpaper...
-                                        if (Workbook.ActiveSheet != (Worksheet)sheet)
+                                        if (Workbook.ActiveSheet != sheet)
                                         {
                                             sheet.Activate();
                                         }
