@@ -682,8 +682,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 }
 
                 // create the hyperlink
-                Hyperlink text = ws.Hyperlinks.Add(hyperlinkObject, hyperlinkAddr, Type.Missing, String.IsNullOrWhiteSpace(tooltip) ? hyperlinkText : tooltip, isImageLink ? Type.Missing : hyperlinkText);
-                if (text != null)
+                Hyperlink hyperlink = ws.Hyperlinks.Add(hyperlinkObject, hyperlinkAddr, Type.Missing, String.IsNullOrWhiteSpace(tooltip) ? hyperlinkText : tooltip, isImageLink ? Type.Missing : hyperlinkText);
+                if (hyperlink != null)
                 {
                     retValue = true;
                 }
@@ -1665,11 +1665,11 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
 
                 // The "as int?" cast gives null for a missing or non-DWORD value. A value of 1 is
                 // true and any other integer is false.
-                int? me = Microsoft.Win32.Registry.GetValue(regPath, regValue, null) as int?;
-                if (me.HasValue)
+                int? moveAndSize = Microsoft.Win32.Registry.GetValue(regPath, regValue, null) as int?;
+                if (moveAndSize.HasValue)
                 {
                     retVal = false;
-                    if (me == 1)
+                    if (moveAndSize == 1)
                     {
                         retVal = true;
                     }
@@ -1736,8 +1736,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                 // make sure there are are least 3 tokens; skip index 0, 1, get the guid in UPPERCASE
                                 if (tokens.Length > 2)
                                 {
-                                    string guid = GetUrlForHyperlink((Workbook.Path + "\\" + Workbook.Name), tokens[2], WorkpaperId, GroupId, /*isVisible:*/ true);
-                                    link.Address = guid;
+                                    string newFormatAddress = GetUrlForHyperlink((Workbook.Path + "\\" + Workbook.Name), tokens[2], WorkpaperId, GroupId, /*isVisible:*/ true);
+                                    link.Address = newFormatAddress;
                                     link.SubAddress = string.Empty;
                                 }
                             }
