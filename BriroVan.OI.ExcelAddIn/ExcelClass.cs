@@ -46,7 +46,7 @@ namespace BriroVan.OI.ExcelAddIn
                     {
                         try
                         {
-                            string name = _workbook.Name;
+                            _ = _workbook.Name;
                         }
                         catch (Exception e)
                         {
@@ -1484,12 +1484,11 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 // We should be able to assume that we are in a valid state,
                 // as this is invoked only directly by the _proxy side.
                 _addInInst.Application.Caption = "{TM}";
-                Process[] proc = Process.GetProcessesByName("excel");
-                foreach (Process pr in proc)
+                foreach (Process process in Process.GetProcessesByName("excel"))
                 {
-                    if ((pr.MainWindowTitle ?? "").Contains("{TM}"))
+                    if ((process.MainWindowTitle ?? "").Contains("{TM}"))
                     {
-                        winToShowOnTop = pr.MainWindowHandle;
+                        winToShowOnTop = process.MainWindowHandle;
                         break;
                     }
                 }
@@ -1748,10 +1747,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                 Shape shape = link.Shape;
                                 if (shape != null)
                                 {
-                                    string addr = link.Address;
-
                                     // get the bookmark id of the hyperlink the user clicked on.
-                                    string bookmarkId = GetGuidFromLinkAddress(Workbook.Name, addr);
+                                    string bookmarkId = GetGuidFromLinkAddress(Workbook.Name, link.Address);
                                     if (String.IsNullOrWhiteSpace(bookmarkId))
                                     {
                                         continue;
