@@ -700,8 +700,7 @@ namespace BriroVan.OI.WordAddIn
                 //// WITH WORD 2010 (WORKS FINE IN WORD 2007. WORD BUG?)
                 wordApp.Selection.Collapse(WdCollapseDirection.wdCollapseEnd);
 
-                Selection curSelection = wordApp.Selection;
-                object hyperlinkRange = curSelection.Range;
+                object hyperlinkRange = wordApp.Selection.Range;
 
                 if (imageAttached)
                 {
@@ -1080,7 +1079,7 @@ namespace BriroVan.OI.WordAddIn
                 {
                     return true;
                 }
-                string s = _document.Name; //// document closed, we won't have a valid object
+                _ = _document.Name; //// document closed, we won't have a valid object
                                  //// keeping the reference alive until it's closed keeps the
                                  //// Name - will come across a null pointer exception when calling document.Name 
                                  //// after it's closed
@@ -1103,7 +1102,7 @@ namespace BriroVan.OI.WordAddIn
                 // fails.
                 try
                 {
-                    string s = document.Name;
+                    _ = document.Name;
                 }
                 catch (Exception ex2)
                 {
@@ -1488,7 +1487,6 @@ namespace BriroVan.OI.WordAddIn
             LogDebug("Application Word Document Before ConvertWordFontToSysFont -- Beging");
             FontFamily fontFamily = new FontFamily(wordFont.Name);
             FontStyle fontStyle = FontStyle.Regular;
-            fontStyle = FontStyle.Regular;
             // Word reports True as -1; the styles found are combined.
             if (wordFont.Bold == -1)
             {
