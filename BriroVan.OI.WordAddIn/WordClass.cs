@@ -1138,22 +1138,22 @@ namespace BriroVan.OI.WordAddIn
                     // row 3: [2][0], [2][1], [2][2]
 
                     var endRow = (int)curSelection.Information[WdInformation.wdEndOfRangeRowNumber];
-                    var endCell = (int)curSelection.Information[WdInformation.wdEndOfRangeColumnNumber];
+                    var endColumn = (int)curSelection.Information[WdInformation.wdEndOfRangeColumnNumber];
                     var startRow = (int)curSelection.Information[WdInformation.wdStartOfRangeRowNumber];
-                    var startCell = (int)curSelection.Information[WdInformation.wdStartOfRangeColumnNumber];
+                    var startColumn = (int)curSelection.Information[WdInformation.wdStartOfRangeColumnNumber];
 
                     var curTable = curSelection.Tables[1];
 
                     for (int r = startRow; r <= endRow; r++)
                     {
-                        for (int c = startCell; c <= endCell; c++)
+                        for (int c = startColumn; c <= endColumn; c++)
                         {
-                            var curValue = curTable.Cell(r, c).Range;
+                            var cellRange = curTable.Cell(r, c).Range;
                             // The cell range is collapsed to its start so that the paste lands in
                             // front of the content rather than replacing it.
-                            curValue.Collapse(Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart);
-                            curValue.Select();
-                            curValue.PasteSpecial(
+                            cellRange.Collapse(Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart);
+                            cellRange.Select();
+                            cellRange.PasteSpecial(
                                 Placement: Microsoft.Office.Interop.Word.WdOLEPlacement.wdInLine);
                         }
                     }
@@ -1243,9 +1243,9 @@ namespace BriroVan.OI.WordAddIn
                         document.Close();
 
                         //Show comments check-in form
-                        CheckInCommentForm frm = new CheckInCommentForm(linkedWorkpaper);
-                        frm.ShowDialog();
-                        frm.Dispose();
+                        CheckInCommentForm checkInCommentForm = new CheckInCommentForm(linkedWorkpaper);
+                        checkInCommentForm.ShowDialog();
+                        checkInCommentForm.Dispose();
 
                     }
 
@@ -1763,7 +1763,7 @@ namespace BriroVan.OI.WordAddIn
                         }
 
                         // Addresses are upper-cased only to detect the old TMLINK form. The
-                        // upper-cased copy also feeds sPieces, so the guid taken from it is upper
+                        // upper-cased copy also feeds tokens, so the guid taken from it is upper
                         // case.
                         string linkAddress = hyperlink.Address.ToUpper();
                         if (linkAddress.Contains("TMLINK"))
@@ -1774,13 +1774,13 @@ namespace BriroVan.OI.WordAddIn
                             {   //// ChangeFromReadingView allows us to use the Word coping template mode, so disable the form delete and clipboard paste
                                 viewChanged = ChangeFromReadingView();
                             }
-                            string[] sPieces = linkAddress.Split('/');
+                            string[] tokens = linkAddress.Split('/');
                             // An old address with a third '/' segment carries the guid there, at
-                            // sPieces[2]. Otherwise the workpaper id sits in SubAddress and the
+                            // tokens[2]. Otherwise the workpaper id sits in SubAddress and the
                             // address is rebuilt around this document's _guid.
-                            if (sPieces.Length > 2)
+                            if (tokens.Length > 2)
                             {
-                                string newFormatAddress = OfficeBaseClass.GetUrlForHyperlink(document.Path + "\\" + document.Name, sPieces[2], WorkpaperId, GroupId, true);
+                                string newFormatAddress = OfficeBaseClass.GetUrlForHyperlink(document.Path + "\\" + document.Name, tokens[2], WorkpaperId, GroupId, true);
                                 hyperlink.Address = newFormatAddress;
                                 hyperlink.SubAddress = string.Empty;
                             }
