@@ -46,7 +46,7 @@ namespace BriroVan.OI.ExcelAddIn
                     {
                         try
                         {
-                            string name = _workbook.Name;
+                            _ = _workbook.Name;
                         }
                         catch (Exception e)
                         {
@@ -682,8 +682,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 }
 
                 // create the hyperlink
-                Hyperlink text = ws.Hyperlinks.Add(hyperlinkObject, hyperlinkAddr, Type.Missing, String.IsNullOrWhiteSpace(tooltip) ? hyperlinkText : tooltip, isImageLink ? Type.Missing : hyperlinkText);
-                if (text != null)
+                Hyperlink hyperlink = ws.Hyperlinks.Add(hyperlinkObject, hyperlinkAddr, Type.Missing, String.IsNullOrWhiteSpace(tooltip) ? hyperlinkText : tooltip, isImageLink ? Type.Missing : hyperlinkText);
+                if (hyperlink != null)
                 {
                     retValue = true;
                 }
@@ -958,7 +958,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 {
                     if (nameObj != null)
                     {
-                        if (nameObj.Name == "TMB" + namedCell || nameObj.Name == "TMP" + namedCell)
+                        if (nameObj.Name == TMBookmarkPrefix + namedCell || nameObj.Name == TMTempBookmarkPrefix + namedCell)
                         {
                             // Names referring to chart sheets or other non-worksheet parents are
                             // skipped.
@@ -1219,7 +1219,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                     if (shape.Type == selectedType && shape.Name == selectedName)
                                     {
                                         Microsoft.Office.Interop.Excel.Hyperlink shapeHyperlink = shape.Hyperlink;
-                                        if (shapeHyperlink != null && !shapeHyperlink.Address.Contains("NotVisible"))
+                                        if (shapeHyperlink != null && !shapeHyperlink.Address.Contains(BriroVanLinkNotVisible))
                                         {
                                             retValue = false;
                                         }
@@ -1298,10 +1298,10 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 {
                     // Renames temporary names to confirmed ones and returns the new name. Names
                     // already prefixed TMB are left alone.
-                    if (nameObj != null && nameObj.Name == "TMP" + tempBookmarkId)
+                    if (nameObj != null && nameObj.Name == TMTempBookmarkPrefix + tempBookmarkId)
                     {
-                        nameObj.Name = "TMB" + tempBookmarkId;
-                        bookmark = "TMB" + tempBookmarkId;
+                        nameObj.Name = TMBookmarkPrefix + tempBookmarkId;
+                        bookmark = TMBookmarkPrefix + tempBookmarkId;
                     }
                 }
 
@@ -1484,12 +1484,11 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                 // We should be able to assume that we are in a valid state,
                 // as this is invoked only directly by the _proxy side.
                 _addInInst.Application.Caption = "{TM}";
-                Process[] proc = Process.GetProcessesByName("excel");
-                foreach (Process pr in proc)
+                foreach (Process process in Process.GetProcessesByName("excel"))
                 {
-                    if ((pr.MainWindowTitle ?? "").Contains("{TM}"))
+                    if ((process.MainWindowTitle ?? "").Contains("{TM}"))
                     {
-                        winToShowOnTop = pr.MainWindowHandle;
+                        winToShowOnTop = process.MainWindowHandle;
                         break;
                     }
                 }
@@ -1555,10 +1554,10 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                     {
                         // Only links using this add-in's link scheme are shown or hidden. Cell
                         // links have no shape and are left alone.
-                        if (link != null && (link.Address != null) && link.Address.Contains("brirovanlink://"))
+                        if (link != null && (link.Address != null) && link.Address.Contains(TMLinkPrefix))
                         {
-                            Shape shape = link.Shape as Shape;
-                            if (shape != null && link.Address.Contains("brirovanlink://"))
+                            Shape shape = link.Shape;
+                            if (shape != null && link.Address.Contains(TMLinkPrefix))
                             {
                                 shape.Visible = (hideLinks) ? Microsoft.Office.Core.MsoTriState.msoFalse : Microsoft.Office.Core.MsoTriState.msoTrue;
                             }
@@ -1618,8 +1617,8 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
             PostMessage(
                 new IntPtr(Workbook.Application.Hwnd),
                 (UInt32)NativeMethods.WindowMessages.WM_KEYDOWN,
-                (UInt32)13, // ENTER key.
-                (UInt32)0);
+                13, // ENTER key.
+                0);
         }
 
         protected override void OnSetAddinFocus()
@@ -1665,11 +1664,11 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
 
                 // The "as int?" cast gives null for a missing or non-DWORD value. A value of 1 is
                 // true and any other integer is false.
-                int? me = Microsoft.Win32.Registry.GetValue(regPath, regValue, null) as int?;
-                if (me.HasValue)
+                int? moveAndSize = Microsoft.Win32.Registry.GetValue(regPath, regValue, null) as int?;
+                if (moveAndSize.HasValue)
                 {
                     retVal = false;
-                    if (me == 1)
+                    if (moveAndSize == 1)
                     {
                         retVal = true;
                     }
@@ -1736,22 +1735,20 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                 // make sure there are are least 3 tokens; skip index 0, 1, get the guid in UPPERCASE
                                 if (tokens.Length > 2)
                                 {
-                                    string guid = GetUrlForHyperlink((Workbook.Path + "\\" + Workbook.Name), tokens[2], WorkpaperId, GroupId, /*isVisible:*/ true);
-                                    link.Address = guid;
+                                    string newFormatAddress = GetUrlForHyperlink((Workbook.Path + "\\" + Workbook.Name), tokens[2], WorkpaperId, GroupId, /*isVisible:*/ true);
+                                    link.Address = newFormatAddress;
                                     link.SubAddress = string.Empty;
                                 }
                             }
 
-                            if ((link.Address != null) && link.Address.Contains("brirovanlink://") &&
+                            if ((link.Address != null) && link.Address.Contains(TMLinkPrefix) &&
                                 linksFromServer != null)
                             {
-                                Shape shape = link.Shape as Shape;
+                                Shape shape = link.Shape;
                                 if (shape != null)
                                 {
-                                    string addr = link.Address;
-
                                     // get the bookmark id of the hyperlink the user clicked on.
-                                    string bookmarkId = GetGuidFromLinkAddress(Workbook.Name, addr);
+                                    string bookmarkId = GetGuidFromLinkAddress(Workbook.Name, link.Address);
                                     if (String.IsNullOrWhiteSpace(bookmarkId))
                                     {
                                         continue;
@@ -1784,7 +1781,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                                         wasActiveCell = Workbook.Application.ActiveCell;
                                                     }
 
-                                                    if (Workbook.ActiveSheet != (Worksheet)sheet)
+                                                    if (Workbook.ActiveSheet != sheet)
                                                     {
                                                         // The sheet must be active before its shapes and
                                                         // cells can be selected.
@@ -1836,7 +1833,7 @@ Workbook.Application.Workbooks.Count + " total" + openDocs);
                                     if (!foundBm && !errOccured)
                                     {
                                         // if the hyperlink has been deleted from the workpaper...
-                                        if (Workbook.ActiveSheet != (Worksheet)sheet)
+                                        if (Workbook.ActiveSheet != sheet)
                                         {
                                             sheet.Activate();
                                         }

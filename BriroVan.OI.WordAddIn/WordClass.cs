@@ -700,8 +700,7 @@ namespace BriroVan.OI.WordAddIn
                 //// WITH WORD 2010 (WORKS FINE IN WORD 2007. WORD BUG?)
                 wordApp.Selection.Collapse(WdCollapseDirection.wdCollapseEnd);
 
-                Selection curSelection = wordApp.Selection;
-                object hyperlinkRange = curSelection.Range;
+                object hyperlinkRange = wordApp.Selection.Range;
 
                 if (imageAttached)
                 {
@@ -760,8 +759,8 @@ namespace BriroVan.OI.WordAddIn
             {
                 // Both the pasted form (TMP) and the promoted form (TMB) of the same id are
                 // accepted, so a link works before and after ChangeTempBookmark.
-                string bookmarkName = "TMP" + bookmarkId;
-                string tempBookmarkName = "TMB" + bookmarkId;
+                string tempBookmarkName = TMTempBookmarkPrefix + bookmarkId;
+                string bookmarkName = TMBookmarkPrefix + bookmarkId;
                 foreach (Microsoft.Office.Interop.Word.Bookmark bookmark in document.Bookmarks)
                 {
                     if (bookmarkName == bookmark.Name || tempBookmarkName == bookmark.Name)
@@ -844,7 +843,7 @@ namespace BriroVan.OI.WordAddIn
                 foreach (Microsoft.Office.Interop.Word.Bookmark wordBookmark in document.Bookmarks)
                 {
                     if (wordBookmark != null 
-                        && wordBookmark.Name == "TMP" + tempBookmarkId)
+                        && wordBookmark.Name == TMTempBookmarkPrefix + tempBookmarkId)
                     {
                         // The range is captured before Delete so that the TMB bookmark can be
                         // re-added over exactly the same span.
@@ -853,7 +852,7 @@ namespace BriroVan.OI.WordAddIn
                         {
                             wordBookmark.Delete();
 
-                            newBookmarkId = "TMB" + tempBookmarkId;
+                            newBookmarkId = TMBookmarkPrefix + tempBookmarkId;
                             object rangeObj = range;
                             document.Bookmarks.Add(newBookmarkId, ref rangeObj);
                             // Only the first TMP match is renamed. If none exists, the return is
@@ -1080,7 +1079,7 @@ namespace BriroVan.OI.WordAddIn
                 {
                     return true;
                 }
-                string s = _document.Name; //// document closed, we won't have a valid object
+                _ = _document.Name; //// document closed, we won't have a valid object
                                  //// keeping the reference alive until it's closed keeps the
                                  //// Name - will come across a null pointer exception when calling document.Name 
                                  //// after it's closed
@@ -1103,7 +1102,7 @@ namespace BriroVan.OI.WordAddIn
                 // fails.
                 try
                 {
-                    string s = document.Name;
+                    _ = document.Name;
                 }
                 catch (Exception ex2)
                 {
@@ -1139,22 +1138,22 @@ namespace BriroVan.OI.WordAddIn
                     // row 3: [2][0], [2][1], [2][2]
 
                     var endRow = (int)curSelection.Information[WdInformation.wdEndOfRangeRowNumber];
-                    var endCell = (int)curSelection.Information[WdInformation.wdEndOfRangeColumnNumber];
+                    var endColumn = (int)curSelection.Information[WdInformation.wdEndOfRangeColumnNumber];
                     var startRow = (int)curSelection.Information[WdInformation.wdStartOfRangeRowNumber];
-                    var startCell = (int)curSelection.Information[WdInformation.wdStartOfRangeColumnNumber];
+                    var startColumn = (int)curSelection.Information[WdInformation.wdStartOfRangeColumnNumber];
 
                     var curTable = curSelection.Tables[1];
 
                     for (int r = startRow; r <= endRow; r++)
                     {
-                        for (int c = startCell; c <= endCell; c++)
+                        for (int c = startColumn; c <= endColumn; c++)
                         {
-                            var curValue = curTable.Cell(r, c).Range;
+                            var cellRange = curTable.Cell(r, c).Range;
                             // The cell range is collapsed to its start so that the paste lands in
                             // front of the content rather than replacing it.
-                            curValue.Collapse(Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart);
-                            curValue.Select();
-                            curValue.PasteSpecial(
+                            cellRange.Collapse(Microsoft.Office.Interop.Word.WdCollapseDirection.wdCollapseStart);
+                            cellRange.Select();
+                            cellRange.PasteSpecial(
                                 Placement: Microsoft.Office.Interop.Word.WdOLEPlacement.wdInLine);
                         }
                     }
@@ -1244,9 +1243,9 @@ namespace BriroVan.OI.WordAddIn
                         document.Close();
 
                         //Show comments check-in form
-                        CheckInCommentForm frm = new CheckInCommentForm(linkedWorkpaper);
-                        frm.ShowDialog();
-                        frm.Dispose();
+                        CheckInCommentForm checkInCommentForm = new CheckInCommentForm(linkedWorkpaper);
+                        checkInCommentForm.ShowDialog();
+                        checkInCommentForm.Dispose();
 
                     }
 
@@ -1472,7 +1471,7 @@ namespace BriroVan.OI.WordAddIn
                 && inlineShape.Hyperlink != null
                 && inlineShape.Hyperlink.Address != null
                 && inlineShape.AlternativeText != null
-                && inlineShape.Hyperlink.Address.Contains("brirovanlink://"))
+                && inlineShape.Hyperlink.Address.Contains(TMLinkPrefix))
             {
                 // in case the image is replaced
                 inlineShape.Range.Font.Hidden = (hideLinks == true) ? -1 : 0;
@@ -1488,7 +1487,6 @@ namespace BriroVan.OI.WordAddIn
             LogDebug("Application Word Document Before ConvertWordFontToSysFont -- Beging");
             FontFamily fontFamily = new FontFamily(wordFont.Name);
             FontStyle fontStyle = FontStyle.Regular;
-            fontStyle = FontStyle.Regular;
             // Word reports True as -1; the styles found are combined.
             if (wordFont.Bold == -1)
             {
@@ -1765,7 +1763,7 @@ namespace BriroVan.OI.WordAddIn
                         }
 
                         // Addresses are upper-cased only to detect the old TMLINK form. The
-                        // upper-cased copy also feeds sPieces, so the guid taken from it is upper
+                        // upper-cased copy also feeds tokens, so the guid taken from it is upper
                         // case.
                         string linkAddress = hyperlink.Address.ToUpper();
                         if (linkAddress.Contains("TMLINK"))
@@ -1776,20 +1774,20 @@ namespace BriroVan.OI.WordAddIn
                             {   //// ChangeFromReadingView allows us to use the Word coping template mode, so disable the form delete and clipboard paste
                                 viewChanged = ChangeFromReadingView();
                             }
-                            string[] sPieces = linkAddress.Split('/');
+                            string[] tokens = linkAddress.Split('/');
                             // An old address with a third '/' segment carries the guid there, at
-                            // sPieces[2]. Otherwise the workpaper id sits in SubAddress and the
+                            // tokens[2]. Otherwise the workpaper id sits in SubAddress and the
                             // address is rebuilt around this document's _guid.
-                            if (sPieces.Length > 2)
+                            if (tokens.Length > 2)
                             {
-                                string newFormatAddress = OfficeBaseClass.GetUrlForHyperlink(document.Path + "\\" + document.Name, sPieces[2], WorkpaperId, GroupId, true);
+                                string newFormatAddress = OfficeBaseClass.GetUrlForHyperlink(document.Path + "\\" + document.Name, tokens[2], WorkpaperId, GroupId, true);
                                 hyperlink.Address = newFormatAddress;
                                 hyperlink.SubAddress = string.Empty;
                             }
                             else
                             {
                                 string workpaperid = hyperlink.SubAddress;
-                                string newFormatAddress = $"brirovanlink://{workpaperid}/{_guid}/";
+                                string newFormatAddress = $"{TMLinkPrefix}{workpaperid}/{_guid}/";
                                 hyperlink.Address = newFormatAddress;
                                 hyperlink.SubAddress = string.Empty;
                             }
@@ -1797,7 +1795,7 @@ namespace BriroVan.OI.WordAddIn
 
                         // Links rewritten above fall through to here too, so they are reconciled
                         // in the same pass.
-                        if (hyperlink.Address != null && hyperlink.Address.Contains("brirovanlink://"))
+                        if (hyperlink.Address != null && hyperlink.Address.Contains(TMLinkPrefix))
                         {
                                 string linkGuid = OfficeBaseClass.GetGuidFromLinkAddress(document.Name, hyperlink.Address);
                                 if (string.IsNullOrWhiteSpace(linkGuid))
