@@ -46,21 +46,21 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitbegin_app_domain;
 
-    internal static unsafe delegate*<void>* bnx;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
 
-    internal static unsafe delegate*<void>* bob;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
-    internal static uint bny;
+    internal static uint __exit_list_size;
 
-    internal static int bnh;
+    internal static int AllDomainsCount;
 
-    internal static bool bne;
+    internal static bool NativeInitializedFromCctor;
 
-    internal static bool bng;
+    internal static bool DefaultDomainPerProcessInitialized;
 
-    internal static bool bnk;
+    internal static bool DefaultDomainNativeFromCctor;
 
-    internal static bool bnn;
+    internal static bool DefaultDomainNativeInitialized;
 
     internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 
@@ -7083,7 +7083,7 @@ internal partial class Module1
     internal static bool RequiresNativeInitialization()
     {
         int flag;
-        if ((czt() && !bng) || (czu() && !bnn && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized))
+        if ((HasPerProcessInitializers() && !DefaultDomainPerProcessInitialized) || (HasNativeInitializers() && !DefaultDomainNativeInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized))
         {
             flag = 1;
         }
@@ -7097,21 +7097,21 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetNativeInitializedFlag()
     {
-        return bne;
+        return NativeInitializedFromCctor;
     }
 
     /// <summary>
     /// Whether the image has per-process initializers. A C# build has no native initializer
-    /// tables, and likewise no native ones (czu).
+    /// tables, and likewise no native ones (HasNativeInitializers).
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool czt()
+    internal static bool HasPerProcessInitializers()
     {
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool czu()
+    internal static bool HasNativeInitializers()
     {
         return false;
     }
@@ -7121,7 +7121,7 @@ internal partial class Module1
     /// runs in the default domain, so the callback runs here.
     /// </summary>
     [SecuritySafeCritical]
-    internal static unsafe void czx()
+    internal static unsafe void RunDefaultDomainInitialization()
     {
         if (RequiresNativeInitialization())
         {
@@ -7134,12 +7134,12 @@ internal partial class Module1
     /// the unload handler, in that order. The progress fields record how far it came.
     /// </summary>
     [SecurityCritical]
-    internal static unsafe void dal(b.LanguageSupport* self)
+    internal static unsafe void InitializeModule(b.LanguageSupport* self)
     {
         InitializeDefaultDomain(self);
         NativeProgress = b.Progress.Started;
         NativeInitialized = true;
-        bne = true;
+        NativeInitializedFromCctor = true;
         NativeProgress = b.Progress.Finished;
         PerProcessProgress = b.Progress.Started;
         _initatexit_m();
@@ -7152,10 +7152,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// The last module's end: the default domain's exit callback, run here as czx runs the start.
+    /// The last module's end: the default domain's exit callback, run here as RunDefaultDomainInitialization runs the start.
     /// </summary>
     [SecurityCritical]
-    internal static unsafe void dao()
+    internal static unsafe void UninitializeDefaultDomain()
     {
         DomainExitCallback(null);
     }
@@ -7174,11 +7174,11 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void _exit_callback()
     {
-        if (bnx != null)
+        if (__onexitbegin_m != null)
         {
-            RunExitList(bnx, bob);
-            bnx = null;
-            bob = null;
+            RunExitList(__onexitbegin_m, __onexitend_m);
+            __onexitbegin_m = null;
+            __onexitend_m = null;
         }
     }
 
@@ -7242,7 +7242,7 @@ internal partial class Module1
     internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
     {
         SetErrorMessage((ahb*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        czx();
+        RunDefaultDomainInitialization();
     }
 
     [DebuggerStepThrough]
@@ -7267,14 +7267,14 @@ internal partial class Module1
     internal static unsafe int DomainExitCallback(void* cookie)
     {
         _exit_callback();
-        bng = false;
-        if (bnk)
+        DefaultDomainPerProcessInitialized = false;
+        if (DefaultDomainNativeFromCctor)
         {
             _cexit();
             __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_uninitialized;
-            bnk = false;
+            DefaultDomainNativeFromCctor = false;
         }
-        bnn = false;
+        DefaultDomainNativeInitialized = false;
         return 0;
     }
 
@@ -7289,11 +7289,11 @@ internal partial class Module1
     {
         if (ModuleInitialized != 0 && Interlocked.Exchange(ref UninitializeStarted, 1) == 0)
         {
-            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            bool lastModule = Interlocked.Decrement(ref AllDomainsCount) == 0;
             RunAppExitCallbacks();
             if (lastModule)
             {
-                dao();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -7309,11 +7309,11 @@ internal partial class Module1
     {
         try
         {
-            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            bool lastModule = Interlocked.Decrement(ref AllDomainsCount) == 0;
             RunAppExitCallbacks();
             if (lastModule)
             {
-                dao();
+                UninitializeDefaultDomain();
             }
         }
         catch (System.Exception nestedException)
@@ -7359,10 +7359,10 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref bnh);
+                Interlocked.Increment(ref AllDomainsCount);
                 countIncremented = true;
             }
-            dal(self);
+            InitializeModule(self);
         }
         catch (System.Exception ex)
         {
@@ -7477,14 +7477,14 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void dbb(object value)
+    internal static unsafe void AllocLockHandle(object value)
     {
         LockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static object dbc()
+    internal static object GetLockObject()
     {
         ValueType handle = GetLockHandle();
         object result = (handle != null) ? ((GCHandle)handle).Target : null;
@@ -7493,7 +7493,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void dbd()
+    internal static unsafe void FreeLockHandle()
     {
         ValueType handle = GetLockHandle();
         if (handle != null)
@@ -7508,7 +7508,7 @@ internal partial class Module1
     internal static unsafe void SetLockObject(object value)
     {
         LockHandle = null;
-        dbb(value);
+        AllocLockHandle(value);
     }
 
     [SecurityCritical]
@@ -7517,7 +7517,7 @@ internal partial class Module1
     internal static bool IsLockInitialized()
     {
         int flag;
-        if (dbc() == null)
+        if (GetLockObject() == null)
         {
             flag = 0;
         }
@@ -7551,7 +7551,7 @@ internal partial class Module1
         LockRefCount = LockRefCount - 1;
         if (LockRefCount == 0)
         {
-            dbd();
+            FreeLockHandle();
         }
     }
 
@@ -7559,14 +7559,14 @@ internal partial class Module1
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(dbc());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitLock()
     {
-        Monitor.Exit(dbc());
+        Monitor.Exit(GetLockObject());
     }
 
     /// <summary>
@@ -7716,9 +7716,9 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            bnx = (delegate*<void>*)EncodePointer(block.ToPointer());
-            bob = bnx;
-            bny = 32u;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;
