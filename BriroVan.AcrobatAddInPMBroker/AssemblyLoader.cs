@@ -6,24 +6,24 @@ using System.Reflection;
 public partial class AssemblyLoader
 {
   /// <summary>
-  /// Guarded by Module1.bhp, so repeated calls attach the handlers only once and a later call does
-  /// not overwrite Module1.bho.
+  /// Guarded by Module1.AssemblyLoaderRegistered, so repeated calls attach the handlers only once and a later call does
+  /// not overwrite Module1.AssemblyLoaderInstance.
   /// </summary>
   public static void RegisterAssemblyLoader(int instance)
   {
-    if (Module1.bhp)
+    if (Module1.AssemblyLoaderRegistered)
       return;
     AppDomain currentDomain = AppDomain.CurrentDomain;
     currentDomain.AssemblyResolve += new ResolveEventHandler(ResolveAssembly);
-    Module1.bhp = true;
-    Module1.bho = (ulong) instance;
+    Module1.AssemblyLoaderRegistered = true;
+    Module1.AssemblyLoaderInstance = (ulong) instance;
     currentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
     currentDomain.DomainUnload += new EventHandler(OnDomainUnload);
   }
 
   public static void UnRegisterAssemblyLoader()
   {
-    if (!Module1.bhp)
+    if (!Module1.AssemblyLoaderRegistered)
       return;
     AppDomain currentDomain = AppDomain.CurrentDomain;
     // Removing with a new delegate works because delegates to the same static method compare
@@ -31,7 +31,7 @@ public partial class AssemblyLoader
     currentDomain.DomainUnload -= new EventHandler(OnDomainUnload);
     currentDomain.UnhandledException -= new UnhandledExceptionEventHandler(OnUnhandledException);
     currentDomain.AssemblyResolve -= new ResolveEventHandler(ResolveAssembly);
-    Module1.bhp = false;
+    Module1.AssemblyLoaderRegistered = false;
   }
 
   /// <summary>

@@ -78,9 +78,9 @@ internal partial class Module1
     /// <summary>
     /// AssemblyLoader's state: whether its handlers are attached, and the module handle.
     /// </summary>
-    internal static bool bhp;
+    internal static bool AssemblyLoaderRegistered;
 
-    internal static ulong bho;
+    internal static ulong AssemblyLoaderInstance;
 
     internal static uint __security_cookie;
 

@@ -300,7 +300,7 @@ namespace BriroVan.Tests
             Module1.RegisterAssemblyLoader(9);
             try
             {
-                Assert.Equal(7ul, Module1.bho);
+                Assert.Equal(7ul, Module1.AssemblyLoaderInstance);
                 Assert.Equal("BriroVan.LoggerAddInLite", AssemblyLoader.ResolveAssembly(null, new ResolveEventArgs("BriroVan.LoggerAddInLite, Version=9.9.9.9")).GetName().Name);
                 Assert.Null(AssemblyLoader.ResolveAssembly(null, new ResolveEventArgs("BriroVan.NotShipped")));
             }
@@ -308,7 +308,7 @@ namespace BriroVan.Tests
             {
                 Module1.UnregisterAssemblyLoader();
             }
-            Assert.False(Module1.bhp);
+            Assert.False(Module1.AssemblyLoaderRegistered);
         }
     }
 }
