@@ -714,7 +714,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadAlloc(std.bad_alloc* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyBadArrayNewLength(std.bad_array_new_length* self)
@@ -742,7 +742,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadVariantAccess(std.bad_variant_access* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void* AllocateBytes(uint _Bytes)
@@ -815,7 +815,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyRuntimeError(std.runtime_error* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyRangeError(std.range_error* self)
@@ -835,12 +835,12 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadCast(std.bad_cast* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyBadWeakPtr(std.bad_weak_ptr* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyIosFailure(std.ios_base.failure* self)
@@ -998,7 +998,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateChars(std.eq* self, sbyte* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count);
+        DeallocateRaw((void*)_Ptr, _Count);
     }
 
     /// <summary>
@@ -1169,7 +1169,7 @@ internal partial class Module1
         // If adding the pad wraps past uint.MaxValue, the size is rejected before any allocation.
         if (blockSize <= _Bytes)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         rawAddress = (uint)AllocateBytes(blockSize);
         if (rawAddress == 0u)
@@ -1188,7 +1188,7 @@ internal partial class Module1
     /// Releases what AllocateRaw gave. Blocks of 4096 bytes or more first go back to their raw
     /// address.
     /// </summary>
-    internal static unsafe void brh(void* _Ptr, uint _Bytes)
+    internal static unsafe void DeallocateRaw(void* _Ptr, uint _Bytes)
     {
         if (_Bytes >= 4096u)
         {
@@ -1197,17 +1197,17 @@ internal partial class Module1
         delete(_Ptr, _Bytes);
     }
 
-    internal static void bou()
+    internal static void ThrowBadArrayNewLength()
     {
         throw new OutOfMemoryException("bad array new length");
     }
 
-    internal static void bur()
+    internal static void ThrowMapTooLong()
     {
         throw new InvalidOperationException("map/set too long");
     }
 
-    internal static void cog()
+    internal static void ThrowInvalidStringPosition()
     {
         throw new ArgumentOutOfRangeException("_Off", "invalid string position");
     }
@@ -1222,7 +1222,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void bof(std.exception* self)
+    internal static unsafe void DestroyException(std.exception* self)
     {
         __std_exception_destroy((__std_exception_data*)((nint)self + 4));
     }
@@ -1230,7 +1230,7 @@ internal partial class Module1
     /// <summary>
     /// The reference count of a _bstr_t's shared data sits at offset 8.
     /// </summary>
-    internal static unsafe void bsd(int data)
+    internal static unsafe void AddRefBstrData(int data)
     {
         Interlocked.Increment(ref *(int*)(data + 8));
     }
@@ -1263,7 +1263,7 @@ internal partial class Module1
     {
         if (*(int*)self != 0)
         {
-            bsd(*(int*)self);
+            AddRefBstrData(*(int*)self);
         }
     }
 
@@ -4016,7 +4016,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateLongs(std.acf* self, long* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 8u);
+        DeallocateRaw((void*)_Ptr, _Count * 8u);
     }
 
     internal static unsafe std.ep* GetWideAllocatorFromPair(std.eh* self)
@@ -4109,7 +4109,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateWideChars(std.ep* self, ushort* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 2u);
+        DeallocateRaw((void*)_Ptr, _Count * 2u);
     }
 
     internal static unsafe void DestroyWireType(ipc.WireType* self)
@@ -4530,7 +4530,7 @@ internal partial class Module1
     {
         if ((int)cny(self) == *(int*)((nint)GetMapHead(self) + 4))
         {
-            bur();
+            ThrowMapTooLong();
         }
     }
 
@@ -4668,14 +4668,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DeallocateNodes(std.acd* self, std.abz* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 24u);
+        DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
     internal static unsafe void CheckWideOffset(std.el* self, uint _Off)
     {
         if ((uint)(*(int*)((nint)self + 16)) < _Off)
         {
-            cog();
+            ThrowInvalidStringPosition();
         }
     }
 
@@ -5114,7 +5114,7 @@ internal partial class Module1
         uint result;
         if (_Count > 178956970u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 24u;
         return result;
@@ -5220,7 +5220,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateNode(std.acd* _Al, std.abz* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 24u);
+        DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
     internal static unsafe std.acd* ConstructNodeAllocator(std.acd* self)
@@ -5424,7 +5424,7 @@ internal partial class Module1
         uint result;
         if (_Count > 536870911u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 8u;
         return result;
@@ -5471,7 +5471,7 @@ internal partial class Module1
         uint result;
         if (_Count > 1073741823u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 4u;
         return result;
@@ -5485,7 +5485,7 @@ internal partial class Module1
         uint result;
         if (_Count > 2147483647u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 2u;
         return result;
@@ -5740,7 +5740,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateInts(std.adc* self, int* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 4u);
+        DeallocateRaw((void*)_Ptr, _Count * 4u);
     }
 
     /// <summary>
