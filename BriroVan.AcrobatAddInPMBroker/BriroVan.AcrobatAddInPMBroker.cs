@@ -1312,7 +1312,7 @@ internal partial class Module1
         BriroVanIntegrationWrapper* wrapper = ((CustomTimer)state)._tmIntegWrapperCustomTimer;
         if (wrapper != null)
         {
-            cyo(wrapper, wrapper);
+            CheckSavedFlag(wrapper, wrapper);
         }
     }
 
@@ -1321,7 +1321,7 @@ internal partial class Module1
     /// answers that the document has changes while it is not checked out to this user, the ticks
     /// stop and, once (the state word at 12), the user is asked to check the document out.
     /// </summary>
-    internal static unsafe void cyo(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    internal static unsafe void CheckSavedFlag(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
         if (NativeMethods.Ask("IsDirty") > 0 && GetCheckInOutBtnsVisible(self) && !GetIHaveDocCheckedOut(self) && Interlocked.Exchange(ref *(int*)((nint)self + 12), 1) == 0)
         {
@@ -1789,7 +1789,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* DeletePipeTransport(PipeTransportWithMessagePump* self, uint flags)
     {
-        bty(self);
+        DestroyPipeTransport(self);
         if ((flags & 1u) != 0u)
         {
             delete((void*)self, 20u);
@@ -1801,7 +1801,7 @@ internal partial class Module1
     /// <summary>
     /// The transport is the pipe (offset 0) with its receive buffer (offset 8).
     /// </summary>
-    internal static unsafe void bty(PipeTransportWithMessagePump* self)
+    internal static unsafe void DestroyPipeTransport(PipeTransportWithMessagePump* self)
     {
         DestroyByteVector((std.abv*)((nint)self + 8));
         DestroyPipeWin((PipeWinWithMessagePump*)self);
@@ -1837,7 +1837,7 @@ internal partial class Module1
     internal static unsafe kz* FindMessageHandler(MsgDispatch* self, int msg_id)
     {
         kz* result;
-        kz* handler = btv(msg_id);
+        kz* handler = FindRegisteredService(msg_id);
         if (handler != null)
         {
             result = handler;
@@ -1852,7 +1852,7 @@ internal partial class Module1
     /// <summary>
     /// The service registered for a message id, or null.
     /// </summary>
-    internal static unsafe kz* btv(int msg_id)
+    internal static unsafe kz* FindRegisteredService(int msg_id)
     {
         return GetServiceHandler(g_service_manager, msg_id);
     }
@@ -2460,7 +2460,7 @@ internal partial class Module1
 
     internal static unsafe std.mf* FindInMap(std.mi* self, std.mf* where, int* _Keyval)
     {
-        ConstructMapIterator(where, clp(self, _Keyval), GetMapHead(self));
+        ConstructMapIterator(where, FindMapNode(self, _Keyval), GetMapHead(self));
         std.mf* result = where;
         return result;
     }
@@ -2476,14 +2476,14 @@ internal partial class Module1
     internal static unsafe void DestroyMapNodes(std.mi* self)
     {
         std.aca* head = GetMapHead(self);
-        clq(head, GetNodeAllocator(self));
+        FreeMapTree(head, GetNodeAllocator(self));
     }
 
     /// <summary>
     /// The node holding the key, or the head node when there is none: a lower-bound search, then
     /// a check that the bound's key is not greater.
     /// </summary>
-    internal static unsafe std.abz* clp(std.mi* self, int* _Keyval)
+    internal static unsafe std.abz* FindMapNode(std.mi* self, int* _Keyval)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* bound = head;
@@ -2511,7 +2511,7 @@ internal partial class Module1
     /// Frees every node and then the head. A node whose left side is not empty is first rotated
     /// under its left child, so the walk needs no stack.
     /// </summary>
-    internal static unsafe void clq(std.aca* self, std.acd* _Al)
+    internal static unsafe void FreeMapTree(std.aca* self, std.acd* _Al)
     {
         std.abz* head = (std.abz*)*(int*)self;
         std.abz* node = (std.abz*)*(int*)((nint)head + 4);
@@ -2534,7 +2534,7 @@ internal partial class Module1
         DeallocateNode(_Al, head, 1u);
     }
 
-    internal static unsafe uint cny(std.mi* self)
+    internal static unsafe uint MaxMapSize(std.mi* self)
     {
         uint result = LimitToDifferenceType(MaxNodeAllocatorSize(GetNodeAllocator(self)));
         return result;
@@ -4528,7 +4528,7 @@ internal partial class Module1
 
     internal static unsafe void CheckMapGrowth(std.mi* self)
     {
-        if ((int)cny(self) == *(int*)((nint)GetMapHead(self) + 4))
+        if ((int)MaxMapSize(self) == *(int*)((nint)GetMapHead(self) + 4))
         {
             ThrowMapTooLong();
         }
@@ -4698,7 +4698,7 @@ internal partial class Module1
     internal static unsafe uint ServerThreadProc(void* p)
     {
         SandboxPIServer.Context* context = (SandboxPIServer.Context*)p;
-        uint result = cql((SandboxPIServer*)*(int*)context, context);
+        uint result = RunServer((SandboxPIServer*)*(int*)context, context);
         return result;
     }
 
@@ -4708,7 +4708,7 @@ internal partial class Module1
     /// and hands each to its service until the pipe closes or a message cannot be decoded. Its end
     /// is reported through the second event.
     /// </summary>
-    internal static unsafe uint cql(SandboxPIServer* self, SandboxPIServer.Context* context)
+    internal static unsafe uint RunServer(SandboxPIServer* self, SandboxPIServer.Context* context)
     {
         ipc.la channel;
         MsgDispatch dispatch;
@@ -4775,7 +4775,7 @@ internal partial class Module1
         DestroyRxHandler(rx);
         delete((void*)rx, 1184u);
         // The 28 services sit in one block, which starts with Init's.
-        delete((void*)btv(5), 224u);
+        delete((void*)FindRegisteredService(5), 224u);
         std.me* handlers = (std.me*)*(int*)g_service_manager;
         DestroyHandlerMap(handlers);
         delete((void*)handlers, 8u);
@@ -6646,13 +6646,13 @@ internal partial class Module1
 
     internal static unsafe void DestroyIntegrationWrapper(BriroVanIntegrationWrapper* self)
     {
-        czb((msclr.agw*)self);
+        DestroyAutoGcRoot((msclr.agw*)self);
     }
 
     /// <summary>
     /// Disposes the managed wrapper, if any, and frees its handle.
     /// </summary>
-    internal static unsafe void czb(msclr.agw* self)
+    internal static unsafe void DestroyAutoGcRoot(msclr.agw* self)
     {
         BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
         if (current != null)
