@@ -1028,7 +1028,7 @@ internal partial class Module1
     internal static unsafe std.ei* ConstructStringPair(std.ei* self, std._One_then_variadic_args_t __unnamed000, std.eq* _Val1)
     {
         ForwardCharAllocatorArg(_Val1);
-        brl((std.em*)self);
+        InitEmptyString((std.em*)self);
         return self;
     }
 
@@ -1607,7 +1607,7 @@ internal partial class Module1
         }
         else
         {
-            cfn((std.cw*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
+            AssignNarrowChars((std.cw*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
         }
     }
 
@@ -3389,7 +3389,7 @@ internal partial class Module1
         if ((nint)self != (nint)AddressOfNarrowString(_Right))
         {
             CopyAssignCharAllocator(GetStringAllocatorRef(self), GetStringAllocatorRef(_Right));
-            chy(self, _Right);
+            AssignNarrowChars(self, _Right);
         }
     }
 
@@ -3433,21 +3433,21 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.cw* AppendNarrowString(std.cw* self, sbyte* _Ptr)
     {
-        std.cw* result = cfp(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.cw* result = AppendNarrowString(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
         return result;
     }
 
-    internal static unsafe std.cw* cfp(std.cw* self, std.cw* _Right)
+    internal static unsafe std.cw* AppendNarrowString(std.cw* self, std.cw* _Right)
     {
-        std.cw* result = cfp(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.cw* result = AppendNarrowString(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     internal static unsafe std.cw* AssignNarrowString(std.cw* self, sbyte* _Ptr)
     {
-        std.cw* result = cfn(self, _Ptr);
+        std.cw* result = AssignNarrowChars(self, _Ptr);
         return result;
     }
 
@@ -3464,7 +3464,7 @@ internal partial class Module1
             std.eq* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocator(_Right);
             AssignCharAllocator(leftAllocator, rightAllocator);
-            cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
@@ -3482,9 +3482,9 @@ internal partial class Module1
             std.eq* rightAllocator;
             std.eq* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocatorRef(_Right);
-            bqj(self);
+            DestroyNarrowString(self);
             MoveAssignCharAllocator(leftAllocator, rightAllocator);
-            bqk(self, _Right);
+            TakeNarrowContents(self, _Right);
             result = self;
         }
         return result;
@@ -3493,7 +3493,7 @@ internal partial class Module1
     /// <summary>
     /// An empty string: size 0, the 15 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void brl(std.em* self)
+    internal static unsafe void InitEmptyString(std.em* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 15;
@@ -3503,34 +3503,34 @@ internal partial class Module1
     /// <summary>
     /// Releases a long string's buffer and leaves the string empty.
     /// </summary>
-    internal static unsafe void bqj(std.cw* self)
+    internal static unsafe void DestroyNarrowString(std.cw* self)
     {
         if (IsLargeString((std.em*)self))
         {
             DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.em*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        brl((std.em*)self);
+        InitEmptyString((std.em*)self);
     }
 
     /// <summary>
     /// Takes over the other string's buffer, or its inline chars, and leaves that one empty.
     /// </summary>
-    internal static unsafe void bqk(std.cw* self, std.cw* _Right)
+    internal static unsafe void TakeNarrowContents(std.cw* self, std.cw* _Right)
     {
         memcpy((void*)self, (void*)_Right, 24u);
-        brl((std.em*)_Right);
+        InitEmptyString((std.em*)_Right);
     }
 
-    internal static unsafe std.cw* chy(std.cw* self, std.cw* _Right)
+    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, std.cw* _Right)
     {
-        std.cw* result = cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.cw* result = AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Assigns _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, sbyte* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
@@ -3549,7 +3549,7 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.cw* AppendNarrowString(std.cw* self, sbyte* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
@@ -3573,12 +3573,12 @@ internal partial class Module1
     internal static unsafe void ReallocateNarrowString(std.cw* self, uint _Keep, sbyte* _Ptr, uint _Count)
     {
         uint newSize = _Keep + _Count;
-        if (newSize < _Keep || newSize > brk(self))
+        if (newSize < _Keep || newSize > MaxNarrowStringSize(self))
         {
             throw new InvalidOperationException("string too long");
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
-        uint newCapacity = brj(self, newSize);
+        uint newCapacity = CalculateNarrowGrowth(self, newSize);
         sbyte* oldBuffer = GetStringPointer((std.em*)self);
         sbyte* newBuffer = AllocateStringBuffer(GetStringAllocatorRef(self), &newCapacity);
         CopyChars(newBuffer, oldBuffer, _Keep);
@@ -3593,7 +3593,7 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint brk(std.cw* self)
+    internal static unsafe uint MaxNarrowStringSize(std.cw* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetStringAllocator(self)) - 1u);
         return result;
@@ -3603,7 +3603,7 @@ internal partial class Module1
     /// The new capacity: the request rounded up to 15 mod 16, at least one and a half times the
     /// old capacity, at most _Max.
     /// </summary>
-    internal static uint brj(uint _Requested, uint _Old, uint _Max)
+    internal static uint CalculateNarrowGrowth(uint _Requested, uint _Old, uint _Max)
     {
         uint result = CalculateStringGrowth(_Requested | 15u, _Old, _Max);
         return result;
@@ -3902,7 +3902,7 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// As brj, with the request rounded up to 7 mod 8.
+    /// As CalculateNarrowGrowth, with the request rounded up to 7 mod 8.
     /// </summary>
     internal static uint cnp(uint _Requested, uint _Old, uint _Max)
     {
@@ -3942,9 +3942,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, sbyte* _Ptr)
     {
-        std.cw* result = cfn(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.cw* result = AssignNarrowChars(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
         return result;
     }
 
@@ -4143,7 +4143,7 @@ internal partial class Module1
 
     internal static unsafe void btg(ipc.MultiType* self)
     {
-        bqj((std.cw*)((nint)self + 4));
+        DestroyNarrowString((std.cw*)((nint)self + 4));
         DestroyWideString((std.cx*)((nint)self + 28));
     }
 
@@ -4467,7 +4467,7 @@ internal partial class Module1
     internal static unsafe std.ei* ConstructStringPairDefault(std.ei* self, std._Zero_then_variadic_args_t tag)
     {
         ConstructCharAllocator((std.eq*)self);
-        brl((std.em*)self);
+        InitEmptyString((std.em*)self);
         return self;
     }
 
@@ -4605,9 +4605,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe uint brj(std.cw* self, uint _Requested)
+    internal static unsafe uint CalculateNarrowGrowth(std.cw* self, uint _Requested)
     {
-        uint result = brj(_Requested, (uint)(*(int*)((nint)self + 20)), brk(self));
+        uint result = CalculateNarrowGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxNarrowStringSize(self));
         return result;
     }
 
@@ -6069,7 +6069,7 @@ internal partial class Module1
         ConstructMultiType(&arg, tag);
         if (charSize == 1)
         {
-            cfn((std.cw*)((nint)(&arg) + 4), chars, (uint)length);
+            AssignNarrowChars((std.cw*)((nint)(&arg) + 4), chars, (uint)length);
         }
         else
         {
