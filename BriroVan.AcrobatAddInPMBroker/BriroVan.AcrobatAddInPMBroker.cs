@@ -646,7 +646,7 @@ internal partial class Module1
                     pipeEnd = WideStringSize(&line);
                 }
                 AssignWideString(&pipeName, (ushort*)pipePrefix);
-                chr(&pipeName, WideStringAt(&line, pipeAt), pipeEnd - pipeAt);
+                AppendWideString(&pipeName, WideStringAt(&line, pipeAt), pipeEnd - pipeAt);
                 // SYNCHRONIZE access, to wait for the plug-in's process to end.
                 void* parent = OpenProcess(1048576u, 0, (uint)_wtol(WideStringAt(&line, procAt + 8u)));
                 // Duplex, first instance only, overlapped; byte mode; one instance.
@@ -3298,7 +3298,7 @@ internal partial class Module1
         if ((nint)self != (nint)AddressOfWideString(_Right))
         {
             CopyAssignWideAllocator(GetWideAllocatorRef(self), GetWideAllocatorRef(_Right));
-            cho(self, _Right);
+            AssignWideChars(self, _Right);
         }
     }
 
@@ -3327,11 +3327,11 @@ internal partial class Module1
         uint oldSize = WideStringSize(self);
         if (_New_size <= oldSize)
         {
-            chn(self, _New_size);
+            SetWideStringSize(self, _New_size);
         }
         else
         {
-            chr(self, _New_size - oldSize, _Ch);
+            AppendWideString(self, _New_size - oldSize, _Ch);
         }
     }
 
@@ -3361,7 +3361,7 @@ internal partial class Module1
 
     internal static unsafe std.cx* AssignWideString(std.cx* self, ushort* _Ptr)
     {
-        std.cx* result = chp(self, _Ptr);
+        std.cx* result = AssignWideChars(self, _Ptr);
         return result;
     }
 
@@ -3378,7 +3378,7 @@ internal partial class Module1
             std.ep* leftAllocator = GetWideAllocatorRef(self);
             rightAllocator = GetWideAllocator(_Right);
             AssignWideAllocator(leftAllocator, rightAllocator);
-            chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
@@ -3763,16 +3763,16 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr)
+    internal static unsafe std.cx* AssignWideChars(std.cx* self, ushort* _Ptr)
     {
-        std.cx* result = chp(self, _Ptr, ConvertSize(WideLength(_Ptr)));
+        std.cx* result = AssignWideChars(self, _Ptr, ConvertSize(WideLength(_Ptr)));
         return result;
     }
 
     /// <summary>
     /// An empty wide string: size 0, the 7 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void cnt(std.el* self)
+    internal static unsafe void InitEmptyWideString(std.el* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 7;
@@ -3788,19 +3788,19 @@ internal partial class Module1
         {
             DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        cnt((std.el*)self);
+        InitEmptyWideString((std.el*)self);
     }
 
-    internal static unsafe std.cx* cho(std.cx* self, std.cx* _Right)
+    internal static unsafe std.cx* AssignWideChars(std.cx* self, std.cx* _Right)
     {
-        std.cx* result = chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.cx* result = AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Cuts the string to _Newsize chars.
     /// </summary>
-    internal static unsafe void chn(std.cx* self, uint _Newsize)
+    internal static unsafe void SetWideStringSize(std.cx* self, uint _Newsize)
     {
         *(int*)((nint)self + 16) = (int)_Newsize;
         *(ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Newsize * 2u)) = 0;
@@ -3809,13 +3809,13 @@ internal partial class Module1
     /// <summary>
     /// Assigns _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.cx* AssignWideChars(std.cx* self, ushort* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
             ushort* buffer = GetWidePointer((std.el*)self);
             MoveWideChars(buffer, _Ptr, _Count);
-            chn(self, _Count);
+            SetWideStringSize(self, _Count);
         }
         else
         {
@@ -3827,13 +3827,13 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* chr(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.cx* AppendWideString(std.cx* self, ushort* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
             MoveWideChars((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
-            chn(self, oldSize + _Count);
+            SetWideStringSize(self, oldSize + _Count);
         }
         else
         {
@@ -3845,13 +3845,13 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count copies of _Ch.
     /// </summary>
-    internal static unsafe std.cx* chr(std.cx* self, uint _Count, ushort _Ch)
+    internal static unsafe std.cx* AppendWideString(std.cx* self, uint _Count, ushort _Ch)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
             AssignWideChar((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Count, _Ch);
-            chn(self, oldSize + _Count);
+            SetWideStringSize(self, oldSize + _Count);
         }
         else
         {
@@ -3867,12 +3867,12 @@ internal partial class Module1
     internal static unsafe void ReallocateWideString(std.cx* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
     {
         uint newSize = _Keep + _Count;
-        if (newSize < _Keep || newSize > cns(self))
+        if (newSize < _Keep || newSize > MaxWideStringSize(self))
         {
             throw new InvalidOperationException("string too long");
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
-        uint newCapacity = cnp(self, newSize);
+        uint newCapacity = CalculateWideGrowth(self, newSize);
         ushort* oldBuffer = GetWidePointer((std.el*)self);
         ushort* newBuffer = AllocateWideStringBuffer(GetWideAllocatorRef(self), &newCapacity);
         CopyWideChars(newBuffer, oldBuffer, _Keep);
@@ -3895,7 +3895,7 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint cns(std.cx* self)
+    internal static unsafe uint MaxWideStringSize(std.cx* self)
     {
         uint result = LimitToDifferenceType(MaxWideAllocatorSize(GetWideAllocator(self)) - 1u);
         return result;
@@ -3904,7 +3904,7 @@ internal partial class Module1
     /// <summary>
     /// As CalculateNarrowGrowth, with the request rounded up to 7 mod 8.
     /// </summary>
-    internal static uint cnp(uint _Requested, uint _Old, uint _Max)
+    internal static uint CalculateWideGrowth(uint _Requested, uint _Old, uint _Max)
     {
         uint result = CalculateStringGrowth(_Requested | 7u, _Old, _Max);
         return result;
@@ -4422,14 +4422,14 @@ internal partial class Module1
     internal static unsafe std.eh* ConstructWidePair(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
     {
         ForwardWideAllocatorArg(_Val1);
-        cnt((std.el*)self);
+        InitEmptyWideString((std.el*)self);
         return self;
     }
 
     internal static unsafe std.eh* ConstructWidePairDefault(std.eh* self, std._Zero_then_variadic_args_t tag)
     {
         ConstructWideAllocator((std.ep*)self);
-        cnt((std.el*)self);
+        InitEmptyWideString((std.el*)self);
         return self;
     }
 
@@ -4582,9 +4582,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe uint cnp(std.cx* self, uint _Requested)
+    internal static unsafe uint CalculateWideGrowth(std.cx* self, uint _Requested)
     {
-        uint result = cnp(_Requested, (uint)(*(int*)((nint)self + 20)), cns(self));
+        uint result = CalculateWideGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxWideStringSize(self));
         return result;
     }
 
@@ -4594,9 +4594,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cx* chr(std.cx* self, std.cx* _Right)
+    internal static unsafe std.cx* AppendWideString(std.cx* self, std.cx* _Right)
     {
-        std.cx* result = chr(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.cx* result = AppendWideString(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
@@ -5165,7 +5165,7 @@ internal partial class Module1
     internal static unsafe std.eh* ConstructWidePairMove(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
     {
         ForwardWideAllocatorMove(_Val1);
-        cnt((std.el*)self);
+        InitEmptyWideString((std.el*)self);
         return self;
     }
 
@@ -6073,7 +6073,7 @@ internal partial class Module1
         }
         else
         {
-            chp((std.cx*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
+            AssignWideChars((std.cx*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
         }
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
