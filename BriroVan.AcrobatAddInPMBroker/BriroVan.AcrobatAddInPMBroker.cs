@@ -1641,7 +1641,7 @@ internal partial class Module1
     internal static unsafe bool EndEncoding(ipc.Encoder* self)
     {
         AddInt(self, 1263685453);
-        btr(self, 1196310850ul);
+        AddSlot(self, 1196310850ul);
         WriteTotalSize(self);
         bool result = true;
         return result;
@@ -1656,7 +1656,7 @@ internal partial class Module1
     internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.cw* s, int tag)
     {
         AddInt(self, tag | 0x40000000);
-        btr(self, NarrowStringSize(s));
+        AddSlot(self, NarrowStringSize(s));
         if (NarrowStringSize(s) != 0u)
         {
             AddNarrowChars(self, s);
@@ -1672,7 +1672,7 @@ internal partial class Module1
     internal static unsafe bool AddWideString(ipc.Encoder* self, std.cx* s, int tag)
     {
         AddInt(self, tag | int.MinValue);
-        btr(self, WideStringSize(s));
+        AddSlot(self, WideStringSize(s));
         if (WideStringSize(s) != 0u)
         {
             AddWideChars(self, s);
@@ -1921,7 +1921,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ld* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1933,7 +1933,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(le* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1945,7 +1945,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lf* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1957,25 +1957,25 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg2(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg3(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg4(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1987,7 +1987,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lh* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1999,7 +1999,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(li* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2011,7 +2011,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lj* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2023,7 +2023,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lk* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2035,7 +2035,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ll* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2047,7 +2047,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lm* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2059,7 +2059,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ln* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2071,7 +2071,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lo* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2083,7 +2083,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lp* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2095,7 +2095,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lq* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2107,7 +2107,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lr* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2119,7 +2119,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ls* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2131,13 +2131,13 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lt* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg2(lt* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2149,7 +2149,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lu* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2161,7 +2161,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lv* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2173,7 +2173,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lw* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2185,7 +2185,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lx* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2197,7 +2197,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ly* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2209,7 +2209,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lz* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2221,7 +2221,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ma* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2233,7 +2233,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(mb* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2245,7 +2245,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(mc* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2257,7 +2257,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(md* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2744,7 +2744,7 @@ internal partial class Module1
     internal static unsafe void AddIntResult(ipc.Encoder* self, int value)
     {
         AddInt(self, 1);
-        btr(self, (ulong)value);
+        AddSlot(self, (ulong)value);
     }
 
     internal static unsafe void AddWideResult(ipc.Encoder* self, ushort* value)
@@ -2752,7 +2752,7 @@ internal partial class Module1
         if (value == null)
         {
             AddInt(self, 9);
-            btr(self, ulong.MaxValue);
+            AddSlot(self, ulong.MaxValue);
         }
         else
         {
@@ -4114,7 +4114,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyWireType(ipc.WireType* self)
     {
-        btg((ipc.MultiType*)self);
+        DestroyMultiType((ipc.MultiType*)self);
     }
 
     internal static unsafe void DestroyEncoder(ipc.Encoder* self)
@@ -4133,7 +4133,7 @@ internal partial class Module1
         SetMultiTypeId(self, id);
     }
 
-    internal static unsafe void bsv(ipc.MultiType* self, ipc.MultiType* other)
+    internal static unsafe void CopyMultiType(ipc.MultiType* self, ipc.MultiType* other)
     {
         ConstructMultiType(self, GetMultiTypeId(other));
         *(int*)self = *(int*)other;
@@ -4141,19 +4141,19 @@ internal partial class Module1
         AssignWideString((std.cx*)((nint)self + 28), (std.cx*)((nint)other + 28));
     }
 
-    internal static unsafe void btg(ipc.MultiType* self)
+    internal static unsafe void DestroyMultiType(ipc.MultiType* self)
     {
         DestroyNarrowString((std.cw*)((nint)self + 4));
         DestroyWideString((std.cx*)((nint)self + 28));
     }
 
-    internal static unsafe int btc(ipc.WireType* self)
+    internal static unsafe int GetInt(ipc.WireType* self)
     {
         int result = *(int*)self;
         return result;
     }
 
-    internal static unsafe void btr(ipc.Encoder* self, ulong v)
+    internal static unsafe void AddSlot(ipc.Encoder* self, ulong v)
     {
         long value = (long)v;
         PushBackLong((std.abw*)self, &value);
@@ -4179,7 +4179,7 @@ internal partial class Module1
                 word = word | ShiftCharIntoPlace(self, *NarrowStringAt(s, index), offset);
                 index = index + 1u;
             }
-            btr(self, word);
+            AddSlot(self, word);
         }
         while (index != NarrowStringSize(s));
     }
@@ -4202,7 +4202,7 @@ internal partial class Module1
                 word = word | (ulong)*WideStringAt(s, index) << offset * 16;
                 index = index + 1u;
             }
-            btr(self, word);
+            AddSlot(self, word);
         }
         while (index != WideStringSize(s));
     }
@@ -6078,7 +6078,7 @@ internal partial class Module1
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
         bool result = AddArg((ipc.acy*)*(int*)self, (ipc.WireType*)(&arg));
-        btg(&arg);
+        DestroyMultiType(&arg);
         return result;
     }
 
@@ -6092,7 +6092,7 @@ internal partial class Module1
         ConstructMultiType(&arg, tag);
         *(int*)(&arg) = *(int*)slot;
         bool result = AddArg((ipc.acy*)self, (ipc.WireType*)(&arg));
-        btg(&arg);
+        DestroyMultiType(&arg);
         return result;
     }
 
@@ -6132,7 +6132,7 @@ internal partial class Module1
     [SpecialName]
     internal static unsafe ipc.WireType* CopyWireType(ipc.WireType* self, ipc.WireType* other)
     {
-        bsv((ipc.MultiType*)self, (ipc.MultiType*)other);
+        CopyMultiType((ipc.MultiType*)self, (ipc.MultiType*)other);
         return self;
     }
 
