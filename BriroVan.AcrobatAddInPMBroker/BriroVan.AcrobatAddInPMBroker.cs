@@ -1620,8 +1620,8 @@ internal partial class Module1
     internal static unsafe bool BeginEncoding(ipc.Encoder* self, int count)
     {
         ClearLongVector((std.abw*)self);
-        cet((std.abw*)self, (uint)(count * 5));
-        ceu((std.abw*)self, (uint)(count + 5));
+        ReserveLongVector((std.abw*)self, (uint)(count * 5));
+        ResizeLongVector((std.abw*)self, (uint)(count + 5));
         *(int*)((nint)self + 12) = -1;
         // DecodeHeader rejects any message whose first slot is not this same constant, so the two
         // must stay in step.
@@ -4268,7 +4268,7 @@ internal partial class Module1
             uint capacity = (uint)(*(int*)((nint)data + 8) - *(int*)first >> 3);
             if (_Newsize > capacity)
             {
-                cow(self, _Newsize, _Val);
+                ResizeLongVectorPastCapacity(self, _Newsize, _Val);
             }
             else
             {
@@ -4279,7 +4279,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ceu(std.abw* self, uint _Newsize)
+    internal static unsafe void ResizeLongVector(std.abw* self, uint _Newsize)
     {
         std._Value_init_tag tag;
         ResizeLongVector(self, _Newsize, &tag);
@@ -4289,11 +4289,11 @@ internal partial class Module1
     /// Grows the capacity to exactly _Newcapacity, keeping the elements. A smaller request does
     /// nothing.
     /// </summary>
-    internal static unsafe void cet(std.abw* self, uint _Newcapacity)
+    internal static unsafe void ReserveLongVector(std.abw* self, uint _Newcapacity)
     {
         if (_Newcapacity > LongVectorCapacity(self))
         {
-            if (_Newcapacity > chk(self))
+            if (_Newcapacity > MaxLongVectorSize(self))
             {
                 throw new InvalidOperationException("vector too long");
             }
@@ -4307,9 +4307,9 @@ internal partial class Module1
     /// <summary>
     /// Resizes past the capacity: the new buffer holds the old elements followed by zeroes.
     /// </summary>
-    internal static unsafe void cow(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    internal static unsafe void ResizeLongVectorPastCapacity(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
     {
-        if (_Newsize > chk(self))
+        if (_Newsize > MaxLongVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -4324,10 +4324,10 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe long* cpa(std.abw* self, long* _Whereptr, long* value)
+    internal static unsafe long* InsertLongReallocating(std.abw* self, long* _Whereptr, long* value)
     {
         uint oldSize = LongVectorSize(self);
-        if (oldSize == chk(self))
+        if (oldSize == MaxLongVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -4342,19 +4342,19 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint chk(std.abw* self)
+    internal static unsafe uint MaxLongVectorSize(std.abw* self)
     {
         uint result = LimitToDifferenceType(MaxLongAllocatorSize(GetLongAllocator(self)));
         return result;
     }
 
-    internal static unsafe long* crd(long* _First, long* _Last)
+    internal static unsafe long* ZeroLongRange(long* _First, long* _Last)
     {
         memset((void*)_First, 0, (uint)((nint)_Last - (nint)_First));
         return _Last;
     }
 
-    internal static unsafe void crs(std.acf* _Al, long* _Ptr)
+    internal static unsafe void ConstructDefaultLong(std.acf* _Al, long* _Ptr)
     {
         *(long*)@new(8u, (void*)_Ptr) = 0L;
     }
@@ -4381,7 +4381,7 @@ internal partial class Module1
         }
         else
         {
-            result = cpa(self, (long*)*(int*)last, ForwardLongArg(value));
+            result = InsertLongReallocating(self, (long*)*(int*)last, ForwardLongArg(value));
         }
         return result;
     }
@@ -4988,7 +4988,7 @@ internal partial class Module1
     {
         long* result;
         long* first = UnfancyLongPointer(_First);
-        crd(first, (long*)((nint)first + (int)(_Count * 8u)));
+        ZeroLongRange(first, (long*)((nint)first + (int)(_Count * 8u)));
         result = (long*)((nint)_First + (int)(_Count * 8u));
         return result;
     }
@@ -5238,7 +5238,7 @@ internal partial class Module1
         uint result;
         uint oldCapacity = LongVectorCapacity(self);
         uint geometric;
-        uint maxSize = chk(self);
+        uint maxSize = MaxLongVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -5384,7 +5384,7 @@ internal partial class Module1
 
     internal static unsafe void EmplaceDefaultLongBackout(std.acv* self)
     {
-        crs((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
+        ConstructDefaultLong((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
     }
 
@@ -6207,7 +6207,7 @@ internal partial class Module1
         }
         else
         {
-            result = cuz(self, (int*)*(int*)last, ForwardInt(value));
+            result = InsertIntReallocating(self, (int*)*(int*)last, ForwardInt(value));
         }
         return result;
     }
@@ -6215,10 +6215,10 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe int* cuz(std.acz* self, int* _Whereptr, int* value)
+    internal static unsafe int* InsertIntReallocating(std.acz* self, int* _Whereptr, int* value)
     {
         uint oldSize = IntVectorSize(self);
-        if (oldSize == cvh(self))
+        if (oldSize == MaxIntVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -6233,19 +6233,19 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint cvh(std.acz* self)
+    internal static unsafe uint MaxIntVectorSize(std.acz* self)
     {
         uint result = LimitToDifferenceType(MaxIntAllocatorSize(GetIntAllocator(self)));
         return result;
     }
 
-    internal static unsafe uint cvl(std.abv* self)
+    internal static unsafe uint MaxByteVectorSize(std.abv* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetByteAllocator(self)));
         return result;
     }
 
-    internal static unsafe sbyte* cva(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* CopyCharsMemmove(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
         uint count = (uint)CharDistance(_First, _Last);
         memmove((void*)_Dest, (void*)_First, count);
@@ -6253,21 +6253,21 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* cwl(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* MoveCharsUnchecked(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
-    internal static unsafe sbyte* cwq(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* CopyCharsUnchecked(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
     internal static unsafe sbyte* CopyCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
@@ -6364,7 +6364,7 @@ internal partial class Module1
         uint result;
         uint oldCapacity = IntVectorCapacity(self);
         uint geometric;
-        uint maxSize = cvh(self);
+        uint maxSize = MaxIntVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -6410,7 +6410,7 @@ internal partial class Module1
         uint result;
         uint oldCapacity = ByteVectorCapacity(self);
         uint geometric;
-        uint maxSize = cvl(self);
+        uint maxSize = MaxByteVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -6494,7 +6494,7 @@ internal partial class Module1
 
     internal static unsafe sbyte* MoveCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cwl(_First, _Last, _Dest);
+        sbyte* result = MoveCharsUnchecked(_First, _Last, _Dest);
         return result;
     }
 
@@ -6575,7 +6575,7 @@ internal partial class Module1
     internal static unsafe sbyte* CopyCharCount(sbyte* _First, uint _Count, sbyte* _Dest)
     {
         sbyte* result;
-        sbyte* end = cwq(_First, (sbyte*)((nint)_First + (int)_Count), _Dest);
+        sbyte* end = CopyCharsUnchecked(_First, (sbyte*)((nint)_First + (int)_Count), _Dest);
         result = end;
         return result;
     }
