@@ -5708,13 +5708,13 @@ internal partial class Module1
                 result = DecodeHeader(self);
                 break;
             case 1:
-                result = ctf(self);
+                result = DecodeTags(self);
                 break;
             case 2:
                 result = DecodeArguments(self);
                 break;
             case 3:
-                result = ctd(self);
+                result = DecodeTrailer(self);
                 break;
             default:
                 result = ipc.acx.Result.Error;
@@ -5765,18 +5765,18 @@ internal partial class Module1
                 if ((tag & 0x40000000) != 0)
                 {
                     tag = tag & -1073741825;
-                    ctm(self, tag);
+                    AddNarrowStringArg(self, tag);
                 }
                 else if ((tag & int.MinValue) != 0)
                 {
                     tag = tag & int.MaxValue;
-                    ctl(self, tag);
+                    AddWideStringArg(self, tag);
                 }
                 else
                 {
                     *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
                     // Each plain value uses one 8-byte slot, so the remaining budget drops by one.
-                    if (!cto((ipc.la.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
+                    if (!AddPlainArg((ipc.la.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
                     {
                         result = ipc.acx.Result.Error;
                         break;
@@ -6002,7 +6002,7 @@ internal partial class Module1
     /// <summary>
     /// Stage 1: one type tag per argument, then the "MORK" start-of-data mark.
     /// </summary>
-    internal static unsafe ipc.acx.Result ctf(ipc.acx* self)
+    internal static unsafe ipc.acx.Result DecodeTags(ipc.acx* self)
     {
         int tags = *(int*)((nint)self + 32);
         if (!HasBytesForInts(self, tags + 1))
@@ -6027,7 +6027,7 @@ internal partial class Module1
     /// <summary>
     /// Stage 3: the "BANG" end-of-data mark completes the message.
     /// </summary>
-    internal static unsafe ipc.acx.Result ctd(ipc.acx* self)
+    internal static unsafe ipc.acx.Result DecodeTrailer(ipc.acx* self)
     {
         if (!HasBytesForInts(self, 1))
         {
@@ -6042,14 +6042,14 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ctm(ipc.acx* self, int tag)
+    internal static unsafe bool AddNarrowStringArg(ipc.acx* self, int tag)
     {
         bool result = AddStringArg(self, tag, 1);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ctl(ipc.acx* self, int tag)
+    internal static unsafe bool AddWideStringArg(ipc.acx* self, int tag)
     {
         bool result = AddStringArg(self, tag, 2);
         return result;
@@ -6086,7 +6086,7 @@ internal partial class Module1
     /// A plain argument: the low 4 bytes of its slot, under its type tag.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cto(ipc.la.RxHandler* self, void* slot, int tag)
+    internal static unsafe bool AddPlainArg(ipc.la.RxHandler* self, void* slot, int tag)
     {
         ipc.MultiType arg;
         ConstructMultiType(&arg, tag);
