@@ -740,169 +740,169 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct mk
+    internal struct StopCLRSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct my
+    internal struct PleaseWaitSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct nm
+    internal struct DeleteLinkSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct oa
+    internal struct CopySvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct oq
+    internal struct PasteSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct pg
+    internal struct AddNoteSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct pv
+    internal struct AddIssueSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct qj
+    internal struct ShowVersionMessageSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct qx
+    internal struct SetLanguageSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct rl
+    internal struct GetLabelSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct rz
+    internal struct GetStringSizeSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct sn
+    internal struct StopHeartbeatTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct tc
+    internal struct StartHeartbeatTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct tr
+    internal struct StopTrackSavedFlagTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct uf
+    internal struct StartTrackSavedFlagTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ut
+    internal struct CheckInDocumentSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct vi
+    internal struct CheckOutDocumentSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct vx
+    internal struct GetIHaveDocCheckedOutSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct wl
+    internal struct GetGroupIdSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct xa
+    internal struct GetWorkpaperIdSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct xo
+    internal struct NavigateToLinkInBrowserSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct yc
+    internal struct GetHyperlinkDataSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct yq
+    internal struct GetHyperlinksForWPSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ze
+    internal struct GetBtnStatus3SvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct zs
+    internal struct GetBtnStatus2SvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct aag
+    internal struct GetBtnTextSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct aau
+    internal struct ShutdownSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct abi
+    internal struct InitSvcInvoker
     {
     }
 }

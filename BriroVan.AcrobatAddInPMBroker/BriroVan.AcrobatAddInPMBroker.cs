@@ -2265,169 +2265,169 @@ internal partial class Module1
     {
         // Each service handler keeps its invoker 5 bytes into the object, so every HandleMessage
         // forwards from that offset.
-        uint result = InvokeService((ipc.abi*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.InitSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.aau*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.ShutdownSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.aag*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnTextSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.zs*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnStatus2SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.ze*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnStatus3SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.yq*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetHyperlinksForWPSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.yc*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetHyperlinkDataSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.xo*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.NavigateToLinkInBrowserSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.xa*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetWorkpaperIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.wl*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetGroupIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.vx*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetIHaveDocCheckedOutSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.vi*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CheckOutDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.ut*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CheckInDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.uf*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StartTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.tr*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.tc*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StartHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.sn*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.rz*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetStringSizeSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.rl*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetLabelSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.qx*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.SetLanguageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.qj*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.ShowVersionMessageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.pv*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.AddIssueSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.pg*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.AddNoteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.oq*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.PasteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.oa*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CopySvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.nm*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.DeleteLinkSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.my*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.PleaseWaitSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
     internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.mk*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopCLRSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
@@ -2544,171 +2544,171 @@ internal partial class Module1
     /// Each InvokeService overload hands the call to the matching service body with the arguments
     /// unchanged.
     /// </summary>
-    internal static unsafe uint InvokeService(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgd(self, msg_id, ch, args, count);
+        uint result = ServeStopCLR(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cge(self, msg_id, ch, args, count);
+        uint result = ServePleaseWait(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgf(self, msg_id, ch, args, count);
+        uint result = ServeDeleteLink(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CopySvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgg(self, msg_id, ch, args, count);
+        uint result = ServeCopy(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PasteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgh(self, msg_id, ch, args, count);
+        uint result = ServePaste(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgi(self, msg_id, ch, args, count);
+        uint result = ServeAddNote(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgj(self, msg_id, ch, args, count);
+        uint result = ServeAddIssue(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgk(self, msg_id, ch, args, count);
+        uint result = ServeShowVersionMessage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgl(self, msg_id, ch, args, count);
+        uint result = ServeSetLanguage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgm(self, msg_id, ch, args, count);
+        uint result = ServeGetLabel(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgn(self, msg_id, ch, args, count);
+        uint result = ServeGetStringSize(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgo(self, msg_id, ch, args, count);
+        uint result = ServeStopHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgp(self, msg_id, ch, args, count);
+        uint result = ServeStartHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgq(self, msg_id, ch, args, count);
+        uint result = ServeStopTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgr(self, msg_id, ch, args, count);
+        uint result = ServeStartTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgs(self, msg_id, ch, args, count);
+        uint result = ServeCheckInDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgt(self, msg_id, ch, args, count);
+        uint result = ServeCheckOutDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgu(self, msg_id, ch, args, count);
+        uint result = ServeGetIHaveDocCheckedOut(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgv(self, msg_id, ch, args, count);
+        uint result = ServeGetGroupId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgw(self, msg_id, ch, args, count);
+        uint result = ServeGetWorkpaperId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgx(self, msg_id, ch, args, count);
+        uint result = ServeNavigateToLinkInBrowser(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgy(self, msg_id, ch, args, count);
+        uint result = ServeGetHyperlinkData(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cgz(self, msg_id, ch, args, count);
+        uint result = ServeGetHyperlinksForWP(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = cha(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnStatus3(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = chb(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnStatus2(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = chc(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnText(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = chd(self, msg_id, ch, args, count);
+        uint result = ServeShutdown(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.InitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
-        uint result = che(self, msg_id, ch, args, count);
+        uint result = ServeInit(self, msg_id, ch, args, count);
         return result;
     }
 
@@ -2859,7 +2859,7 @@ internal partial class Module1
     /// Init(path, language): makes the document's wrapper, which connects to the server for the
     /// document at path. Answers 1.
     /// </summary>
-    internal static unsafe uint che(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeInit(ipc.InitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         std.cx lang;
@@ -2880,7 +2880,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint chd(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShutdown(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 7, count, 1))
         {
@@ -2895,7 +2895,7 @@ internal partial class Module1
     /// <summary>
     /// Answers the captions of the issue and note buttons.
     /// </summary>
-    internal static unsafe uint chc(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnText(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 9, count, 1))
@@ -2917,7 +2917,7 @@ internal partial class Module1
     /// Answers the issue button's enabled and visible states, the note button's and the hyperlink
     /// buttons' visible states.
     /// </summary>
-    internal static unsafe uint chb(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus2(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 11, count, 1))
@@ -2937,7 +2937,7 @@ internal partial class Module1
     /// Answers the visible states of the check-in/out buttons, and whether the server acknowledges
     /// saves.
     /// </summary>
-    internal static unsafe uint cha(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus3(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 13, count, 1))
@@ -2957,7 +2957,7 @@ internal partial class Module1
     /// Answers the number of the working paper's links and the link the document was opened at,
     /// if any. The links themselves are read one by one with GetHyperlinkData.
     /// </summary>
-    internal static unsafe uint cgz(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinksForWP(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 15, count, 1))
@@ -2978,7 +2978,7 @@ internal partial class Module1
     /// GetHyperlinkData(index): answers that link's guid, label and workflow state; nulls and
     /// state 0 for an index out of range.
     /// </summary>
-    internal static unsafe uint cgy(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         li reader;
         ipc.Encoder results;
@@ -3009,25 +3009,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgx(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeNavigateToLinkInBrowser(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 19, ch, args, count, &NavigateToLinkInBrowser);
         return result;
     }
 
-    internal static unsafe uint cgw(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetWorkpaperId(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 21, ch, count, &GetWorkpaperId);
         return result;
     }
 
-    internal static unsafe uint cgv(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetGroupId(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 23, ch, count, &GetGroupId);
         return result;
     }
 
-    internal static unsafe uint cgu(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetIHaveDocCheckedOut(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 25, count, 1))
         {
@@ -3040,7 +3040,7 @@ internal partial class Module1
     /// <summary>
     /// CheckOutDocument(path): answers the checkout's immediate result.
     /// </summary>
-    internal static unsafe uint cgt(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckOutDocument(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 27, count, 1))
@@ -3056,7 +3056,7 @@ internal partial class Module1
     /// <summary>
     /// CheckInDocument(path): answers whether the check-in may proceed.
     /// </summary>
-    internal static unsafe uint cgs(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckInDocument(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 29, count, 1))
@@ -3069,25 +3069,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgr(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartTrackSavedFlagTimer(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 31, ch, count, &StartTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint cgq(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopTrackSavedFlagTimer(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 33, ch, count, &StopTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint cgp(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartHeartbeatTimer(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 35, ch, count, &StartHeartbeatTimer);
         return result;
     }
 
-    internal static unsafe uint cgo(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopHeartbeatTimer(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 37, ch, count, &StopHeartbeatTimer);
         return result;
@@ -3097,7 +3097,7 @@ internal partial class Module1
     /// GetStringSize(text, font name, font height): answers the width and height for the screen's
     /// DPI, then the measured width and height.
     /// </summary>
-    internal static unsafe uint cgn(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         lt reader;
         std.cx text;
@@ -3124,7 +3124,7 @@ internal partial class Module1
     /// <summary>
     /// GetLabel(id): answers the localized text for a resource id.
     /// </summary>
-    internal static unsafe uint cgm(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetLabel(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         std.cx id;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 41, count, 1))
@@ -3137,7 +3137,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgl(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeSetLanguage(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 43, ch, args, count, &SetLanguage);
         return result;
@@ -3146,7 +3146,7 @@ internal partial class Module1
     /// <summary>
     /// Shows the server's version message, when it has one.
     /// </summary>
-    internal static unsafe uint cgk(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShowVersionMessage(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 45, count, 1))
         {
@@ -3162,31 +3162,31 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgj(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddIssue(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 47, ch, args, count, &AddIssue);
         return result;
     }
 
-    internal static unsafe uint cgi(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddNote(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 49, ch, args, count, &AddNote);
         return result;
     }
 
-    internal static unsafe uint cgh(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePaste(ipc.PasteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 51, ch, args, count, &Paste);
         return result;
     }
 
-    internal static unsafe uint cgg(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCopy(ipc.CopySvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 53, ch, args, count, &Copy);
         return result;
     }
 
-    internal static unsafe uint cgf(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeDeleteLink(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 55, ch, args, count, &DeleteLink);
         return result;
@@ -3196,7 +3196,7 @@ internal partial class Module1
     /// PleaseWait(show, window class, window name): shows the please-wait window over the named
     /// window when show is not 0, and hides it otherwise.
     /// </summary>
-    internal static unsafe uint cge(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         mc reader;
         std.cx className;
@@ -3223,7 +3223,7 @@ internal partial class Module1
     /// <summary>
     /// The plug-in is done with the managed side: the assembly loader's handlers come off.
     /// </summary>
-    internal static unsafe uint cgd(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopCLR(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 59, count, 1))
         {
