@@ -710,7 +710,7 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct la
+    internal struct Channel
     {
         [StructLayout(LayoutKind.Sequential, Size = 1184)]
         [NativeCppClass]

@@ -1824,7 +1824,7 @@ internal partial class Module1
     /// <summary>
     /// Answers every unrecognised message with uint.MaxValue.
     /// </summary>
-    internal static unsafe uint OnBadMessage(BadMessageRecv* self, int __unnamed000, ipc.la* __unnamed001, ipc.WireType** args, int __unnamed003)
+    internal static unsafe uint OnBadMessage(BadMessageRecv* self, int __unnamed000, ipc.Channel* __unnamed001, ipc.WireType** args, int __unnamed003)
     {
         uint result = uint.MaxValue;
         return result;
@@ -2261,7 +2261,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerInitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerInitSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         // Each service handler keeps its invoker 5 bytes into the object, so every HandleMessage
         // forwards from that offset.
@@ -2269,163 +2269,163 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.ShutdownSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetBtnTextSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetBtnStatus2SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetBtnStatus3SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetHyperlinksForWPSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetHyperlinkDataSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.NavigateToLinkInBrowserSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetWorkpaperIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetGroupIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetIHaveDocCheckedOutSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.CheckOutDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.CheckInDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.StartTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.StopTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.StartHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.StopHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetStringSizeSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.GetLabelSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.SetLanguageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.ShowVersionMessageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.AddIssueSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.AddNoteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.PasteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.CopySvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.DeleteLinkSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.PleaseWaitSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = InvokeService((ipc.StopCLRSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
@@ -2544,169 +2544,169 @@ internal partial class Module1
     /// Each InvokeService overload hands the call to the matching service body with the arguments
     /// unchanged.
     /// </summary>
-    internal static unsafe uint InvokeService(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeStopCLR(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServePleaseWait(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeDeleteLink(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.CopySvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CopySvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeCopy(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.PasteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PasteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServePaste(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeAddNote(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeAddIssue(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeShowVersionMessage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeSetLanguage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetLabel(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetStringSize(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeStopHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeStartHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeStopTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeStartTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeCheckInDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeCheckOutDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetIHaveDocCheckedOut(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetGroupId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetWorkpaperId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeNavigateToLinkInBrowser(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetHyperlinkData(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetHyperlinksForWP(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetBtnStatus3(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetBtnStatus2(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeGetBtnText(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeShutdown(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.InitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.InitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = ServeInit(self, msg_id, ch, args, count);
         return result;
@@ -2764,7 +2764,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint SendResults(ipc.la* ch, int msg_id, ipc.Encoder* results)
+    internal static unsafe uint SendResults(ipc.Channel* ch, int msg_id, ipc.Encoder* results)
     {
         uint size;
         EndEncoding(results);
@@ -2775,7 +2775,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint SendIntResult(ipc.la* ch, int msg_id, int value)
+    internal static unsafe uint SendIntResult(ipc.Channel* ch, int msg_id, int value)
     {
         ipc.Encoder results;
         BeginResults(&results, 1);
@@ -2787,7 +2787,7 @@ internal partial class Module1
     /// <summary>
     /// Sends a string the managed wrapper copied for native code, then releases the copy.
     /// </summary>
-    internal static unsafe uint SendWideResult(ipc.la* ch, int msg_id, ushort* value)
+    internal static unsafe uint SendWideResult(ipc.Channel* ch, int msg_id, ushort* value)
     {
         ipc.Encoder results;
         BeginResults(&results, 1);
@@ -2800,7 +2800,7 @@ internal partial class Module1
     /// <summary>
     /// For the services that take one string and answer 0 once the forwarder has run.
     /// </summary>
-    internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
+    internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
     {
         std.cx text;
         if (!ServiceCallFits(self, msg_id, id, count, 1))
@@ -2816,7 +2816,7 @@ internal partial class Module1
     /// <summary>
     /// For the services that take only the placeholder argument and answer 0.
     /// </summary>
-    internal static unsafe uint CallWithoutArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
+    internal static unsafe uint CallWithoutArg(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, int count, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
     {
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
@@ -2830,7 +2830,7 @@ internal partial class Module1
     /// <summary>
     /// For the services that take only the placeholder argument and answer one string.
     /// </summary>
-    internal static unsafe uint SendWideResultOf(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, ushort*> forwarder)
+    internal static unsafe uint SendWideResultOf(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, int count, delegate*<BriroVanIntegrationWrapper*, ushort*> forwarder)
     {
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
@@ -2859,7 +2859,7 @@ internal partial class Module1
     /// Init(path, language): makes the document's wrapper, which connects to the server for the
     /// document at path. Answers 1.
     /// </summary>
-    internal static unsafe uint ServeInit(ipc.InitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeInit(ipc.InitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         std.cx lang;
@@ -2880,7 +2880,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint ServeShutdown(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShutdown(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 7, count, 1))
         {
@@ -2895,7 +2895,7 @@ internal partial class Module1
     /// <summary>
     /// Answers the captions of the issue and note buttons.
     /// </summary>
-    internal static unsafe uint ServeGetBtnText(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnText(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 9, count, 1))
@@ -2917,7 +2917,7 @@ internal partial class Module1
     /// Answers the issue button's enabled and visible states, the note button's and the hyperlink
     /// buttons' visible states.
     /// </summary>
-    internal static unsafe uint ServeGetBtnStatus2(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus2(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 11, count, 1))
@@ -2937,7 +2937,7 @@ internal partial class Module1
     /// Answers the visible states of the check-in/out buttons, and whether the server acknowledges
     /// saves.
     /// </summary>
-    internal static unsafe uint ServeGetBtnStatus3(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus3(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 13, count, 1))
@@ -2957,7 +2957,7 @@ internal partial class Module1
     /// Answers the number of the working paper's links and the link the document was opened at,
     /// if any. The links themselves are read one by one with GetHyperlinkData.
     /// </summary>
-    internal static unsafe uint ServeGetHyperlinksForWP(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinksForWP(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 15, count, 1))
@@ -2978,7 +2978,7 @@ internal partial class Module1
     /// GetHyperlinkData(index): answers that link's guid, label and workflow state; nulls and
     /// state 0 for an index out of range.
     /// </summary>
-    internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         li reader;
         ipc.Encoder results;
@@ -3009,25 +3009,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint ServeNavigateToLinkInBrowser(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeNavigateToLinkInBrowser(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 19, ch, args, count, &NavigateToLinkInBrowser);
         return result;
     }
 
-    internal static unsafe uint ServeGetWorkpaperId(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetWorkpaperId(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 21, ch, count, &GetWorkpaperId);
         return result;
     }
 
-    internal static unsafe uint ServeGetGroupId(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetGroupId(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 23, ch, count, &GetGroupId);
         return result;
     }
 
-    internal static unsafe uint ServeGetIHaveDocCheckedOut(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetIHaveDocCheckedOut(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 25, count, 1))
         {
@@ -3040,7 +3040,7 @@ internal partial class Module1
     /// <summary>
     /// CheckOutDocument(path): answers the checkout's immediate result.
     /// </summary>
-    internal static unsafe uint ServeCheckOutDocument(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckOutDocument(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 27, count, 1))
@@ -3056,7 +3056,7 @@ internal partial class Module1
     /// <summary>
     /// CheckInDocument(path): answers whether the check-in may proceed.
     /// </summary>
-    internal static unsafe uint ServeCheckInDocument(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckInDocument(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         std.cx path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 29, count, 1))
@@ -3069,25 +3069,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint ServeStartTrackSavedFlagTimer(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartTrackSavedFlagTimer(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 31, ch, count, &StartTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint ServeStopTrackSavedFlagTimer(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopTrackSavedFlagTimer(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 33, ch, count, &StopTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint ServeStartHeartbeatTimer(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartHeartbeatTimer(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 35, ch, count, &StartHeartbeatTimer);
         return result;
     }
 
-    internal static unsafe uint ServeStopHeartbeatTimer(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopHeartbeatTimer(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 37, ch, count, &StopHeartbeatTimer);
         return result;
@@ -3097,7 +3097,7 @@ internal partial class Module1
     /// GetStringSize(text, font name, font height): answers the width and height for the screen's
     /// DPI, then the measured width and height.
     /// </summary>
-    internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         lt reader;
         std.cx text;
@@ -3124,7 +3124,7 @@ internal partial class Module1
     /// <summary>
     /// GetLabel(id): answers the localized text for a resource id.
     /// </summary>
-    internal static unsafe uint ServeGetLabel(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetLabel(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         std.cx id;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 41, count, 1))
@@ -3137,7 +3137,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint ServeSetLanguage(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeSetLanguage(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 43, ch, args, count, &SetLanguage);
         return result;
@@ -3146,7 +3146,7 @@ internal partial class Module1
     /// <summary>
     /// Shows the server's version message, when it has one.
     /// </summary>
-    internal static unsafe uint ServeShowVersionMessage(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShowVersionMessage(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 45, count, 1))
         {
@@ -3162,31 +3162,31 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint ServeAddIssue(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddIssue(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 47, ch, args, count, &AddIssue);
         return result;
     }
 
-    internal static unsafe uint ServeAddNote(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddNote(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 49, ch, args, count, &AddNote);
         return result;
     }
 
-    internal static unsafe uint ServePaste(ipc.PasteSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePaste(ipc.PasteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 51, ch, args, count, &Paste);
         return result;
     }
 
-    internal static unsafe uint ServeCopy(ipc.CopySvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCopy(ipc.CopySvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 53, ch, args, count, &Copy);
         return result;
     }
 
-    internal static unsafe uint ServeDeleteLink(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeDeleteLink(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 55, ch, args, count, &DeleteLink);
         return result;
@@ -3196,7 +3196,7 @@ internal partial class Module1
     /// PleaseWait(show, window class, window name): shows the please-wait window over the named
     /// window when show is not 0, and hides it otherwise.
     /// </summary>
-    internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         mc reader;
         std.cx className;
@@ -3223,7 +3223,7 @@ internal partial class Module1
     /// <summary>
     /// The plug-in is done with the managed side: the assembly loader's handlers come off.
     /// </summary>
-    internal static unsafe uint ServeStopCLR(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopCLR(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 59, count, 1))
         {
@@ -3237,7 +3237,7 @@ internal partial class Module1
     /// <summary>
     /// A new channel starts with -1 at offset 4, the not-yet-set value.
     /// </summary>
-    internal static unsafe ipc.la* ConstructChannel(ipc.la* self, PipeTransportWithMessagePump* transport)
+    internal static unsafe ipc.Channel* ConstructChannel(ipc.Channel* self, PipeTransportWithMessagePump* transport)
     {
         *(int*)self = (int)transport;
         *(int*)((nint)self + 4) = -1;
@@ -4710,7 +4710,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint RunServer(SandboxPIServer* self, SandboxPIServer.Context* context)
     {
-        ipc.la channel;
+        ipc.Channel channel;
         MsgDispatch dispatch;
         ipc.acx decoder;
         ipc.acx.Result decoded;
@@ -4729,8 +4729,8 @@ internal partial class Module1
         ConstructChannel(&channel, transport);
         g_service_manager = ConstructServiceManager();
         // The dispatcher answers the ids no service claims, as a bad message.
-        *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.la*, ipc.WireType**, int, uint>)&OnBadMessage;
-        ipc.la.RxHandler* rx = (ipc.la.RxHandler*)@new(1184u);
+        *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.Channel*, ipc.WireType**, int, uint>)&OnBadMessage;
+        ipc.Channel.RxHandler* rx = (ipc.Channel.RxHandler*)@new(1184u);
         ConstructArgList((ipc.acy*)rx);
         *(int*)((nint)rx + 1180) = -1;
         *(int*)(&decoder) = (int)rx;
@@ -4755,7 +4755,7 @@ internal partial class Module1
                     args[index] = (int)GetArg(rx, index);
                 }
                 kz* handler = FindMessageHandler(&dispatch, id);
-                ((delegate*<kz*, int, ipc.la*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
+                ((delegate*<kz*, int, ipc.Channel*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
                 ResetRxHandler(rx);
                 // The bytes of a following message move to the front for the next round.
                 std.abv* buffer = (std.abv*)((nint)(&decoder) + 4);
@@ -4805,34 +4805,34 @@ internal partial class Module1
         *(int*)handlers = (int)head;
         *(int*)((nint)handlers + 4) = 0;
         *(int*)manager = (int)handlers;
-        handleMessage[0] = (int)(delegate*<BriroVanPMBrokerInitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[1] = (int)(delegate*<BriroVanPMBrokerShutdownSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[2] = (int)(delegate*<BriroVanPMBrokerGetBtnTextSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[3] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus2Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[4] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus3Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[5] = (int)(delegate*<BriroVanPMBrokerGetHyperlinksForWPSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[6] = (int)(delegate*<BriroVanPMBrokerGetHyperlinkDataSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[7] = (int)(delegate*<BriroVanPMBrokerNavigateToLinkInBrowserSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[8] = (int)(delegate*<BriroVanPMBrokerGetWorkpaperIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[9] = (int)(delegate*<BriroVanPMBrokerGetGroupIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[10] = (int)(delegate*<BriroVanPMBrokerGetIHaveDocCheckedOutSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[11] = (int)(delegate*<BriroVanPMBrokerCheckOutDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[12] = (int)(delegate*<BriroVanPMBrokerCheckInDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[13] = (int)(delegate*<BriroVanPMBrokerStartTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[14] = (int)(delegate*<BriroVanPMBrokerStopTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[15] = (int)(delegate*<BriroVanPMBrokerStartHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[16] = (int)(delegate*<BriroVanPMBrokerStopHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[17] = (int)(delegate*<BriroVanPMBrokerGetStringSizeSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[18] = (int)(delegate*<BriroVanPMBrokerGetLabelSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[19] = (int)(delegate*<BriroVanPMBrokerSetLanguageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[20] = (int)(delegate*<BriroVanPMBrokerShowVersionMessageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[21] = (int)(delegate*<BriroVanPMBrokerAddIssueSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[22] = (int)(delegate*<BriroVanPMBrokerAddNoteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[23] = (int)(delegate*<BriroVanPMBrokerPasteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[24] = (int)(delegate*<BriroVanPMBrokerCopySvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[25] = (int)(delegate*<BriroVanPMBrokerDeleteLinkSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[26] = (int)(delegate*<BriroVanPMBrokerPleaseWaitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[0] = (int)(delegate*<BriroVanPMBrokerInitSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[1] = (int)(delegate*<BriroVanPMBrokerShutdownSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[2] = (int)(delegate*<BriroVanPMBrokerGetBtnTextSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[3] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus2Svc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[4] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus3Svc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[5] = (int)(delegate*<BriroVanPMBrokerGetHyperlinksForWPSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[6] = (int)(delegate*<BriroVanPMBrokerGetHyperlinkDataSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[7] = (int)(delegate*<BriroVanPMBrokerNavigateToLinkInBrowserSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[8] = (int)(delegate*<BriroVanPMBrokerGetWorkpaperIdSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[9] = (int)(delegate*<BriroVanPMBrokerGetGroupIdSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[10] = (int)(delegate*<BriroVanPMBrokerGetIHaveDocCheckedOutSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[11] = (int)(delegate*<BriroVanPMBrokerCheckOutDocumentSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[12] = (int)(delegate*<BriroVanPMBrokerCheckInDocumentSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[13] = (int)(delegate*<BriroVanPMBrokerStartTrackSavedFlagTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[14] = (int)(delegate*<BriroVanPMBrokerStopTrackSavedFlagTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[15] = (int)(delegate*<BriroVanPMBrokerStartHeartbeatTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[16] = (int)(delegate*<BriroVanPMBrokerStopHeartbeatTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[17] = (int)(delegate*<BriroVanPMBrokerGetStringSizeSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[18] = (int)(delegate*<BriroVanPMBrokerGetLabelSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[19] = (int)(delegate*<BriroVanPMBrokerSetLanguageSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[20] = (int)(delegate*<BriroVanPMBrokerShowVersionMessageSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[21] = (int)(delegate*<BriroVanPMBrokerAddIssueSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[22] = (int)(delegate*<BriroVanPMBrokerAddNoteSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[23] = (int)(delegate*<BriroVanPMBrokerPasteSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[24] = (int)(delegate*<BriroVanPMBrokerCopySvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[25] = (int)(delegate*<BriroVanPMBrokerDeleteLinkSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[26] = (int)(delegate*<BriroVanPMBrokerPleaseWaitSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
         for (int index = 0; index != 28; index++)
         {
             kz* service = (kz*)((nint)services + index * 8);
@@ -5491,7 +5491,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyRxHandler(ipc.la.RxHandler* self)
+    internal static unsafe void DestroyRxHandler(ipc.Channel.RxHandler* self)
     {
         DestroyArgList((ipc.acy*)self);
     }
@@ -5553,25 +5553,25 @@ internal partial class Module1
     /// <summary>
     /// Clears the arguments and resets the message id at offset 1180 to -1 for the next message.
     /// </summary>
-    internal static unsafe void ResetRxHandler(ipc.la.RxHandler* self)
+    internal static unsafe void ResetRxHandler(ipc.Channel.RxHandler* self)
     {
         ClearArgList((ipc.acy*)self);
         *(int*)((nint)self + 1180) = -1;
     }
 
-    internal static unsafe uint GetArgCount(ipc.la.RxHandler* self)
+    internal static unsafe uint GetArgCount(ipc.Channel.RxHandler* self)
     {
         uint result = GetArgListCount((ipc.acy*)self);
         return result;
     }
 
-    internal static unsafe ipc.WireType* GetArg(ipc.la.RxHandler* self, uint ix)
+    internal static unsafe ipc.WireType* GetArg(ipc.Channel.RxHandler* self, uint ix)
     {
         ipc.WireType* result = GetArgListItem((ipc.acy*)self, ix);
         return result;
     }
 
-    internal static unsafe int GetRxMessageId(ipc.la.RxHandler* self)
+    internal static unsafe int GetRxMessageId(ipc.Channel.RxHandler* self)
     {
         int result = *(int*)((nint)self + 1180);
         return result;
@@ -5776,7 +5776,7 @@ internal partial class Module1
                 {
                     *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
                     // Each plain value uses one 8-byte slot, so the remaining budget drops by one.
-                    if (!AddPlainArg((ipc.la.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
+                    if (!AddPlainArg((ipc.Channel.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
                     {
                         result = ipc.acx.Result.Error;
                         break;
@@ -5850,7 +5850,7 @@ internal partial class Module1
                         {
                             result = ipc.acx.Result.Error;
                         }
-                        else if (!OnMessageStart((ipc.la.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
+                        else if (!OnMessageStart((ipc.Channel.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
                         {
                             result = ipc.acx.Result.Error;
                         }
@@ -5925,7 +5925,7 @@ internal partial class Module1
     /// The id is recorded even when the message is then refused for having more than 20 arguments.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool OnMessageStart(ipc.la.RxHandler* self, int id, int n_args)
+    internal static unsafe bool OnMessageStart(ipc.Channel.RxHandler* self, int id, int n_args)
     {
         *(int*)((nint)self + 1180) = id;
         bool result;
@@ -6086,7 +6086,7 @@ internal partial class Module1
     /// A plain argument: the low 4 bytes of its slot, under its type tag.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddPlainArg(ipc.la.RxHandler* self, void* slot, int tag)
+    internal static unsafe bool AddPlainArg(ipc.Channel.RxHandler* self, void* slot, int tag)
     {
         ipc.MultiType arg;
         ConstructMultiType(&arg, tag);
