@@ -721,13 +721,13 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 1180)]
     [NativeCppClass]
-    internal struct acy
+    internal struct ArgList
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 48)]
     [NativeCppClass]
-    internal struct acx
+    internal struct Decoder
     {
         internal enum Result
         {

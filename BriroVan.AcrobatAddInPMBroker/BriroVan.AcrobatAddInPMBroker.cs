@@ -4712,8 +4712,8 @@ internal partial class Module1
     {
         ipc.Channel channel;
         MsgDispatch dispatch;
-        ipc.acx decoder;
-        ipc.acx.Result decoded;
+        ipc.Decoder decoder;
+        ipc.Decoder.Result decoded;
         uint size;
         int* args = stackalloc int[21];
         PipeTransportWithMessagePump* transport = (PipeTransportWithMessagePump*)@new(20u);
@@ -4731,7 +4731,7 @@ internal partial class Module1
         // The dispatcher answers the ids no service claims, as a bad message.
         *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.Channel*, ipc.WireType**, int, uint>)&OnBadMessage;
         ipc.Channel.RxHandler* rx = (ipc.Channel.RxHandler*)@new(1184u);
-        ConstructArgList((ipc.acy*)rx);
+        ConstructArgList((ipc.ArgList*)rx);
         *(int*)((nint)rx + 1180) = -1;
         *(int*)(&decoder) = (int)rx;
         ConstructByteVectorPair((std.acj*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
@@ -4746,7 +4746,7 @@ internal partial class Module1
                 break;
             }
             AppendDecoderBytes(&decoder, data, size);
-            while ((decoded = RunDecoder(&decoder)) == ipc.acx.Result.Done)
+            while ((decoded = RunDecoder(&decoder)) == ipc.Decoder.Result.Done)
             {
                 int id = GetRxMessageId(rx);
                 uint count = GetArgCount(rx);
@@ -4765,7 +4765,7 @@ internal partial class Module1
                 *(int*)((nint)buffer + 4) = *(int*)buffer + (int)left;
                 ResetDecoder(&decoder);
             }
-            if (decoded == ipc.acx.Result.Error)
+            if (decoded == ipc.Decoder.Result.Error)
             {
                 break;
             }
@@ -4895,7 +4895,7 @@ internal partial class Module1
     /// <summary>
     /// Appends received bytes to the decoder's buffer, growing it as a vector grows.
     /// </summary>
-    internal static unsafe void AppendDecoderBytes(ipc.acx* self, sbyte* data, uint size)
+    internal static unsafe void AppendDecoderBytes(ipc.Decoder* self, sbyte* data, uint size)
     {
         std.abv* buffer = (std.abv*)((nint)self + 4);
         uint oldSize = ByteVectorSize(buffer);
@@ -5493,7 +5493,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyRxHandler(ipc.Channel.RxHandler* self)
     {
-        DestroyArgList((ipc.acy*)self);
+        DestroyArgList((ipc.ArgList*)self);
     }
 
     /// <summary>
@@ -5501,7 +5501,7 @@ internal partial class Module1
     /// argument count, 36 the remaining slot budget, 40 the read offset in bytes, and 44 the last
     /// step result.
     /// </summary>
-    internal static unsafe void ResetDecoder(ipc.acx* self)
+    internal static unsafe void ResetDecoder(ipc.Decoder* self)
     {
         *(int*)((nint)self + 28) = 0;
         *(int*)((nint)self + 32) = -1;
@@ -5514,10 +5514,10 @@ internal partial class Module1
     /// Also reports true when the buffer is empty, even if the last result was not NeedMoreData.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool NeedsMoreData(ipc.acx* self)
+    internal static unsafe bool NeedsMoreData(ipc.Decoder* self)
     {
         int flag;
-        if (ByteVectorSize((std.abv*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.acx.Result.NeedMoreData)
+        if (ByteVectorSize((std.abv*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.Decoder.Result.NeedMoreData)
         {
             flag = 0;
         }
@@ -5530,7 +5530,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasDecoderFailed(ipc.acx* self)
+    internal static unsafe bool HasDecoderFailed(ipc.Decoder* self)
     {
         int flag;
         if (*(int*)((nint)self + 28) == 4)
@@ -5545,7 +5545,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyArgList(ipc.acy* self)
+    internal static unsafe void DestroyArgList(ipc.ArgList* self)
     {
         ClearArgList(self);
     }
@@ -5555,19 +5555,19 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ResetRxHandler(ipc.Channel.RxHandler* self)
     {
-        ClearArgList((ipc.acy*)self);
+        ClearArgList((ipc.ArgList*)self);
         *(int*)((nint)self + 1180) = -1;
     }
 
     internal static unsafe uint GetArgCount(ipc.Channel.RxHandler* self)
     {
-        uint result = GetArgListCount((ipc.acy*)self);
+        uint result = GetArgListCount((ipc.ArgList*)self);
         return result;
     }
 
     internal static unsafe ipc.WireType* GetArg(ipc.Channel.RxHandler* self, uint ix)
     {
-        ipc.WireType* result = GetArgListItem((ipc.acy*)self, ix);
+        ipc.WireType* result = GetArgListItem((ipc.ArgList*)self, ix);
         return result;
     }
 
@@ -5594,14 +5594,14 @@ internal partial class Module1
     /// Keeps stepping while a stage reports Continue. It returns the first other result:
     /// NeedMoreData, Error or completion.
     /// </summary>
-    internal static unsafe ipc.acx.Result RunDecoder(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result RunDecoder(ipc.Decoder* self)
     {
         do
         {
             *(int*)((nint)self + 44) = (int)DecodeStep(self);
         }
-        while ((int)ipc.acx.Result.Continue == *(int*)((nint)self + 44));
-        ipc.acx.Result result = (ipc.acx.Result)(*(int*)((nint)self + 44));
+        while ((int)ipc.Decoder.Result.Continue == *(int*)((nint)self + 44));
+        ipc.Decoder.Result result = (ipc.Decoder.Result)(*(int*)((nint)self + 44));
         return result;
     }
 
@@ -5609,7 +5609,7 @@ internal partial class Module1
     /// Arguments are built in place in the handler's own storage, so only their destructors run
     /// (flags 0) and no memory is freed.
     /// </summary>
-    internal static unsafe void ClearArgList(ipc.acy* self)
+    internal static unsafe void ClearArgList(ipc.ArgList* self)
     {
         for (uint index = 0u; (int)index != *(int*)self; index++)
         {
@@ -5618,19 +5618,19 @@ internal partial class Module1
         *(int*)self = 0;
     }
 
-    internal static unsafe uint GetArgListCount(ipc.acy* self)
+    internal static unsafe uint GetArgListCount(ipc.ArgList* self)
     {
         uint result = (uint)(*(int*)self);
         return result;
     }
 
-    internal static unsafe ipc.WireType* GetArgListItem(ipc.acy* self, uint ix)
+    internal static unsafe ipc.WireType* GetArgListItem(ipc.ArgList* self, uint ix)
     {
         ipc.WireType* result = ArgAt(self, ix);
         return result;
     }
 
-    internal static unsafe ipc.acy* ConstructArgList(ipc.acy* self)
+    internal static unsafe ipc.ArgList* ConstructArgList(ipc.ArgList* self)
     {
         *(int*)self = 0;
         return self;
@@ -5699,9 +5699,9 @@ internal partial class Module1
     /// <summary>
     /// Stage numbers above 3, including the failed stage 4, end decoding with Error.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeStep(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeStep(ipc.Decoder* self)
     {
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         switch (*(int*)((nint)self + 28))
         {
             case 0:
@@ -5717,7 +5717,7 @@ internal partial class Module1
                 result = DecodeTrailer(self);
                 break;
             default:
-                result = ipc.acx.Result.Error;
+                result = ipc.Decoder.Result.Error;
                 break;
         }
         return result;
@@ -5726,7 +5726,7 @@ internal partial class Module1
     /// <summary>
     /// Arguments are 56-byte records packed after the 4-byte count.
     /// </summary>
-    internal static unsafe ipc.WireType* ArgAt(ipc.acy* self, uint ix)
+    internal static unsafe ipc.WireType* ArgAt(ipc.ArgList* self, uint ix)
     {
         ipc.WireType* result = (ipc.WireType*)((nint)self + 4 + (int)(ix * 56u));
         return result;
@@ -5746,14 +5746,14 @@ internal partial class Module1
     /// <summary>
     /// Needs the whole remaining slot budget buffered before reading any tag.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeArguments(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeArguments(ipc.Decoder* self)
     {
         int tag;
         uint index;
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         if (!HasBytesForInts(self, *(int*)((nint)self + 36)))
         {
-            result = ipc.acx.Result.NeedMoreData;
+            result = ipc.Decoder.Result.NeedMoreData;
         }
         else
         {
@@ -5778,7 +5778,7 @@ internal partial class Module1
                     // Each plain value uses one 8-byte slot, so the remaining budget drops by one.
                     if (!AddPlainArg((ipc.Channel.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
                     {
-                        result = ipc.acx.Result.Error;
+                        result = ipc.Decoder.Result.Error;
                         break;
                     }
                 }
@@ -5791,17 +5791,17 @@ internal partial class Module1
                     *(int*)((nint)self + 28) = 3;
                     if (HasBytesForInts(self, 1))
                     {
-                        result = ipc.acx.Result.Continue;
+                        result = ipc.Decoder.Result.Continue;
                     }
                     else
                     {
-                        result = ipc.acx.Result.NeedMoreData;
+                        result = ipc.Decoder.Result.NeedMoreData;
                     }
                     break;
                 }
                 if (!HasBytesForInts(self, 1))
                 {
-                    result = ipc.acx.Result.NeedMoreData;
+                    result = ipc.Decoder.Result.NeedMoreData;
                     break;
                 }
             }
@@ -5814,12 +5814,12 @@ internal partial class Module1
     /// The message id must not be negative, the argument count must be 1..100, and the total must
     /// be 5..8388608 slots.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeHeader(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeHeader(ipc.Decoder* self)
     {
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         if (!HasBytesForInts(self, 4))
         {
-            result = ipc.acx.Result.NeedMoreData;
+            result = ipc.Decoder.Result.NeedMoreData;
         }
         else
         {
@@ -5827,32 +5827,32 @@ internal partial class Module1
             int signature = ReadInt(self);
             if (1297044043 != signature)
             {
-                result = ipc.acx.Result.Error;
+                result = ipc.Decoder.Result.Error;
             }
             else
             {
                 messageId = ReadInt(self);
                 if (messageId < 0)
                 {
-                    result = ipc.acx.Result.Error;
+                    result = ipc.Decoder.Result.Error;
                 }
                 else
                 {
                     *(int*)((nint)self + 32) = ReadInt(self);
                     if (*(int*)((nint)self + 32) < 1 || *(int*)((nint)self + 32) > 100)
                     {
-                        result = ipc.acx.Result.Error;
+                        result = ipc.Decoder.Result.Error;
                     }
                     else
                     {
                         *(int*)((nint)self + 36) = ReadInt(self);
                         if (*(int*)((nint)self + 36) < 5 || *(int*)((nint)self + 36) > 8388608)
                         {
-                            result = ipc.acx.Result.Error;
+                            result = ipc.Decoder.Result.Error;
                         }
                         else if (!OnMessageStart((ipc.Channel.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
                         {
-                            result = ipc.acx.Result.Error;
+                            result = ipc.Decoder.Result.Error;
                         }
                         else
                         {
@@ -5860,11 +5860,11 @@ internal partial class Module1
                             *(int*)((nint)self + 28) = 1;
                             if (HasBytesForInts(self, 1))
                             {
-                                result = ipc.acx.Result.Continue;
+                                result = ipc.Decoder.Result.Continue;
                             }
                             else
                             {
-                                result = ipc.acx.Result.NeedMoreData;
+                                result = ipc.Decoder.Result.NeedMoreData;
                             }
                         }
                     }
@@ -5885,7 +5885,7 @@ internal partial class Module1
     /// allow 3 slots.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasBytesForInts(ipc.acx* self, int ints)
+    internal static unsafe bool HasBytesForInts(ipc.Decoder* self, int ints)
     {
         int flag;
         if ((uint)((int)ByteVectorSize((std.abv*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
@@ -5900,7 +5900,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void* ReadRawSlot(ipc.acx* self)
+    internal static unsafe void* ReadRawSlot(ipc.Decoder* self)
     {
         void* result;
         void* slot = (void*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
@@ -5912,7 +5912,7 @@ internal partial class Module1
     /// <summary>
     /// Reads the low 4 bytes of an 8-byte slot and always advances a full slot.
     /// </summary>
-    internal static unsafe int ReadInt(ipc.acx* self)
+    internal static unsafe int ReadInt(ipc.Decoder* self)
     {
         int result;
         int value = *(int*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
@@ -5993,7 +5993,7 @@ internal partial class Module1
     /// Rounds a byte count up to whole 8-byte slots. For example, 9 bytes give 2 slots and 0 bytes
     /// give 0.
     /// </summary>
-    internal static unsafe int SlotsForBytes(ipc.acx* self, int sz)
+    internal static unsafe int SlotsForBytes(ipc.Decoder* self, int sz)
     {
         int result = (int)((uint)(sz + 7) / 8u);
         return result;
@@ -6002,12 +6002,12 @@ internal partial class Module1
     /// <summary>
     /// Stage 1: one type tag per argument, then the "MORK" start-of-data mark.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeTags(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeTags(ipc.Decoder* self)
     {
         int tags = *(int*)((nint)self + 32);
         if (!HasBytesForInts(self, tags + 1))
         {
-            return ipc.acx.Result.NeedMoreData;
+            return ipc.Decoder.Result.NeedMoreData;
         }
         for (int index = 0; index != tags; index++)
         {
@@ -6016,40 +6016,40 @@ internal partial class Module1
         }
         if (ReadInt(self) != 1263685453)
         {
-            return ipc.acx.Result.Error;
+            return ipc.Decoder.Result.Error;
         }
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (tags + 1);
         *(int*)((nint)self + 28) = 2;
-        ipc.acx.Result result = HasBytesForInts(self, 1) ? ipc.acx.Result.Continue : ipc.acx.Result.NeedMoreData;
+        ipc.Decoder.Result result = HasBytesForInts(self, 1) ? ipc.Decoder.Result.Continue : ipc.Decoder.Result.NeedMoreData;
         return result;
     }
 
     /// <summary>
     /// Stage 3: the "BANG" end-of-data mark completes the message.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeTrailer(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeTrailer(ipc.Decoder* self)
     {
         if (!HasBytesForInts(self, 1))
         {
-            return ipc.acx.Result.NeedMoreData;
+            return ipc.Decoder.Result.NeedMoreData;
         }
         if (ReadInt(self) != 1196310850)
         {
-            return ipc.acx.Result.Error;
+            return ipc.Decoder.Result.Error;
         }
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
-        return ipc.acx.Result.Done;
+        return ipc.Decoder.Result.Done;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddNarrowStringArg(ipc.acx* self, int tag)
+    internal static unsafe bool AddNarrowStringArg(ipc.Decoder* self, int tag)
     {
         bool result = AddStringArg(self, tag, 1);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddWideStringArg(ipc.acx* self, int tag)
+    internal static unsafe bool AddWideStringArg(ipc.Decoder* self, int tag)
     {
         bool result = AddStringArg(self, tag, 2);
         return result;
@@ -6060,7 +6060,7 @@ internal partial class Module1
     /// or 4 wide chars a slot.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddStringArg(ipc.acx* self, int tag, int charSize)
+    internal static unsafe bool AddStringArg(ipc.Decoder* self, int tag, int charSize)
     {
         ipc.MultiType arg;
         int length = ReadInt(self);
@@ -6077,7 +6077,7 @@ internal partial class Module1
         }
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
-        bool result = AddArg((ipc.acy*)*(int*)self, (ipc.WireType*)(&arg));
+        bool result = AddArg((ipc.ArgList*)*(int*)self, (ipc.WireType*)(&arg));
         DestroyMultiType(&arg);
         return result;
     }
@@ -6091,7 +6091,7 @@ internal partial class Module1
         ipc.MultiType arg;
         ConstructMultiType(&arg, tag);
         *(int*)(&arg) = *(int*)slot;
-        bool result = AddArg((ipc.acy*)self, (ipc.WireType*)(&arg));
+        bool result = AddArg((ipc.ArgList*)self, (ipc.WireType*)(&arg));
         DestroyMultiType(&arg);
         return result;
     }
@@ -6101,7 +6101,7 @@ internal partial class Module1
     /// place in the next 56-byte slot.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddArg(ipc.acy* self, ipc.WireType* ob)
+    internal static unsafe bool AddArg(ipc.ArgList* self, ipc.WireType* ob)
     {
         bool result;
         if (*(int*)self == 21)
