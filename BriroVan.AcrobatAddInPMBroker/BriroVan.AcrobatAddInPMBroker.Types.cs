@@ -1110,7 +1110,7 @@ internal struct MsgDispatch
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct kz
+internal struct ServiceHandler
 {
 }
 
@@ -1206,13 +1206,13 @@ internal struct ICLRRuntimeHost
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct agx
+internal struct ManagedWrapperGcRoot
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ahb
+internal struct StringGcRoot
 {
 }
 

@@ -380,16 +380,16 @@ internal partial class Module1
     /// The service that the manager registered for a message id, or null.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
+    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
     {
         std.mf where;
         std.mf end;
-        kz* result = null;
+        ServiceHandler* result = null;
         std.mi* handlers = (std.mi*)*(int*)p0;
         FindInMap(handlers, &where, &p1);
         if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
         {
-            result = (kz*)*(int*)((nint)GetMapValue(&where) + 4);
+            result = (ServiceHandler*)*(int*)((nint)GetMapValue(&where) + 4);
         }
         return result;
     }
@@ -1834,17 +1834,17 @@ internal partial class Module1
     /// Ids with no registered handler fall back to the dispatcher itself as the default handler, so
     /// a result is never null.
     /// </summary>
-    internal static unsafe kz* FindMessageHandler(MsgDispatch* self, int msg_id)
+    internal static unsafe ServiceHandler* FindMessageHandler(MsgDispatch* self, int msg_id)
     {
-        kz* result;
-        kz* handler = FindRegisteredService(msg_id);
+        ServiceHandler* result;
+        ServiceHandler* handler = FindRegisteredService(msg_id);
         if (handler != null)
         {
             result = handler;
         }
         else
         {
-            result = (kz*)self;
+            result = (ServiceHandler*)self;
         }
         return result;
     }
@@ -1852,7 +1852,7 @@ internal partial class Module1
     /// <summary>
     /// The service registered for a message id, or null.
     /// </summary>
-    internal static unsafe kz* FindRegisteredService(int msg_id)
+    internal static unsafe ServiceHandler* FindRegisteredService(int msg_id)
     {
         return GetServiceHandler(g_service_manager, msg_id);
     }
@@ -4754,8 +4754,8 @@ internal partial class Module1
                 {
                     args[index] = (int)GetArg(rx, index);
                 }
-                kz* handler = FindMessageHandler(&dispatch, id);
-                ((delegate*<kz*, int, ipc.Channel*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
+                ServiceHandler* handler = FindMessageHandler(&dispatch, id);
+                ((delegate*<ServiceHandler*, int, ipc.Channel*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
                 ResetRxHandler(rx);
                 // The bytes of a following message move to the front for the next round.
                 std.abv* buffer = (std.abv*)((nint)(&decoder) + 4);
@@ -4835,7 +4835,7 @@ internal partial class Module1
         handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
         for (int index = 0; index != 28; index++)
         {
-            kz* service = (kz*)((nint)services + index * 8);
+            ServiceHandler* service = (ServiceHandler*)((nint)services + index * 8);
             *(int*)service = handleMessage[index];
             InsertHandler((std.mi*)handlers, 5 + index * 2, service);
         }
@@ -4846,7 +4846,7 @@ internal partial class Module1
     /// Links a new node under the last node the key search passes. The tree is not rebalanced,
     /// which lookups do not need.
     /// </summary>
-    internal static unsafe void InsertHandler(std.mi* self, int key, kz* handler)
+    internal static unsafe void InsertHandler(std.mi* self, int key, ServiceHandler* handler)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* parent = head;
@@ -6654,12 +6654,12 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DestroyAutoGcRoot(msclr.agw* self)
     {
-        BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+        BriroVanIntegrationManagedWrapper current = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         if (current != null)
         {
             ((IDisposable)current).Dispose();
         }
-        FreeGcRoot((agx*)self);
+        FreeGcRoot((ManagedWrapperGcRoot*)self);
     }
 
     /// <summary>
@@ -6913,7 +6913,7 @@ internal partial class Module1
 
     internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.agw* self)
     {
-        BriroVanIntegrationManagedWrapper result = GetGcRootTarget((agx*)self);
+        BriroVanIntegrationManagedWrapper result = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         return result;
     }
 
@@ -6925,7 +6925,7 @@ internal partial class Module1
 
     internal static unsafe msclr.agw* ConstructAutoGcRoot(msclr.agw* self, BriroVanIntegrationManagedWrapper _ptr)
     {
-        AllocGcRoot((agx*)self, _ptr);
+        AllocGcRoot((ManagedWrapperGcRoot*)self, _ptr);
         return self;
     }
 
@@ -6934,7 +6934,7 @@ internal partial class Module1
     /// throws.
     /// </summary>
     [SecuritySafeCritical]
-    internal static unsafe BriroVanIntegrationManagedWrapper GetGcRootTarget(agx* self)
+    internal static unsafe BriroVanIntegrationManagedWrapper GetGcRootTarget(ManagedWrapperGcRoot* self)
     {
         BriroVanIntegrationManagedWrapper result;
         nint handlePointer = new IntPtr(*(int*)self);
@@ -6948,7 +6948,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeGcRoot(agx* self)
+    internal static unsafe void FreeGcRoot(ManagedWrapperGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -6956,7 +6956,7 @@ internal partial class Module1
         *(int*)self = 0;
     }
 
-    internal static unsafe agx* AllocGcRoot(agx* self, BriroVanIntegrationManagedWrapper t)
+    internal static unsafe ManagedWrapperGcRoot* AllocGcRoot(ManagedWrapperGcRoot* self, BriroVanIntegrationManagedWrapper t)
     {
         IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)t);
         *(int*)self = (int)handlePointer.ToPointer();
@@ -6967,7 +6967,7 @@ internal partial class Module1
     internal static unsafe bool HasManagedWrapper(msclr.agw* self)
     {
         int flag;
-        if (GetGcRootTarget((agx*)self) != null)
+        if (GetGcRootTarget((ManagedWrapperGcRoot*)self) != null)
         {
             flag = 1;
         }
@@ -6992,25 +6992,25 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ResetManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _new_ptr)
     {
-        if ((object)GetGcRootTarget((agx*)self) != (object)_new_ptr)
+        if ((object)GetGcRootTarget((ManagedWrapperGcRoot*)self) != (object)_new_ptr)
         {
             if (HasManagedWrapper(self))
             {
-                BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+                BriroVanIntegrationManagedWrapper current = GetGcRootTarget((ManagedWrapperGcRoot*)self);
                 if (current != null)
                 {
                     ((IDisposable)current).Dispose();
                 }
             }
-            SetGcRootTarget((agx*)self, _new_ptr);
+            SetGcRootTarget((ManagedWrapperGcRoot*)self, _new_ptr);
         }
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe agx* SetGcRootTarget(agx* self, BriroVanIntegrationManagedWrapper t)
+    internal static unsafe ManagedWrapperGcRoot* SetGcRootTarget(ManagedWrapperGcRoot* self, BriroVanIntegrationManagedWrapper t)
     {
-        agx* result;
+        ManagedWrapperGcRoot* result;
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
         handle.Target = (object)t;
@@ -7241,7 +7241,7 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
     {
-        SetErrorMessage((ahb*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         RunDefaultDomainInitialization();
     }
 
@@ -7249,7 +7249,7 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void InitializeUninitializer(b.LanguageSupport* self)
     {
-        SetErrorMessage((ahb*)self, "The C++ module failed to load during registration for the unload events.\n");
+        SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(OnDomainUnload));
     }
 
@@ -7329,14 +7329,14 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
     {
-        AllocErrorMessage((ahb*)self);
+        AllocErrorMessage((StringGcRoot*)self);
         return self;
     }
 
     [SecurityCritical]
     internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* self)
     {
-        FreeErrorMessage((ahb*)self);
+        FreeErrorMessage((StringGcRoot*)self);
     }
 
     /// <summary>
@@ -7352,7 +7352,7 @@ internal partial class Module1
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetErrorMessage((ahb*)self, "The C++ module failed to load.\n");
+            SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
@@ -7370,7 +7370,7 @@ internal partial class Module1
             {
                 CleanupAfterLoadFailure(self, ex);
             }
-            ThrowModuleLoadException(GetErrorMessage((ahb*)self), ex);
+            ThrowModuleLoadException(GetErrorMessage((StringGcRoot*)self), ex);
         }
         catch
         {
@@ -7378,12 +7378,12 @@ internal partial class Module1
             {
                 CleanupAfterLoadFailure(self, null);
             }
-            ThrowModuleLoadException(GetErrorMessage((ahb*)self), (System.Exception)null);
+            ThrowModuleLoadException(GetErrorMessage((StringGcRoot*)self), (System.Exception)null);
         }
     }
 
     [SecuritySafeCritical]
-    internal static unsafe string GetErrorMessage(ahb* self)
+    internal static unsafe string GetErrorMessage(StringGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7392,7 +7392,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe ahb* SetErrorMessage(ahb* self, string t)
+    internal static unsafe StringGcRoot* SetErrorMessage(StringGcRoot* self, string t)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7402,7 +7402,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeErrorMessage(ahb* self)
+    internal static unsafe void FreeErrorMessage(StringGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7412,7 +7412,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static unsafe ahb* AllocErrorMessage(ahb* self)
+    internal static unsafe StringGcRoot* AllocErrorMessage(StringGcRoot* self)
     {
         IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)null);
         *(int*)self = (int)handlePointer.ToPointer();
