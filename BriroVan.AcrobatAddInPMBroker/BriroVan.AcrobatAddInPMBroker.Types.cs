@@ -1040,7 +1040,7 @@ namespace msclr
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct agw
+    internal struct auto_gcroot
     {
     }
 
@@ -1048,7 +1048,7 @@ namespace msclr
     {
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         [NativeCppClass]
-        internal struct jl
+        internal struct char_buffer
         {
         }
     }

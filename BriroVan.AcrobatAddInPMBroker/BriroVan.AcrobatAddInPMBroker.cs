@@ -1351,7 +1351,7 @@ internal partial class Module1
     /// Hands the buffer to the caller and clears the holder, so FreeMarshalBuffer later deletes
     /// null and the caller becomes the owner.
     /// </summary>
-    internal static unsafe sbyte* ReleaseMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe sbyte* ReleaseMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         sbyte* result;
         sbyte* buffer = (sbyte*)*(int*)self;
@@ -1360,18 +1360,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* GetMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe sbyte* GetMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         sbyte* result = (sbyte*)*(int*)self;
         return result;
     }
 
-    internal static unsafe void FreeMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe void FreeMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         DeleteArray((void*)*(int*)self);
     }
 
-    internal static unsafe msclr.interop.details.jl* ConstructMarshalBuffer(msclr.interop.details.jl* self, uint _size)
+    internal static unsafe msclr.interop.details.char_buffer* ConstructMarshalBuffer(msclr.interop.details.char_buffer* self, uint _size)
     {
         sbyte* buffer = (sbyte*)NewArray(_size);
         *(int*)self = (int)buffer;
@@ -6646,13 +6646,13 @@ internal partial class Module1
 
     internal static unsafe void DestroyIntegrationWrapper(BriroVanIntegrationWrapper* self)
     {
-        DestroyAutoGcRoot((msclr.agw*)self);
+        DestroyAutoGcRoot((msclr.auto_gcroot*)self);
     }
 
     /// <summary>
     /// Disposes the managed wrapper, if any, and frees its handle.
     /// </summary>
-    internal static unsafe void DestroyAutoGcRoot(msclr.agw* self)
+    internal static unsafe void DestroyAutoGcRoot(msclr.auto_gcroot* self)
     {
         BriroVanIntegrationManagedWrapper current = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         if (current != null)
@@ -6668,7 +6668,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ConstructIntegrationWrapper(BriroVanIntegrationWrapper* self, ushort* lang)
     {
-        ConstructAutoGcRoot((msclr.agw*)self, null);
+        ConstructAutoGcRoot((msclr.auto_gcroot*)self, null);
         *(int*)((nint)self + 8) = (int)lang;
         *(int*)((nint)self + 12) = 0;
         *(int*)((nint)self + 16) = 0;
@@ -6681,219 +6681,219 @@ internal partial class Module1
         *(int*)((nint)self + 60) = 0;
         *(int*)((nint)self + 28) = 0;
         *(int*)((nint)self + 32) = 0;
-        AssignManagedWrapper((msclr.agw*)self, new BriroVanIntegrationManagedWrapper(self, lang));
+        AssignManagedWrapper((msclr.auto_gcroot*)self, new BriroVanIntegrationManagedWrapper(self, lang));
     }
 
     internal static unsafe void ShutdownIntegration(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).Shutdown();
+        GetManagedWrapper((msclr.auto_gcroot*)self).Shutdown();
     }
 
     internal static unsafe ushort* GetTerminologyForIssueBtn(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForIssueBtn();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetTerminologyForIssueBtn();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIssueBtnEnabled(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnEnabled();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIssueBtnEnabled();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIssueBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIssueBtnVisible();
         return result;
     }
 
     internal static unsafe ushort* GetTerminologyForNoteBtn(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForNoteBtn();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetTerminologyForNoteBtn();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetNoteBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetNoteBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetNoteBtnVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetHyperlinksBtnsVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksBtnsVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinksBtnsVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckInOutBtnsVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInOutBtnsVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckInOutBtnsVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckInBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckInBtnVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckOutBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckOutBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckOutBtnVisible();
         return result;
     }
 
     internal static unsafe UnHyperlinkData* GetHyperlinksForWP(BriroVanIntegrationWrapper* self)
     {
-        UnHyperlinkData* result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksForWP();
+        UnHyperlinkData* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinksForWP();
         return result;
     }
 
     internal static unsafe int GetHyperlinkCountForWP(BriroVanIntegrationWrapper* self)
     {
-        int result = GetManagedWrapper((msclr.agw*)self).GetHyperlinkCountForWP();
+        int result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinkCountForWP();
         return result;
     }
 
     internal static unsafe ushort* GetLinkToScrollTo(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLinkToScrollTo(path);
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetLinkToScrollTo(path);
         return result;
     }
 
     internal static unsafe void NavigateToLinkInBrowser(BriroVanIntegrationWrapper* self, ushort* linkGuid)
     {
-        GetManagedWrapper((msclr.agw*)self).NavigateToLinkInBrowser(linkGuid);
+        GetManagedWrapper((msclr.auto_gcroot*)self).NavigateToLinkInBrowser(linkGuid);
     }
 
     internal static unsafe ushort* GetWorkpaperId(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetWorkpaperId();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetWorkpaperId();
         return result;
     }
 
     internal static unsafe ushort* GetGroupId(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetGroupId();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetGroupId();
         return result;
     }
 
     internal static unsafe ushort* GetVersionMessage(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetVersionMessage();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetVersionMessage();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIHaveDocCheckedOut(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIHaveDocCheckedOut();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIHaveDocCheckedOut();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetServerSendsSaveAck(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetServerSendsSaveAck();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetServerSendsSaveAck();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CheckOutDocument(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).CheckOutDocument(path);
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).CheckOutDocument(path);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CheckInDocument(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).CheckInDocument(path);
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).CheckInDocument(path);
         return result;
     }
 
     internal static unsafe void StartTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StartTrackSavedFlagTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StartTrackSavedFlagTimer();
     }
 
     internal static unsafe void StopTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StopTrackSavedFlagTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StopTrackSavedFlagTimer();
     }
 
     internal static unsafe void StartHeartbeatTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StartHeartbeatTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StartHeartbeatTimer();
     }
 
     internal static unsafe void StopHeartbeatTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StopHeartbeatTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StopHeartbeatTimer();
     }
 
     internal static unsafe int GetStringSize(BriroVanIntegrationWrapper* self, ushort* text, ushort* fontName, int fontHeight, int* width, int* height, int* widthActual, int* heightActual)
     {
-        int result = GetManagedWrapper((msclr.agw*)self).GetStringSize(text, fontName, fontHeight, width, height, widthActual, heightActual);
+        int result = GetManagedWrapper((msclr.auto_gcroot*)self).GetStringSize(text, fontName, fontHeight, width, height, widthActual, heightActual);
         return result;
     }
 
     internal static unsafe ushort* GetLabel(BriroVanIntegrationWrapper* self, ushort* Id)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLabel(Id);
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetLabel(Id);
         return result;
     }
 
     internal static unsafe void SetLanguage(BriroVanIntegrationWrapper* self, ushort* uiCulture)
     {
-        GetManagedWrapper((msclr.agw*)self).SetLanguage(uiCulture);
+        GetManagedWrapper((msclr.auto_gcroot*)self).SetLanguage(uiCulture);
     }
 
     internal static unsafe void ShowVersionMessage(BriroVanIntegrationWrapper* self, ushort* versionMessage)
     {
-        GetManagedWrapper((msclr.agw*)self).ShowVersionMessage(versionMessage);
+        GetManagedWrapper((msclr.auto_gcroot*)self).ShowVersionMessage(versionMessage);
     }
 
     internal static unsafe void AddIssue(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).AddIssue(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).AddIssue(tempPlaceholder);
     }
 
     internal static unsafe void AddNote(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).AddNote(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).AddNote(tempPlaceholder);
     }
 
     internal static unsafe void Paste(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).Paste(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).Paste(tempPlaceholder);
     }
 
     internal static unsafe void Copy(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).Copy(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).Copy(tempPlaceholder);
     }
 
     internal static unsafe void DeleteLink(BriroVanIntegrationWrapper* self, ushort* linkGuid)
     {
-        GetManagedWrapper((msclr.agw*)self).DeleteLink(linkGuid);
+        GetManagedWrapper((msclr.auto_gcroot*)self).DeleteLink(linkGuid);
     }
 
     internal static unsafe void ShowPleaseWaitWindow(BriroVanIntegrationWrapper* self, ushort* windowClassName, ushort* windowName)
     {
-        GetManagedWrapper((msclr.agw*)self).ShowPleaseWaitWindow(windowClassName, windowName);
+        GetManagedWrapper((msclr.auto_gcroot*)self).ShowPleaseWaitWindow(windowClassName, windowName);
     }
 
     internal static unsafe void HidePleaseWaitWindow(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).HidePleaseWaitWindow();
+        GetManagedWrapper((msclr.auto_gcroot*)self).HidePleaseWaitWindow();
     }
 
     internal static unsafe void LogDebug(ushort* filename, ushort* message)
@@ -6911,19 +6911,19 @@ internal partial class Module1
         BriroVanIntegrationManagedWrapper.LogError(filename, message);
     }
 
-    internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.agw* self)
+    internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.auto_gcroot* self)
     {
         BriroVanIntegrationManagedWrapper result = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         return result;
     }
 
-    internal static unsafe msclr.agw* AssignManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    internal static unsafe msclr.auto_gcroot* AssignManagedWrapper(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _right)
     {
-        msclr.agw* result = AssignManagedWrapperPtr(self, _right);
+        msclr.auto_gcroot* result = AssignManagedWrapperPtr(self, _right);
         return result;
     }
 
-    internal static unsafe msclr.agw* ConstructAutoGcRoot(msclr.agw* self, BriroVanIntegrationManagedWrapper _ptr)
+    internal static unsafe msclr.auto_gcroot* ConstructAutoGcRoot(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _ptr)
     {
         AllocGcRoot((ManagedWrapperGcRoot*)self, _ptr);
         return self;
@@ -6964,7 +6964,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasManagedWrapper(msclr.agw* self)
+    internal static unsafe bool HasManagedWrapper(msclr.auto_gcroot* self)
     {
         int flag;
         if (GetGcRootTarget((ManagedWrapperGcRoot*)self) != null)
@@ -6979,10 +6979,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe msclr.agw* AssignManagedWrapperPtr(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    internal static unsafe msclr.auto_gcroot* AssignManagedWrapperPtr(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _right)
     {
         ResetManagedWrapper(self, _right);
-        msclr.agw* result = self;
+        msclr.auto_gcroot* result = self;
         return result;
     }
 
@@ -6990,7 +6990,7 @@ internal partial class Module1
     /// Assigning the object already held does nothing. Otherwise the old wrapper is disposed before
     /// the handle is pointed at the new one, so two wrappers are never live in one slot.
     /// </summary>
-    internal static unsafe void ResetManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _new_ptr)
+    internal static unsafe void ResetManagedWrapper(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _new_ptr)
     {
         if ((object)GetGcRootTarget((ManagedWrapperGcRoot*)self) != (object)_new_ptr)
         {

@@ -55,7 +55,7 @@ namespace BriroVan.Tests
             _lang = Marshal.StringToHGlobalUni("en-US");
             Module1.ConstructIntegrationWrapper(_wrapper, (ushort*)_lang);
             FieldInfo integration = typeof(BriroVanIntegrationManagedWrapper).GetField("TmServerIntegration", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.True(TestPrograms.WaitFor(() => ((BriroVanIntegration)integration.GetValue(Module1.GetManagedWrapper((msclr.agw*)_wrapper))).IsInitialized, 30000), "initialized");
+            Assert.True(TestPrograms.WaitFor(() => ((BriroVanIntegration)integration.GetValue(Module1.GetManagedWrapper((msclr.auto_gcroot*)_wrapper))).IsInitialized, 30000), "initialized");
         }
 
         /// <summary>As the Shutdown service: shuts the integration down and releases the wrapper.</summary>
@@ -176,7 +176,7 @@ namespace BriroVan.Tests
             // value this domain can't read once System.Web has been loaded in it (Mono hands the
             // settings of a non-default domain to its web configuration then).
             FieldInfo timer = typeof(BriroVanIntegrationManagedWrapper).GetField("HeartbeatTimer", BindingFlags.NonPublic | BindingFlags.Instance);
-            ((System.Timers.Timer)timer.GetValue(Module1.GetManagedWrapper((msclr.agw*)_wrapper))).Interval = 200;
+            ((System.Timers.Timer)timer.GetValue(Module1.GetManagedWrapper((msclr.auto_gcroot*)_wrapper))).Interval = 200;
             Assert.True(ServerSaw("workpaperHeartbeat", 2));
 
             Module1.StopHeartbeatTimer(_wrapper);
@@ -190,7 +190,7 @@ namespace BriroVan.Tests
         public void HeartbeatTimer_EndsWithItsWrapper()
         {
             Init();
-            BriroVanIntegrationManagedWrapper managed = Module1.GetManagedWrapper((msclr.agw*)_wrapper);
+            BriroVanIntegrationManagedWrapper managed = Module1.GetManagedWrapper((msclr.auto_gcroot*)_wrapper);
             var integration = (BriroVanIntegration)typeof(BriroVanIntegrationManagedWrapper).GetField("TmServerIntegration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(managed);
             Module1.StartHeartbeatTimer(_wrapper);
             ((System.Timers.Timer)typeof(BriroVanIntegrationManagedWrapper).GetField("HeartbeatTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(managed)).Interval = 200;
