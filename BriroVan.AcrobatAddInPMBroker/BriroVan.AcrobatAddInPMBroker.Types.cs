@@ -907,23 +907,23 @@ namespace ipc
     }
 }
 
-namespace a
+namespace WideCharArrays
 {
     [StructLayout(LayoutKind.Sequential, Size = 4096)]
     [NativeCppClass]
-    internal struct jv
+    internal struct Chars2048
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4000)]
     [NativeCppClass]
-    internal struct acl
+    internal struct Chars2000
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 512)]
     [NativeCppClass]
-    internal struct ju
+    internal struct Chars256
     {
     }
 }

@@ -2870,7 +2870,7 @@ internal partial class Module1
         ReleaseIntegrationWrapper();
         BriroVanIntegrationWrapper* wrapper = (BriroVanIntegrationWrapper*)@new(4160u);
         memset((void*)wrapper, 0, 4160u);
-        CopyWideString((a.jv*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
+        CopyWideString((WideCharArrays.Chars2048*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
         // The wrapper keeps the language pointer, so it gets a copy of its own.
         ConstructIntegrationWrapper(wrapper, _wcsdup(ReadWideArg(args, 1, &lang)));
         g_integration_wrapper = wrapper;
@@ -4211,19 +4211,19 @@ internal partial class Module1
     /// Each overload fixes the destination capacity in wide chars (2048, 2000 or 256). A longer
     /// source makes wcscpy_s fail rather than overrun.
     /// </summary>
-    internal static unsafe int CopyWideString(a.jv* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars2048* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 2048u, _Source);
         return result;
     }
 
-    internal static unsafe int CopyWideString(a.acl* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars2000* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 2000u, _Source);
         return result;
     }
 
-    internal static unsafe int CopyWideString(a.ju* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars256* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 256u, _Source);
         return result;
