@@ -928,7 +928,7 @@ namespace WideCharArrays
     }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress
     {

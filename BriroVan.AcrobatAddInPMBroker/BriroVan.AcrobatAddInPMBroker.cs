@@ -11,25 +11,25 @@ using System.Timers;
 internal partial class Module1
 {
     [FixedAddressValueType]
-    internal static b.Progress VtablesProgress;
+    internal static CrtImplementationDetails.Progress VtablesProgress;
 
     [FixedAddressValueType]
     internal static int UninitializeStarted;
 
     [FixedAddressValueType]
-    internal static b.Progress NativeProgress;
+    internal static CrtImplementationDetails.Progress NativeProgress;
 
     [FixedAddressValueType]
     internal static int ModuleInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress PerProcessProgress;
+    internal static CrtImplementationDetails.Progress PerProcessProgress;
 
     [FixedAddressValueType]
     internal static bool NativeInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress PerAppDomainProgress;
+    internal static CrtImplementationDetails.Progress PerAppDomainProgress;
 
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitend_app_domain;
@@ -107,7 +107,7 @@ internal partial class Module1
     {
         __security_init_cookie();
         int exitCode;
-        b.LanguageSupport languageSupport;
+        CrtImplementationDetails.LanguageSupport languageSupport;
         ConstructLanguageSupport(&languageSupport);
         try
         {
@@ -7020,22 +7020,22 @@ internal partial class Module1
 
     internal static void ThrowNestedModuleLoadException(System.Exception innerException, System.Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, System.Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     /// <summary>
@@ -7134,19 +7134,19 @@ internal partial class Module1
     /// the unload handler, in that order. The progress fields record how far it came.
     /// </summary>
     [SecurityCritical]
-    internal static unsafe void InitializeModule(b.LanguageSupport* self)
+    internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* self)
     {
         InitializeDefaultDomain(self);
-        NativeProgress = b.Progress.Started;
+        NativeProgress = CrtImplementationDetails.Progress.Started;
         NativeInitialized = true;
         NativeInitializedFromCctor = true;
-        NativeProgress = b.Progress.Finished;
-        PerProcessProgress = b.Progress.Started;
+        NativeProgress = CrtImplementationDetails.Progress.Finished;
+        PerProcessProgress = CrtImplementationDetails.Progress.Started;
         _initatexit_m();
-        PerProcessProgress = b.Progress.Finished;
-        PerAppDomainProgress = b.Progress.Started;
+        PerProcessProgress = CrtImplementationDetails.Progress.Finished;
+        PerAppDomainProgress = CrtImplementationDetails.Progress.Started;
         _initatexit_app_domain();
-        PerAppDomainProgress = b.Progress.Finished;
+        PerAppDomainProgress = CrtImplementationDetails.Progress.Finished;
         InitializeUninitializer(self);
         ModuleInitialized = 1;
     }
@@ -7220,26 +7220,26 @@ internal partial class Module1
 
     internal static void ResetPerAppDomainProgress()
     {
-        PerAppDomainProgress = default(b.Progress);
+        PerAppDomainProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetPerProcessProgress()
     {
-        PerProcessProgress = default(b.Progress);
+        PerProcessProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetVtablesProgress()
     {
-        VtablesProgress = default(b.Progress);
+        VtablesProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetNativeProgress()
     {
-        NativeProgress = default(b.Progress);
+        NativeProgress = default(CrtImplementationDetails.Progress);
     }
 
     [SecuritySafeCritical]
-    internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
+    internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* self)
     {
         SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
         RunDefaultDomainInitialization();
@@ -7247,7 +7247,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void InitializeUninitializer(b.LanguageSupport* self)
+    internal static unsafe void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* self)
     {
         SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(OnDomainUnload));
@@ -7305,7 +7305,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void CleanupAfterLoadFailure(b.LanguageSupport* self, System.Exception innerException)
+    internal static unsafe void CleanupAfterLoadFailure(CrtImplementationDetails.LanguageSupport* self, System.Exception innerException)
     {
         try
         {
@@ -7327,14 +7327,14 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
         AllocErrorMessage((StringGcRoot*)self);
         return self;
     }
 
     [SecurityCritical]
-    internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
         FreeErrorMessage((StringGcRoot*)self);
     }
@@ -7346,7 +7346,7 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
         bool countIncremented = false;
         RuntimeHelpers.PrepareConstrainedRegions();
@@ -7745,7 +7745,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>
