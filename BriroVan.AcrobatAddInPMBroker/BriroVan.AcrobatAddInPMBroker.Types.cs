@@ -266,13 +266,13 @@ namespace std
 {
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct cw
+    internal struct NarrowString
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct cx
+    internal struct WideString
     {
     }
 

@@ -626,8 +626,8 @@ internal partial class Module1
     internal static unsafe int StartSandboxPIServer(HINSTANCE__* instance, ushort* commandLine)
     {
         int result = 1;
-        std.cx line;
-        std.cx pipeName;
+        std.WideString line;
+        std.WideString pipeName;
         RegisterAssemblyLoader((int)instance);
         ConstructWidePairDefault((std.eh*)(&line), default(std._Zero_then_variadic_args_t));
         ConstructWidePairDefault((std.eh*)(&pipeName), default(std._Zero_then_variadic_args_t));
@@ -868,13 +868,13 @@ internal partial class Module1
         DestroyStringBuffer((std.em._Bxty*)self);
     }
 
-    internal static unsafe std.eq* GetStringAllocator(std.cw* self)
+    internal static unsafe std.eq* GetStringAllocator(std.NarrowString* self)
     {
         std.eq* result = GetCharAllocatorFromPair((std.ei*)self);
         return result;
     }
 
-    internal static unsafe std.eq* GetStringAllocatorRef(std.cw* self)
+    internal static unsafe std.eq* GetStringAllocatorRef(std.NarrowString* self)
     {
         std.eq* result = GetCharAllocatorFromPairRef((std.ei*)self);
         return result;
@@ -930,7 +930,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void SwapStringProxy(std.cw* self, std.cw* _Right)
+    internal static unsafe void SwapStringProxy(std.NarrowString* self, std.NarrowString* _Right)
     {
         SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
     }
@@ -1500,14 +1500,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void GetNarrowString(ipc.WireType* self, std.cw* @out)
+    internal static unsafe void GetNarrowString(ipc.WireType* self, std.NarrowString* @out)
     {
-        CopyAssignNarrowString(@out, (std.cw*)((nint)self + 4));
+        CopyAssignNarrowString(@out, (std.NarrowString*)((nint)self + 4));
     }
 
-    internal static unsafe void GetWideString(ipc.WireType* self, std.cx* @out)
+    internal static unsafe void GetWideString(ipc.WireType* self, std.WideString* @out)
     {
-        CopyAssignWideString(@out, (std.cx*)((nint)self + 28));
+        CopyAssignWideString(@out, (std.WideString*)((nint)self + 28));
     }
 
     internal static unsafe void SetValue(ipc.WireType* self, int v)
@@ -1564,13 +1564,13 @@ internal partial class Module1
         }
         else
         {
-            AssignNarrowString((std.cw*)((nint)self + 4), pc);
+            AssignNarrowString((std.NarrowString*)((nint)self + 4), pc);
         }
     }
 
-    internal static unsafe void SetValue(ipc.WireType* self, std.cw* v)
+    internal static unsafe void SetValue(ipc.WireType* self, std.NarrowString* v)
     {
-        AssignNarrowString((std.cw*)((nint)self + 4), v);
+        AssignNarrowString((std.NarrowString*)((nint)self + 4), v);
     }
 
     /// <summary>
@@ -1585,13 +1585,13 @@ internal partial class Module1
         }
         else
         {
-            AssignWideString((std.cx*)((nint)self + 28), pc);
+            AssignWideString((std.WideString*)((nint)self + 28), pc);
         }
     }
 
-    internal static unsafe void SetValue(ipc.WireType* self, std.cx* v)
+    internal static unsafe void SetValue(ipc.WireType* self, std.WideString* v)
     {
-        AssignWideString((std.cx*)((nint)self + 28), v);
+        AssignWideString((std.WideString*)((nint)self + 28), v);
     }
 
     /// <summary>
@@ -1607,7 +1607,7 @@ internal partial class Module1
         }
         else
         {
-            AssignNarrowChars((std.cw*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
+            AssignNarrowChars((std.NarrowString*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
         }
     }
 
@@ -1653,7 +1653,7 @@ internal partial class Module1
     /// slots follow it then.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.cw* s, int tag)
+    internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.NarrowString* s, int tag)
     {
         AddInt(self, tag | 0x40000000);
         AddSlot(self, NarrowStringSize(s));
@@ -1669,7 +1669,7 @@ internal partial class Module1
     /// The sign bit on the tag marks a wide string, the counterpart of bit 30 for narrow strings.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddWideString(ipc.Encoder* self, std.cx* s, int tag)
+    internal static unsafe bool AddWideString(ipc.Encoder* self, std.WideString* s, int tag)
     {
         AddInt(self, tag | int.MinValue);
         AddSlot(self, WideStringSize(s));
@@ -2723,7 +2723,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.cx* @out)
+    internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.WideString* @out)
     {
         ConstructWidePairDefault((std.eh*)@out, default(std._Zero_then_variadic_args_t));
         GetWideString((ipc.WireType*)*(int*)((nint)args + index * 4), @out);
@@ -2756,7 +2756,7 @@ internal partial class Module1
         }
         else
         {
-            std.cx text;
+            std.WideString text;
             ConstructWidePairDefault((std.eh*)(&text), default(std._Zero_then_variadic_args_t));
             AssignWideString(&text, value);
             AddWideString(self, &text, 7);
@@ -2802,7 +2802,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
     {
-        std.cx text;
+        std.WideString text;
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
             return uint.MaxValue;
@@ -2861,8 +2861,8 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeInit(ipc.InitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
-        std.cx lang;
+        std.WideString path;
+        std.WideString lang;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 5, count, 2))
         {
             return uint.MaxValue;
@@ -3042,7 +3042,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeCheckOutDocument(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
+        std.WideString path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 27, count, 1))
         {
             return uint.MaxValue;
@@ -3058,7 +3058,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeCheckInDocument(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
+        std.WideString path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 29, count, 1))
         {
             return uint.MaxValue;
@@ -3100,8 +3100,8 @@ internal partial class Module1
     internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         lt reader;
-        std.cx text;
-        std.cx fontName;
+        std.WideString text;
+        std.WideString fontName;
         ipc.Encoder results;
         int width, height, widthActual, heightActual;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 39, count, 3))
@@ -3126,7 +3126,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeGetLabel(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx id;
+        std.WideString id;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 41, count, 1))
         {
             return uint.MaxValue;
@@ -3199,8 +3199,8 @@ internal partial class Module1
     internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         mc reader;
-        std.cx className;
-        std.cx windowName;
+        std.WideString className;
+        std.WideString windowName;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 57, count, 3))
         {
             return uint.MaxValue;
@@ -3293,7 +3293,7 @@ internal partial class Module1
         FreeLongVector(self);
     }
 
-    internal static unsafe void CopyAssignWideString(std.cx* self, std.cx* _Right)
+    internal static unsafe void CopyAssignWideString(std.WideString* self, std.WideString* _Right)
     {
         if ((nint)self != (nint)AddressOfWideString(_Right))
         {
@@ -3303,7 +3303,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsWideStringEmpty(std.cx* self)
+    internal static unsafe bool IsWideStringEmpty(std.WideString* self)
     {
         int flag;
         if (*(int*)((nint)self + 16) == 0)
@@ -3322,7 +3322,7 @@ internal partial class Module1
     /// Shrinking truncates. Growing appends (new - old) copies of _Ch. For example, size 3 resized
     /// to 5 adds two _Ch.
     /// </summary>
-    internal static unsafe void ResizeWideString(std.cx* self, uint _New_size, ushort _Ch)
+    internal static unsafe void ResizeWideString(std.WideString* self, uint _New_size, ushort _Ch)
     {
         uint oldSize = WideStringSize(self);
         if (_New_size <= oldSize)
@@ -3335,39 +3335,39 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint WideStringSize(std.cx* self)
+    internal static unsafe uint WideStringSize(std.WideString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe ushort* WideStringCStr(std.cx* self)
+    internal static unsafe ushort* WideStringCStr(std.WideString* self)
     {
         ushort* result = GetWidePointer((std.el*)self);
         return result;
     }
 
-    internal static unsafe ushort* WideStringAt(std.cx* self, uint _Off)
+    internal static unsafe ushort* WideStringAt(std.WideString* self, uint _Off)
     {
         ushort* result = (ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Off * 2u));
         return result;
     }
 
-    internal static unsafe ushort* WideStringAtConst(std.cx* self, uint _Off)
+    internal static unsafe ushort* WideStringAtConst(std.WideString* self, uint _Off)
     {
         ushort* result = (ushort*)((nint)GetWidePointerConst((std.el*)self) + (int)(_Off * 2u));
         return result;
     }
 
-    internal static unsafe std.cx* AssignWideString(std.cx* self, ushort* _Ptr)
+    internal static unsafe std.WideString* AssignWideString(std.WideString* self, ushort* _Ptr)
     {
-        std.cx* result = AssignWideChars(self, _Ptr);
+        std.WideString* result = AssignWideChars(self, _Ptr);
         return result;
     }
 
-    internal static unsafe std.cx* AssignWideString(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AssignWideString(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result;
+        std.WideString* result;
         if ((nint)self == (nint)AddressOfWideStringConst(_Right))
         {
             result = self;
@@ -3384,7 +3384,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void CopyAssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe void CopyAssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
         if ((nint)self != (nint)AddressOfNarrowString(_Right))
         {
@@ -3394,7 +3394,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsNarrowStringEmpty(std.cw* self)
+    internal static unsafe bool IsNarrowStringEmpty(std.NarrowString* self)
     {
         int flag;
         if (*(int*)((nint)self + 16) == 0)
@@ -3409,51 +3409,51 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint NarrowStringSize(std.cw* self)
+    internal static unsafe uint NarrowStringSize(std.NarrowString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe uint NarrowStringLength(std.cw* self)
+    internal static unsafe uint NarrowStringLength(std.NarrowString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringCStr(std.cw* self)
+    internal static unsafe sbyte* NarrowStringCStr(std.NarrowString* self)
     {
         sbyte* result = GetStringPointer((std.em*)self);
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringAtConst(std.cw* self, uint _Off)
+    internal static unsafe sbyte* NarrowStringAtConst(std.NarrowString* self, uint _Off)
     {
         sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.em*)self) + (int)_Off);
         return result;
     }
 
-    internal static unsafe std.cw* AppendNarrowString(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, sbyte* _Ptr)
     {
-        std.cw* result = AppendNarrowString(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.NarrowString* result = AppendNarrowString(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
         return result;
     }
 
-    internal static unsafe std.cw* AppendNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result = AppendNarrowString(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AppendNarrowString(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
-    internal static unsafe std.cw* AssignNarrowString(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.NarrowString* AssignNarrowString(std.NarrowString* self, sbyte* _Ptr)
     {
-        std.cw* result = AssignNarrowChars(self, _Ptr);
+        std.NarrowString* result = AssignNarrowChars(self, _Ptr);
         return result;
     }
 
-    internal static unsafe std.cw* AssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result;
+        std.NarrowString* result;
         if ((nint)self == (nint)AddressOfNarrowStringConst(_Right))
         {
             result = self;
@@ -3470,9 +3470,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* MoveAssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* MoveAssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result;
+        std.NarrowString* result;
         if ((nint)self == (nint)AddressOfNarrowString(_Right))
         {
             result = self;
@@ -3503,7 +3503,7 @@ internal partial class Module1
     /// <summary>
     /// Releases a long string's buffer and leaves the string empty.
     /// </summary>
-    internal static unsafe void DestroyNarrowString(std.cw* self)
+    internal static unsafe void DestroyNarrowString(std.NarrowString* self)
     {
         if (IsLargeString((std.em*)self))
         {
@@ -3515,22 +3515,22 @@ internal partial class Module1
     /// <summary>
     /// Takes over the other string's buffer, or its inline chars, and leaves that one empty.
     /// </summary>
-    internal static unsafe void TakeNarrowContents(std.cw* self, std.cw* _Right)
+    internal static unsafe void TakeNarrowContents(std.NarrowString* self, std.NarrowString* _Right)
     {
         memcpy((void*)self, (void*)_Right, 24u);
         InitEmptyString((std.em*)_Right);
     }
 
-    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result = AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Assigns _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, sbyte* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
@@ -3549,7 +3549,7 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* AppendNarrowString(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, sbyte* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
@@ -3570,7 +3570,7 @@ internal partial class Module1
     /// Moves the string to a grown buffer holding its first _Keep chars followed by _Count chars
     /// from _Ptr. _Ptr is read before the old buffer is released, so it may point into it.
     /// </summary>
-    internal static unsafe void ReallocateNarrowString(std.cw* self, uint _Keep, sbyte* _Ptr, uint _Count)
+    internal static unsafe void ReallocateNarrowString(std.NarrowString* self, uint _Keep, sbyte* _Ptr, uint _Count)
     {
         uint newSize = _Keep + _Count;
         if (newSize < _Keep || newSize > MaxNarrowStringSize(self))
@@ -3593,7 +3593,7 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint MaxNarrowStringSize(std.cw* self)
+    internal static unsafe uint MaxNarrowStringSize(std.NarrowString* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetStringAllocator(self)) - 1u);
         return result;
@@ -3751,21 +3751,21 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocator(std.cx* self)
+    internal static unsafe std.ep* GetWideAllocator(std.WideString* self)
     {
         std.ep* result = GetWideAllocatorFromPair((std.eh*)self);
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocatorRef(std.cx* self)
+    internal static unsafe std.ep* GetWideAllocatorRef(std.WideString* self)
     {
         std.ep* result = GetWideAllocatorFromPairRef((std.eh*)self);
         return result;
     }
 
-    internal static unsafe std.cx* AssignWideChars(std.cx* self, ushort* _Ptr)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, ushort* _Ptr)
     {
-        std.cx* result = AssignWideChars(self, _Ptr, ConvertSize(WideLength(_Ptr)));
+        std.WideString* result = AssignWideChars(self, _Ptr, ConvertSize(WideLength(_Ptr)));
         return result;
     }
 
@@ -3782,7 +3782,7 @@ internal partial class Module1
     /// <summary>
     /// Releases a long wide string's buffer and leaves the string empty.
     /// </summary>
-    internal static unsafe void DestroyWideString(std.cx* self)
+    internal static unsafe void DestroyWideString(std.WideString* self)
     {
         if (IsLargeWideString((std.el*)self))
         {
@@ -3791,16 +3791,16 @@ internal partial class Module1
         InitEmptyWideString((std.el*)self);
     }
 
-    internal static unsafe std.cx* AssignWideChars(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result = AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Cuts the string to _Newsize chars.
     /// </summary>
-    internal static unsafe void SetWideStringSize(std.cx* self, uint _Newsize)
+    internal static unsafe void SetWideStringSize(std.WideString* self, uint _Newsize)
     {
         *(int*)((nint)self + 16) = (int)_Newsize;
         *(ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Newsize * 2u)) = 0;
@@ -3809,7 +3809,7 @@ internal partial class Module1
     /// <summary>
     /// Assigns _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* AssignWideChars(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, ushort* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
@@ -3827,7 +3827,7 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* AppendWideString(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, ushort* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
@@ -3845,7 +3845,7 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count copies of _Ch.
     /// </summary>
-    internal static unsafe std.cx* AppendWideString(std.cx* self, uint _Count, ushort _Ch)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, uint _Count, ushort _Ch)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
@@ -3864,7 +3864,7 @@ internal partial class Module1
     /// Moves the wide string to a grown buffer holding its first _Keep chars followed by _Count
     /// chars from _Ptr, or _Count copies of _Ch when _Ptr is null.
     /// </summary>
-    internal static unsafe void ReallocateWideString(std.cx* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
+    internal static unsafe void ReallocateWideString(std.WideString* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
     {
         uint newSize = _Keep + _Count;
         if (newSize < _Keep || newSize > MaxWideStringSize(self))
@@ -3895,7 +3895,7 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint MaxWideStringSize(std.cx* self)
+    internal static unsafe uint MaxWideStringSize(std.WideString* self)
     {
         uint result = LimitToDifferenceType(MaxWideAllocatorSize(GetWideAllocator(self)) - 1u);
         return result;
@@ -3942,9 +3942,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* AssignNarrowChars(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, sbyte* _Ptr)
     {
-        std.cw* result = AssignNarrowChars(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.NarrowString* result = AssignNarrowChars(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
         return result;
     }
 
@@ -4031,7 +4031,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void SwapWideStringProxy(std.cx* self, std.cx* _Right)
+    internal static unsafe void SwapWideStringProxy(std.WideString* self, std.WideString* _Right)
     {
         SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
     }
@@ -4137,14 +4137,14 @@ internal partial class Module1
     {
         ConstructMultiType(self, GetMultiTypeId(other));
         *(int*)self = *(int*)other;
-        AssignNarrowString((std.cw*)((nint)self + 4), (std.cw*)((nint)other + 4));
-        AssignWideString((std.cx*)((nint)self + 28), (std.cx*)((nint)other + 28));
+        AssignNarrowString((std.NarrowString*)((nint)self + 4), (std.NarrowString*)((nint)other + 4));
+        AssignWideString((std.WideString*)((nint)self + 28), (std.WideString*)((nint)other + 28));
     }
 
     internal static unsafe void DestroyMultiType(ipc.MultiType* self)
     {
-        DestroyNarrowString((std.cw*)((nint)self + 4));
-        DestroyWideString((std.cx*)((nint)self + 28));
+        DestroyNarrowString((std.NarrowString*)((nint)self + 4));
+        DestroyWideString((std.WideString*)((nint)self + 28));
     }
 
     internal static unsafe int GetInt(ipc.WireType* self)
@@ -4164,7 +4164,7 @@ internal partial class Module1
     /// full slot and one slot holding 2 chars and 6 zero bytes. The caller skips this for empty
     /// strings.
     /// </summary>
-    internal static unsafe void AddNarrowChars(ipc.Encoder* self, std.cw* s)
+    internal static unsafe void AddNarrowChars(ipc.Encoder* self, std.NarrowString* s)
     {
         uint index = 0u;
         do
@@ -4187,7 +4187,7 @@ internal partial class Module1
     /// <summary>
     /// Packs 4 chars per slot, 16 bits per char, using the same loop shape as AddNarrowChars.
     /// </summary>
-    internal static unsafe void AddWideChars(ipc.Encoder* self, std.cx* s)
+    internal static unsafe void AddWideChars(ipc.Encoder* self, std.WideString* s)
     {
         uint index = 0u;
         do
@@ -4393,9 +4393,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.cx* AddressOfWideString(std.cx* _Val)
+    internal static unsafe std.WideString* AddressOfWideString(std.WideString* _Val)
     {
-        std.cx* result = _Val;
+        std.WideString* result = _Val;
         return result;
     }
 
@@ -4403,9 +4403,9 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.cx* AddressOfWideStringConst(std.cx* _Val)
+    internal static unsafe std.WideString* AddressOfWideStringConst(std.WideString* _Val)
     {
-        std.cx* result = _Val;
+        std.WideString* result = _Val;
         return result;
     }
 
@@ -4439,9 +4439,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* AddressOfNarrowString(std.cw* _Val)
+    internal static unsafe std.NarrowString* AddressOfNarrowString(std.NarrowString* _Val)
     {
-        std.cw* result = _Val;
+        std.NarrowString* result = _Val;
         return result;
     }
 
@@ -4449,9 +4449,9 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.cw* AddressOfNarrowStringConst(std.cw* _Val)
+    internal static unsafe std.NarrowString* AddressOfNarrowStringConst(std.NarrowString* _Val)
     {
-        std.cw* result = _Val;
+        std.NarrowString* result = _Val;
         return result;
     }
 
@@ -4582,21 +4582,21 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe uint CalculateWideGrowth(std.cx* self, uint _Requested)
+    internal static unsafe uint CalculateWideGrowth(std.WideString* self, uint _Requested)
     {
         uint result = CalculateWideGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxWideStringSize(self));
         return result;
     }
 
-    internal static unsafe uint FindInWideString(std.cx* self, ushort* _Ptr, uint _Off)
+    internal static unsafe uint FindInWideString(std.WideString* self, ushort* _Ptr, uint _Off)
     {
         uint result = FindWideSubstring(GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
         return result;
     }
 
-    internal static unsafe std.cx* AppendWideString(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result = AppendWideString(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AppendWideString(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
@@ -4605,13 +4605,13 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe uint CalculateNarrowGrowth(std.cw* self, uint _Requested)
+    internal static unsafe uint CalculateNarrowGrowth(std.NarrowString* self, uint _Requested)
     {
         uint result = CalculateNarrowGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxNarrowStringSize(self));
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringAt(std.cw* self, uint _Off)
+    internal static unsafe sbyte* NarrowStringAt(std.NarrowString* self, uint _Off)
     {
         sbyte* result = (sbyte*)((nint)GetStringPointer((std.em*)self) + (int)_Off);
         return result;
@@ -6069,11 +6069,11 @@ internal partial class Module1
         ConstructMultiType(&arg, tag);
         if (charSize == 1)
         {
-            AssignNarrowChars((std.cw*)((nint)(&arg) + 4), chars, (uint)length);
+            AssignNarrowChars((std.NarrowString*)((nint)(&arg) + 4), chars, (uint)length);
         }
         else
         {
-            AssignWideChars((std.cx*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
+            AssignWideChars((std.WideString*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
         }
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
