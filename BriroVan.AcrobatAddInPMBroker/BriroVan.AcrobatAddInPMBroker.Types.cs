@@ -278,7 +278,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct em
+    internal struct NarrowStringVal
     {
         [StructLayout(LayoutKind.Explicit, Size = 16)]
         [NativeCppClass]
@@ -289,7 +289,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct el
+    internal struct WideStringVal
     {
         [StructLayout(LayoutKind.Explicit, Size = 16)]
         [NativeCppClass]
@@ -300,25 +300,25 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct ei
+    internal struct NarrowStringPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct eh
+    internal struct WideStringPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct eq
+    internal struct CharAllocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ep
+    internal struct WideCharAllocator
     {
     }
 

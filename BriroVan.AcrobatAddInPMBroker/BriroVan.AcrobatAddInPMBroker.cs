@@ -629,8 +629,8 @@ internal partial class Module1
         std.WideString line;
         std.WideString pipeName;
         RegisterAssemblyLoader((int)instance);
-        ConstructWidePairDefault((std.eh*)(&line), default(std._Zero_then_variadic_args_t));
-        ConstructWidePairDefault((std.eh*)(&pipeName), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)(&line), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)(&pipeName), default(std._Zero_then_variadic_args_t));
         AssignWideString(&line, commandLine);
         fixed (char* ipcEq = " --ipc=", procEq = " --proc=", space = " ", pipePrefix = "\\\\.\\pipe\\")
         {
@@ -858,29 +858,29 @@ internal partial class Module1
         AssemblyLoader.RegisterAssemblyLoader(instance);
     }
 
-    internal static unsafe void DestroyStringPair(std.ei* self)
+    internal static unsafe void DestroyStringPair(std.NarrowStringPair* self)
     {
-        DestroyStringVal((std.em*)self);
+        DestroyStringVal((std.NarrowStringVal*)self);
     }
 
-    internal static unsafe void DestroyStringVal(std.em* self)
+    internal static unsafe void DestroyStringVal(std.NarrowStringVal* self)
     {
-        DestroyStringBuffer((std.em._Bxty*)self);
+        DestroyStringBuffer((std.NarrowStringVal._Bxty*)self);
     }
 
-    internal static unsafe std.eq* GetStringAllocator(std.NarrowString* self)
+    internal static unsafe std.CharAllocator* GetStringAllocator(std.NarrowString* self)
     {
-        std.eq* result = GetCharAllocatorFromPair((std.ei*)self);
+        std.CharAllocator* result = GetCharAllocatorFromPair((std.NarrowStringPair*)self);
         return result;
     }
 
-    internal static unsafe std.eq* GetStringAllocatorRef(std.NarrowString* self)
+    internal static unsafe std.CharAllocator* GetStringAllocatorRef(std.NarrowString* self)
     {
-        std.eq* result = GetCharAllocatorFromPairRef((std.ei*)self);
+        std.CharAllocator* result = GetCharAllocatorFromPairRef((std.NarrowStringPair*)self);
         return result;
     }
 
-    internal static unsafe void DestroyStringBuffer(std.em._Bxty* self)
+    internal static unsafe void DestroyStringBuffer(std.NarrowStringVal._Bxty* self)
     {
     }
 
@@ -888,7 +888,7 @@ internal partial class Module1
     /// Returns the character data of a narrow string. Short strings keep their characters inside
     /// the object; long ones keep a heap pointer in the first four bytes.
     /// </summary>
-    internal static unsafe sbyte* GetStringPointer(std.em* self)
+    internal static unsafe sbyte* GetStringPointer(std.NarrowStringVal* self)
     {
         sbyte* pointer = (sbyte*)self;
         if (IsLargeString(self))
@@ -899,9 +899,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* CopyCharAllocator(std.eq* self, std.eq* _Al)
+    internal static unsafe std.CharAllocator* CopyCharAllocator(std.CharAllocator* self, std.CharAllocator* _Al)
     {
-        std.eq* result = self;
+        std.CharAllocator* result = self;
         return result;
     }
 
@@ -913,20 +913,20 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self, std.eq* other)
+    internal static unsafe std.CharAllocator* ConstructCharAllocator(std.CharAllocator* self, std.CharAllocator* other)
     {
         return self;
     }
 
-    internal static unsafe std.eq* GetCharAllocatorFromPair(std.ei* self)
+    internal static unsafe std.CharAllocator* GetCharAllocatorFromPair(std.NarrowStringPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.eq* GetCharAllocatorFromPairRef(std.ei* self)
+    internal static unsafe std.CharAllocator* GetCharAllocatorFromPairRef(std.NarrowStringPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
@@ -939,17 +939,17 @@ internal partial class Module1
     /// Capacity excludes the terminator, so one extra char is released. For example, capacity 15
     /// frees 16 bytes.
     /// </summary>
-    internal static unsafe void DeallocateString(std.eq* _Al, sbyte* _Old_ptr, uint _Capacity)
+    internal static unsafe void DeallocateString(std.CharAllocator* _Al, sbyte* _Old_ptr, uint _Capacity)
     {
         DeallocateChars(_Al, _Old_ptr, _Capacity + 1u);
     }
 
-    internal static unsafe void DestroyStringBufferPtr(std.em._Bxty* self)
+    internal static unsafe void DestroyStringBufferPtr(std.NarrowStringVal._Bxty* self)
     {
         DestroyCharPointer((sbyte**)self);
     }
 
-    internal static unsafe void CheckStringInvariants(std.em* self)
+    internal static unsafe void CheckStringInvariants(std.NarrowStringVal* self)
     {
     }
 
@@ -958,7 +958,7 @@ internal partial class Module1
     /// plus the terminator fit in the 16-byte inline buffer.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsLargeString(std.em* self)
+    internal static unsafe bool IsLargeString(std.NarrowStringVal* self)
     {
         int flag;
         if ((uint)(*(int*)((nint)self + 20)) > 15u)
@@ -996,7 +996,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DeallocateChars(std.eq* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe void DeallocateChars(std.CharAllocator* self, sbyte* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count);
     }
@@ -1019,22 +1019,22 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* ForwardCharAllocator(std.eq* _Arg)
+    internal static unsafe std.CharAllocator* ForwardCharAllocator(std.CharAllocator* _Arg)
     {
-        std.eq* result = _Arg;
+        std.CharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.ei* ConstructStringPair(std.ei* self, std._One_then_variadic_args_t __unnamed000, std.eq* _Val1)
+    internal static unsafe std.NarrowStringPair* ConstructStringPair(std.NarrowStringPair* self, std._One_then_variadic_args_t __unnamed000, std.CharAllocator* _Val1)
     {
         ForwardCharAllocatorArg(_Val1);
-        InitEmptyString((std.em*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
         return self;
     }
 
-    internal static unsafe std.em* ForwardStringVal(std.em* _Val)
+    internal static unsafe std.NarrowStringVal* ForwardStringVal(std.NarrowStringVal* _Val)
     {
-        std.em* result = _Val;
+        std.NarrowStringVal* result = _Val;
         return result;
     }
 
@@ -1054,20 +1054,20 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self, std.ep* other)
+    internal static unsafe std.WideCharAllocator* ConstructWideAllocator(std.WideCharAllocator* self, std.WideCharAllocator* other)
     {
         return self;
     }
 
-    internal static unsafe uint MaxCharAllocatorSize(std.eq* allocator)
+    internal static unsafe uint MaxCharAllocatorSize(std.CharAllocator* allocator)
     {
         uint result = uint.MaxValue;
         return result;
     }
 
-    internal static unsafe std.eq* ForwardCharAllocatorArg(std.eq* _Arg)
+    internal static unsafe std.CharAllocator* ForwardCharAllocatorArg(std.CharAllocator* _Arg)
     {
-        std.eq* result = _Arg;
+        std.CharAllocator* result = _Arg;
         return result;
     }
 
@@ -1075,7 +1075,7 @@ internal partial class Module1
     /// The terminator slot is added before allocating and removed afterwards, so the caller's
     /// capacity stays a character count. For example, a request for 20 allocates 21 and reports 20.
     /// </summary>
-    internal static unsafe sbyte* AllocateStringBuffer(std.eq* _Al, uint* _Capacity)
+    internal static unsafe sbyte* AllocateStringBuffer(std.CharAllocator* _Al, uint* _Capacity)
     {
         *(int*)_Capacity = *(int*)_Capacity + 1;
         sbyte* buffer = null;
@@ -1109,7 +1109,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* AllocateCharsAtLeast(std.eq* _Al, uint* _Count)
+    internal static unsafe sbyte* AllocateCharsAtLeast(std.CharAllocator* _Al, uint* _Count)
     {
         sbyte* result = AllocateChars(_Al, (uint)(*(int*)_Count));
         return result;
@@ -1121,7 +1121,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* AllocateChars(std.eq* self, uint _Count)
+    internal static unsafe sbyte* AllocateChars(std.CharAllocator* self, uint _Count)
     {
         sbyte* result = (sbyte*)AllocateRaw(GetCharByteSize(_Count));
         return result;
@@ -2725,7 +2725,7 @@ internal partial class Module1
 
     internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.WideString* @out)
     {
-        ConstructWidePairDefault((std.eh*)@out, default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)@out, default(std._Zero_then_variadic_args_t));
         GetWideString((ipc.WireType*)*(int*)((nint)args + index * 4), @out);
         ushort* result = WideStringCStr(@out);
         return result;
@@ -2757,7 +2757,7 @@ internal partial class Module1
         else
         {
             std.WideString text;
-            ConstructWidePairDefault((std.eh*)(&text), default(std._Zero_then_variadic_args_t));
+            ConstructWidePairDefault((std.WideStringPair*)(&text), default(std._Zero_then_variadic_args_t));
             AssignWideString(&text, value);
             AddWideString(self, &text, 7);
             DestroyWideString(&text);
@@ -3343,19 +3343,19 @@ internal partial class Module1
 
     internal static unsafe ushort* WideStringCStr(std.WideString* self)
     {
-        ushort* result = GetWidePointer((std.el*)self);
+        ushort* result = GetWidePointer((std.WideStringVal*)self);
         return result;
     }
 
     internal static unsafe ushort* WideStringAt(std.WideString* self, uint _Off)
     {
-        ushort* result = (ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Off * 2u));
+        ushort* result = (ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(_Off * 2u));
         return result;
     }
 
     internal static unsafe ushort* WideStringAtConst(std.WideString* self, uint _Off)
     {
-        ushort* result = (ushort*)((nint)GetWidePointerConst((std.el*)self) + (int)(_Off * 2u));
+        ushort* result = (ushort*)((nint)GetWidePointerConst((std.WideStringVal*)self) + (int)(_Off * 2u));
         return result;
     }
 
@@ -3374,11 +3374,11 @@ internal partial class Module1
         }
         else
         {
-            std.ep* rightAllocator;
-            std.ep* leftAllocator = GetWideAllocatorRef(self);
+            std.WideCharAllocator* rightAllocator;
+            std.WideCharAllocator* leftAllocator = GetWideAllocatorRef(self);
             rightAllocator = GetWideAllocator(_Right);
             AssignWideAllocator(leftAllocator, rightAllocator);
-            AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignWideChars(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
@@ -3423,13 +3423,13 @@ internal partial class Module1
 
     internal static unsafe sbyte* NarrowStringCStr(std.NarrowString* self)
     {
-        sbyte* result = GetStringPointer((std.em*)self);
+        sbyte* result = GetStringPointer((std.NarrowStringVal*)self);
         return result;
     }
 
     internal static unsafe sbyte* NarrowStringAtConst(std.NarrowString* self, uint _Off)
     {
-        sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.em*)self) + (int)_Off);
+        sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.NarrowStringVal*)self) + (int)_Off);
         return result;
     }
 
@@ -3441,7 +3441,7 @@ internal partial class Module1
 
     internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.NarrowString* result = AppendNarrowString(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AppendNarrowString(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
@@ -3460,11 +3460,11 @@ internal partial class Module1
         }
         else
         {
-            std.eq* rightAllocator;
-            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            std.CharAllocator* rightAllocator;
+            std.CharAllocator* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocator(_Right);
             AssignCharAllocator(leftAllocator, rightAllocator);
-            AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignNarrowChars(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
@@ -3479,8 +3479,8 @@ internal partial class Module1
         }
         else
         {
-            std.eq* rightAllocator;
-            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            std.CharAllocator* rightAllocator;
+            std.CharAllocator* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocatorRef(_Right);
             DestroyNarrowString(self);
             MoveAssignCharAllocator(leftAllocator, rightAllocator);
@@ -3493,7 +3493,7 @@ internal partial class Module1
     /// <summary>
     /// An empty string: size 0, the 15 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void InitEmptyString(std.em* self)
+    internal static unsafe void InitEmptyString(std.NarrowStringVal* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 15;
@@ -3505,11 +3505,11 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DestroyNarrowString(std.NarrowString* self)
     {
-        if (IsLargeString((std.em*)self))
+        if (IsLargeString((std.NarrowStringVal*)self))
         {
-            DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.em*)self), (uint)(*(int*)((nint)self + 20)));
+            DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.NarrowStringVal*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        InitEmptyString((std.em*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
     }
 
     /// <summary>
@@ -3518,12 +3518,12 @@ internal partial class Module1
     internal static unsafe void TakeNarrowContents(std.NarrowString* self, std.NarrowString* _Right)
     {
         memcpy((void*)self, (void*)_Right, 24u);
-        InitEmptyString((std.em*)_Right);
+        InitEmptyString((std.NarrowStringVal*)_Right);
     }
 
     internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.NarrowString* result = AssignNarrowChars(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AssignNarrowChars(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
@@ -3534,7 +3534,7 @@ internal partial class Module1
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
-            sbyte* buffer = GetStringPointer((std.em*)self);
+            sbyte* buffer = GetStringPointer((std.NarrowStringVal*)self);
             MoveChars(buffer, _Ptr, _Count);
             *(int*)((nint)self + 16) = (int)_Count;
             *(sbyte*)((nint)buffer + (int)_Count) = 0;
@@ -3554,7 +3554,7 @@ internal partial class Module1
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            sbyte* buffer = GetStringPointer((std.em*)self);
+            sbyte* buffer = GetStringPointer((std.NarrowStringVal*)self);
             MoveChars((sbyte*)((nint)buffer + (int)oldSize), _Ptr, _Count);
             *(int*)((nint)self + 16) = (int)(oldSize + _Count);
             *(sbyte*)((nint)buffer + (int)(oldSize + _Count)) = 0;
@@ -3579,12 +3579,12 @@ internal partial class Module1
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
         uint newCapacity = CalculateNarrowGrowth(self, newSize);
-        sbyte* oldBuffer = GetStringPointer((std.em*)self);
+        sbyte* oldBuffer = GetStringPointer((std.NarrowStringVal*)self);
         sbyte* newBuffer = AllocateStringBuffer(GetStringAllocatorRef(self), &newCapacity);
         CopyChars(newBuffer, oldBuffer, _Keep);
         CopyChars((sbyte*)((nint)newBuffer + (int)_Keep), _Ptr, _Count);
         *(sbyte*)((nint)newBuffer + (int)newSize) = 0;
-        if (IsLargeString((std.em*)self))
+        if (IsLargeString((std.NarrowStringVal*)self))
         {
             DeallocateString(GetStringAllocatorRef(self), oldBuffer, oldCapacity);
         }
@@ -3633,9 +3633,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyWideStringPair(std.eh* self)
+    internal static unsafe void DestroyWideStringPair(std.WideStringPair* self)
     {
-        DestroyWideStringVal((std.el*)self);
+        DestroyWideStringVal((std.WideStringVal*)self);
     }
 
     internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.abz* node, std.aca* list)
@@ -3644,9 +3644,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyWideStringVal(std.el* self)
+    internal static unsafe void DestroyWideStringVal(std.WideStringVal* self)
     {
-        DestroyWideBuffer((std.el._Bxty*)self);
+        DestroyWideBuffer((std.WideStringVal._Bxty*)self);
     }
 
     internal static unsafe std.mg* ForwardMapValue(std.mg* _Val)
@@ -3701,7 +3701,7 @@ internal partial class Module1
         sbyte** first;
         std.ada* data;
         sbyte** end, last;
-        std.eq* allocator = GetByteAllocator(self);
+        std.CharAllocator* allocator = GetByteAllocator(self);
         data = (std.ada*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
@@ -3751,15 +3751,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocator(std.WideString* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocator(std.WideString* self)
     {
-        std.ep* result = GetWideAllocatorFromPair((std.eh*)self);
+        std.WideCharAllocator* result = GetWideAllocatorFromPair((std.WideStringPair*)self);
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocatorRef(std.WideString* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorRef(std.WideString* self)
     {
-        std.ep* result = GetWideAllocatorFromPairRef((std.eh*)self);
+        std.WideCharAllocator* result = GetWideAllocatorFromPairRef((std.WideStringPair*)self);
         return result;
     }
 
@@ -3772,7 +3772,7 @@ internal partial class Module1
     /// <summary>
     /// An empty wide string: size 0, the 7 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void InitEmptyWideString(std.el* self)
+    internal static unsafe void InitEmptyWideString(std.WideStringVal* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 7;
@@ -3784,16 +3784,16 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DestroyWideString(std.WideString* self)
     {
-        if (IsLargeWideString((std.el*)self))
+        if (IsLargeWideString((std.WideStringVal*)self))
         {
-            DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 20)));
+            DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.WideStringVal*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        InitEmptyWideString((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
     }
 
     internal static unsafe std.WideString* AssignWideChars(std.WideString* self, std.WideString* _Right)
     {
-        std.WideString* result = AssignWideChars(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AssignWideChars(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
@@ -3803,7 +3803,7 @@ internal partial class Module1
     internal static unsafe void SetWideStringSize(std.WideString* self, uint _Newsize)
     {
         *(int*)((nint)self + 16) = (int)_Newsize;
-        *(ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Newsize * 2u)) = 0;
+        *(ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(_Newsize * 2u)) = 0;
     }
 
     /// <summary>
@@ -3813,7 +3813,7 @@ internal partial class Module1
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
-            ushort* buffer = GetWidePointer((std.el*)self);
+            ushort* buffer = GetWidePointer((std.WideStringVal*)self);
             MoveWideChars(buffer, _Ptr, _Count);
             SetWideStringSize(self, _Count);
         }
@@ -3832,7 +3832,7 @@ internal partial class Module1
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            MoveWideChars((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
+            MoveWideChars((ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
             SetWideStringSize(self, oldSize + _Count);
         }
         else
@@ -3850,7 +3850,7 @@ internal partial class Module1
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            AssignWideChar((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Count, _Ch);
+            AssignWideChar((ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(oldSize * 2u)), _Count, _Ch);
             SetWideStringSize(self, oldSize + _Count);
         }
         else
@@ -3873,7 +3873,7 @@ internal partial class Module1
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
         uint newCapacity = CalculateWideGrowth(self, newSize);
-        ushort* oldBuffer = GetWidePointer((std.el*)self);
+        ushort* oldBuffer = GetWidePointer((std.WideStringVal*)self);
         ushort* newBuffer = AllocateWideStringBuffer(GetWideAllocatorRef(self), &newCapacity);
         CopyWideChars(newBuffer, oldBuffer, _Keep);
         ushort* added = (ushort*)((nint)newBuffer + (int)(_Keep * 2u));
@@ -3886,7 +3886,7 @@ internal partial class Module1
             AssignWideChar(added, _Count, _Ch);
         }
         *(ushort*)((nint)newBuffer + (int)(newSize * 2u)) = 0;
-        if (IsLargeWideString((std.el*)self))
+        if (IsLargeWideString((std.WideStringVal*)self))
         {
             DeallocateWideString(GetWideAllocatorRef(self), oldBuffer, oldCapacity);
         }
@@ -3910,11 +3910,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyWideBuffer(std.el._Bxty* self)
+    internal static unsafe void DestroyWideBuffer(std.WideStringVal._Bxty* self)
     {
     }
 
-    internal static unsafe ushort* GetWidePointer(std.el* self)
+    internal static unsafe ushort* GetWidePointer(std.WideStringVal* self)
     {
         ushort* pointer = (ushort*)self;
         if (IsLargeWideString(self))
@@ -3925,7 +3925,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe ushort* GetWidePointerConst(std.el* self)
+    internal static unsafe ushort* GetWidePointerConst(std.WideStringVal* self)
     {
         ushort* pointer = (ushort*)self;
         if (IsLargeWideString(self))
@@ -3936,9 +3936,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* CopyWideAllocator(std.ep* self, std.ep* _Al)
+    internal static unsafe std.WideCharAllocator* CopyWideAllocator(std.WideCharAllocator* self, std.WideCharAllocator* _Al)
     {
-        std.ep* result = self;
+        std.WideCharAllocator* result = self;
         return result;
     }
 
@@ -3948,7 +3948,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* GetStringPointerConst(std.em* self)
+    internal static unsafe sbyte* GetStringPointerConst(std.NarrowStringVal* self)
     {
         sbyte* pointer = (sbyte*)self;
         if (IsLargeString(self))
@@ -3990,9 +3990,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocator(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocator(std.abv* self)
     {
-        std.eq* result = GetByteAllocatorFromPair((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPair((std.acj*)self);
         return result;
     }
 
@@ -4019,15 +4019,15 @@ internal partial class Module1
         DeallocateRaw((void*)_Ptr, _Count * 8u);
     }
 
-    internal static unsafe std.ep* GetWideAllocatorFromPair(std.eh* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorFromPair(std.WideStringPair* self)
     {
-        std.ep* result = (std.ep*)self;
+        std.WideCharAllocator* result = (std.WideCharAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocatorFromPairRef(std.eh* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorFromPairRef(std.WideStringPair* self)
     {
-        std.ep* result = (std.ep*)self;
+        std.WideCharAllocator* result = (std.WideCharAllocator*)self;
         return result;
     }
 
@@ -4036,17 +4036,17 @@ internal partial class Module1
         SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
     }
 
-    internal static unsafe void DeallocateWideString(std.ep* _Al, ushort* _Old_ptr, uint _Capacity)
+    internal static unsafe void DeallocateWideString(std.WideCharAllocator* _Al, ushort* _Old_ptr, uint _Capacity)
     {
         DeallocateWideChars(_Al, _Old_ptr, _Capacity + 1u);
     }
 
-    internal static unsafe void DestroyWideBufferPtr(std.el._Bxty* self)
+    internal static unsafe void DestroyWideBufferPtr(std.WideStringVal._Bxty* self)
     {
         DestroyWidePointer((ushort**)self);
     }
 
-    internal static unsafe void CheckWideStringInvariants(std.el* self)
+    internal static unsafe void CheckWideStringInvariants(std.WideStringVal* self)
     {
     }
 
@@ -4055,7 +4055,7 @@ internal partial class Module1
     /// terminator fit in 16 inline bytes.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsLargeWideString(std.el* self)
+    internal static unsafe bool IsLargeWideString(std.WideStringVal* self)
     {
         int flag;
         if ((uint)(*(int*)((nint)self + 20)) > 7u)
@@ -4095,9 +4095,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorFromPair(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPair(std.acj* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
@@ -4107,7 +4107,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DeallocateWideChars(std.ep* self, ushort* _Ptr, uint _Count)
+    internal static unsafe void DeallocateWideChars(std.WideCharAllocator* self, ushort* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 2u);
     }
@@ -4128,8 +4128,8 @@ internal partial class Module1
     internal static unsafe void ConstructMultiType(ipc.MultiType* self, int id)
     {
         *(int*)self = 0;
-        ConstructStringPairDefault((std.ei*)((nint)self + 4), default(std._Zero_then_variadic_args_t));
-        ConstructWidePairDefault((std.eh*)((nint)self + 28), default(std._Zero_then_variadic_args_t));
+        ConstructStringPairDefault((std.NarrowStringPair*)((nint)self + 4), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)((nint)self + 28), default(std._Zero_then_variadic_args_t));
         SetMultiTypeId(self, id);
     }
 
@@ -4399,7 +4399,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void CopyAssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    internal static unsafe void CopyAssignWideAllocator(std.WideCharAllocator* _Left, std.WideCharAllocator* _Right)
     {
     }
 
@@ -4409,27 +4409,27 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void AssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    internal static unsafe void AssignWideAllocator(std.WideCharAllocator* _Left, std.WideCharAllocator* _Right)
     {
     }
 
-    internal static unsafe std.ep* ForwardWideAllocator(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocator(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.eh* ConstructWidePair(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    internal static unsafe std.WideStringPair* ConstructWidePair(std.WideStringPair* self, std._One_then_variadic_args_t __unnamed000, std.WideCharAllocator* _Val1)
     {
         ForwardWideAllocatorArg(_Val1);
-        InitEmptyWideString((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
-    internal static unsafe std.eh* ConstructWidePairDefault(std.eh* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.WideStringPair* ConstructWidePairDefault(std.WideStringPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructWideAllocator((std.ep*)self);
-        InitEmptyWideString((std.el*)self);
+        ConstructWideAllocator((std.WideCharAllocator*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
@@ -4445,7 +4445,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void CopyAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void CopyAssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
     }
 
@@ -4455,19 +4455,19 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void AssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void AssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
     }
 
-    internal static unsafe void MoveAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void MoveAssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
         ForwardCharAllocator(_Right);
     }
 
-    internal static unsafe std.ei* ConstructStringPairDefault(std.ei* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.NarrowStringPair* ConstructStringPairDefault(std.NarrowStringPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructCharAllocator((std.eq*)self);
-        InitEmptyString((std.em*)self);
+        ConstructCharAllocator((std.CharAllocator*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
         return self;
     }
 
@@ -4490,13 +4490,13 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyCharRange(sbyte* _First, sbyte* _Last, std.eq* _Al)
+    internal static unsafe void DestroyCharRange(sbyte* _First, sbyte* _Last, std.CharAllocator* _Al)
     {
     }
 
-    internal static unsafe std.el* AddressOfWideVal(std.el* _Val)
+    internal static unsafe std.WideStringVal* AddressOfWideVal(std.WideStringVal* _Val)
     {
-        std.el* result = _Val;
+        std.WideStringVal* result = _Val;
         return result;
     }
 
@@ -4590,17 +4590,17 @@ internal partial class Module1
 
     internal static unsafe uint FindInWideString(std.WideString* self, ushort* _Ptr, uint _Off)
     {
-        uint result = FindWideSubstring(GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
+        uint result = FindWideSubstring(GetWidePointer((std.WideStringVal*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
         return result;
     }
 
     internal static unsafe std.WideString* AppendWideString(std.WideString* self, std.WideString* _Right)
     {
-        std.WideString* result = AppendWideString(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AppendWideString(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
-    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self)
+    internal static unsafe std.WideCharAllocator* ConstructWideAllocator(std.WideCharAllocator* self)
     {
         return self;
     }
@@ -4613,11 +4613,11 @@ internal partial class Module1
 
     internal static unsafe sbyte* NarrowStringAt(std.NarrowString* self, uint _Off)
     {
-        sbyte* result = (sbyte*)((nint)GetStringPointer((std.em*)self) + (int)_Off);
+        sbyte* result = (sbyte*)((nint)GetStringPointer((std.NarrowStringVal*)self) + (int)_Off);
         return result;
     }
 
-    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self)
+    internal static unsafe std.CharAllocator* ConstructCharAllocator(std.CharAllocator* self)
     {
         return self;
     }
@@ -4645,7 +4645,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint MaxWideAllocatorSize(std.ep* allocator)
+    internal static unsafe uint MaxWideAllocatorSize(std.WideCharAllocator* allocator)
     {
         uint result = 2147483647u;
         return result;
@@ -4671,7 +4671,7 @@ internal partial class Module1
         DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
-    internal static unsafe void CheckWideOffset(std.el* self, uint _Off)
+    internal static unsafe void CheckWideOffset(std.WideStringVal* self, uint _Off)
     {
         if ((uint)(*(int*)((nint)self + 16)) < _Off)
         {
@@ -5013,13 +5013,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* ForwardWideAllocatorArg(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocatorArg(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe ushort* AllocateWideStringBuffer(std.ep* _Al, uint* _Capacity)
+    internal static unsafe ushort* AllocateWideStringBuffer(std.WideCharAllocator* _Al, uint* _Capacity)
     {
         *(int*)_Capacity = *(int*)_Capacity + 1;
         ushort* buffer = null;
@@ -5162,10 +5162,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eh* ConstructWidePairMove(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    internal static unsafe std.WideStringPair* ConstructWidePairMove(std.WideStringPair* self, std._One_then_variadic_args_t __unnamed000, std.WideCharAllocator* _Val1)
     {
         ForwardWideAllocatorMove(_Val1);
-        InitEmptyWideString((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
@@ -5398,7 +5398,7 @@ internal partial class Module1
         *(long*)@new(8u, (void*)_Ptr) = *ForwardLongArg(value);
     }
 
-    internal static unsafe ushort* AllocateWideCharsAtLeast(std.ep* _Al, uint* _Count)
+    internal static unsafe ushort* AllocateWideCharsAtLeast(std.WideCharAllocator* _Al, uint* _Count)
     {
         ushort* result = AllocateWideChars(_Al, (uint)(*(int*)_Count));
         return result;
@@ -5410,9 +5410,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* ForwardWideAllocatorMove(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocatorMove(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
@@ -5430,7 +5430,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe ushort* AllocateWideChars(std.ep* self, uint _Count)
+    internal static unsafe ushort* AllocateWideChars(std.WideCharAllocator* self, uint _Count)
     {
         ushort* result = (ushort*)AllocateRaw(GetWideByteSize(_Count));
         return result;
@@ -5458,7 +5458,7 @@ internal partial class Module1
 
     internal static unsafe std.acj* ConstructByteVectorPair(std.acj* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructCharAllocator((std.eq*)self);
+        ConstructCharAllocator((std.CharAllocator*)self);
         ConstructByteVectorVal((std.ada*)self);
         return self;
     }
@@ -6389,7 +6389,7 @@ internal partial class Module1
         sbyte** first;
         std.ada* data;
         sbyte** end, last;
-        std.eq* allocator = GetByteAllocator(self);
+        std.CharAllocator* allocator = GetByteAllocator(self);
         data = (std.ada*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
@@ -6449,9 +6449,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorRef(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorRef(std.abv* self)
     {
-        std.eq* result = GetByteAllocatorFromPairRef((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPairRef((std.acj*)self);
         return result;
     }
 
@@ -6468,9 +6468,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorFromPairRef(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPairRef(std.acj* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
@@ -6555,10 +6555,10 @@ internal partial class Module1
 
     internal static unsafe void DestroyCharBackout(std.adj* self)
     {
-        DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.eq*)*(int*)((nint)self + 8));
+        DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.CharAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.adj* ConstructCharBackout(std.adj* self, sbyte* _Dest, std.eq* _Al_)
+    internal static unsafe std.adj* ConstructCharBackout(std.adj* self, sbyte* _Dest, std.CharAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -6582,13 +6582,13 @@ internal partial class Module1
 
     internal static unsafe void EmplaceCharBackout(std.adj* self, sbyte* value)
     {
-        ConstructCharWithAllocator((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
+        ConstructCharWithAllocator((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
     }
 
     internal static unsafe void EmplaceCharBackoutMove(std.adj* self, sbyte* value)
     {
-        ConstructCharWithAllocatorMove((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
+        ConstructCharWithAllocatorMove((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
     }
 
@@ -6622,7 +6622,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructCharWithAllocator(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    internal static unsafe void ConstructCharWithAllocator(std.CharAllocator* __unnamed000, sbyte* _Ptr, sbyte* value)
     {
         *(sbyte*)@new(1u, (void*)_Ptr) = *ForwardChar(value);
     }
@@ -6633,7 +6633,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructCharWithAllocatorMove(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    internal static unsafe void ConstructCharWithAllocatorMove(std.CharAllocator* __unnamed000, sbyte* _Ptr, sbyte* value)
     {
         *(sbyte*)@new(1u, (void*)_Ptr) = *MoveChar(value);
     }
