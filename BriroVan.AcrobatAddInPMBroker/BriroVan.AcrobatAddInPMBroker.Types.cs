@@ -324,25 +324,25 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct abw
+    internal struct LongVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acq
+    internal struct LongVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ach
+    internal struct LongVectorPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct acf
+    internal struct LongAllocator
     {
     }
 
@@ -522,7 +522,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acv
+    internal struct LongBackout
     {
     }
 

@@ -1619,9 +1619,9 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool BeginEncoding(ipc.Encoder* self, int count)
     {
-        ClearLongVector((std.abw*)self);
-        ReserveLongVector((std.abw*)self, (uint)(count * 5));
-        ResizeLongVector((std.abw*)self, (uint)(count + 5));
+        ClearLongVector((std.LongVector*)self);
+        ReserveLongVector((std.LongVector*)self, (uint)(count * 5));
+        ResizeLongVector((std.LongVector*)self, (uint)(count + 5));
         *(int*)((nint)self + 12) = -1;
         // DecodeHeader rejects any message whose first slot is not this same constant, so the two
         // must stay in step.
@@ -1687,14 +1687,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* GetEncodedBuffer(ipc.Encoder* self, uint* sz)
     {
-        *(int*)sz = (int)LongVectorSize((std.abw*)self) * 8;
-        void* result = (void*)LongVectorAt((std.abw*)self, 0u);
+        *(int*)sz = (int)LongVectorSize((std.LongVector*)self) * 8;
+        void* result = (void*)LongVectorAt((std.LongVector*)self, 0u);
         return result;
     }
 
     internal static unsafe void SetMessageId(ipc.Encoder* self, int id)
     {
-        *LongVectorAt((std.abw*)self, 1u) = id;
+        *LongVectorAt((std.LongVector*)self, 1u) = id;
     }
 
     /// <summary>
@@ -1705,12 +1705,12 @@ internal partial class Module1
     {
         int slot = *(int*)((nint)self + 12) + 1;
         *(int*)((nint)self + 12) = slot;
-        *LongVectorAt((std.abw*)self, (uint)slot) = v;
+        *LongVectorAt((std.LongVector*)self, (uint)slot) = v;
     }
 
     internal static unsafe void WriteTotalSize(ipc.Encoder* self)
     {
-        *(ulong*)LongVectorAt((std.abw*)self, 3u) = LongVectorSize((std.abw*)self);
+        *(ulong*)LongVectorAt((std.LongVector*)self, 3u) = LongVectorSize((std.LongVector*)self);
     }
 
     /// <summary>
@@ -2737,7 +2737,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void BeginResults(ipc.Encoder* self, int count)
     {
-        ConstructLongVectorPair((std.ach*)self, default(std._Zero_then_variadic_args_t));
+        ConstructLongVectorPair((std.LongVectorPair*)self, default(std._Zero_then_variadic_args_t));
         BeginEncoding(self, count);
     }
 
@@ -3253,26 +3253,26 @@ internal partial class Module1
     /// No bounds check. The index must be below LongVectorSize or the write lands outside the
     /// vector.
     /// </summary>
-    internal static unsafe long* LongVectorAt(std.abw* self, uint _Pos)
+    internal static unsafe long* LongVectorAt(std.LongVector* self, uint _Pos)
     {
         long* result;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         result = (long*)(*(int*)data + (int)(_Pos * 8u));
         return result;
     }
 
-    internal static unsafe uint LongVectorSize(std.abw* self)
+    internal static unsafe uint LongVectorSize(std.LongVector* self)
     {
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         // Byte distance shifted right by 3 gives the count of 8-byte elements.
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 3);
         return result;
     }
 
-    internal static unsafe void ClearLongVector(std.abw* self)
+    internal static unsafe void ClearLongVector(std.LongVector* self)
     {
         long** last, first;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         if (*(int*)first != *(int*)last)
@@ -3283,12 +3283,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void PushBackLong(std.abw* self, long* _Val)
+    internal static unsafe void PushBackLong(std.LongVector* self, long* _Val)
     {
         EmplaceBackLong(self, ForwardLong(_Val));
     }
 
-    internal static unsafe void DestroyLongVector(std.abw* self)
+    internal static unsafe void DestroyLongVector(std.LongVector* self)
     {
         FreeLongVector(self);
     }
@@ -3717,19 +3717,19 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.acf* GetLongAllocator(std.abw* self)
+    internal static unsafe std.LongAllocator* GetLongAllocator(std.LongVector* self)
     {
-        std.acf* result = GetLongAllocatorFromPair((std.ach*)self);
+        std.LongAllocator* result = GetLongAllocatorFromPair((std.LongVectorPair*)self);
         return result;
     }
 
-    internal static unsafe void FreeLongVector(std.abw* self)
+    internal static unsafe void FreeLongVector(std.LongVector* self)
     {
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long** end, last;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         end = (long**)((nint)data + 8);
@@ -3744,9 +3744,9 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint LongVectorCapacity(std.abw* self)
+    internal static unsafe uint LongVectorCapacity(std.LongVector* self)
     {
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 3);
         return result;
     }
@@ -3996,25 +3996,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorFromPair(std.ach* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorFromPair(std.LongVectorPair* self)
     {
-        std.acf* result = (std.acf*)self;
+        std.LongAllocator* result = (std.LongAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorRef(std.abw* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorRef(std.LongVector* self)
     {
-        std.acf* result = GetLongAllocatorFromPairRef((std.ach*)self);
+        std.LongAllocator* result = GetLongAllocatorFromPairRef((std.LongVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint MaxLongAllocatorSize(std.acf* allocator)
+    internal static unsafe uint MaxLongAllocatorSize(std.LongAllocator* allocator)
     {
         uint result = 536870911u;
         return result;
     }
 
-    internal static unsafe void DeallocateLongs(std.acf* self, long* _Ptr, uint _Count)
+    internal static unsafe void DeallocateLongs(std.LongAllocator* self, long* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 8u);
     }
@@ -4101,9 +4101,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorFromPairRef(std.ach* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorFromPairRef(std.LongVectorPair* self)
     {
-        std.acf* result = (std.acf*)self;
+        std.LongAllocator* result = (std.LongAllocator*)self;
         return result;
     }
 
@@ -4119,7 +4119,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyEncoder(ipc.Encoder* self)
     {
-        DestroyLongVector((std.abw*)self);
+        DestroyLongVector((std.LongVector*)self);
     }
 
     /// <summary>
@@ -4156,7 +4156,7 @@ internal partial class Module1
     internal static unsafe void AddSlot(ipc.Encoder* self, ulong v)
     {
         long value = (long)v;
-        PushBackLong((std.abw*)self, &value);
+        PushBackLong((std.LongVector*)self, &value);
     }
 
     /// <summary>
@@ -4235,7 +4235,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyLongRange(long* _First, long* _Last, std.acf* _Al)
+    internal static unsafe void DestroyLongRange(long* _First, long* _Last, std.LongAllocator* _Al)
     {
     }
 
@@ -4243,16 +4243,16 @@ internal partial class Module1
     /// Shrinking only moves the end pointer. Growing within capacity value-initialises the new
     /// slots in place. Growing past capacity reallocates.
     /// </summary>
-    internal static unsafe void ResizeLongVector(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    internal static unsafe void ResizeLongVector(std.LongVector* self, uint _Newsize, std._Value_init_tag* _Val)
     {
         long** last;
         long* newLast;
         uint oldSize;
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long* oldLast;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         oldSize = (uint)(*(int*)last - *(int*)first >> 3);
@@ -4279,7 +4279,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ResizeLongVector(std.abw* self, uint _Newsize)
+    internal static unsafe void ResizeLongVector(std.LongVector* self, uint _Newsize)
     {
         std._Value_init_tag tag;
         ResizeLongVector(self, _Newsize, &tag);
@@ -4289,7 +4289,7 @@ internal partial class Module1
     /// Grows the capacity to exactly _Newcapacity, keeping the elements. A smaller request does
     /// nothing.
     /// </summary>
-    internal static unsafe void ReserveLongVector(std.abw* self, uint _Newcapacity)
+    internal static unsafe void ReserveLongVector(std.LongVector* self, uint _Newcapacity)
     {
         if (_Newcapacity > LongVectorCapacity(self))
         {
@@ -4307,7 +4307,7 @@ internal partial class Module1
     /// <summary>
     /// Resizes past the capacity: the new buffer holds the old elements followed by zeroes.
     /// </summary>
-    internal static unsafe void ResizeLongVectorPastCapacity(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    internal static unsafe void ResizeLongVectorPastCapacity(std.LongVector* self, uint _Newsize, std._Value_init_tag* _Val)
     {
         if (_Newsize > MaxLongVectorSize(self))
         {
@@ -4324,7 +4324,7 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe long* InsertLongReallocating(std.abw* self, long* _Whereptr, long* value)
+    internal static unsafe long* InsertLongReallocating(std.LongVector* self, long* _Whereptr, long* value)
     {
         uint oldSize = LongVectorSize(self);
         if (oldSize == MaxLongVectorSize(self))
@@ -4342,7 +4342,7 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint MaxLongVectorSize(std.abw* self)
+    internal static unsafe uint MaxLongVectorSize(std.LongVector* self)
     {
         uint result = LimitToDifferenceType(MaxLongAllocatorSize(GetLongAllocator(self)));
         return result;
@@ -4354,7 +4354,7 @@ internal partial class Module1
         return _Last;
     }
 
-    internal static unsafe void ConstructDefaultLong(std.acf* _Al, long* _Ptr)
+    internal static unsafe void ConstructDefaultLong(std.LongAllocator* _Al, long* _Ptr)
     {
         *(long*)@new(8u, (void*)_Ptr) = 0L;
     }
@@ -4369,11 +4369,11 @@ internal partial class Module1
     /// Appends in place while end differs from capacity end. Otherwise it takes the reallocating
     /// path.
     /// </summary>
-    internal static unsafe long* EmplaceBackLong(std.abw* self, long* value)
+    internal static unsafe long* EmplaceBackLong(std.LongVector* self, long* value)
     {
         long* result;
         long** last;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         last = (long**)((nint)data + 4);
         if (*(int*)last != *(int*)((nint)data + 8))
         {
@@ -4386,10 +4386,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ach* ConstructLongVectorPair(std.ach* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.LongVectorPair* ConstructLongVectorPair(std.LongVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructLongAllocator((std.acf*)self);
-        ConstructLongVectorVal((std.acq*)self);
+        ConstructLongAllocator((std.LongAllocator*)self);
+        ConstructLongVectorVal((std.LongVectorVal*)self);
         return self;
     }
 
@@ -4540,7 +4540,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acq* ConstructLongVectorVal(std.acq* self)
+    internal static unsafe std.LongVectorVal* ConstructLongVectorVal(std.LongVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -4548,7 +4548,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void OrphanLongRange(std.abw* self, long* first, long* last)
+    internal static unsafe void OrphanLongRange(std.LongVector* self, long* first, long* last)
     {
     }
 
@@ -4556,13 +4556,13 @@ internal partial class Module1
     /// Frees the old buffer if there was one, then adopts the new buffer with the given size and
     /// capacity, both counted in 8-byte elements.
     /// </summary>
-    internal static unsafe void ChangeLongArray(std.abw* self, long* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeLongArray(std.LongVector* self, long* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long** end, last;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         end = (long**)((nint)data + 8);
@@ -4577,7 +4577,7 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 8);
     }
 
-    internal static unsafe std.acf* ConstructLongAllocator(std.acf* self)
+    internal static unsafe std.LongAllocator* ConstructLongAllocator(std.LongAllocator* self)
     {
         return self;
     }
@@ -4972,7 +4972,7 @@ internal partial class Module1
         DeallocateNode(_Al, _Ptr, 1u);
     }
 
-    internal static unsafe long* AllocateLongsAtLeast(std.acf* _Al, uint* _Count)
+    internal static unsafe long* AllocateLongsAtLeast(std.LongAllocator* _Al, uint* _Count)
     {
         long* result = AllocateLongs(_Al, (uint)(*(int*)_Count));
         return result;
@@ -4984,7 +4984,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* ValueInitLongs(long* _First, uint _Count, std.acf* _Al)
+    internal static unsafe long* ValueInitLongs(long* _First, uint _Count, std.LongAllocator* _Al)
     {
         long* result;
         long* first = UnfancyLongPointer(_First);
@@ -4999,11 +4999,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* EmplaceBackLongInPlace(std.abw* self, long* value)
+    internal static unsafe long* EmplaceBackLongInPlace(std.LongVector* self, long* value)
     {
         long** last;
         long* result, oldLast;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         last = (long**)((nint)data + 4);
         ConstructLongAt((long*)*(int*)last, ForwardLongArg(value));
         OrphanLongRange(self, (long*)*(int*)last, (long*)*(int*)last);
@@ -5169,19 +5169,19 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe long* ReleaseLongBackout(std.acv* self)
+    internal static unsafe long* ReleaseLongBackout(std.LongBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         long* result = (long*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyLongBackout(std.acv* self)
+    internal static unsafe void DestroyLongBackout(std.LongBackout* self)
     {
-        DestroyLongRange((long*)*(int*)self, (long*)*(int*)((nint)self + 4), (std.acf*)*(int*)((nint)self + 8));
+        DestroyLongRange((long*)*(int*)self, (long*)*(int*)((nint)self + 4), (std.LongAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.acv* ConstructLongBackout(std.acv* self, long* _Dest, std.acf* _Al_)
+    internal static unsafe std.LongBackout* ConstructLongBackout(std.LongBackout* self, long* _Dest, std.LongAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -5233,7 +5233,7 @@ internal partial class Module1
     /// example, capacity 10 gives 15, and a request for 20 gives 20. When adding half would pass
     /// the maximum, the maximum is returned.
     /// </summary>
-    internal static unsafe uint CalculateLongGrowth(std.abw* self, uint _Newsize)
+    internal static unsafe uint CalculateLongGrowth(std.LongVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = LongVectorCapacity(self);
@@ -5258,7 +5258,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* AllocateLongs(std.acf* self, uint _Count)
+    internal static unsafe long* AllocateLongs(std.LongAllocator* self, uint _Count)
     {
         long* result = (long*)AllocateRaw(GetLongByteSize(_Count));
         return result;
@@ -5376,15 +5376,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void EmplaceLongBackout(std.acv* self, long* value)
+    internal static unsafe void EmplaceLongBackout(std.LongBackout* self, long* value)
     {
-        ConstructLongWithAllocator((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)), ForwardLongArg(value));
+        ConstructLongWithAllocator((std.LongAllocator*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)), ForwardLongArg(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
     }
 
-    internal static unsafe void EmplaceDefaultLongBackout(std.acv* self)
+    internal static unsafe void EmplaceDefaultLongBackout(std.LongBackout* self)
     {
-        ConstructDefaultLong((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
+        ConstructDefaultLong((std.LongAllocator*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
     }
 
@@ -5393,7 +5393,7 @@ internal partial class Module1
         *(long*)@new(8u, (void*)AddressOfLong(_Obj)) = *ForwardLongArg(value);
     }
 
-    internal static unsafe void ConstructLongWithAllocator(std.acf* __unnamed000, long* _Ptr, long* value)
+    internal static unsafe void ConstructLongWithAllocator(std.LongAllocator* __unnamed000, long* _Ptr, long* value)
     {
         *(long*)@new(8u, (void*)_Ptr) = *ForwardLongArg(value);
     }
