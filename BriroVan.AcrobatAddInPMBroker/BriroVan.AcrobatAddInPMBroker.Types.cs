@@ -348,19 +348,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct abv
+    internal struct ByteVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ada
+    internal struct ByteVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acj
+    internal struct ByteVectorPair
     {
     }
 
@@ -390,13 +390,13 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct adb
+    internal struct ByteIterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct kt
+    internal struct ByteIteratorBase
     {
     }
 

@@ -1803,7 +1803,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DestroyPipeTransport(PipeTransportWithMessagePump* self)
     {
-        DestroyByteVector((std.abv*)((nint)self + 8));
+        DestroyByteVector((std.ByteVector*)((nint)self + 8));
         DestroyPipeWin((PipeWinWithMessagePump*)self);
     }
 
@@ -3244,7 +3244,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyByteVector(std.abv* self)
+    internal static unsafe void DestroyByteVector(std.ByteVector* self)
     {
         FreeByteVector(self);
     }
@@ -3696,13 +3696,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void FreeByteVector(std.abv* self)
+    internal static unsafe void FreeByteVector(std.ByteVector* self)
     {
         sbyte** first;
-        std.ada* data;
+        std.ByteVectorVal* data;
         sbyte** end, last;
         std.CharAllocator* allocator = GetByteAllocator(self);
-        data = (std.ada*)self;
+        data = (std.ByteVectorVal*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
         end = (sbyte**)((nint)data + 8);
@@ -3990,9 +3990,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.CharAllocator* GetByteAllocator(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocator(std.ByteVector* self)
     {
-        std.CharAllocator* result = GetByteAllocatorFromPair((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPair((std.ByteVectorPair*)self);
         return result;
     }
 
@@ -4095,7 +4095,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.CharAllocator* GetByteAllocatorFromPair(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPair(std.ByteVectorPair* self)
     {
         std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
@@ -4718,7 +4718,7 @@ internal partial class Module1
         int* args = stackalloc int[21];
         PipeTransportWithMessagePump* transport = (PipeTransportWithMessagePump*)@new(20u);
         ConstructPipeWin((PipeWinWithMessagePump*)transport);
-        ConstructByteVectorPair((std.acj*)((nint)transport + 8), default(std._Zero_then_variadic_args_t));
+        ConstructByteVectorPair((std.ByteVectorPair*)((nint)transport + 8), default(std._Zero_then_variadic_args_t));
         if (!OpenPipeWin((PipeWinWithMessagePump*)transport, (void*)*(int*)((nint)context + 4), true, null))
         {
             DeletePipeTransport(transport, 1u);
@@ -4734,7 +4734,7 @@ internal partial class Module1
         ConstructArgList((ipc.ArgList*)rx);
         *(int*)((nint)rx + 1180) = -1;
         *(int*)(&decoder) = (int)rx;
-        ConstructByteVectorPair((std.acj*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
+        ConstructByteVectorPair((std.ByteVectorPair*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
         ConstructIntVectorPair((std.ade*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
         ResetDecoder(&decoder);
         SignalPisdkInit(self, (void*)*(int*)((nint)self + 4));
@@ -4758,7 +4758,7 @@ internal partial class Module1
                 ((delegate*<ServiceHandler*, int, ipc.Channel*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
                 ResetRxHandler(rx);
                 // The bytes of a following message move to the front for the next round.
-                std.abv* buffer = (std.abv*)((nint)(&decoder) + 4);
+                std.ByteVector* buffer = (std.ByteVector*)((nint)(&decoder) + 4);
                 uint read = (uint)(*(int*)((nint)(&decoder) + 40));
                 uint left = ByteVectorSize(buffer) - read;
                 MoveChars(ByteVectorAt(buffer, 0u), ByteVectorAt(buffer, read), left);
@@ -4771,7 +4771,7 @@ internal partial class Module1
             }
         }
         DestroyIntVector((std.acz*)((nint)(&decoder) + 16));
-        DestroyByteVector((std.abv*)((nint)(&decoder) + 4));
+        DestroyByteVector((std.ByteVector*)((nint)(&decoder) + 4));
         DestroyRxHandler(rx);
         delete((void*)rx, 1184u);
         // The 28 services sit in one block, which starts with Init's.
@@ -4897,7 +4897,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void AppendDecoderBytes(ipc.Decoder* self, sbyte* data, uint size)
     {
-        std.abv* buffer = (std.abv*)((nint)self + 4);
+        std.ByteVector* buffer = (std.ByteVector*)((nint)self + 4);
         uint oldSize = ByteVectorSize(buffer);
         if (ByteVectorCapacity(buffer) - oldSize < size)
         {
@@ -5456,10 +5456,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acj* ConstructByteVectorPair(std.acj* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.ByteVectorPair* ConstructByteVectorPair(std.ByteVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
         ConstructCharAllocator((std.CharAllocator*)self);
-        ConstructByteVectorVal((std.ada*)self);
+        ConstructByteVectorVal((std.ByteVectorVal*)self);
         return self;
     }
 
@@ -5517,7 +5517,7 @@ internal partial class Module1
     internal static unsafe bool NeedsMoreData(ipc.Decoder* self)
     {
         int flag;
-        if (ByteVectorSize((std.abv*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.Decoder.Result.NeedMoreData)
+        if (ByteVectorSize((std.ByteVector*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.Decoder.Result.NeedMoreData)
         {
             flag = 0;
         }
@@ -5582,7 +5582,7 @@ internal partial class Module1
         FreeIntVector(self);
     }
 
-    internal static unsafe std.ada* ConstructByteVectorVal(std.ada* self)
+    internal static unsafe std.ByteVectorVal* ConstructByteVectorVal(std.ByteVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -5657,18 +5657,18 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint ByteVectorSize(std.abv* self)
+    internal static unsafe uint ByteVectorSize(std.ByteVector* self)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data);
         return result;
     }
 
-    internal static unsafe std.adb* ByteVectorEnd(std.abv* self, std.adb* where)
+    internal static unsafe std.ByteIterator* ByteVectorEnd(std.ByteVector* self, std.ByteIterator* where)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)*(int*)((nint)data + 4), (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
@@ -5683,13 +5683,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adb* ConstructByteIterator(std.adb* self, sbyte* pointer, std._Container_base0* container)
+    internal static unsafe std.ByteIterator* ConstructByteIterator(std.ByteIterator* self, sbyte* pointer, std._Container_base0* container)
     {
-        ConstructByteIteratorBase((std.kt*)self, pointer, container);
+        ConstructByteIteratorBase((std.ByteIteratorBase*)self, pointer, container);
         return self;
     }
 
-    internal static unsafe std.kt* ConstructByteIteratorBase(std.kt* self, sbyte* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.ByteIteratorBase* ConstructByteIteratorBase(std.ByteIteratorBase* self, sbyte* _Parg, std._Container_base0* _Pvector)
     {
         *(int*)self = (int)_Parg;
         AdoptIterator((std._Iterator_base0*)self, (void*)_Pvector);
@@ -5888,7 +5888,7 @@ internal partial class Module1
     internal static unsafe bool HasBytesForInts(ipc.Decoder* self, int ints)
     {
         int flag;
-        if ((uint)((int)ByteVectorSize((std.abv*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
+        if ((uint)((int)ByteVectorSize((std.ByteVector*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
         {
             flag = 1;
         }
@@ -5903,7 +5903,7 @@ internal partial class Module1
     internal static unsafe void* ReadRawSlot(ipc.Decoder* self)
     {
         void* result;
-        void* slot = (void*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        void* slot = (void*)ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
         result = slot;
         return result;
@@ -5915,7 +5915,7 @@ internal partial class Module1
     internal static unsafe int ReadInt(ipc.Decoder* self)
     {
         int result;
-        int value = *(int*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        int value = *(int*)ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
         result = value;
         return result;
@@ -5974,18 +5974,18 @@ internal partial class Module1
         EmplaceBackInt(self, ForwardIntRef(_Val));
     }
 
-    internal static unsafe std.adb* ByteVectorBegin(std.abv* self, std.adb* where)
+    internal static unsafe std.ByteIterator* ByteVectorBegin(std.ByteVector* self, std.ByteIterator* where)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)*(int*)data, (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
-    internal static unsafe std.adb* AdvanceByteIterator(std.adb* self, int _Off)
+    internal static unsafe std.ByteIterator* AdvanceByteIterator(std.ByteIterator* self, int _Off)
     {
-        AdvanceByteIteratorBase((std.kt*)self, _Off);
-        std.adb* result = self;
+        AdvanceByteIteratorBase((std.ByteIteratorBase*)self, _Off);
+        std.ByteIterator* result = self;
         return result;
     }
 
@@ -6065,7 +6065,7 @@ internal partial class Module1
         ipc.MultiType arg;
         int length = ReadInt(self);
         int slots = SlotsForBytes(self, length * charSize);
-        sbyte* chars = ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        sbyte* chars = ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         ConstructMultiType(&arg, tag);
         if (charSize == 1)
         {
@@ -6117,14 +6117,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void OrphanByteRange(std.abv* self, sbyte* first, sbyte* last)
+    internal static unsafe void OrphanByteRange(std.ByteVector* self, sbyte* first, sbyte* last)
     {
     }
 
-    internal static unsafe sbyte* ByteVectorAt(std.abv* self, uint _Pos)
+    internal static unsafe sbyte* ByteVectorAt(std.ByteVector* self, uint _Pos)
     {
         sbyte* result;
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         result = (sbyte*)(*(int*)data + (int)_Pos);
         return result;
     }
@@ -6136,15 +6136,15 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.kt* AdvanceByteIteratorBase(std.kt* self, int _Off)
+    internal static unsafe std.ByteIteratorBase* AdvanceByteIteratorBase(std.ByteIteratorBase* self, int _Off)
     {
         VerifyOffset(self, _Off);
         *(int*)self = *(int*)self + _Off;
-        std.kt* result = self;
+        std.ByteIteratorBase* result = self;
         return result;
     }
 
-    internal static unsafe void VerifyOffset(std.kt* self, int _Off)
+    internal static unsafe void VerifyOffset(std.ByteIteratorBase* self, int _Off)
     {
     }
 
@@ -6189,9 +6189,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.ada* AddressOfByteVectorVal(std.ada* _Val)
+    internal static unsafe std.ByteVectorVal* AddressOfByteVectorVal(std.ByteVectorVal* _Val)
     {
-        std.ada* result = _Val;
+        std.ByteVectorVal* result = _Val;
         return result;
     }
 
@@ -6239,7 +6239,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint MaxByteVectorSize(std.abv* self)
+    internal static unsafe uint MaxByteVectorSize(std.ByteVector* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetByteAllocator(self)));
         return result;
@@ -6284,11 +6284,11 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.adb* ByteIteratorAt(std.abv* self, std.adb* where, uint _Offset)
+    internal static unsafe std.ByteIterator* ByteIteratorAt(std.ByteVector* self, std.ByteIterator* where, uint _Offset)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)(*(int*)data + (int)_Offset), (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
@@ -6384,13 +6384,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ChangeByteArray(std.abv* self, sbyte* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeByteArray(std.ByteVector* self, sbyte* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         sbyte** first;
-        std.ada* data;
+        std.ByteVectorVal* data;
         sbyte** end, last;
         std.CharAllocator* allocator = GetByteAllocator(self);
-        data = (std.ada*)self;
+        data = (std.ByteVectorVal*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
         end = (sbyte**)((nint)data + 8);
@@ -6405,7 +6405,7 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity);
     }
 
-    internal static unsafe uint CalculateByteGrowth(std.abv* self, uint _Newsize)
+    internal static unsafe uint CalculateByteGrowth(std.ByteVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = ByteVectorCapacity(self);
@@ -6449,15 +6449,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.CharAllocator* GetByteAllocatorRef(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorRef(std.ByteVector* self)
     {
-        std.CharAllocator* result = GetByteAllocatorFromPairRef((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPairRef((std.ByteVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint ByteVectorCapacity(std.abv* self)
+    internal static unsafe uint ByteVectorCapacity(std.ByteVector* self)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data);
         return result;
     }
@@ -6468,7 +6468,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.CharAllocator* GetByteAllocatorFromPairRef(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPairRef(std.ByteVectorPair* self)
     {
         std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
