@@ -366,25 +366,25 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acz
+    internal struct IntVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adg
+    internal struct IntVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ade
+    internal struct IntVectorPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct adc
+    internal struct IntAllocator
     {
     }
 
@@ -528,13 +528,13 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adi
+    internal struct IntBackout
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adj
+    internal struct CharBackout
     {
     }
 

@@ -4735,7 +4735,7 @@ internal partial class Module1
         *(int*)((nint)rx + 1180) = -1;
         *(int*)(&decoder) = (int)rx;
         ConstructByteVectorPair((std.ByteVectorPair*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
-        ConstructIntVectorPair((std.ade*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
+        ConstructIntVectorPair((std.IntVectorPair*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
         ResetDecoder(&decoder);
         SignalPisdkInit(self, (void*)*(int*)((nint)self + 4));
         while (true)
@@ -4770,7 +4770,7 @@ internal partial class Module1
                 break;
             }
         }
-        DestroyIntVector((std.acz*)((nint)(&decoder) + 16));
+        DestroyIntVector((std.IntVector*)((nint)(&decoder) + 16));
         DestroyByteVector((std.ByteVector*)((nint)(&decoder) + 4));
         DestroyRxHandler(rx);
         delete((void*)rx, 1184u);
@@ -5577,7 +5577,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyIntVector(std.acz* self)
+    internal static unsafe void DestroyIntVector(std.IntVector* self)
     {
         FreeIntVector(self);
     }
@@ -5636,13 +5636,13 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void FreeIntVector(std.acz* self)
+    internal static unsafe void FreeIntVector(std.IntVector* self)
     {
         int** first;
-        std.adg* data;
+        std.IntVectorVal* data;
         int** end, last;
-        std.adc* allocator = GetIntAllocator(self);
-        data = (std.adg*)self;
+        std.IntAllocator* allocator = GetIntAllocator(self);
+        data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         end = (int**)((nint)data + 8);
@@ -5732,13 +5732,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocator(std.acz* self)
+    internal static unsafe std.IntAllocator* GetIntAllocator(std.IntVector* self)
     {
-        std.adc* result = GetIntAllocatorFromPair((std.ade*)self);
+        std.IntAllocator* result = GetIntAllocatorFromPair((std.IntVectorPair*)self);
         return result;
     }
 
-    internal static unsafe void DeallocateInts(std.adc* self, int* _Ptr, uint _Count)
+    internal static unsafe void DeallocateInts(std.IntAllocator* self, int* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 4u);
     }
@@ -5760,7 +5760,7 @@ internal partial class Module1
             index = 0u;
             while (true)
             {
-                tag = *IntVectorAt((std.acz*)((nint)self + 16), index);
+                tag = *IntVectorAt((std.IntVector*)((nint)self + 16), index);
                 // String tags have their marker bit stripped before the string reader runs.
                 if ((tag & 0x40000000) != 0)
                 {
@@ -5785,9 +5785,9 @@ internal partial class Module1
                 index = index + 1u;
                 // When every tag is consumed, the tag list is cleared and decoding moves to stage
                 // 3.
-                if (IntVectorSize((std.acz*)((nint)self + 16)) == index)
+                if (IntVectorSize((std.IntVector*)((nint)self + 16)) == index)
                 {
-                    ClearIntVector((std.acz*)((nint)self + 16));
+                    ClearIntVector((std.IntVector*)((nint)self + 16));
                     *(int*)((nint)self + 28) = 3;
                     if (HasBytesForInts(self, 1))
                     {
@@ -5874,9 +5874,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorFromPair(std.ade* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorFromPair(std.IntVectorPair* self)
     {
-        std.adc* result = (std.adc*)self;
+        std.IntAllocator* result = (std.IntAllocator*)self;
         return result;
     }
 
@@ -5940,25 +5940,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* IntVectorAt(std.acz* self, uint _Pos)
+    internal static unsafe int* IntVectorAt(std.IntVector* self, uint _Pos)
     {
         int* result;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         result = (int*)(*(int*)data + (int)(_Pos * 4u));
         return result;
     }
 
-    internal static unsafe uint IntVectorSize(std.acz* self)
+    internal static unsafe uint IntVectorSize(std.IntVector* self)
     {
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 2);
         return result;
     }
 
-    internal static unsafe void ClearIntVector(std.acz* self)
+    internal static unsafe void ClearIntVector(std.IntVector* self)
     {
         int** last, first;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         if (*(int*)first != *(int*)last)
@@ -5969,7 +5969,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void PushBackInt(std.acz* self, int* _Val)
+    internal static unsafe void PushBackInt(std.IntVector* self, int* _Val)
     {
         EmplaceBackInt(self, ForwardIntRef(_Val));
     }
@@ -6012,7 +6012,7 @@ internal partial class Module1
         for (int index = 0; index != tags; index++)
         {
             int tag = ReadInt(self);
-            PushBackInt((std.acz*)((nint)self + 16), &tag);
+            PushBackInt((std.IntVector*)((nint)self + 16), &tag);
         }
         if (ReadInt(self) != 1263685453)
         {
@@ -6178,14 +6178,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.adc* _Al)
+    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.IntAllocator* _Al)
     {
     }
 
-    internal static unsafe std.ade* ConstructIntVectorPair(std.ade* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.IntVectorPair* ConstructIntVectorPair(std.IntVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructIntAllocator((std.adc*)self);
-        ConstructIntVectorVal((std.adg*)self);
+        ConstructIntAllocator((std.IntAllocator*)self);
+        ConstructIntVectorVal((std.IntVectorVal*)self);
         return self;
     }
 
@@ -6195,11 +6195,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* EmplaceBackInt(std.acz* self, int* value)
+    internal static unsafe int* EmplaceBackInt(std.IntVector* self, int* value)
     {
         int* result;
         int** last;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         last = (int**)((nint)data + 4);
         if (*(int*)last != *(int*)((nint)data + 8))
         {
@@ -6215,7 +6215,7 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe int* InsertIntReallocating(std.acz* self, int* _Whereptr, int* value)
+    internal static unsafe int* InsertIntReallocating(std.IntVector* self, int* _Whereptr, int* value)
     {
         uint oldSize = IntVectorSize(self);
         if (oldSize == MaxIntVectorSize(self))
@@ -6233,7 +6233,7 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint MaxIntVectorSize(std.acz* self)
+    internal static unsafe uint MaxIntVectorSize(std.IntVector* self)
     {
         uint result = LimitToDifferenceType(MaxIntAllocatorSize(GetIntAllocator(self)));
         return result;
@@ -6271,7 +6271,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adg* ConstructIntVectorVal(std.adg* self)
+    internal static unsafe std.IntVectorVal* ConstructIntVectorVal(std.IntVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -6279,7 +6279,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.adc* ConstructIntAllocator(std.adc* self)
+    internal static unsafe std.IntAllocator* ConstructIntAllocator(std.IntAllocator* self)
     {
         return self;
     }
@@ -6308,11 +6308,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* EmplaceBackIntInPlace(std.acz* self, int* value)
+    internal static unsafe int* EmplaceBackIntInPlace(std.IntVector* self, int* value)
     {
         int** last;
         int* result, oldLast;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         last = (int**)((nint)data + 4);
         ConstructIntAt((int*)*(int*)last, ForwardInt(value));
         OrphanIntRange(self, (int*)*(int*)last, (int*)*(int*)last);
@@ -6334,17 +6334,17 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void OrphanIntRange(std.acz* self, int* first, int* last)
+    internal static unsafe void OrphanIntRange(std.IntVector* self, int* first, int* last)
     {
     }
 
-    internal static unsafe void ChangeIntArray(std.acz* self, int* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeIntArray(std.IntVector* self, int* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         int** first;
-        std.adg* data;
+        std.IntVectorVal* data;
         int** end, last;
-        std.adc* allocator = GetIntAllocator(self);
-        data = (std.adg*)self;
+        std.IntAllocator* allocator = GetIntAllocator(self);
+        data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         end = (int**)((nint)data + 8);
@@ -6359,7 +6359,7 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 4);
     }
 
-    internal static unsafe uint CalculateIntGrowth(std.acz* self, uint _Newsize)
+    internal static unsafe uint CalculateIntGrowth(std.IntVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = IntVectorCapacity(self);
@@ -6430,20 +6430,20 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorRef(std.acz* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorRef(std.IntVector* self)
     {
-        std.adc* result = GetIntAllocatorFromPairRef((std.ade*)self);
+        std.IntAllocator* result = GetIntAllocatorFromPairRef((std.IntVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint IntVectorCapacity(std.acz* self)
+    internal static unsafe uint IntVectorCapacity(std.IntVector* self)
     {
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 2);
         return result;
     }
 
-    internal static unsafe uint MaxIntAllocatorSize(std.adc* allocator)
+    internal static unsafe uint MaxIntAllocatorSize(std.IntAllocator* allocator)
     {
         uint result = 1073741823u;
         return result;
@@ -6462,9 +6462,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorFromPairRef(std.ade* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorFromPairRef(std.IntVectorPair* self)
     {
-        std.adc* result = (std.adc*)self;
+        std.IntAllocator* result = (std.IntAllocator*)self;
         return result;
     }
 
@@ -6503,7 +6503,7 @@ internal partial class Module1
         *(int*)@new(4u, (void*)AddressOfInt(_Obj)) = *ForwardInt(value);
     }
 
-    internal static unsafe int* AllocateIntsAtLeast(std.adc* _Al, uint* _Count)
+    internal static unsafe int* AllocateIntsAtLeast(std.IntAllocator* _Al, uint* _Count)
     {
         int* result = AllocateInts(_Al, (uint)(*(int*)_Count));
         return result;
@@ -6515,7 +6515,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructIntWithAllocator(std.adc* __unnamed000, int* _Ptr, int* value)
+    internal static unsafe void ConstructIntWithAllocator(std.IntAllocator* __unnamed000, int* _Ptr, int* value)
     {
         *(int*)@new(4u, (void*)_Ptr) = *ForwardInt(value);
     }
@@ -6526,19 +6526,19 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* ReleaseIntBackout(std.adi* self)
+    internal static unsafe int* ReleaseIntBackout(std.IntBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         int* result = (int*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyIntBackout(std.adi* self)
+    internal static unsafe void DestroyIntBackout(std.IntBackout* self)
     {
-        DestroyIntRange((int*)*(int*)self, (int*)*(int*)((nint)self + 4), (std.adc*)*(int*)((nint)self + 8));
+        DestroyIntRange((int*)*(int*)self, (int*)*(int*)((nint)self + 4), (std.IntAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.adi* ConstructIntBackout(std.adi* self, int* _Dest, std.adc* _Al_)
+    internal static unsafe std.IntBackout* ConstructIntBackout(std.IntBackout* self, int* _Dest, std.IntAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -6546,19 +6546,19 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe sbyte* ReleaseCharBackout(std.adj* self)
+    internal static unsafe sbyte* ReleaseCharBackout(std.CharBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         sbyte* result = (sbyte*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyCharBackout(std.adj* self)
+    internal static unsafe void DestroyCharBackout(std.CharBackout* self)
     {
         DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.CharAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.adj* ConstructCharBackout(std.adj* self, sbyte* _Dest, std.CharAllocator* _Al_)
+    internal static unsafe std.CharBackout* ConstructCharBackout(std.CharBackout* self, sbyte* _Dest, std.CharAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -6566,7 +6566,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe int* AllocateInts(std.adc* self, uint _Count)
+    internal static unsafe int* AllocateInts(std.IntAllocator* self, uint _Count)
     {
         int* result = (int*)AllocateRaw(GetIntByteSize(_Count));
         return result;
@@ -6580,13 +6580,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void EmplaceCharBackout(std.adj* self, sbyte* value)
+    internal static unsafe void EmplaceCharBackout(std.CharBackout* self, sbyte* value)
     {
         ConstructCharWithAllocator((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
     }
 
-    internal static unsafe void EmplaceCharBackoutMove(std.adj* self, sbyte* value)
+    internal static unsafe void EmplaceCharBackoutMove(std.CharBackout* self, sbyte* value)
     {
         ConstructCharWithAllocatorMove((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
@@ -6604,9 +6604,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void EmplaceIntBackout(std.adi* self, int* value)
+    internal static unsafe void EmplaceIntBackout(std.IntBackout* self, int* value)
     {
-        ConstructIntWithAllocator((std.adc*)*(int*)((nint)self + 8), UnfancyIntPointer((int*)*(int*)((nint)self + 4)), ForwardInt(value));
+        ConstructIntWithAllocator((std.IntAllocator*)*(int*)((nint)self + 8), UnfancyIntPointer((int*)*(int*)((nint)self + 4)), ForwardInt(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 4;
     }
 
