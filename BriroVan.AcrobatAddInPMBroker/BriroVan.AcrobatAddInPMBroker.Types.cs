@@ -402,13 +402,13 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct me
+    internal struct HandlerMap
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct mi
+    internal struct HandlerTree
     {
     }
 

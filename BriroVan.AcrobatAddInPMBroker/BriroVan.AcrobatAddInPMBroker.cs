@@ -385,7 +385,7 @@ internal partial class Module1
         std.mf where;
         std.mf end;
         ServiceHandler* result = null;
-        std.mi* handlers = (std.mi*)*(int*)p0;
+        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)p0;
         FindInMap(handlers, &where, &p1);
         if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
         {
@@ -2431,9 +2431,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyHandlerMap(std.me* self)
+    internal static unsafe void DestroyHandlerMap(std.HandlerMap* self)
     {
-        DestroyMapNodes((std.mi*)self);
+        DestroyMapNodes((std.HandlerTree*)self);
     }
 
     internal static unsafe std.mg* GetMapValue(std.mf* self)
@@ -2458,14 +2458,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* FindInMap(std.mi* self, std.mf* where, int* _Keyval)
+    internal static unsafe std.mf* FindInMap(std.HandlerTree* self, std.mf* where, int* _Keyval)
     {
         ConstructMapIterator(where, FindMapNode(self, _Keyval), GetMapHead(self));
         std.mf* result = where;
         return result;
     }
 
-    internal static unsafe std.mf* MapEnd(std.mi* self, std.mf* where)
+    internal static unsafe std.mf* MapEnd(std.HandlerTree* self, std.mf* where)
     {
         std.aca* head = GetMapHead(self);
         ConstructMapIterator(where, (std.abz*)*(int*)head, head);
@@ -2473,7 +2473,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyMapNodes(std.mi* self)
+    internal static unsafe void DestroyMapNodes(std.HandlerTree* self)
     {
         std.aca* head = GetMapHead(self);
         FreeMapTree(head, GetNodeAllocator(self));
@@ -2483,7 +2483,7 @@ internal partial class Module1
     /// The node holding the key, or the head node when there is none: a lower-bound search, then
     /// a check that the bound's key is not greater.
     /// </summary>
-    internal static unsafe std.abz* FindMapNode(std.mi* self, int* _Keyval)
+    internal static unsafe std.abz* FindMapNode(std.HandlerTree* self, int* _Keyval)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* bound = head;
@@ -2534,7 +2534,7 @@ internal partial class Module1
         DeallocateNode(_Al, head, 1u);
     }
 
-    internal static unsafe uint MaxMapSize(std.mi* self)
+    internal static unsafe uint MaxMapSize(std.HandlerTree* self)
     {
         uint result = LimitToDifferenceType(MaxNodeAllocatorSize(GetNodeAllocator(self)));
         return result;
@@ -3684,13 +3684,13 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.aca* GetMapHead(std.mi* self)
+    internal static unsafe std.aca* GetMapHead(std.HandlerTree* self)
     {
         std.aca* result = AddressOfMapHead((std.aca*)self);
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocator(std.mi* self)
+    internal static unsafe std.acd* GetNodeAllocator(std.HandlerTree* self)
     {
         std.acd* result = GetNodeAllocatorFromPair((std.acg*)self);
         return result;
@@ -4520,13 +4520,13 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.aca* GetMapHeadRef(std.mi* self)
+    internal static unsafe std.aca* GetMapHeadRef(std.HandlerTree* self)
     {
         std.aca* result = AddressOfMapHeadRef((std.aca*)self);
         return result;
     }
 
-    internal static unsafe void CheckMapGrowth(std.mi* self)
+    internal static unsafe void CheckMapGrowth(std.HandlerTree* self)
     {
         if ((int)MaxMapSize(self) == *(int*)((nint)GetMapHead(self) + 4))
         {
@@ -4651,7 +4651,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorRef(std.mi* self)
+    internal static unsafe std.acd* GetNodeAllocatorRef(std.HandlerTree* self)
     {
         std.acd* result = GetNodeAllocatorFromPairRef((std.acg*)self);
         return result;
@@ -4776,7 +4776,7 @@ internal partial class Module1
         delete((void*)rx, 1184u);
         // The 28 services sit in one block, which starts with Init's.
         delete((void*)FindRegisteredService(5), 224u);
-        std.me* handlers = (std.me*)*(int*)g_service_manager;
+        std.HandlerMap* handlers = (std.HandlerMap*)*(int*)g_service_manager;
         DestroyHandlerMap(handlers);
         delete((void*)handlers, 8u);
         CleanupServer();
@@ -4792,11 +4792,11 @@ internal partial class Module1
     internal static unsafe SandboxPIServiceManager* ConstructServiceManager()
     {
         SandboxPIServiceManager* manager = (SandboxPIServiceManager*)@new(4u);
-        std.me* handlers = (std.me*)@new(8u);
+        std.HandlerMap* handlers = (std.HandlerMap*)@new(8u);
         sbyte* services = (sbyte*)@new(224u);
         int* handleMessage = stackalloc int[28];
         // The head node of an empty map points at itself and is marked black and nil.
-        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.mi*)handlers), 1u);
+        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
         *(int*)head = (int)head;
         *(int*)((nint)head + 4) = (int)head;
         *(int*)((nint)head + 8) = (int)head;
@@ -4837,7 +4837,7 @@ internal partial class Module1
         {
             ServiceHandler* service = (ServiceHandler*)((nint)services + index * 8);
             *(int*)service = handleMessage[index];
-            InsertHandler((std.mi*)handlers, 5 + index * 2, service);
+            InsertHandler((std.HandlerTree*)handlers, 5 + index * 2, service);
         }
         return manager;
     }
@@ -4846,7 +4846,7 @@ internal partial class Module1
     /// Links a new node under the last node the key search passes. The tree is not rebalanced,
     /// which lookups do not need.
     /// </summary>
-    internal static unsafe void InsertHandler(std.mi* self, int key, ServiceHandler* handler)
+    internal static unsafe void InsertHandler(std.HandlerTree* self, int key, ServiceHandler* handler)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* parent = head;
@@ -4916,7 +4916,7 @@ internal partial class Module1
     /// equal.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeyFoundAt(std.mi* self, std.abz* _Bound, int* _Keyval)
+    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.abz* _Bound, int* _Keyval)
     {
         int flag;
         if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.mg*)((nint)_Bound + 16))))
@@ -5212,7 +5212,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* GetMapCompare(std.mi* self)
+    internal static unsafe std.ace* GetMapCompare(std.HandlerTree* self)
     {
         std.ace* result = GetCompareFromPair((std.acn*)self);
         return result;
