@@ -468,7 +468,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct mg
+    internal struct HandlerMapValue
     {
     }
 

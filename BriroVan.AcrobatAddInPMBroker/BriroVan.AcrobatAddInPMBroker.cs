@@ -2436,9 +2436,9 @@ internal partial class Module1
         DestroyMapNodes((std.HandlerTree*)self);
     }
 
-    internal static unsafe std.mg* GetMapValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapValue(std.mf* self)
     {
-        std.mg* result = ForwardMapValue(GetMapNodeValue(self));
+        std.HandlerMapValue* result = ForwardMapValue(GetMapNodeValue(self));
         return result;
     }
 
@@ -2490,7 +2490,7 @@ internal partial class Module1
         std.abz* node = (std.abz*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            if (LessInt(GetMapCompare(self), GetKeyPointer((std.mg*)((nint)node + 16)), _Keyval))
+            if (LessInt(GetMapCompare(self), GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)), _Keyval))
             {
                 node = (std.abz*)*(int*)((nint)node + 8);
             }
@@ -3649,15 +3649,15 @@ internal partial class Module1
         DestroyWideBuffer((std.WideStringVal._Bxty*)self);
     }
 
-    internal static unsafe std.mg* ForwardMapValue(std.mg* _Val)
+    internal static unsafe std.HandlerMapValue* ForwardMapValue(std.HandlerMapValue* _Val)
     {
-        std.mg* result = AddressOfMapValue(_Val);
+        std.HandlerMapValue* result = AddressOfMapValue(_Val);
         return result;
     }
 
-    internal static unsafe std.mg* GetMapNodeValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.mf* self)
     {
-        std.mg* result = GetNodeValue((std.mh*)self);
+        std.HandlerMapValue* result = GetNodeValue((std.mh*)self);
         return result;
     }
 
@@ -3978,9 +3978,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mg* GetNodeValue(std.mh* self)
+    internal static unsafe std.HandlerMapValue* GetNodeValue(std.mh* self)
     {
-        std.mg* result = (std.mg*)(*(int*)self + 16);
+        std.HandlerMapValue* result = (std.HandlerMapValue*)(*(int*)self + 16);
         return result;
     }
 
@@ -4471,9 +4471,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.mg* AddressOfMapValue(std.mg* _Val)
+    internal static unsafe std.HandlerMapValue* AddressOfMapValue(std.HandlerMapValue* _Val)
     {
-        std.mg* result = _Val;
+        std.HandlerMapValue* result = _Val;
         return result;
     }
 
@@ -4855,7 +4855,7 @@ internal partial class Module1
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             parent = node;
-            addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.mg*)((nint)node + 16)));
+            addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)));
             node = (std.abz*)*(int*)((nint)node + (addLeft ? 0 : 8));
         }
         CheckMapGrowth(self);
@@ -4919,7 +4919,7 @@ internal partial class Module1
     internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.abz* _Bound, int* _Keyval)
     {
         int flag;
-        if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.mg*)((nint)_Bound + 16))))
+        if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.HandlerMapValue*)((nint)_Bound + 16))))
         {
             flag = 1;
         }
@@ -5086,7 +5086,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.mg* _Ptr)
+    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.HandlerMapValue* _Ptr)
     {
     }
 
@@ -5295,7 +5295,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* GetKeyPointer(std.mg* _Val)
+    internal static unsafe int* GetKeyPointer(std.HandlerMapValue* _Val)
     {
         int* result = (int*)_Val;
         return result;
@@ -5360,7 +5360,7 @@ internal partial class Module1
 
     internal static unsafe void FreeMapNode(std.acd* _Al, std.abz* _Ptr)
     {
-        DestroyMapValue(_Al, AddressOfMapValue((std.mg*)((nint)_Ptr + 16)));
+        DestroyMapValue(_Al, AddressOfMapValue((std.HandlerMapValue*)((nint)_Ptr + 16)));
         FreeTreeNode(_Al, _Ptr);
     }
 
@@ -6159,7 +6159,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.mg* ConstructMapValuePiecewise(std.mg* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
+    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
     {
         *(int*)self = *GetTupleElement(ForwardTuple(_Val1));
         *(int*)((nint)self + 4) = 0;
