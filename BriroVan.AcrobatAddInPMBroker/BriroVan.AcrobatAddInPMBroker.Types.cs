@@ -266,19 +266,19 @@ namespace std
 {
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct cw
+    internal struct NarrowString
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct cx
+    internal struct WideString
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct em
+    internal struct NarrowStringVal
     {
         [StructLayout(LayoutKind.Explicit, Size = 16)]
         [NativeCppClass]
@@ -289,7 +289,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct el
+    internal struct WideStringVal
     {
         [StructLayout(LayoutKind.Explicit, Size = 16)]
         [NativeCppClass]
@@ -300,115 +300,115 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct ei
+    internal struct NarrowStringPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 24)]
     [NativeCppClass]
-    internal struct eh
+    internal struct WideStringPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct eq
+    internal struct CharAllocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ep
+    internal struct WideCharAllocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct abw
+    internal struct LongVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acq
+    internal struct LongVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ach
+    internal struct LongVectorPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct acf
+    internal struct LongAllocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct abv
+    internal struct ByteVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ada
+    internal struct ByteVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acj
+    internal struct ByteVectorPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acz
+    internal struct IntVector
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adg
+    internal struct IntVectorVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct ade
+    internal struct IntVectorPair
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct adc
+    internal struct IntAllocator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct adb
+    internal struct ByteIterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct kt
+    internal struct ByteIteratorBase
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct me
+    internal struct HandlerMap
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct mi
+    internal struct HandlerTree
     {
     }
 
@@ -468,7 +468,7 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct mg
+    internal struct HandlerMapValue
     {
     }
 
@@ -522,19 +522,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct acv
+    internal struct LongBackout
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adi
+    internal struct IntBackout
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 12)]
     [NativeCppClass]
-    internal struct adj
+    internal struct CharBackout
     {
     }
 
@@ -710,7 +710,7 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct la
+    internal struct Channel
     {
         [StructLayout(LayoutKind.Sequential, Size = 1184)]
         [NativeCppClass]
@@ -721,13 +721,13 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 1180)]
     [NativeCppClass]
-    internal struct acy
+    internal struct ArgList
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 48)]
     [NativeCppClass]
-    internal struct acx
+    internal struct Decoder
     {
         internal enum Result
         {
@@ -740,195 +740,195 @@ namespace ipc
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct mk
+    internal struct StopCLRSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct my
+    internal struct PleaseWaitSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct nm
+    internal struct DeleteLinkSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct oa
+    internal struct CopySvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct oq
+    internal struct PasteSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct pg
+    internal struct AddNoteSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct pv
+    internal struct AddIssueSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct qj
+    internal struct ShowVersionMessageSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct qx
+    internal struct SetLanguageSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct rl
+    internal struct GetLabelSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct rz
+    internal struct GetStringSizeSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct sn
+    internal struct StopHeartbeatTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct tc
+    internal struct StartHeartbeatTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct tr
+    internal struct StopTrackSavedFlagTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct uf
+    internal struct StartTrackSavedFlagTimerSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ut
+    internal struct CheckInDocumentSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct vi
+    internal struct CheckOutDocumentSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct vx
+    internal struct GetIHaveDocCheckedOutSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct wl
+    internal struct GetGroupIdSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct xa
+    internal struct GetWorkpaperIdSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct xo
+    internal struct NavigateToLinkInBrowserSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct yc
+    internal struct GetHyperlinkDataSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct yq
+    internal struct GetHyperlinksForWPSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ze
+    internal struct GetBtnStatus3SvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct zs
+    internal struct GetBtnStatus2SvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct aag
+    internal struct GetBtnTextSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct aau
+    internal struct ShutdownSvcInvoker
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct abi
+    internal struct InitSvcInvoker
     {
     }
 }
 
-namespace a
+namespace WideCharArrays
 {
     [StructLayout(LayoutKind.Sequential, Size = 4096)]
     [NativeCppClass]
-    internal struct jv
+    internal struct Chars2048
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4000)]
     [NativeCppClass]
-    internal struct acl
+    internal struct Chars2000
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 512)]
     [NativeCppClass]
-    internal struct ju
+    internal struct Chars256
     {
     }
 }
 
-namespace b
+namespace CrtImplementationDetails
 {
     internal enum Progress
     {
@@ -1040,7 +1040,7 @@ namespace msclr
 {
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct agw
+    internal struct auto_gcroot
     {
     }
 
@@ -1048,7 +1048,7 @@ namespace msclr
     {
         [StructLayout(LayoutKind.Sequential, Size = 4)]
         [NativeCppClass]
-        internal struct jl
+        internal struct char_buffer
         {
         }
     }
@@ -1110,7 +1110,7 @@ internal struct MsgDispatch
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct kz
+internal struct ServiceHandler
 {
 }
 
@@ -1206,13 +1206,13 @@ internal struct ICLRRuntimeHost
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct agx
+internal struct ManagedWrapperGcRoot
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ahb
+internal struct StringGcRoot
 {
 }
 

@@ -11,25 +11,25 @@ using System.Timers;
 internal partial class Module1
 {
     [FixedAddressValueType]
-    internal static b.Progress VtablesProgress;
+    internal static CrtImplementationDetails.Progress VtablesProgress;
 
     [FixedAddressValueType]
     internal static int UninitializeStarted;
 
     [FixedAddressValueType]
-    internal static b.Progress NativeProgress;
+    internal static CrtImplementationDetails.Progress NativeProgress;
 
     [FixedAddressValueType]
     internal static int ModuleInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress PerProcessProgress;
+    internal static CrtImplementationDetails.Progress PerProcessProgress;
 
     [FixedAddressValueType]
     internal static bool NativeInitialized;
 
     [FixedAddressValueType]
-    internal static b.Progress PerAppDomainProgress;
+    internal static CrtImplementationDetails.Progress PerAppDomainProgress;
 
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitend_app_domain;
@@ -46,21 +46,21 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static unsafe delegate*<void>* __onexitbegin_app_domain;
 
-    internal static unsafe delegate*<void>* bnx;
+    internal static unsafe delegate*<void>* __onexitbegin_m;
 
-    internal static unsafe delegate*<void>* bob;
+    internal static unsafe delegate*<void>* __onexitend_m;
 
-    internal static uint bny;
+    internal static uint __exit_list_size;
 
-    internal static int bnh;
+    internal static int AllDomainsCount;
 
-    internal static bool bne;
+    internal static bool NativeInitializedFromCctor;
 
-    internal static bool bng;
+    internal static bool DefaultDomainPerProcessInitialized;
 
-    internal static bool bnk;
+    internal static bool DefaultDomainNativeFromCctor;
 
-    internal static bool bnn;
+    internal static bool DefaultDomainNativeInitialized;
 
     internal static uint __scrt_native_dllmain_reason = uint.MaxValue;
 
@@ -78,9 +78,9 @@ internal partial class Module1
     /// <summary>
     /// AssemblyLoader's state: whether its handlers are attached, and the module handle.
     /// </summary>
-    internal static bool bhp;
+    internal static bool AssemblyLoaderRegistered;
 
-    internal static ulong bho;
+    internal static ulong AssemblyLoaderInstance;
 
     internal static uint __security_cookie;
 
@@ -107,7 +107,7 @@ internal partial class Module1
     {
         __security_init_cookie();
         int exitCode;
-        b.LanguageSupport languageSupport;
+        CrtImplementationDetails.LanguageSupport languageSupport;
         ConstructLanguageSupport(&languageSupport);
         try
         {
@@ -380,16 +380,16 @@ internal partial class Module1
     /// The service that the manager registered for a message id, or null.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe kz* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
+    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
     {
         std.mf where;
         std.mf end;
-        kz* result = null;
-        std.mi* handlers = (std.mi*)*(int*)p0;
+        ServiceHandler* result = null;
+        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)p0;
         FindInMap(handlers, &where, &p1);
         if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
         {
-            result = (kz*)*(int*)((nint)GetMapValue(&where) + 4);
+            result = (ServiceHandler*)*(int*)((nint)GetMapValue(&where) + 4);
         }
         return result;
     }
@@ -626,11 +626,11 @@ internal partial class Module1
     internal static unsafe int StartSandboxPIServer(HINSTANCE__* instance, ushort* commandLine)
     {
         int result = 1;
-        std.cx line;
-        std.cx pipeName;
+        std.WideString line;
+        std.WideString pipeName;
         RegisterAssemblyLoader((int)instance);
-        ConstructWidePairDefault((std.eh*)(&line), default(std._Zero_then_variadic_args_t));
-        ConstructWidePairDefault((std.eh*)(&pipeName), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)(&line), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)(&pipeName), default(std._Zero_then_variadic_args_t));
         AssignWideString(&line, commandLine);
         fixed (char* ipcEq = " --ipc=", procEq = " --proc=", space = " ", pipePrefix = "\\\\.\\pipe\\")
         {
@@ -646,7 +646,7 @@ internal partial class Module1
                     pipeEnd = WideStringSize(&line);
                 }
                 AssignWideString(&pipeName, (ushort*)pipePrefix);
-                chr(&pipeName, WideStringAt(&line, pipeAt), pipeEnd - pipeAt);
+                AppendWideString(&pipeName, WideStringAt(&line, pipeAt), pipeEnd - pipeAt);
                 // SYNCHRONIZE access, to wait for the plug-in's process to end.
                 void* parent = OpenProcess(1048576u, 0, (uint)_wtol(WideStringAt(&line, procAt + 8u)));
                 // Duplex, first instance only, overlapped; byte mode; one instance.
@@ -714,7 +714,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadAlloc(std.bad_alloc* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyBadArrayNewLength(std.bad_array_new_length* self)
@@ -742,7 +742,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadVariantAccess(std.bad_variant_access* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void* AllocateBytes(uint _Bytes)
@@ -815,7 +815,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyRuntimeError(std.runtime_error* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyRangeError(std.range_error* self)
@@ -835,12 +835,12 @@ internal partial class Module1
 
     internal static unsafe void DestroyBadCast(std.bad_cast* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyBadWeakPtr(std.bad_weak_ptr* self)
     {
-        bof((std.exception*)self);
+        DestroyException((std.exception*)self);
     }
 
     internal static unsafe void DestroyIosFailure(std.ios_base.failure* self)
@@ -858,29 +858,29 @@ internal partial class Module1
         AssemblyLoader.RegisterAssemblyLoader(instance);
     }
 
-    internal static unsafe void DestroyStringPair(std.ei* self)
+    internal static unsafe void DestroyStringPair(std.NarrowStringPair* self)
     {
-        DestroyStringVal((std.em*)self);
+        DestroyStringVal((std.NarrowStringVal*)self);
     }
 
-    internal static unsafe void DestroyStringVal(std.em* self)
+    internal static unsafe void DestroyStringVal(std.NarrowStringVal* self)
     {
-        DestroyStringBuffer((std.em._Bxty*)self);
+        DestroyStringBuffer((std.NarrowStringVal._Bxty*)self);
     }
 
-    internal static unsafe std.eq* GetStringAllocator(std.cw* self)
+    internal static unsafe std.CharAllocator* GetStringAllocator(std.NarrowString* self)
     {
-        std.eq* result = GetCharAllocatorFromPair((std.ei*)self);
+        std.CharAllocator* result = GetCharAllocatorFromPair((std.NarrowStringPair*)self);
         return result;
     }
 
-    internal static unsafe std.eq* GetStringAllocatorRef(std.cw* self)
+    internal static unsafe std.CharAllocator* GetStringAllocatorRef(std.NarrowString* self)
     {
-        std.eq* result = GetCharAllocatorFromPairRef((std.ei*)self);
+        std.CharAllocator* result = GetCharAllocatorFromPairRef((std.NarrowStringPair*)self);
         return result;
     }
 
-    internal static unsafe void DestroyStringBuffer(std.em._Bxty* self)
+    internal static unsafe void DestroyStringBuffer(std.NarrowStringVal._Bxty* self)
     {
     }
 
@@ -888,7 +888,7 @@ internal partial class Module1
     /// Returns the character data of a narrow string. Short strings keep their characters inside
     /// the object; long ones keep a heap pointer in the first four bytes.
     /// </summary>
-    internal static unsafe sbyte* GetStringPointer(std.em* self)
+    internal static unsafe sbyte* GetStringPointer(std.NarrowStringVal* self)
     {
         sbyte* pointer = (sbyte*)self;
         if (IsLargeString(self))
@@ -899,9 +899,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* CopyCharAllocator(std.eq* self, std.eq* _Al)
+    internal static unsafe std.CharAllocator* CopyCharAllocator(std.CharAllocator* self, std.CharAllocator* _Al)
     {
-        std.eq* result = self;
+        std.CharAllocator* result = self;
         return result;
     }
 
@@ -913,24 +913,24 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self, std.eq* other)
+    internal static unsafe std.CharAllocator* ConstructCharAllocator(std.CharAllocator* self, std.CharAllocator* other)
     {
         return self;
     }
 
-    internal static unsafe std.eq* GetCharAllocatorFromPair(std.ei* self)
+    internal static unsafe std.CharAllocator* GetCharAllocatorFromPair(std.NarrowStringPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.eq* GetCharAllocatorFromPairRef(std.ei* self)
+    internal static unsafe std.CharAllocator* GetCharAllocatorFromPairRef(std.NarrowStringPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
-    internal static unsafe void SwapStringProxy(std.cw* self, std.cw* _Right)
+    internal static unsafe void SwapStringProxy(std.NarrowString* self, std.NarrowString* _Right)
     {
         SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
     }
@@ -939,17 +939,17 @@ internal partial class Module1
     /// Capacity excludes the terminator, so one extra char is released. For example, capacity 15
     /// frees 16 bytes.
     /// </summary>
-    internal static unsafe void DeallocateString(std.eq* _Al, sbyte* _Old_ptr, uint _Capacity)
+    internal static unsafe void DeallocateString(std.CharAllocator* _Al, sbyte* _Old_ptr, uint _Capacity)
     {
         DeallocateChars(_Al, _Old_ptr, _Capacity + 1u);
     }
 
-    internal static unsafe void DestroyStringBufferPtr(std.em._Bxty* self)
+    internal static unsafe void DestroyStringBufferPtr(std.NarrowStringVal._Bxty* self)
     {
         DestroyCharPointer((sbyte**)self);
     }
 
-    internal static unsafe void CheckStringInvariants(std.em* self)
+    internal static unsafe void CheckStringInvariants(std.NarrowStringVal* self)
     {
     }
 
@@ -958,7 +958,7 @@ internal partial class Module1
     /// plus the terminator fit in the 16-byte inline buffer.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsLargeString(std.em* self)
+    internal static unsafe bool IsLargeString(std.NarrowStringVal* self)
     {
         int flag;
         if ((uint)(*(int*)((nint)self + 20)) > 15u)
@@ -996,9 +996,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DeallocateChars(std.eq* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe void DeallocateChars(std.CharAllocator* self, sbyte* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count);
+        DeallocateRaw((void*)_Ptr, _Count);
     }
 
     /// <summary>
@@ -1019,22 +1019,22 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* ForwardCharAllocator(std.eq* _Arg)
+    internal static unsafe std.CharAllocator* ForwardCharAllocator(std.CharAllocator* _Arg)
     {
-        std.eq* result = _Arg;
+        std.CharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.ei* ConstructStringPair(std.ei* self, std._One_then_variadic_args_t __unnamed000, std.eq* _Val1)
+    internal static unsafe std.NarrowStringPair* ConstructStringPair(std.NarrowStringPair* self, std._One_then_variadic_args_t __unnamed000, std.CharAllocator* _Val1)
     {
         ForwardCharAllocatorArg(_Val1);
-        brl((std.em*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
         return self;
     }
 
-    internal static unsafe std.em* ForwardStringVal(std.em* _Val)
+    internal static unsafe std.NarrowStringVal* ForwardStringVal(std.NarrowStringVal* _Val)
     {
-        std.em* result = _Val;
+        std.NarrowStringVal* result = _Val;
         return result;
     }
 
@@ -1054,20 +1054,20 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self, std.ep* other)
+    internal static unsafe std.WideCharAllocator* ConstructWideAllocator(std.WideCharAllocator* self, std.WideCharAllocator* other)
     {
         return self;
     }
 
-    internal static unsafe uint MaxCharAllocatorSize(std.eq* allocator)
+    internal static unsafe uint MaxCharAllocatorSize(std.CharAllocator* allocator)
     {
         uint result = uint.MaxValue;
         return result;
     }
 
-    internal static unsafe std.eq* ForwardCharAllocatorArg(std.eq* _Arg)
+    internal static unsafe std.CharAllocator* ForwardCharAllocatorArg(std.CharAllocator* _Arg)
     {
-        std.eq* result = _Arg;
+        std.CharAllocator* result = _Arg;
         return result;
     }
 
@@ -1075,7 +1075,7 @@ internal partial class Module1
     /// The terminator slot is added before allocating and removed afterwards, so the caller's
     /// capacity stays a character count. For example, a request for 20 allocates 21 and reports 20.
     /// </summary>
-    internal static unsafe sbyte* AllocateStringBuffer(std.eq* _Al, uint* _Capacity)
+    internal static unsafe sbyte* AllocateStringBuffer(std.CharAllocator* _Al, uint* _Capacity)
     {
         *(int*)_Capacity = *(int*)_Capacity + 1;
         sbyte* buffer = null;
@@ -1109,7 +1109,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* AllocateCharsAtLeast(std.eq* _Al, uint* _Count)
+    internal static unsafe sbyte* AllocateCharsAtLeast(std.CharAllocator* _Al, uint* _Count)
     {
         sbyte* result = AllocateChars(_Al, (uint)(*(int*)_Count));
         return result;
@@ -1121,7 +1121,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* AllocateChars(std.eq* self, uint _Count)
+    internal static unsafe sbyte* AllocateChars(std.CharAllocator* self, uint _Count)
     {
         sbyte* result = (sbyte*)AllocateRaw(GetCharByteSize(_Count));
         return result;
@@ -1169,7 +1169,7 @@ internal partial class Module1
         // If adding the pad wraps past uint.MaxValue, the size is rejected before any allocation.
         if (blockSize <= _Bytes)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         rawAddress = (uint)AllocateBytes(blockSize);
         if (rawAddress == 0u)
@@ -1188,7 +1188,7 @@ internal partial class Module1
     /// Releases what AllocateRaw gave. Blocks of 4096 bytes or more first go back to their raw
     /// address.
     /// </summary>
-    internal static unsafe void brh(void* _Ptr, uint _Bytes)
+    internal static unsafe void DeallocateRaw(void* _Ptr, uint _Bytes)
     {
         if (_Bytes >= 4096u)
         {
@@ -1197,17 +1197,17 @@ internal partial class Module1
         delete(_Ptr, _Bytes);
     }
 
-    internal static void bou()
+    internal static void ThrowBadArrayNewLength()
     {
         throw new OutOfMemoryException("bad array new length");
     }
 
-    internal static void bur()
+    internal static void ThrowMapTooLong()
     {
         throw new InvalidOperationException("map/set too long");
     }
 
-    internal static void cog()
+    internal static void ThrowInvalidStringPosition()
     {
         throw new ArgumentOutOfRangeException("_Off", "invalid string position");
     }
@@ -1222,7 +1222,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void bof(std.exception* self)
+    internal static unsafe void DestroyException(std.exception* self)
     {
         __std_exception_destroy((__std_exception_data*)((nint)self + 4));
     }
@@ -1230,7 +1230,7 @@ internal partial class Module1
     /// <summary>
     /// The reference count of a _bstr_t's shared data sits at offset 8.
     /// </summary>
-    internal static unsafe void bsd(int data)
+    internal static unsafe void AddRefBstrData(int data)
     {
         Interlocked.Increment(ref *(int*)(data + 8));
     }
@@ -1263,7 +1263,7 @@ internal partial class Module1
     {
         if (*(int*)self != 0)
         {
-            bsd(*(int*)self);
+            AddRefBstrData(*(int*)self);
         }
     }
 
@@ -1312,7 +1312,7 @@ internal partial class Module1
         BriroVanIntegrationWrapper* wrapper = ((CustomTimer)state)._tmIntegWrapperCustomTimer;
         if (wrapper != null)
         {
-            cyo(wrapper, wrapper);
+            CheckSavedFlag(wrapper, wrapper);
         }
     }
 
@@ -1321,7 +1321,7 @@ internal partial class Module1
     /// answers that the document has changes while it is not checked out to this user, the ticks
     /// stop and, once (the state word at 12), the user is asked to check the document out.
     /// </summary>
-    internal static unsafe void cyo(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
+    internal static unsafe void CheckSavedFlag(BriroVanIntegrationWrapper* self, BriroVanIntegrationWrapper* wrapper)
     {
         if (NativeMethods.Ask("IsDirty") > 0 && GetCheckInOutBtnsVisible(self) && !GetIHaveDocCheckedOut(self) && Interlocked.Exchange(ref *(int*)((nint)self + 12), 1) == 0)
         {
@@ -1351,7 +1351,7 @@ internal partial class Module1
     /// Hands the buffer to the caller and clears the holder, so FreeMarshalBuffer later deletes
     /// null and the caller becomes the owner.
     /// </summary>
-    internal static unsafe sbyte* ReleaseMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe sbyte* ReleaseMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         sbyte* result;
         sbyte* buffer = (sbyte*)*(int*)self;
@@ -1360,18 +1360,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* GetMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe sbyte* GetMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         sbyte* result = (sbyte*)*(int*)self;
         return result;
     }
 
-    internal static unsafe void FreeMarshalBuffer(msclr.interop.details.jl* self)
+    internal static unsafe void FreeMarshalBuffer(msclr.interop.details.char_buffer* self)
     {
         DeleteArray((void*)*(int*)self);
     }
 
-    internal static unsafe msclr.interop.details.jl* ConstructMarshalBuffer(msclr.interop.details.jl* self, uint _size)
+    internal static unsafe msclr.interop.details.char_buffer* ConstructMarshalBuffer(msclr.interop.details.char_buffer* self, uint _size)
     {
         sbyte* buffer = (sbyte*)NewArray(_size);
         *(int*)self = (int)buffer;
@@ -1500,14 +1500,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void GetNarrowString(ipc.WireType* self, std.cw* @out)
+    internal static unsafe void GetNarrowString(ipc.WireType* self, std.NarrowString* @out)
     {
-        CopyAssignNarrowString(@out, (std.cw*)((nint)self + 4));
+        CopyAssignNarrowString(@out, (std.NarrowString*)((nint)self + 4));
     }
 
-    internal static unsafe void GetWideString(ipc.WireType* self, std.cx* @out)
+    internal static unsafe void GetWideString(ipc.WireType* self, std.WideString* @out)
     {
-        CopyAssignWideString(@out, (std.cx*)((nint)self + 28));
+        CopyAssignWideString(@out, (std.WideString*)((nint)self + 28));
     }
 
     internal static unsafe void SetValue(ipc.WireType* self, int v)
@@ -1564,13 +1564,13 @@ internal partial class Module1
         }
         else
         {
-            AssignNarrowString((std.cw*)((nint)self + 4), pc);
+            AssignNarrowString((std.NarrowString*)((nint)self + 4), pc);
         }
     }
 
-    internal static unsafe void SetValue(ipc.WireType* self, std.cw* v)
+    internal static unsafe void SetValue(ipc.WireType* self, std.NarrowString* v)
     {
-        AssignNarrowString((std.cw*)((nint)self + 4), v);
+        AssignNarrowString((std.NarrowString*)((nint)self + 4), v);
     }
 
     /// <summary>
@@ -1585,13 +1585,13 @@ internal partial class Module1
         }
         else
         {
-            AssignWideString((std.cx*)((nint)self + 28), pc);
+            AssignWideString((std.WideString*)((nint)self + 28), pc);
         }
     }
 
-    internal static unsafe void SetValue(ipc.WireType* self, std.cx* v)
+    internal static unsafe void SetValue(ipc.WireType* self, std.WideString* v)
     {
-        AssignWideString((std.cx*)((nint)self + 28), v);
+        AssignWideString((std.WideString*)((nint)self + 28), v);
     }
 
     /// <summary>
@@ -1607,7 +1607,7 @@ internal partial class Module1
         }
         else
         {
-            cfn((std.cw*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
+            AssignNarrowChars((std.NarrowString*)((nint)self + 4), (sbyte*)*(int*)((nint)ba + 4), (uint)(*(int*)ba));
         }
     }
 
@@ -1619,9 +1619,9 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool BeginEncoding(ipc.Encoder* self, int count)
     {
-        ClearLongVector((std.abw*)self);
-        cet((std.abw*)self, (uint)(count * 5));
-        ceu((std.abw*)self, (uint)(count + 5));
+        ClearLongVector((std.LongVector*)self);
+        ReserveLongVector((std.LongVector*)self, (uint)(count * 5));
+        ResizeLongVector((std.LongVector*)self, (uint)(count + 5));
         *(int*)((nint)self + 12) = -1;
         // DecodeHeader rejects any message whose first slot is not this same constant, so the two
         // must stay in step.
@@ -1641,7 +1641,7 @@ internal partial class Module1
     internal static unsafe bool EndEncoding(ipc.Encoder* self)
     {
         AddInt(self, 1263685453);
-        btr(self, 1196310850ul);
+        AddSlot(self, 1196310850ul);
         WriteTotalSize(self);
         bool result = true;
         return result;
@@ -1653,10 +1653,10 @@ internal partial class Module1
     /// slots follow it then.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.cw* s, int tag)
+    internal static unsafe bool AddNarrowString(ipc.Encoder* self, std.NarrowString* s, int tag)
     {
         AddInt(self, tag | 0x40000000);
-        btr(self, NarrowStringSize(s));
+        AddSlot(self, NarrowStringSize(s));
         if (NarrowStringSize(s) != 0u)
         {
             AddNarrowChars(self, s);
@@ -1669,10 +1669,10 @@ internal partial class Module1
     /// The sign bit on the tag marks a wide string, the counterpart of bit 30 for narrow strings.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddWideString(ipc.Encoder* self, std.cx* s, int tag)
+    internal static unsafe bool AddWideString(ipc.Encoder* self, std.WideString* s, int tag)
     {
         AddInt(self, tag | int.MinValue);
-        btr(self, WideStringSize(s));
+        AddSlot(self, WideStringSize(s));
         if (WideStringSize(s) != 0u)
         {
             AddWideChars(self, s);
@@ -1687,14 +1687,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* GetEncodedBuffer(ipc.Encoder* self, uint* sz)
     {
-        *(int*)sz = (int)LongVectorSize((std.abw*)self) * 8;
-        void* result = (void*)LongVectorAt((std.abw*)self, 0u);
+        *(int*)sz = (int)LongVectorSize((std.LongVector*)self) * 8;
+        void* result = (void*)LongVectorAt((std.LongVector*)self, 0u);
         return result;
     }
 
     internal static unsafe void SetMessageId(ipc.Encoder* self, int id)
     {
-        *LongVectorAt((std.abw*)self, 1u) = id;
+        *LongVectorAt((std.LongVector*)self, 1u) = id;
     }
 
     /// <summary>
@@ -1705,12 +1705,12 @@ internal partial class Module1
     {
         int slot = *(int*)((nint)self + 12) + 1;
         *(int*)((nint)self + 12) = slot;
-        *LongVectorAt((std.abw*)self, (uint)slot) = v;
+        *LongVectorAt((std.LongVector*)self, (uint)slot) = v;
     }
 
     internal static unsafe void WriteTotalSize(ipc.Encoder* self)
     {
-        *(ulong*)LongVectorAt((std.abw*)self, 3u) = LongVectorSize((std.abw*)self);
+        *(ulong*)LongVectorAt((std.LongVector*)self, 3u) = LongVectorSize((std.LongVector*)self);
     }
 
     /// <summary>
@@ -1789,7 +1789,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void* DeletePipeTransport(PipeTransportWithMessagePump* self, uint flags)
     {
-        bty(self);
+        DestroyPipeTransport(self);
         if ((flags & 1u) != 0u)
         {
             delete((void*)self, 20u);
@@ -1801,9 +1801,9 @@ internal partial class Module1
     /// <summary>
     /// The transport is the pipe (offset 0) with its receive buffer (offset 8).
     /// </summary>
-    internal static unsafe void bty(PipeTransportWithMessagePump* self)
+    internal static unsafe void DestroyPipeTransport(PipeTransportWithMessagePump* self)
     {
-        DestroyByteVector((std.abv*)((nint)self + 8));
+        DestroyByteVector((std.ByteVector*)((nint)self + 8));
         DestroyPipeWin((PipeWinWithMessagePump*)self);
     }
 
@@ -1824,7 +1824,7 @@ internal partial class Module1
     /// <summary>
     /// Answers every unrecognised message with uint.MaxValue.
     /// </summary>
-    internal static unsafe uint OnBadMessage(BadMessageRecv* self, int __unnamed000, ipc.la* __unnamed001, ipc.WireType** args, int __unnamed003)
+    internal static unsafe uint OnBadMessage(BadMessageRecv* self, int __unnamed000, ipc.Channel* __unnamed001, ipc.WireType** args, int __unnamed003)
     {
         uint result = uint.MaxValue;
         return result;
@@ -1834,17 +1834,17 @@ internal partial class Module1
     /// Ids with no registered handler fall back to the dispatcher itself as the default handler, so
     /// a result is never null.
     /// </summary>
-    internal static unsafe kz* FindMessageHandler(MsgDispatch* self, int msg_id)
+    internal static unsafe ServiceHandler* FindMessageHandler(MsgDispatch* self, int msg_id)
     {
-        kz* result;
-        kz* handler = btv(msg_id);
+        ServiceHandler* result;
+        ServiceHandler* handler = FindRegisteredService(msg_id);
         if (handler != null)
         {
             result = handler;
         }
         else
         {
-            result = (kz*)self;
+            result = (ServiceHandler*)self;
         }
         return result;
     }
@@ -1852,7 +1852,7 @@ internal partial class Module1
     /// <summary>
     /// The service registered for a message id, or null.
     /// </summary>
-    internal static unsafe kz* btv(int msg_id)
+    internal static unsafe ServiceHandler* FindRegisteredService(int msg_id)
     {
         return GetServiceHandler(g_service_manager, msg_id);
     }
@@ -1921,7 +1921,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ld* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1933,7 +1933,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(le* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1945,7 +1945,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lf* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1957,25 +1957,25 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg2(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg3(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg4(lg* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1987,7 +1987,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lh* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -1999,7 +1999,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(li* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2011,7 +2011,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lj* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2023,7 +2023,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lk* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2035,7 +2035,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ll* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2047,7 +2047,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lm* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2059,7 +2059,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ln* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2071,7 +2071,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lo* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2083,7 +2083,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lp* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2095,7 +2095,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lq* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2107,7 +2107,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lr* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2119,7 +2119,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ls* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2131,13 +2131,13 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lt* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
     internal static unsafe int ReadIntArg2(lt* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2149,7 +2149,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lu* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2161,7 +2161,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lv* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2173,7 +2173,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lw* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2185,7 +2185,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lx* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2197,7 +2197,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ly* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2209,7 +2209,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(lz* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2221,7 +2221,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(ma* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2233,7 +2233,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(mb* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2245,7 +2245,7 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(mc* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
@@ -2257,188 +2257,188 @@ internal partial class Module1
 
     internal static unsafe int ReadIntArg(md* self)
     {
-        int result = btc((ipc.WireType*)*(int*)self);
+        int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerInitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerInitSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         // Each service handler keeps its invoker 5 bytes into the object, so every HandleMessage
         // forwards from that offset.
-        uint result = InvokeService((ipc.abi*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.InitSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShutdownSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.aau*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.ShutdownSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnTextSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.aag*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnTextSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus2Svc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.zs*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnStatus2SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetBtnStatus3Svc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.ze*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetBtnStatus3SvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinksForWPSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.yq*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetHyperlinksForWPSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetHyperlinkDataSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.yc*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetHyperlinkDataSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerNavigateToLinkInBrowserSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.xo*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.NavigateToLinkInBrowserSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetWorkpaperIdSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.xa*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetWorkpaperIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetGroupIdSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.wl*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetGroupIdSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetIHaveDocCheckedOutSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.vx*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetIHaveDocCheckedOutSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckOutDocumentSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.vi*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CheckOutDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCheckInDocumentSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.ut*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CheckInDocumentSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartTrackSavedFlagTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.uf*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StartTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopTrackSavedFlagTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.tr*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopTrackSavedFlagTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStartHeartbeatTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.tc*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StartHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopHeartbeatTimerSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.sn*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopHeartbeatTimerSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetStringSizeSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.rz*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetStringSizeSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerGetLabelSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.rl*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.GetLabelSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerSetLanguageSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.qx*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.SetLanguageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerShowVersionMessageSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.qj*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.ShowVersionMessageSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddIssueSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.pv*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.AddIssueSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerAddNoteSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.pg*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.AddNoteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPasteSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.oq*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.PasteSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerCopySvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.oa*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.CopySvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerDeleteLinkSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.nm*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.DeleteLinkSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerPleaseWaitSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.my*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.PleaseWaitSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint HandleMessage(BriroVanPMBrokerStopCLRSvc* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = InvokeService((ipc.mk*)((nint)self + 5), msg_id, ch, args, count);
+        uint result = InvokeService((ipc.StopCLRSvcInvoker*)((nint)self + 5), msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe void DestroyHandlerMap(std.me* self)
+    internal static unsafe void DestroyHandlerMap(std.HandlerMap* self)
     {
-        DestroyMapNodes((std.mi*)self);
+        DestroyMapNodes((std.HandlerTree*)self);
     }
 
-    internal static unsafe std.mg* GetMapValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapValue(std.mf* self)
     {
-        std.mg* result = ForwardMapValue(GetMapNodeValue(self));
+        std.HandlerMapValue* result = ForwardMapValue(GetMapNodeValue(self));
         return result;
     }
 
@@ -2458,14 +2458,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* FindInMap(std.mi* self, std.mf* where, int* _Keyval)
+    internal static unsafe std.mf* FindInMap(std.HandlerTree* self, std.mf* where, int* _Keyval)
     {
-        ConstructMapIterator(where, clp(self, _Keyval), GetMapHead(self));
+        ConstructMapIterator(where, FindMapNode(self, _Keyval), GetMapHead(self));
         std.mf* result = where;
         return result;
     }
 
-    internal static unsafe std.mf* MapEnd(std.mi* self, std.mf* where)
+    internal static unsafe std.mf* MapEnd(std.HandlerTree* self, std.mf* where)
     {
         std.aca* head = GetMapHead(self);
         ConstructMapIterator(where, (std.abz*)*(int*)head, head);
@@ -2473,24 +2473,24 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyMapNodes(std.mi* self)
+    internal static unsafe void DestroyMapNodes(std.HandlerTree* self)
     {
         std.aca* head = GetMapHead(self);
-        clq(head, GetNodeAllocator(self));
+        FreeMapTree(head, GetNodeAllocator(self));
     }
 
     /// <summary>
     /// The node holding the key, or the head node when there is none: a lower-bound search, then
     /// a check that the bound's key is not greater.
     /// </summary>
-    internal static unsafe std.abz* clp(std.mi* self, int* _Keyval)
+    internal static unsafe std.abz* FindMapNode(std.HandlerTree* self, int* _Keyval)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* bound = head;
         std.abz* node = (std.abz*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            if (LessInt(GetMapCompare(self), GetKeyPointer((std.mg*)((nint)node + 16)), _Keyval))
+            if (LessInt(GetMapCompare(self), GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)), _Keyval))
             {
                 node = (std.abz*)*(int*)((nint)node + 8);
             }
@@ -2511,7 +2511,7 @@ internal partial class Module1
     /// Frees every node and then the head. A node whose left side is not empty is first rotated
     /// under its left child, so the walk needs no stack.
     /// </summary>
-    internal static unsafe void clq(std.aca* self, std.acd* _Al)
+    internal static unsafe void FreeMapTree(std.aca* self, std.acd* _Al)
     {
         std.abz* head = (std.abz*)*(int*)self;
         std.abz* node = (std.abz*)*(int*)((nint)head + 4);
@@ -2534,7 +2534,7 @@ internal partial class Module1
         DeallocateNode(_Al, head, 1u);
     }
 
-    internal static unsafe uint cny(std.mi* self)
+    internal static unsafe uint MaxMapSize(std.HandlerTree* self)
     {
         uint result = LimitToDifferenceType(MaxNodeAllocatorSize(GetNodeAllocator(self)));
         return result;
@@ -2544,171 +2544,171 @@ internal partial class Module1
     /// Each InvokeService overload hands the call to the matching service body with the arguments
     /// unchanged.
     /// </summary>
-    internal static unsafe uint InvokeService(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgd(self, msg_id, ch, args, count);
+        uint result = ServeStopCLR(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cge(self, msg_id, ch, args, count);
+        uint result = ServePleaseWait(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgf(self, msg_id, ch, args, count);
+        uint result = ServeDeleteLink(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CopySvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgg(self, msg_id, ch, args, count);
+        uint result = ServeCopy(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.PasteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgh(self, msg_id, ch, args, count);
+        uint result = ServePaste(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgi(self, msg_id, ch, args, count);
+        uint result = ServeAddNote(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgj(self, msg_id, ch, args, count);
+        uint result = ServeAddIssue(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgk(self, msg_id, ch, args, count);
+        uint result = ServeShowVersionMessage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgl(self, msg_id, ch, args, count);
+        uint result = ServeSetLanguage(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgm(self, msg_id, ch, args, count);
+        uint result = ServeGetLabel(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgn(self, msg_id, ch, args, count);
+        uint result = ServeGetStringSize(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgo(self, msg_id, ch, args, count);
+        uint result = ServeStopHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgp(self, msg_id, ch, args, count);
+        uint result = ServeStartHeartbeatTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgq(self, msg_id, ch, args, count);
+        uint result = ServeStopTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgr(self, msg_id, ch, args, count);
+        uint result = ServeStartTrackSavedFlagTimer(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgs(self, msg_id, ch, args, count);
+        uint result = ServeCheckInDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgt(self, msg_id, ch, args, count);
+        uint result = ServeCheckOutDocument(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgu(self, msg_id, ch, args, count);
+        uint result = ServeGetIHaveDocCheckedOut(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgv(self, msg_id, ch, args, count);
+        uint result = ServeGetGroupId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgw(self, msg_id, ch, args, count);
+        uint result = ServeGetWorkpaperId(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgx(self, msg_id, ch, args, count);
+        uint result = ServeNavigateToLinkInBrowser(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgy(self, msg_id, ch, args, count);
+        uint result = ServeGetHyperlinkData(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cgz(self, msg_id, ch, args, count);
+        uint result = ServeGetHyperlinksForWP(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = cha(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnStatus3(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = chb(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnStatus2(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = chc(self, msg_id, ch, args, count);
+        uint result = ServeGetBtnText(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = chd(self, msg_id, ch, args, count);
+        uint result = ServeShutdown(self, msg_id, ch, args, count);
         return result;
     }
 
-    internal static unsafe uint InvokeService(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint InvokeService(ipc.InitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        uint result = che(self, msg_id, ch, args, count);
+        uint result = ServeInit(self, msg_id, ch, args, count);
         return result;
     }
 
@@ -2723,9 +2723,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.cx* @out)
+    internal static unsafe ushort* ReadWideArg(ipc.WireType** args, int index, std.WideString* @out)
     {
-        ConstructWidePairDefault((std.eh*)@out, default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)@out, default(std._Zero_then_variadic_args_t));
         GetWideString((ipc.WireType*)*(int*)((nint)args + index * 4), @out);
         ushort* result = WideStringCStr(@out);
         return result;
@@ -2737,14 +2737,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void BeginResults(ipc.Encoder* self, int count)
     {
-        ConstructLongVectorPair((std.ach*)self, default(std._Zero_then_variadic_args_t));
+        ConstructLongVectorPair((std.LongVectorPair*)self, default(std._Zero_then_variadic_args_t));
         BeginEncoding(self, count);
     }
 
     internal static unsafe void AddIntResult(ipc.Encoder* self, int value)
     {
         AddInt(self, 1);
-        btr(self, (ulong)value);
+        AddSlot(self, (ulong)value);
     }
 
     internal static unsafe void AddWideResult(ipc.Encoder* self, ushort* value)
@@ -2752,19 +2752,19 @@ internal partial class Module1
         if (value == null)
         {
             AddInt(self, 9);
-            btr(self, ulong.MaxValue);
+            AddSlot(self, ulong.MaxValue);
         }
         else
         {
-            std.cx text;
-            ConstructWidePairDefault((std.eh*)(&text), default(std._Zero_then_variadic_args_t));
+            std.WideString text;
+            ConstructWidePairDefault((std.WideStringPair*)(&text), default(std._Zero_then_variadic_args_t));
             AssignWideString(&text, value);
             AddWideString(self, &text, 7);
             DestroyWideString(&text);
         }
     }
 
-    internal static unsafe uint SendResults(ipc.la* ch, int msg_id, ipc.Encoder* results)
+    internal static unsafe uint SendResults(ipc.Channel* ch, int msg_id, ipc.Encoder* results)
     {
         uint size;
         EndEncoding(results);
@@ -2775,7 +2775,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint SendIntResult(ipc.la* ch, int msg_id, int value)
+    internal static unsafe uint SendIntResult(ipc.Channel* ch, int msg_id, int value)
     {
         ipc.Encoder results;
         BeginResults(&results, 1);
@@ -2787,7 +2787,7 @@ internal partial class Module1
     /// <summary>
     /// Sends a string the managed wrapper copied for native code, then releases the copy.
     /// </summary>
-    internal static unsafe uint SendWideResult(ipc.la* ch, int msg_id, ushort* value)
+    internal static unsafe uint SendWideResult(ipc.Channel* ch, int msg_id, ushort* value)
     {
         ipc.Encoder results;
         BeginResults(&results, 1);
@@ -2800,9 +2800,9 @@ internal partial class Module1
     /// <summary>
     /// For the services that take one string and answer 0 once the forwarder has run.
     /// </summary>
-    internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
+    internal static unsafe uint CallWithWideArg(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, ipc.WireType** args, int count, delegate*<BriroVanIntegrationWrapper*, ushort*, void> forwarder)
     {
-        std.cx text;
+        std.WideString text;
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
             return uint.MaxValue;
@@ -2816,7 +2816,7 @@ internal partial class Module1
     /// <summary>
     /// For the services that take only the placeholder argument and answer 0.
     /// </summary>
-    internal static unsafe uint CallWithoutArg(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
+    internal static unsafe uint CallWithoutArg(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, int count, delegate*<BriroVanIntegrationWrapper*, void> forwarder)
     {
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
@@ -2830,7 +2830,7 @@ internal partial class Module1
     /// <summary>
     /// For the services that take only the placeholder argument and answer one string.
     /// </summary>
-    internal static unsafe uint SendWideResultOf(MessageHandler* self, int msg_id, int id, ipc.la* ch, int count, delegate*<BriroVanIntegrationWrapper*, ushort*> forwarder)
+    internal static unsafe uint SendWideResultOf(MessageHandler* self, int msg_id, int id, ipc.Channel* ch, int count, delegate*<BriroVanIntegrationWrapper*, ushort*> forwarder)
     {
         if (!ServiceCallFits(self, msg_id, id, count, 1))
         {
@@ -2859,10 +2859,10 @@ internal partial class Module1
     /// Init(path, language): makes the document's wrapper, which connects to the server for the
     /// document at path. Answers 1.
     /// </summary>
-    internal static unsafe uint che(ipc.abi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeInit(ipc.InitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
-        std.cx lang;
+        std.WideString path;
+        std.WideString lang;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 5, count, 2))
         {
             return uint.MaxValue;
@@ -2870,7 +2870,7 @@ internal partial class Module1
         ReleaseIntegrationWrapper();
         BriroVanIntegrationWrapper* wrapper = (BriroVanIntegrationWrapper*)@new(4160u);
         memset((void*)wrapper, 0, 4160u);
-        CopyWideString((a.jv*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
+        CopyWideString((WideCharArrays.Chars2048*)((nint)wrapper + 64), ReadWideArg(args, 0, &path));
         // The wrapper keeps the language pointer, so it gets a copy of its own.
         ConstructIntegrationWrapper(wrapper, _wcsdup(ReadWideArg(args, 1, &lang)));
         g_integration_wrapper = wrapper;
@@ -2880,7 +2880,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint chd(ipc.aau* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShutdown(ipc.ShutdownSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 7, count, 1))
         {
@@ -2895,7 +2895,7 @@ internal partial class Module1
     /// <summary>
     /// Answers the captions of the issue and note buttons.
     /// </summary>
-    internal static unsafe uint chc(ipc.aag* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnText(ipc.GetBtnTextSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 9, count, 1))
@@ -2917,7 +2917,7 @@ internal partial class Module1
     /// Answers the issue button's enabled and visible states, the note button's and the hyperlink
     /// buttons' visible states.
     /// </summary>
-    internal static unsafe uint chb(ipc.zs* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus2(ipc.GetBtnStatus2SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 11, count, 1))
@@ -2937,7 +2937,7 @@ internal partial class Module1
     /// Answers the visible states of the check-in/out buttons, and whether the server acknowledges
     /// saves.
     /// </summary>
-    internal static unsafe uint cha(ipc.ze* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetBtnStatus3(ipc.GetBtnStatus3SvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 13, count, 1))
@@ -2957,7 +2957,7 @@ internal partial class Module1
     /// Answers the number of the working paper's links and the link the document was opened at,
     /// if any. The links themselves are read one by one with GetHyperlinkData.
     /// </summary>
-    internal static unsafe uint cgz(ipc.yq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinksForWP(ipc.GetHyperlinksForWPSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 15, count, 1))
@@ -2978,7 +2978,7 @@ internal partial class Module1
     /// GetHyperlinkData(index): answers that link's guid, label and workflow state; nulls and
     /// state 0 for an index out of range.
     /// </summary>
-    internal static unsafe uint cgy(ipc.yc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         li reader;
         ipc.Encoder results;
@@ -3009,25 +3009,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgx(ipc.xo* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeNavigateToLinkInBrowser(ipc.NavigateToLinkInBrowserSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 19, ch, args, count, &NavigateToLinkInBrowser);
         return result;
     }
 
-    internal static unsafe uint cgw(ipc.xa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetWorkpaperId(ipc.GetWorkpaperIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 21, ch, count, &GetWorkpaperId);
         return result;
     }
 
-    internal static unsafe uint cgv(ipc.wl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetGroupId(ipc.GetGroupIdSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = SendWideResultOf((MessageHandler*)self, msg_id, 23, ch, count, &GetGroupId);
         return result;
     }
 
-    internal static unsafe uint cgu(ipc.vx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetIHaveDocCheckedOut(ipc.GetIHaveDocCheckedOutSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 25, count, 1))
         {
@@ -3040,9 +3040,9 @@ internal partial class Module1
     /// <summary>
     /// CheckOutDocument(path): answers the checkout's immediate result.
     /// </summary>
-    internal static unsafe uint cgt(ipc.vi* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckOutDocument(ipc.CheckOutDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
+        std.WideString path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 27, count, 1))
         {
             return uint.MaxValue;
@@ -3056,9 +3056,9 @@ internal partial class Module1
     /// <summary>
     /// CheckInDocument(path): answers whether the check-in may proceed.
     /// </summary>
-    internal static unsafe uint cgs(ipc.ut* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCheckInDocument(ipc.CheckInDocumentSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx path;
+        std.WideString path;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 29, count, 1))
         {
             return uint.MaxValue;
@@ -3069,25 +3069,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgr(ipc.uf* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartTrackSavedFlagTimer(ipc.StartTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 31, ch, count, &StartTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint cgq(ipc.tr* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopTrackSavedFlagTimer(ipc.StopTrackSavedFlagTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 33, ch, count, &StopTrackSavedFlagTimer);
         return result;
     }
 
-    internal static unsafe uint cgp(ipc.tc* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStartHeartbeatTimer(ipc.StartHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 35, ch, count, &StartHeartbeatTimer);
         return result;
     }
 
-    internal static unsafe uint cgo(ipc.sn* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopHeartbeatTimer(ipc.StopHeartbeatTimerSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithoutArg((MessageHandler*)self, msg_id, 37, ch, count, &StopHeartbeatTimer);
         return result;
@@ -3097,11 +3097,11 @@ internal partial class Module1
     /// GetStringSize(text, font name, font height): answers the width and height for the screen's
     /// DPI, then the measured width and height.
     /// </summary>
-    internal static unsafe uint cgn(ipc.rz* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         lt reader;
-        std.cx text;
-        std.cx fontName;
+        std.WideString text;
+        std.WideString fontName;
         ipc.Encoder results;
         int width, height, widthActual, heightActual;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 39, count, 3))
@@ -3124,9 +3124,9 @@ internal partial class Module1
     /// <summary>
     /// GetLabel(id): answers the localized text for a resource id.
     /// </summary>
-    internal static unsafe uint cgm(ipc.rl* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeGetLabel(ipc.GetLabelSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        std.cx id;
+        std.WideString id;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 41, count, 1))
         {
             return uint.MaxValue;
@@ -3137,7 +3137,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgl(ipc.qx* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeSetLanguage(ipc.SetLanguageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 43, ch, args, count, &SetLanguage);
         return result;
@@ -3146,7 +3146,7 @@ internal partial class Module1
     /// <summary>
     /// Shows the server's version message, when it has one.
     /// </summary>
-    internal static unsafe uint cgk(ipc.qj* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeShowVersionMessage(ipc.ShowVersionMessageSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 45, count, 1))
         {
@@ -3162,31 +3162,31 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint cgj(ipc.pv* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddIssue(ipc.AddIssueSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 47, ch, args, count, &AddIssue);
         return result;
     }
 
-    internal static unsafe uint cgi(ipc.pg* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeAddNote(ipc.AddNoteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 49, ch, args, count, &AddNote);
         return result;
     }
 
-    internal static unsafe uint cgh(ipc.oq* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePaste(ipc.PasteSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 51, ch, args, count, &Paste);
         return result;
     }
 
-    internal static unsafe uint cgg(ipc.oa* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeCopy(ipc.CopySvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 53, ch, args, count, &Copy);
         return result;
     }
 
-    internal static unsafe uint cgf(ipc.nm* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeDeleteLink(ipc.DeleteLinkSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         uint result = CallWithWideArg((MessageHandler*)self, msg_id, 55, ch, args, count, &DeleteLink);
         return result;
@@ -3196,11 +3196,11 @@ internal partial class Module1
     /// PleaseWait(show, window class, window name): shows the please-wait window over the named
     /// window when show is not 0, and hides it otherwise.
     /// </summary>
-    internal static unsafe uint cge(ipc.my* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         mc reader;
-        std.cx className;
-        std.cx windowName;
+        std.WideString className;
+        std.WideString windowName;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 57, count, 3))
         {
             return uint.MaxValue;
@@ -3223,7 +3223,7 @@ internal partial class Module1
     /// <summary>
     /// The plug-in is done with the managed side: the assembly loader's handlers come off.
     /// </summary>
-    internal static unsafe uint cgd(ipc.mk* self, int msg_id, ipc.la* ch, ipc.WireType** args, int count)
+    internal static unsafe uint ServeStopCLR(ipc.StopCLRSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 59, count, 1))
         {
@@ -3237,14 +3237,14 @@ internal partial class Module1
     /// <summary>
     /// A new channel starts with -1 at offset 4, the not-yet-set value.
     /// </summary>
-    internal static unsafe ipc.la* ConstructChannel(ipc.la* self, PipeTransportWithMessagePump* transport)
+    internal static unsafe ipc.Channel* ConstructChannel(ipc.Channel* self, PipeTransportWithMessagePump* transport)
     {
         *(int*)self = (int)transport;
         *(int*)((nint)self + 4) = -1;
         return self;
     }
 
-    internal static unsafe void DestroyByteVector(std.abv* self)
+    internal static unsafe void DestroyByteVector(std.ByteVector* self)
     {
         FreeByteVector(self);
     }
@@ -3253,26 +3253,26 @@ internal partial class Module1
     /// No bounds check. The index must be below LongVectorSize or the write lands outside the
     /// vector.
     /// </summary>
-    internal static unsafe long* LongVectorAt(std.abw* self, uint _Pos)
+    internal static unsafe long* LongVectorAt(std.LongVector* self, uint _Pos)
     {
         long* result;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         result = (long*)(*(int*)data + (int)(_Pos * 8u));
         return result;
     }
 
-    internal static unsafe uint LongVectorSize(std.abw* self)
+    internal static unsafe uint LongVectorSize(std.LongVector* self)
     {
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         // Byte distance shifted right by 3 gives the count of 8-byte elements.
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 3);
         return result;
     }
 
-    internal static unsafe void ClearLongVector(std.abw* self)
+    internal static unsafe void ClearLongVector(std.LongVector* self)
     {
         long** last, first;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         if (*(int*)first != *(int*)last)
@@ -3283,27 +3283,27 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void PushBackLong(std.abw* self, long* _Val)
+    internal static unsafe void PushBackLong(std.LongVector* self, long* _Val)
     {
         EmplaceBackLong(self, ForwardLong(_Val));
     }
 
-    internal static unsafe void DestroyLongVector(std.abw* self)
+    internal static unsafe void DestroyLongVector(std.LongVector* self)
     {
         FreeLongVector(self);
     }
 
-    internal static unsafe void CopyAssignWideString(std.cx* self, std.cx* _Right)
+    internal static unsafe void CopyAssignWideString(std.WideString* self, std.WideString* _Right)
     {
         if ((nint)self != (nint)AddressOfWideString(_Right))
         {
             CopyAssignWideAllocator(GetWideAllocatorRef(self), GetWideAllocatorRef(_Right));
-            cho(self, _Right);
+            AssignWideChars(self, _Right);
         }
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsWideStringEmpty(std.cx* self)
+    internal static unsafe bool IsWideStringEmpty(std.WideString* self)
     {
         int flag;
         if (*(int*)((nint)self + 16) == 0)
@@ -3322,79 +3322,79 @@ internal partial class Module1
     /// Shrinking truncates. Growing appends (new - old) copies of _Ch. For example, size 3 resized
     /// to 5 adds two _Ch.
     /// </summary>
-    internal static unsafe void ResizeWideString(std.cx* self, uint _New_size, ushort _Ch)
+    internal static unsafe void ResizeWideString(std.WideString* self, uint _New_size, ushort _Ch)
     {
         uint oldSize = WideStringSize(self);
         if (_New_size <= oldSize)
         {
-            chn(self, _New_size);
+            SetWideStringSize(self, _New_size);
         }
         else
         {
-            chr(self, _New_size - oldSize, _Ch);
+            AppendWideString(self, _New_size - oldSize, _Ch);
         }
     }
 
-    internal static unsafe uint WideStringSize(std.cx* self)
+    internal static unsafe uint WideStringSize(std.WideString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe ushort* WideStringCStr(std.cx* self)
+    internal static unsafe ushort* WideStringCStr(std.WideString* self)
     {
-        ushort* result = GetWidePointer((std.el*)self);
+        ushort* result = GetWidePointer((std.WideStringVal*)self);
         return result;
     }
 
-    internal static unsafe ushort* WideStringAt(std.cx* self, uint _Off)
+    internal static unsafe ushort* WideStringAt(std.WideString* self, uint _Off)
     {
-        ushort* result = (ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Off * 2u));
+        ushort* result = (ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(_Off * 2u));
         return result;
     }
 
-    internal static unsafe ushort* WideStringAtConst(std.cx* self, uint _Off)
+    internal static unsafe ushort* WideStringAtConst(std.WideString* self, uint _Off)
     {
-        ushort* result = (ushort*)((nint)GetWidePointerConst((std.el*)self) + (int)(_Off * 2u));
+        ushort* result = (ushort*)((nint)GetWidePointerConst((std.WideStringVal*)self) + (int)(_Off * 2u));
         return result;
     }
 
-    internal static unsafe std.cx* AssignWideString(std.cx* self, ushort* _Ptr)
+    internal static unsafe std.WideString* AssignWideString(std.WideString* self, ushort* _Ptr)
     {
-        std.cx* result = chp(self, _Ptr);
+        std.WideString* result = AssignWideChars(self, _Ptr);
         return result;
     }
 
-    internal static unsafe std.cx* AssignWideString(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AssignWideString(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result;
+        std.WideString* result;
         if ((nint)self == (nint)AddressOfWideStringConst(_Right))
         {
             result = self;
         }
         else
         {
-            std.ep* rightAllocator;
-            std.ep* leftAllocator = GetWideAllocatorRef(self);
+            std.WideCharAllocator* rightAllocator;
+            std.WideCharAllocator* leftAllocator = GetWideAllocatorRef(self);
             rightAllocator = GetWideAllocator(_Right);
             AssignWideAllocator(leftAllocator, rightAllocator);
-            chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignWideChars(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
     }
 
-    internal static unsafe void CopyAssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe void CopyAssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
         if ((nint)self != (nint)AddressOfNarrowString(_Right))
         {
             CopyAssignCharAllocator(GetStringAllocatorRef(self), GetStringAllocatorRef(_Right));
-            chy(self, _Right);
+            AssignNarrowChars(self, _Right);
         }
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsNarrowStringEmpty(std.cw* self)
+    internal static unsafe bool IsNarrowStringEmpty(std.NarrowString* self)
     {
         int flag;
         if (*(int*)((nint)self + 16) == 0)
@@ -3409,82 +3409,82 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe uint NarrowStringSize(std.cw* self)
+    internal static unsafe uint NarrowStringSize(std.NarrowString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe uint NarrowStringLength(std.cw* self)
+    internal static unsafe uint NarrowStringLength(std.NarrowString* self)
     {
         uint result = (uint)(*(int*)((nint)self + 16));
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringCStr(std.cw* self)
+    internal static unsafe sbyte* NarrowStringCStr(std.NarrowString* self)
     {
-        sbyte* result = GetStringPointer((std.em*)self);
+        sbyte* result = GetStringPointer((std.NarrowStringVal*)self);
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringAtConst(std.cw* self, uint _Off)
+    internal static unsafe sbyte* NarrowStringAtConst(std.NarrowString* self, uint _Off)
     {
-        sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.em*)self) + (int)_Off);
+        sbyte* result = (sbyte*)((nint)GetStringPointerConst((std.NarrowStringVal*)self) + (int)_Off);
         return result;
     }
 
-    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, sbyte* _Ptr)
     {
-        std.cw* result = cfp(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.NarrowString* result = AppendNarrowString(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
         return result;
     }
 
-    internal static unsafe std.cw* cfp(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result = cfp(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AppendNarrowString(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
-    internal static unsafe std.cw* AssignNarrowString(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.NarrowString* AssignNarrowString(std.NarrowString* self, sbyte* _Ptr)
     {
-        std.cw* result = cfn(self, _Ptr);
+        std.NarrowString* result = AssignNarrowChars(self, _Ptr);
         return result;
     }
 
-    internal static unsafe std.cw* AssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result;
+        std.NarrowString* result;
         if ((nint)self == (nint)AddressOfNarrowStringConst(_Right))
         {
             result = self;
         }
         else
         {
-            std.eq* rightAllocator;
-            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            std.CharAllocator* rightAllocator;
+            std.CharAllocator* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocator(_Right);
             AssignCharAllocator(leftAllocator, rightAllocator);
-            cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+            AssignNarrowChars(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
             result = self;
         }
         return result;
     }
 
-    internal static unsafe std.cw* MoveAssignNarrowString(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* MoveAssignNarrowString(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result;
+        std.NarrowString* result;
         if ((nint)self == (nint)AddressOfNarrowString(_Right))
         {
             result = self;
         }
         else
         {
-            std.eq* rightAllocator;
-            std.eq* leftAllocator = GetStringAllocatorRef(self);
+            std.CharAllocator* rightAllocator;
+            std.CharAllocator* leftAllocator = GetStringAllocatorRef(self);
             rightAllocator = GetStringAllocatorRef(_Right);
-            bqj(self);
+            DestroyNarrowString(self);
             MoveAssignCharAllocator(leftAllocator, rightAllocator);
-            bqk(self, _Right);
+            TakeNarrowContents(self, _Right);
             result = self;
         }
         return result;
@@ -3493,7 +3493,7 @@ internal partial class Module1
     /// <summary>
     /// An empty string: size 0, the 15 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void brl(std.em* self)
+    internal static unsafe void InitEmptyString(std.NarrowStringVal* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 15;
@@ -3503,38 +3503,38 @@ internal partial class Module1
     /// <summary>
     /// Releases a long string's buffer and leaves the string empty.
     /// </summary>
-    internal static unsafe void bqj(std.cw* self)
+    internal static unsafe void DestroyNarrowString(std.NarrowString* self)
     {
-        if (IsLargeString((std.em*)self))
+        if (IsLargeString((std.NarrowStringVal*)self))
         {
-            DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.em*)self), (uint)(*(int*)((nint)self + 20)));
+            DeallocateString(GetStringAllocatorRef(self), GetStringPointer((std.NarrowStringVal*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        brl((std.em*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
     }
 
     /// <summary>
     /// Takes over the other string's buffer, or its inline chars, and leaves that one empty.
     /// </summary>
-    internal static unsafe void bqk(std.cw* self, std.cw* _Right)
+    internal static unsafe void TakeNarrowContents(std.NarrowString* self, std.NarrowString* _Right)
     {
         memcpy((void*)self, (void*)_Right, 24u);
-        brl((std.em*)_Right);
+        InitEmptyString((std.NarrowStringVal*)_Right);
     }
 
-    internal static unsafe std.cw* chy(std.cw* self, std.cw* _Right)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, std.NarrowString* _Right)
     {
-        std.cw* result = cfn(self, GetStringPointer((std.em*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.NarrowString* result = AssignNarrowChars(self, GetStringPointer((std.NarrowStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Assigns _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, sbyte* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
-            sbyte* buffer = GetStringPointer((std.em*)self);
+            sbyte* buffer = GetStringPointer((std.NarrowStringVal*)self);
             MoveChars(buffer, _Ptr, _Count);
             *(int*)((nint)self + 16) = (int)_Count;
             *(sbyte*)((nint)buffer + (int)_Count) = 0;
@@ -3549,12 +3549,12 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cw* cfp(std.cw* self, sbyte* _Ptr, uint _Count)
+    internal static unsafe std.NarrowString* AppendNarrowString(std.NarrowString* self, sbyte* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            sbyte* buffer = GetStringPointer((std.em*)self);
+            sbyte* buffer = GetStringPointer((std.NarrowStringVal*)self);
             MoveChars((sbyte*)((nint)buffer + (int)oldSize), _Ptr, _Count);
             *(int*)((nint)self + 16) = (int)(oldSize + _Count);
             *(sbyte*)((nint)buffer + (int)(oldSize + _Count)) = 0;
@@ -3570,21 +3570,21 @@ internal partial class Module1
     /// Moves the string to a grown buffer holding its first _Keep chars followed by _Count chars
     /// from _Ptr. _Ptr is read before the old buffer is released, so it may point into it.
     /// </summary>
-    internal static unsafe void ReallocateNarrowString(std.cw* self, uint _Keep, sbyte* _Ptr, uint _Count)
+    internal static unsafe void ReallocateNarrowString(std.NarrowString* self, uint _Keep, sbyte* _Ptr, uint _Count)
     {
         uint newSize = _Keep + _Count;
-        if (newSize < _Keep || newSize > brk(self))
+        if (newSize < _Keep || newSize > MaxNarrowStringSize(self))
         {
             throw new InvalidOperationException("string too long");
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
-        uint newCapacity = brj(self, newSize);
-        sbyte* oldBuffer = GetStringPointer((std.em*)self);
+        uint newCapacity = CalculateNarrowGrowth(self, newSize);
+        sbyte* oldBuffer = GetStringPointer((std.NarrowStringVal*)self);
         sbyte* newBuffer = AllocateStringBuffer(GetStringAllocatorRef(self), &newCapacity);
         CopyChars(newBuffer, oldBuffer, _Keep);
         CopyChars((sbyte*)((nint)newBuffer + (int)_Keep), _Ptr, _Count);
         *(sbyte*)((nint)newBuffer + (int)newSize) = 0;
-        if (IsLargeString((std.em*)self))
+        if (IsLargeString((std.NarrowStringVal*)self))
         {
             DeallocateString(GetStringAllocatorRef(self), oldBuffer, oldCapacity);
         }
@@ -3593,7 +3593,7 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint brk(std.cw* self)
+    internal static unsafe uint MaxNarrowStringSize(std.NarrowString* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetStringAllocator(self)) - 1u);
         return result;
@@ -3603,7 +3603,7 @@ internal partial class Module1
     /// The new capacity: the request rounded up to 15 mod 16, at least one and a half times the
     /// old capacity, at most _Max.
     /// </summary>
-    internal static uint brj(uint _Requested, uint _Old, uint _Max)
+    internal static uint CalculateNarrowGrowth(uint _Requested, uint _Old, uint _Max)
     {
         uint result = CalculateStringGrowth(_Requested | 15u, _Old, _Max);
         return result;
@@ -3633,9 +3633,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyWideStringPair(std.eh* self)
+    internal static unsafe void DestroyWideStringPair(std.WideStringPair* self)
     {
-        DestroyWideStringVal((std.el*)self);
+        DestroyWideStringVal((std.WideStringVal*)self);
     }
 
     internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.abz* node, std.aca* list)
@@ -3644,20 +3644,20 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyWideStringVal(std.el* self)
+    internal static unsafe void DestroyWideStringVal(std.WideStringVal* self)
     {
-        DestroyWideBuffer((std.el._Bxty*)self);
+        DestroyWideBuffer((std.WideStringVal._Bxty*)self);
     }
 
-    internal static unsafe std.mg* ForwardMapValue(std.mg* _Val)
+    internal static unsafe std.HandlerMapValue* ForwardMapValue(std.HandlerMapValue* _Val)
     {
-        std.mg* result = AddressOfMapValue(_Val);
+        std.HandlerMapValue* result = AddressOfMapValue(_Val);
         return result;
     }
 
-    internal static unsafe std.mg* GetMapNodeValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.mf* self)
     {
-        std.mg* result = GetNodeValue((std.mh*)self);
+        std.HandlerMapValue* result = GetNodeValue((std.mh*)self);
         return result;
     }
 
@@ -3684,25 +3684,25 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.aca* GetMapHead(std.mi* self)
+    internal static unsafe std.aca* GetMapHead(std.HandlerTree* self)
     {
         std.aca* result = AddressOfMapHead((std.aca*)self);
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocator(std.mi* self)
+    internal static unsafe std.acd* GetNodeAllocator(std.HandlerTree* self)
     {
         std.acd* result = GetNodeAllocatorFromPair((std.acg*)self);
         return result;
     }
 
-    internal static unsafe void FreeByteVector(std.abv* self)
+    internal static unsafe void FreeByteVector(std.ByteVector* self)
     {
         sbyte** first;
-        std.ada* data;
+        std.ByteVectorVal* data;
         sbyte** end, last;
-        std.eq* allocator = GetByteAllocator(self);
-        data = (std.ada*)self;
+        std.CharAllocator* allocator = GetByteAllocator(self);
+        data = (std.ByteVectorVal*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
         end = (sbyte**)((nint)data + 8);
@@ -3717,19 +3717,19 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.acf* GetLongAllocator(std.abw* self)
+    internal static unsafe std.LongAllocator* GetLongAllocator(std.LongVector* self)
     {
-        std.acf* result = GetLongAllocatorFromPair((std.ach*)self);
+        std.LongAllocator* result = GetLongAllocatorFromPair((std.LongVectorPair*)self);
         return result;
     }
 
-    internal static unsafe void FreeLongVector(std.abw* self)
+    internal static unsafe void FreeLongVector(std.LongVector* self)
     {
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long** end, last;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         end = (long**)((nint)data + 8);
@@ -3744,35 +3744,35 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint LongVectorCapacity(std.abw* self)
+    internal static unsafe uint LongVectorCapacity(std.LongVector* self)
     {
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 3);
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocator(std.cx* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocator(std.WideString* self)
     {
-        std.ep* result = GetWideAllocatorFromPair((std.eh*)self);
+        std.WideCharAllocator* result = GetWideAllocatorFromPair((std.WideStringPair*)self);
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocatorRef(std.cx* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorRef(std.WideString* self)
     {
-        std.ep* result = GetWideAllocatorFromPairRef((std.eh*)self);
+        std.WideCharAllocator* result = GetWideAllocatorFromPairRef((std.WideStringPair*)self);
         return result;
     }
 
-    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, ushort* _Ptr)
     {
-        std.cx* result = chp(self, _Ptr, ConvertSize(WideLength(_Ptr)));
+        std.WideString* result = AssignWideChars(self, _Ptr, ConvertSize(WideLength(_Ptr)));
         return result;
     }
 
     /// <summary>
     /// An empty wide string: size 0, the 7 inline chars as capacity, and the terminator.
     /// </summary>
-    internal static unsafe void cnt(std.el* self)
+    internal static unsafe void InitEmptyWideString(std.WideStringVal* self)
     {
         *(int*)((nint)self + 16) = 0;
         *(int*)((nint)self + 20) = 7;
@@ -3782,40 +3782,40 @@ internal partial class Module1
     /// <summary>
     /// Releases a long wide string's buffer and leaves the string empty.
     /// </summary>
-    internal static unsafe void DestroyWideString(std.cx* self)
+    internal static unsafe void DestroyWideString(std.WideString* self)
     {
-        if (IsLargeWideString((std.el*)self))
+        if (IsLargeWideString((std.WideStringVal*)self))
         {
-            DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 20)));
+            DeallocateWideString(GetWideAllocatorRef(self), GetWidePointer((std.WideStringVal*)self), (uint)(*(int*)((nint)self + 20)));
         }
-        cnt((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
     }
 
-    internal static unsafe std.cx* cho(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result = chp(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AssignWideChars(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
     /// <summary>
     /// Cuts the string to _Newsize chars.
     /// </summary>
-    internal static unsafe void chn(std.cx* self, uint _Newsize)
+    internal static unsafe void SetWideStringSize(std.WideString* self, uint _Newsize)
     {
         *(int*)((nint)self + 16) = (int)_Newsize;
-        *(ushort*)((nint)GetWidePointer((std.el*)self) + (int)(_Newsize * 2u)) = 0;
+        *(ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(_Newsize * 2u)) = 0;
     }
 
     /// <summary>
     /// Assigns _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* chp(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.WideString* AssignWideChars(std.WideString* self, ushort* _Ptr, uint _Count)
     {
         if (_Count <= (uint)(*(int*)((nint)self + 20)))
         {
-            ushort* buffer = GetWidePointer((std.el*)self);
+            ushort* buffer = GetWidePointer((std.WideStringVal*)self);
             MoveWideChars(buffer, _Ptr, _Count);
-            chn(self, _Count);
+            SetWideStringSize(self, _Count);
         }
         else
         {
@@ -3827,13 +3827,13 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count wide chars, in place while they fit the capacity.
     /// </summary>
-    internal static unsafe std.cx* chr(std.cx* self, ushort* _Ptr, uint _Count)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, ushort* _Ptr, uint _Count)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            MoveWideChars((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
-            chn(self, oldSize + _Count);
+            MoveWideChars((ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(oldSize * 2u)), _Ptr, _Count);
+            SetWideStringSize(self, oldSize + _Count);
         }
         else
         {
@@ -3845,13 +3845,13 @@ internal partial class Module1
     /// <summary>
     /// Appends _Count copies of _Ch.
     /// </summary>
-    internal static unsafe std.cx* chr(std.cx* self, uint _Count, ushort _Ch)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, uint _Count, ushort _Ch)
     {
         uint oldSize = (uint)(*(int*)((nint)self + 16));
         if (_Count <= (uint)(*(int*)((nint)self + 20)) - oldSize)
         {
-            AssignWideChar((ushort*)((nint)GetWidePointer((std.el*)self) + (int)(oldSize * 2u)), _Count, _Ch);
-            chn(self, oldSize + _Count);
+            AssignWideChar((ushort*)((nint)GetWidePointer((std.WideStringVal*)self) + (int)(oldSize * 2u)), _Count, _Ch);
+            SetWideStringSize(self, oldSize + _Count);
         }
         else
         {
@@ -3864,16 +3864,16 @@ internal partial class Module1
     /// Moves the wide string to a grown buffer holding its first _Keep chars followed by _Count
     /// chars from _Ptr, or _Count copies of _Ch when _Ptr is null.
     /// </summary>
-    internal static unsafe void ReallocateWideString(std.cx* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
+    internal static unsafe void ReallocateWideString(std.WideString* self, uint _Keep, ushort* _Ptr, uint _Count, ushort _Ch)
     {
         uint newSize = _Keep + _Count;
-        if (newSize < _Keep || newSize > cns(self))
+        if (newSize < _Keep || newSize > MaxWideStringSize(self))
         {
             throw new InvalidOperationException("string too long");
         }
         uint oldCapacity = (uint)(*(int*)((nint)self + 20));
-        uint newCapacity = cnp(self, newSize);
-        ushort* oldBuffer = GetWidePointer((std.el*)self);
+        uint newCapacity = CalculateWideGrowth(self, newSize);
+        ushort* oldBuffer = GetWidePointer((std.WideStringVal*)self);
         ushort* newBuffer = AllocateWideStringBuffer(GetWideAllocatorRef(self), &newCapacity);
         CopyWideChars(newBuffer, oldBuffer, _Keep);
         ushort* added = (ushort*)((nint)newBuffer + (int)(_Keep * 2u));
@@ -3886,7 +3886,7 @@ internal partial class Module1
             AssignWideChar(added, _Count, _Ch);
         }
         *(ushort*)((nint)newBuffer + (int)(newSize * 2u)) = 0;
-        if (IsLargeWideString((std.el*)self))
+        if (IsLargeWideString((std.WideStringVal*)self))
         {
             DeallocateWideString(GetWideAllocatorRef(self), oldBuffer, oldCapacity);
         }
@@ -3895,37 +3895,26 @@ internal partial class Module1
         *(int*)((nint)self + 20) = (int)newCapacity;
     }
 
-    internal static unsafe uint cns(std.cx* self)
+    internal static unsafe uint MaxWideStringSize(std.WideString* self)
     {
         uint result = LimitToDifferenceType(MaxWideAllocatorSize(GetWideAllocator(self)) - 1u);
         return result;
     }
 
     /// <summary>
-    /// As brj, with the request rounded up to 7 mod 8.
+    /// As CalculateNarrowGrowth, with the request rounded up to 7 mod 8.
     /// </summary>
-    internal static uint cnp(uint _Requested, uint _Old, uint _Max)
+    internal static uint CalculateWideGrowth(uint _Requested, uint _Old, uint _Max)
     {
         uint result = CalculateStringGrowth(_Requested | 7u, _Old, _Max);
         return result;
     }
 
-    internal static unsafe void DestroyWideBuffer(std.el._Bxty* self)
+    internal static unsafe void DestroyWideBuffer(std.WideStringVal._Bxty* self)
     {
     }
 
-    internal static unsafe ushort* GetWidePointer(std.el* self)
-    {
-        ushort* pointer = (ushort*)self;
-        if (IsLargeWideString(self))
-        {
-            pointer = UnfancyWidePointer((ushort*)*(int*)self);
-        }
-        ushort* result = pointer;
-        return result;
-    }
-
-    internal static unsafe ushort* GetWidePointerConst(std.el* self)
+    internal static unsafe ushort* GetWidePointer(std.WideStringVal* self)
     {
         ushort* pointer = (ushort*)self;
         if (IsLargeWideString(self))
@@ -3936,19 +3925,30 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* CopyWideAllocator(std.ep* self, std.ep* _Al)
+    internal static unsafe ushort* GetWidePointerConst(std.WideStringVal* self)
     {
-        std.ep* result = self;
+        ushort* pointer = (ushort*)self;
+        if (IsLargeWideString(self))
+        {
+            pointer = UnfancyWidePointer((ushort*)*(int*)self);
+        }
+        ushort* result = pointer;
         return result;
     }
 
-    internal static unsafe std.cw* cfn(std.cw* self, sbyte* _Ptr)
+    internal static unsafe std.WideCharAllocator* CopyWideAllocator(std.WideCharAllocator* self, std.WideCharAllocator* _Al)
     {
-        std.cw* result = cfn(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        std.WideCharAllocator* result = self;
         return result;
     }
 
-    internal static unsafe sbyte* GetStringPointerConst(std.em* self)
+    internal static unsafe std.NarrowString* AssignNarrowChars(std.NarrowString* self, sbyte* _Ptr)
+    {
+        std.NarrowString* result = AssignNarrowChars(self, _Ptr, ConvertSize(NarrowLength(_Ptr)));
+        return result;
+    }
+
+    internal static unsafe sbyte* GetStringPointerConst(std.NarrowStringVal* self)
     {
         sbyte* pointer = (sbyte*)self;
         if (IsLargeString(self))
@@ -3978,9 +3978,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mg* GetNodeValue(std.mh* self)
+    internal static unsafe std.HandlerMapValue* GetNodeValue(std.mh* self)
     {
-        std.mg* result = (std.mg*)(*(int*)self + 16);
+        std.HandlerMapValue* result = (std.HandlerMapValue*)(*(int*)self + 16);
         return result;
     }
 
@@ -3990,63 +3990,63 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocator(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocator(std.ByteVector* self)
     {
-        std.eq* result = GetByteAllocatorFromPair((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPair((std.ByteVectorPair*)self);
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorFromPair(std.ach* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorFromPair(std.LongVectorPair* self)
     {
-        std.acf* result = (std.acf*)self;
+        std.LongAllocator* result = (std.LongAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorRef(std.abw* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorRef(std.LongVector* self)
     {
-        std.acf* result = GetLongAllocatorFromPairRef((std.ach*)self);
+        std.LongAllocator* result = GetLongAllocatorFromPairRef((std.LongVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint MaxLongAllocatorSize(std.acf* allocator)
+    internal static unsafe uint MaxLongAllocatorSize(std.LongAllocator* allocator)
     {
         uint result = 536870911u;
         return result;
     }
 
-    internal static unsafe void DeallocateLongs(std.acf* self, long* _Ptr, uint _Count)
+    internal static unsafe void DeallocateLongs(std.LongAllocator* self, long* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 8u);
+        DeallocateRaw((void*)_Ptr, _Count * 8u);
     }
 
-    internal static unsafe std.ep* GetWideAllocatorFromPair(std.eh* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorFromPair(std.WideStringPair* self)
     {
-        std.ep* result = (std.ep*)self;
+        std.WideCharAllocator* result = (std.WideCharAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.ep* GetWideAllocatorFromPairRef(std.eh* self)
+    internal static unsafe std.WideCharAllocator* GetWideAllocatorFromPairRef(std.WideStringPair* self)
     {
-        std.ep* result = (std.ep*)self;
+        std.WideCharAllocator* result = (std.WideCharAllocator*)self;
         return result;
     }
 
-    internal static unsafe void SwapWideStringProxy(std.cx* self, std.cx* _Right)
+    internal static unsafe void SwapWideStringProxy(std.WideString* self, std.WideString* _Right)
     {
         SwapProxy((std._Container_base0*)self, (std._Container_base0*)_Right);
     }
 
-    internal static unsafe void DeallocateWideString(std.ep* _Al, ushort* _Old_ptr, uint _Capacity)
+    internal static unsafe void DeallocateWideString(std.WideCharAllocator* _Al, ushort* _Old_ptr, uint _Capacity)
     {
         DeallocateWideChars(_Al, _Old_ptr, _Capacity + 1u);
     }
 
-    internal static unsafe void DestroyWideBufferPtr(std.el._Bxty* self)
+    internal static unsafe void DestroyWideBufferPtr(std.WideStringVal._Bxty* self)
     {
         DestroyWidePointer((ushort**)self);
     }
 
-    internal static unsafe void CheckWideStringInvariants(std.el* self)
+    internal static unsafe void CheckWideStringInvariants(std.WideStringVal* self)
     {
     }
 
@@ -4055,7 +4055,7 @@ internal partial class Module1
     /// terminator fit in 16 inline bytes.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IsLargeWideString(std.el* self)
+    internal static unsafe bool IsLargeWideString(std.WideStringVal* self)
     {
         int flag;
         if ((uint)(*(int*)((nint)self + 20)) > 7u)
@@ -4095,31 +4095,31 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorFromPair(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPair(std.ByteVectorPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.acf* GetLongAllocatorFromPairRef(std.ach* self)
+    internal static unsafe std.LongAllocator* GetLongAllocatorFromPairRef(std.LongVectorPair* self)
     {
-        std.acf* result = (std.acf*)self;
+        std.LongAllocator* result = (std.LongAllocator*)self;
         return result;
     }
 
-    internal static unsafe void DeallocateWideChars(std.ep* self, ushort* _Ptr, uint _Count)
+    internal static unsafe void DeallocateWideChars(std.WideCharAllocator* self, ushort* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 2u);
+        DeallocateRaw((void*)_Ptr, _Count * 2u);
     }
 
     internal static unsafe void DestroyWireType(ipc.WireType* self)
     {
-        btg((ipc.MultiType*)self);
+        DestroyMultiType((ipc.MultiType*)self);
     }
 
     internal static unsafe void DestroyEncoder(ipc.Encoder* self)
     {
-        DestroyLongVector((std.abw*)self);
+        DestroyLongVector((std.LongVector*)self);
     }
 
     /// <summary>
@@ -4128,35 +4128,35 @@ internal partial class Module1
     internal static unsafe void ConstructMultiType(ipc.MultiType* self, int id)
     {
         *(int*)self = 0;
-        ConstructStringPairDefault((std.ei*)((nint)self + 4), default(std._Zero_then_variadic_args_t));
-        ConstructWidePairDefault((std.eh*)((nint)self + 28), default(std._Zero_then_variadic_args_t));
+        ConstructStringPairDefault((std.NarrowStringPair*)((nint)self + 4), default(std._Zero_then_variadic_args_t));
+        ConstructWidePairDefault((std.WideStringPair*)((nint)self + 28), default(std._Zero_then_variadic_args_t));
         SetMultiTypeId(self, id);
     }
 
-    internal static unsafe void bsv(ipc.MultiType* self, ipc.MultiType* other)
+    internal static unsafe void CopyMultiType(ipc.MultiType* self, ipc.MultiType* other)
     {
         ConstructMultiType(self, GetMultiTypeId(other));
         *(int*)self = *(int*)other;
-        AssignNarrowString((std.cw*)((nint)self + 4), (std.cw*)((nint)other + 4));
-        AssignWideString((std.cx*)((nint)self + 28), (std.cx*)((nint)other + 28));
+        AssignNarrowString((std.NarrowString*)((nint)self + 4), (std.NarrowString*)((nint)other + 4));
+        AssignWideString((std.WideString*)((nint)self + 28), (std.WideString*)((nint)other + 28));
     }
 
-    internal static unsafe void btg(ipc.MultiType* self)
+    internal static unsafe void DestroyMultiType(ipc.MultiType* self)
     {
-        bqj((std.cw*)((nint)self + 4));
-        DestroyWideString((std.cx*)((nint)self + 28));
+        DestroyNarrowString((std.NarrowString*)((nint)self + 4));
+        DestroyWideString((std.WideString*)((nint)self + 28));
     }
 
-    internal static unsafe int btc(ipc.WireType* self)
+    internal static unsafe int GetInt(ipc.WireType* self)
     {
         int result = *(int*)self;
         return result;
     }
 
-    internal static unsafe void btr(ipc.Encoder* self, ulong v)
+    internal static unsafe void AddSlot(ipc.Encoder* self, ulong v)
     {
         long value = (long)v;
-        PushBackLong((std.abw*)self, &value);
+        PushBackLong((std.LongVector*)self, &value);
     }
 
     /// <summary>
@@ -4164,7 +4164,7 @@ internal partial class Module1
     /// full slot and one slot holding 2 chars and 6 zero bytes. The caller skips this for empty
     /// strings.
     /// </summary>
-    internal static unsafe void AddNarrowChars(ipc.Encoder* self, std.cw* s)
+    internal static unsafe void AddNarrowChars(ipc.Encoder* self, std.NarrowString* s)
     {
         uint index = 0u;
         do
@@ -4179,7 +4179,7 @@ internal partial class Module1
                 word = word | ShiftCharIntoPlace(self, *NarrowStringAt(s, index), offset);
                 index = index + 1u;
             }
-            btr(self, word);
+            AddSlot(self, word);
         }
         while (index != NarrowStringSize(s));
     }
@@ -4187,7 +4187,7 @@ internal partial class Module1
     /// <summary>
     /// Packs 4 chars per slot, 16 bits per char, using the same loop shape as AddNarrowChars.
     /// </summary>
-    internal static unsafe void AddWideChars(ipc.Encoder* self, std.cx* s)
+    internal static unsafe void AddWideChars(ipc.Encoder* self, std.WideString* s)
     {
         uint index = 0u;
         do
@@ -4202,7 +4202,7 @@ internal partial class Module1
                 word = word | (ulong)*WideStringAt(s, index) << offset * 16;
                 index = index + 1u;
             }
-            btr(self, word);
+            AddSlot(self, word);
         }
         while (index != WideStringSize(s));
     }
@@ -4211,19 +4211,19 @@ internal partial class Module1
     /// Each overload fixes the destination capacity in wide chars (2048, 2000 or 256). A longer
     /// source makes wcscpy_s fail rather than overrun.
     /// </summary>
-    internal static unsafe int CopyWideString(a.jv* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars2048* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 2048u, _Source);
         return result;
     }
 
-    internal static unsafe int CopyWideString(a.acl* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars2000* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 2000u, _Source);
         return result;
     }
 
-    internal static unsafe int CopyWideString(a.ju* _Destination, ushort* _Source)
+    internal static unsafe int CopyWideString(WideCharArrays.Chars256* _Destination, ushort* _Source)
     {
         int result = wcscpy_s((ushort*)_Destination, 256u, _Source);
         return result;
@@ -4235,7 +4235,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyLongRange(long* _First, long* _Last, std.acf* _Al)
+    internal static unsafe void DestroyLongRange(long* _First, long* _Last, std.LongAllocator* _Al)
     {
     }
 
@@ -4243,16 +4243,16 @@ internal partial class Module1
     /// Shrinking only moves the end pointer. Growing within capacity value-initialises the new
     /// slots in place. Growing past capacity reallocates.
     /// </summary>
-    internal static unsafe void ResizeLongVector(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    internal static unsafe void ResizeLongVector(std.LongVector* self, uint _Newsize, std._Value_init_tag* _Val)
     {
         long** last;
         long* newLast;
         uint oldSize;
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long* oldLast;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         oldSize = (uint)(*(int*)last - *(int*)first >> 3);
@@ -4268,7 +4268,7 @@ internal partial class Module1
             uint capacity = (uint)(*(int*)((nint)data + 8) - *(int*)first >> 3);
             if (_Newsize > capacity)
             {
-                cow(self, _Newsize, _Val);
+                ResizeLongVectorPastCapacity(self, _Newsize, _Val);
             }
             else
             {
@@ -4279,7 +4279,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void ceu(std.abw* self, uint _Newsize)
+    internal static unsafe void ResizeLongVector(std.LongVector* self, uint _Newsize)
     {
         std._Value_init_tag tag;
         ResizeLongVector(self, _Newsize, &tag);
@@ -4289,11 +4289,11 @@ internal partial class Module1
     /// Grows the capacity to exactly _Newcapacity, keeping the elements. A smaller request does
     /// nothing.
     /// </summary>
-    internal static unsafe void cet(std.abw* self, uint _Newcapacity)
+    internal static unsafe void ReserveLongVector(std.LongVector* self, uint _Newcapacity)
     {
         if (_Newcapacity > LongVectorCapacity(self))
         {
-            if (_Newcapacity > chk(self))
+            if (_Newcapacity > MaxLongVectorSize(self))
             {
                 throw new InvalidOperationException("vector too long");
             }
@@ -4307,9 +4307,9 @@ internal partial class Module1
     /// <summary>
     /// Resizes past the capacity: the new buffer holds the old elements followed by zeroes.
     /// </summary>
-    internal static unsafe void cow(std.abw* self, uint _Newsize, std._Value_init_tag* _Val)
+    internal static unsafe void ResizeLongVectorPastCapacity(std.LongVector* self, uint _Newsize, std._Value_init_tag* _Val)
     {
-        if (_Newsize > chk(self))
+        if (_Newsize > MaxLongVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -4324,10 +4324,10 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe long* cpa(std.abw* self, long* _Whereptr, long* value)
+    internal static unsafe long* InsertLongReallocating(std.LongVector* self, long* _Whereptr, long* value)
     {
         uint oldSize = LongVectorSize(self);
-        if (oldSize == chk(self))
+        if (oldSize == MaxLongVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -4342,19 +4342,19 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint chk(std.abw* self)
+    internal static unsafe uint MaxLongVectorSize(std.LongVector* self)
     {
         uint result = LimitToDifferenceType(MaxLongAllocatorSize(GetLongAllocator(self)));
         return result;
     }
 
-    internal static unsafe long* crd(long* _First, long* _Last)
+    internal static unsafe long* ZeroLongRange(long* _First, long* _Last)
     {
         memset((void*)_First, 0, (uint)((nint)_Last - (nint)_First));
         return _Last;
     }
 
-    internal static unsafe void crs(std.acf* _Al, long* _Ptr)
+    internal static unsafe void ConstructDefaultLong(std.LongAllocator* _Al, long* _Ptr)
     {
         *(long*)@new(8u, (void*)_Ptr) = 0L;
     }
@@ -4369,11 +4369,11 @@ internal partial class Module1
     /// Appends in place while end differs from capacity end. Otherwise it takes the reallocating
     /// path.
     /// </summary>
-    internal static unsafe long* EmplaceBackLong(std.abw* self, long* value)
+    internal static unsafe long* EmplaceBackLong(std.LongVector* self, long* value)
     {
         long* result;
         long** last;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         last = (long**)((nint)data + 4);
         if (*(int*)last != *(int*)((nint)data + 8))
         {
@@ -4381,55 +4381,55 @@ internal partial class Module1
         }
         else
         {
-            result = cpa(self, (long*)*(int*)last, ForwardLongArg(value));
+            result = InsertLongReallocating(self, (long*)*(int*)last, ForwardLongArg(value));
         }
         return result;
     }
 
-    internal static unsafe std.ach* ConstructLongVectorPair(std.ach* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.LongVectorPair* ConstructLongVectorPair(std.LongVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructLongAllocator((std.acf*)self);
-        ConstructLongVectorVal((std.acq*)self);
+        ConstructLongAllocator((std.LongAllocator*)self);
+        ConstructLongVectorVal((std.LongVectorVal*)self);
         return self;
     }
 
-    internal static unsafe std.cx* AddressOfWideString(std.cx* _Val)
+    internal static unsafe std.WideString* AddressOfWideString(std.WideString* _Val)
     {
-        std.cx* result = _Val;
+        std.WideString* result = _Val;
         return result;
     }
 
-    internal static unsafe void CopyAssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    internal static unsafe void CopyAssignWideAllocator(std.WideCharAllocator* _Left, std.WideCharAllocator* _Right)
     {
     }
 
-    internal static unsafe std.cx* AddressOfWideStringConst(std.cx* _Val)
+    internal static unsafe std.WideString* AddressOfWideStringConst(std.WideString* _Val)
     {
-        std.cx* result = _Val;
+        std.WideString* result = _Val;
         return result;
     }
 
-    internal static unsafe void AssignWideAllocator(std.ep* _Left, std.ep* _Right)
+    internal static unsafe void AssignWideAllocator(std.WideCharAllocator* _Left, std.WideCharAllocator* _Right)
     {
     }
 
-    internal static unsafe std.ep* ForwardWideAllocator(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocator(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.eh* ConstructWidePair(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    internal static unsafe std.WideStringPair* ConstructWidePair(std.WideStringPair* self, std._One_then_variadic_args_t __unnamed000, std.WideCharAllocator* _Val1)
     {
         ForwardWideAllocatorArg(_Val1);
-        cnt((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
-    internal static unsafe std.eh* ConstructWidePairDefault(std.eh* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.WideStringPair* ConstructWidePairDefault(std.WideStringPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructWideAllocator((std.ep*)self);
-        cnt((std.el*)self);
+        ConstructWideAllocator((std.WideCharAllocator*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
@@ -4439,41 +4439,41 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.cw* AddressOfNarrowString(std.cw* _Val)
+    internal static unsafe std.NarrowString* AddressOfNarrowString(std.NarrowString* _Val)
     {
-        std.cw* result = _Val;
+        std.NarrowString* result = _Val;
         return result;
     }
 
-    internal static unsafe void CopyAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void CopyAssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
     }
 
-    internal static unsafe std.cw* AddressOfNarrowStringConst(std.cw* _Val)
+    internal static unsafe std.NarrowString* AddressOfNarrowStringConst(std.NarrowString* _Val)
     {
-        std.cw* result = _Val;
+        std.NarrowString* result = _Val;
         return result;
     }
 
-    internal static unsafe void AssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void AssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
     }
 
-    internal static unsafe void MoveAssignCharAllocator(std.eq* _Left, std.eq* _Right)
+    internal static unsafe void MoveAssignCharAllocator(std.CharAllocator* _Left, std.CharAllocator* _Right)
     {
         ForwardCharAllocator(_Right);
     }
 
-    internal static unsafe std.ei* ConstructStringPairDefault(std.ei* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.NarrowStringPair* ConstructStringPairDefault(std.NarrowStringPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructCharAllocator((std.eq*)self);
-        brl((std.em*)self);
+        ConstructCharAllocator((std.CharAllocator*)self);
+        InitEmptyString((std.NarrowStringVal*)self);
         return self;
     }
 
-    internal static unsafe std.mg* AddressOfMapValue(std.mg* _Val)
+    internal static unsafe std.HandlerMapValue* AddressOfMapValue(std.HandlerMapValue* _Val)
     {
-        std.mg* result = _Val;
+        std.HandlerMapValue* result = _Val;
         return result;
     }
 
@@ -4490,13 +4490,13 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void DestroyCharRange(sbyte* _First, sbyte* _Last, std.eq* _Al)
+    internal static unsafe void DestroyCharRange(sbyte* _First, sbyte* _Last, std.CharAllocator* _Al)
     {
     }
 
-    internal static unsafe std.el* AddressOfWideVal(std.el* _Val)
+    internal static unsafe std.WideStringVal* AddressOfWideVal(std.WideStringVal* _Val)
     {
-        std.el* result = _Val;
+        std.WideStringVal* result = _Val;
         return result;
     }
 
@@ -4520,17 +4520,17 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.aca* GetMapHeadRef(std.mi* self)
+    internal static unsafe std.aca* GetMapHeadRef(std.HandlerTree* self)
     {
         std.aca* result = AddressOfMapHeadRef((std.aca*)self);
         return result;
     }
 
-    internal static unsafe void CheckMapGrowth(std.mi* self)
+    internal static unsafe void CheckMapGrowth(std.HandlerTree* self)
     {
-        if ((int)cny(self) == *(int*)((nint)GetMapHead(self) + 4))
+        if ((int)MaxMapSize(self) == *(int*)((nint)GetMapHead(self) + 4))
         {
-            bur();
+            ThrowMapTooLong();
         }
     }
 
@@ -4540,7 +4540,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acq* ConstructLongVectorVal(std.acq* self)
+    internal static unsafe std.LongVectorVal* ConstructLongVectorVal(std.LongVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -4548,7 +4548,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe void OrphanLongRange(std.abw* self, long* first, long* last)
+    internal static unsafe void OrphanLongRange(std.LongVector* self, long* first, long* last)
     {
     }
 
@@ -4556,13 +4556,13 @@ internal partial class Module1
     /// Frees the old buffer if there was one, then adopts the new buffer with the given size and
     /// capacity, both counted in 8-byte elements.
     /// </summary>
-    internal static unsafe void ChangeLongArray(std.abw* self, long* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeLongArray(std.LongVector* self, long* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         long** first;
-        std.acq* data;
+        std.LongVectorVal* data;
         long** end, last;
-        std.acf* allocator = GetLongAllocator(self);
-        data = (std.acq*)self;
+        std.LongAllocator* allocator = GetLongAllocator(self);
+        data = (std.LongVectorVal*)self;
         first = (long**)data;
         last = (long**)((nint)data + 4);
         end = (long**)((nint)data + 8);
@@ -4577,47 +4577,47 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 8);
     }
 
-    internal static unsafe std.acf* ConstructLongAllocator(std.acf* self)
+    internal static unsafe std.LongAllocator* ConstructLongAllocator(std.LongAllocator* self)
     {
         return self;
     }
 
-    internal static unsafe uint cnp(std.cx* self, uint _Requested)
+    internal static unsafe uint CalculateWideGrowth(std.WideString* self, uint _Requested)
     {
-        uint result = cnp(_Requested, (uint)(*(int*)((nint)self + 20)), cns(self));
+        uint result = CalculateWideGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxWideStringSize(self));
         return result;
     }
 
-    internal static unsafe uint FindInWideString(std.cx* self, ushort* _Ptr, uint _Off)
+    internal static unsafe uint FindInWideString(std.WideString* self, ushort* _Ptr, uint _Off)
     {
-        uint result = FindWideSubstring(GetWidePointer((std.el*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
+        uint result = FindWideSubstring(GetWidePointer((std.WideStringVal*)self), (uint)(*(int*)((nint)self + 16)), _Off, _Ptr, WideLength(_Ptr));
         return result;
     }
 
-    internal static unsafe std.cx* chr(std.cx* self, std.cx* _Right)
+    internal static unsafe std.WideString* AppendWideString(std.WideString* self, std.WideString* _Right)
     {
-        std.cx* result = chr(self, GetWidePointer((std.el*)_Right), (uint)(*(int*)((nint)_Right + 16)));
+        std.WideString* result = AppendWideString(self, GetWidePointer((std.WideStringVal*)_Right), (uint)(*(int*)((nint)_Right + 16)));
         return result;
     }
 
-    internal static unsafe std.ep* ConstructWideAllocator(std.ep* self)
+    internal static unsafe std.WideCharAllocator* ConstructWideAllocator(std.WideCharAllocator* self)
     {
         return self;
     }
 
-    internal static unsafe uint brj(std.cw* self, uint _Requested)
+    internal static unsafe uint CalculateNarrowGrowth(std.NarrowString* self, uint _Requested)
     {
-        uint result = brj(_Requested, (uint)(*(int*)((nint)self + 20)), brk(self));
+        uint result = CalculateNarrowGrowth(_Requested, (uint)(*(int*)((nint)self + 20)), MaxNarrowStringSize(self));
         return result;
     }
 
-    internal static unsafe sbyte* NarrowStringAt(std.cw* self, uint _Off)
+    internal static unsafe sbyte* NarrowStringAt(std.NarrowString* self, uint _Off)
     {
-        sbyte* result = (sbyte*)((nint)GetStringPointer((std.em*)self) + (int)_Off);
+        sbyte* result = (sbyte*)((nint)GetStringPointer((std.NarrowStringVal*)self) + (int)_Off);
         return result;
     }
 
-    internal static unsafe std.eq* ConstructCharAllocator(std.eq* self)
+    internal static unsafe std.CharAllocator* ConstructCharAllocator(std.CharAllocator* self)
     {
         return self;
     }
@@ -4645,13 +4645,13 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint MaxWideAllocatorSize(std.ep* allocator)
+    internal static unsafe uint MaxWideAllocatorSize(std.WideCharAllocator* allocator)
     {
         uint result = 2147483647u;
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorRef(std.mi* self)
+    internal static unsafe std.acd* GetNodeAllocatorRef(std.HandlerTree* self)
     {
         std.acd* result = GetNodeAllocatorFromPairRef((std.acg*)self);
         return result;
@@ -4668,14 +4668,14 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void DeallocateNodes(std.acd* self, std.abz* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 24u);
+        DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
-    internal static unsafe void CheckWideOffset(std.el* self, uint _Off)
+    internal static unsafe void CheckWideOffset(std.WideStringVal* self, uint _Off)
     {
         if ((uint)(*(int*)((nint)self + 16)) < _Off)
         {
-            cog();
+            ThrowInvalidStringPosition();
         }
     }
 
@@ -4698,7 +4698,7 @@ internal partial class Module1
     internal static unsafe uint ServerThreadProc(void* p)
     {
         SandboxPIServer.Context* context = (SandboxPIServer.Context*)p;
-        uint result = cql((SandboxPIServer*)*(int*)context, context);
+        uint result = RunServer((SandboxPIServer*)*(int*)context, context);
         return result;
     }
 
@@ -4708,17 +4708,17 @@ internal partial class Module1
     /// and hands each to its service until the pipe closes or a message cannot be decoded. Its end
     /// is reported through the second event.
     /// </summary>
-    internal static unsafe uint cql(SandboxPIServer* self, SandboxPIServer.Context* context)
+    internal static unsafe uint RunServer(SandboxPIServer* self, SandboxPIServer.Context* context)
     {
-        ipc.la channel;
+        ipc.Channel channel;
         MsgDispatch dispatch;
-        ipc.acx decoder;
-        ipc.acx.Result decoded;
+        ipc.Decoder decoder;
+        ipc.Decoder.Result decoded;
         uint size;
         int* args = stackalloc int[21];
         PipeTransportWithMessagePump* transport = (PipeTransportWithMessagePump*)@new(20u);
         ConstructPipeWin((PipeWinWithMessagePump*)transport);
-        ConstructByteVectorPair((std.acj*)((nint)transport + 8), default(std._Zero_then_variadic_args_t));
+        ConstructByteVectorPair((std.ByteVectorPair*)((nint)transport + 8), default(std._Zero_then_variadic_args_t));
         if (!OpenPipeWin((PipeWinWithMessagePump*)transport, (void*)*(int*)((nint)context + 4), true, null))
         {
             DeletePipeTransport(transport, 1u);
@@ -4729,13 +4729,13 @@ internal partial class Module1
         ConstructChannel(&channel, transport);
         g_service_manager = ConstructServiceManager();
         // The dispatcher answers the ids no service claims, as a bad message.
-        *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.la*, ipc.WireType**, int, uint>)&OnBadMessage;
-        ipc.la.RxHandler* rx = (ipc.la.RxHandler*)@new(1184u);
-        ConstructArgList((ipc.acy*)rx);
+        *(int*)(&dispatch) = (int)(delegate*<BadMessageRecv*, int, ipc.Channel*, ipc.WireType**, int, uint>)&OnBadMessage;
+        ipc.Channel.RxHandler* rx = (ipc.Channel.RxHandler*)@new(1184u);
+        ConstructArgList((ipc.ArgList*)rx);
         *(int*)((nint)rx + 1180) = -1;
         *(int*)(&decoder) = (int)rx;
-        ConstructByteVectorPair((std.acj*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
-        ConstructIntVectorPair((std.ade*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
+        ConstructByteVectorPair((std.ByteVectorPair*)((nint)(&decoder) + 4), default(std._Zero_then_variadic_args_t));
+        ConstructIntVectorPair((std.IntVectorPair*)((nint)(&decoder) + 16), default(std._Zero_then_variadic_args_t));
         ResetDecoder(&decoder);
         SignalPisdkInit(self, (void*)*(int*)((nint)self + 4));
         while (true)
@@ -4746,7 +4746,7 @@ internal partial class Module1
                 break;
             }
             AppendDecoderBytes(&decoder, data, size);
-            while ((decoded = RunDecoder(&decoder)) == ipc.acx.Result.Done)
+            while ((decoded = RunDecoder(&decoder)) == ipc.Decoder.Result.Done)
             {
                 int id = GetRxMessageId(rx);
                 uint count = GetArgCount(rx);
@@ -4754,29 +4754,29 @@ internal partial class Module1
                 {
                     args[index] = (int)GetArg(rx, index);
                 }
-                kz* handler = FindMessageHandler(&dispatch, id);
-                ((delegate*<kz*, int, ipc.la*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
+                ServiceHandler* handler = FindMessageHandler(&dispatch, id);
+                ((delegate*<ServiceHandler*, int, ipc.Channel*, ipc.WireType**, int, uint>)*(int*)handler)(handler, id, &channel, (ipc.WireType**)args, (int)count);
                 ResetRxHandler(rx);
                 // The bytes of a following message move to the front for the next round.
-                std.abv* buffer = (std.abv*)((nint)(&decoder) + 4);
+                std.ByteVector* buffer = (std.ByteVector*)((nint)(&decoder) + 4);
                 uint read = (uint)(*(int*)((nint)(&decoder) + 40));
                 uint left = ByteVectorSize(buffer) - read;
                 MoveChars(ByteVectorAt(buffer, 0u), ByteVectorAt(buffer, read), left);
                 *(int*)((nint)buffer + 4) = *(int*)buffer + (int)left;
                 ResetDecoder(&decoder);
             }
-            if (decoded == ipc.acx.Result.Error)
+            if (decoded == ipc.Decoder.Result.Error)
             {
                 break;
             }
         }
-        DestroyIntVector((std.acz*)((nint)(&decoder) + 16));
-        DestroyByteVector((std.abv*)((nint)(&decoder) + 4));
+        DestroyIntVector((std.IntVector*)((nint)(&decoder) + 16));
+        DestroyByteVector((std.ByteVector*)((nint)(&decoder) + 4));
         DestroyRxHandler(rx);
         delete((void*)rx, 1184u);
         // The 28 services sit in one block, which starts with Init's.
-        delete((void*)btv(5), 224u);
-        std.me* handlers = (std.me*)*(int*)g_service_manager;
+        delete((void*)FindRegisteredService(5), 224u);
+        std.HandlerMap* handlers = (std.HandlerMap*)*(int*)g_service_manager;
         DestroyHandlerMap(handlers);
         delete((void*)handlers, 8u);
         CleanupServer();
@@ -4792,11 +4792,11 @@ internal partial class Module1
     internal static unsafe SandboxPIServiceManager* ConstructServiceManager()
     {
         SandboxPIServiceManager* manager = (SandboxPIServiceManager*)@new(4u);
-        std.me* handlers = (std.me*)@new(8u);
+        std.HandlerMap* handlers = (std.HandlerMap*)@new(8u);
         sbyte* services = (sbyte*)@new(224u);
         int* handleMessage = stackalloc int[28];
         // The head node of an empty map points at itself and is marked black and nil.
-        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.mi*)handlers), 1u);
+        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
         *(int*)head = (int)head;
         *(int*)((nint)head + 4) = (int)head;
         *(int*)((nint)head + 8) = (int)head;
@@ -4805,39 +4805,39 @@ internal partial class Module1
         *(int*)handlers = (int)head;
         *(int*)((nint)handlers + 4) = 0;
         *(int*)manager = (int)handlers;
-        handleMessage[0] = (int)(delegate*<BriroVanPMBrokerInitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[1] = (int)(delegate*<BriroVanPMBrokerShutdownSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[2] = (int)(delegate*<BriroVanPMBrokerGetBtnTextSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[3] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus2Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[4] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus3Svc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[5] = (int)(delegate*<BriroVanPMBrokerGetHyperlinksForWPSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[6] = (int)(delegate*<BriroVanPMBrokerGetHyperlinkDataSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[7] = (int)(delegate*<BriroVanPMBrokerNavigateToLinkInBrowserSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[8] = (int)(delegate*<BriroVanPMBrokerGetWorkpaperIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[9] = (int)(delegate*<BriroVanPMBrokerGetGroupIdSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[10] = (int)(delegate*<BriroVanPMBrokerGetIHaveDocCheckedOutSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[11] = (int)(delegate*<BriroVanPMBrokerCheckOutDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[12] = (int)(delegate*<BriroVanPMBrokerCheckInDocumentSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[13] = (int)(delegate*<BriroVanPMBrokerStartTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[14] = (int)(delegate*<BriroVanPMBrokerStopTrackSavedFlagTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[15] = (int)(delegate*<BriroVanPMBrokerStartHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[16] = (int)(delegate*<BriroVanPMBrokerStopHeartbeatTimerSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[17] = (int)(delegate*<BriroVanPMBrokerGetStringSizeSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[18] = (int)(delegate*<BriroVanPMBrokerGetLabelSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[19] = (int)(delegate*<BriroVanPMBrokerSetLanguageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[20] = (int)(delegate*<BriroVanPMBrokerShowVersionMessageSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[21] = (int)(delegate*<BriroVanPMBrokerAddIssueSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[22] = (int)(delegate*<BriroVanPMBrokerAddNoteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[23] = (int)(delegate*<BriroVanPMBrokerPasteSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[24] = (int)(delegate*<BriroVanPMBrokerCopySvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[25] = (int)(delegate*<BriroVanPMBrokerDeleteLinkSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[26] = (int)(delegate*<BriroVanPMBrokerPleaseWaitSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
-        handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.la*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[0] = (int)(delegate*<BriroVanPMBrokerInitSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[1] = (int)(delegate*<BriroVanPMBrokerShutdownSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[2] = (int)(delegate*<BriroVanPMBrokerGetBtnTextSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[3] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus2Svc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[4] = (int)(delegate*<BriroVanPMBrokerGetBtnStatus3Svc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[5] = (int)(delegate*<BriroVanPMBrokerGetHyperlinksForWPSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[6] = (int)(delegate*<BriroVanPMBrokerGetHyperlinkDataSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[7] = (int)(delegate*<BriroVanPMBrokerNavigateToLinkInBrowserSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[8] = (int)(delegate*<BriroVanPMBrokerGetWorkpaperIdSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[9] = (int)(delegate*<BriroVanPMBrokerGetGroupIdSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[10] = (int)(delegate*<BriroVanPMBrokerGetIHaveDocCheckedOutSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[11] = (int)(delegate*<BriroVanPMBrokerCheckOutDocumentSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[12] = (int)(delegate*<BriroVanPMBrokerCheckInDocumentSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[13] = (int)(delegate*<BriroVanPMBrokerStartTrackSavedFlagTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[14] = (int)(delegate*<BriroVanPMBrokerStopTrackSavedFlagTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[15] = (int)(delegate*<BriroVanPMBrokerStartHeartbeatTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[16] = (int)(delegate*<BriroVanPMBrokerStopHeartbeatTimerSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[17] = (int)(delegate*<BriroVanPMBrokerGetStringSizeSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[18] = (int)(delegate*<BriroVanPMBrokerGetLabelSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[19] = (int)(delegate*<BriroVanPMBrokerSetLanguageSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[20] = (int)(delegate*<BriroVanPMBrokerShowVersionMessageSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[21] = (int)(delegate*<BriroVanPMBrokerAddIssueSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[22] = (int)(delegate*<BriroVanPMBrokerAddNoteSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[23] = (int)(delegate*<BriroVanPMBrokerPasteSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[24] = (int)(delegate*<BriroVanPMBrokerCopySvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[25] = (int)(delegate*<BriroVanPMBrokerDeleteLinkSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[26] = (int)(delegate*<BriroVanPMBrokerPleaseWaitSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
+        handleMessage[27] = (int)(delegate*<BriroVanPMBrokerStopCLRSvc*, int, ipc.Channel*, ipc.WireType**, int, uint>)&HandleMessage;
         for (int index = 0; index != 28; index++)
         {
-            kz* service = (kz*)((nint)services + index * 8);
+            ServiceHandler* service = (ServiceHandler*)((nint)services + index * 8);
             *(int*)service = handleMessage[index];
-            InsertHandler((std.mi*)handlers, 5 + index * 2, service);
+            InsertHandler((std.HandlerTree*)handlers, 5 + index * 2, service);
         }
         return manager;
     }
@@ -4846,7 +4846,7 @@ internal partial class Module1
     /// Links a new node under the last node the key search passes. The tree is not rebalanced,
     /// which lookups do not need.
     /// </summary>
-    internal static unsafe void InsertHandler(std.mi* self, int key, kz* handler)
+    internal static unsafe void InsertHandler(std.HandlerTree* self, int key, ServiceHandler* handler)
     {
         std.abz* head = (std.abz*)*(int*)GetMapHead(self);
         std.abz* parent = head;
@@ -4855,7 +4855,7 @@ internal partial class Module1
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             parent = node;
-            addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.mg*)((nint)node + 16)));
+            addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)));
             node = (std.abz*)*(int*)((nint)node + (addLeft ? 0 : 8));
         }
         CheckMapGrowth(self);
@@ -4895,9 +4895,9 @@ internal partial class Module1
     /// <summary>
     /// Appends received bytes to the decoder's buffer, growing it as a vector grows.
     /// </summary>
-    internal static unsafe void AppendDecoderBytes(ipc.acx* self, sbyte* data, uint size)
+    internal static unsafe void AppendDecoderBytes(ipc.Decoder* self, sbyte* data, uint size)
     {
-        std.abv* buffer = (std.abv*)((nint)self + 4);
+        std.ByteVector* buffer = (std.ByteVector*)((nint)self + 4);
         uint oldSize = ByteVectorSize(buffer);
         if (ByteVectorCapacity(buffer) - oldSize < size)
         {
@@ -4916,10 +4916,10 @@ internal partial class Module1
     /// equal.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeyFoundAt(std.mi* self, std.abz* _Bound, int* _Keyval)
+    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.abz* _Bound, int* _Keyval)
     {
         int flag;
-        if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.mg*)((nint)_Bound + 16))))
+        if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.HandlerMapValue*)((nint)_Bound + 16))))
         {
             flag = 1;
         }
@@ -4972,7 +4972,7 @@ internal partial class Module1
         DeallocateNode(_Al, _Ptr, 1u);
     }
 
-    internal static unsafe long* AllocateLongsAtLeast(std.acf* _Al, uint* _Count)
+    internal static unsafe long* AllocateLongsAtLeast(std.LongAllocator* _Al, uint* _Count)
     {
         long* result = AllocateLongs(_Al, (uint)(*(int*)_Count));
         return result;
@@ -4984,11 +4984,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* ValueInitLongs(long* _First, uint _Count, std.acf* _Al)
+    internal static unsafe long* ValueInitLongs(long* _First, uint _Count, std.LongAllocator* _Al)
     {
         long* result;
         long* first = UnfancyLongPointer(_First);
-        crd(first, (long*)((nint)first + (int)(_Count * 8u)));
+        ZeroLongRange(first, (long*)((nint)first + (int)(_Count * 8u)));
         result = (long*)((nint)_First + (int)(_Count * 8u));
         return result;
     }
@@ -4999,11 +4999,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* EmplaceBackLongInPlace(std.abw* self, long* value)
+    internal static unsafe long* EmplaceBackLongInPlace(std.LongVector* self, long* value)
     {
         long** last;
         long* result, oldLast;
-        std.acq* data = (std.acq*)self;
+        std.LongVectorVal* data = (std.LongVectorVal*)self;
         last = (long**)((nint)data + 4);
         ConstructLongAt((long*)*(int*)last, ForwardLongArg(value));
         OrphanLongRange(self, (long*)*(int*)last, (long*)*(int*)last);
@@ -5013,13 +5013,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* ForwardWideAllocatorArg(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocatorArg(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
-    internal static unsafe ushort* AllocateWideStringBuffer(std.ep* _Al, uint* _Capacity)
+    internal static unsafe ushort* AllocateWideStringBuffer(std.WideCharAllocator* _Al, uint* _Capacity)
     {
         *(int*)_Capacity = *(int*)_Capacity + 1;
         ushort* buffer = null;
@@ -5086,7 +5086,7 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.mg* _Ptr)
+    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.HandlerMapValue* _Ptr)
     {
     }
 
@@ -5114,7 +5114,7 @@ internal partial class Module1
         uint result;
         if (_Count > 178956970u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 24u;
         return result;
@@ -5162,26 +5162,26 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.eh* ConstructWidePairMove(std.eh* self, std._One_then_variadic_args_t __unnamed000, std.ep* _Val1)
+    internal static unsafe std.WideStringPair* ConstructWidePairMove(std.WideStringPair* self, std._One_then_variadic_args_t __unnamed000, std.WideCharAllocator* _Val1)
     {
         ForwardWideAllocatorMove(_Val1);
-        cnt((std.el*)self);
+        InitEmptyWideString((std.WideStringVal*)self);
         return self;
     }
 
-    internal static unsafe long* ReleaseLongBackout(std.acv* self)
+    internal static unsafe long* ReleaseLongBackout(std.LongBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         long* result = (long*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyLongBackout(std.acv* self)
+    internal static unsafe void DestroyLongBackout(std.LongBackout* self)
     {
-        DestroyLongRange((long*)*(int*)self, (long*)*(int*)((nint)self + 4), (std.acf*)*(int*)((nint)self + 8));
+        DestroyLongRange((long*)*(int*)self, (long*)*(int*)((nint)self + 4), (std.LongAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.acv* ConstructLongBackout(std.acv* self, long* _Dest, std.acf* _Al_)
+    internal static unsafe std.LongBackout* ConstructLongBackout(std.LongBackout* self, long* _Dest, std.LongAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -5212,7 +5212,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* GetMapCompare(std.mi* self)
+    internal static unsafe std.ace* GetMapCompare(std.HandlerTree* self)
     {
         std.ace* result = GetCompareFromPair((std.acn*)self);
         return result;
@@ -5220,7 +5220,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateNode(std.acd* _Al, std.abz* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 24u);
+        DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
     internal static unsafe std.acd* ConstructNodeAllocator(std.acd* self)
@@ -5233,12 +5233,12 @@ internal partial class Module1
     /// example, capacity 10 gives 15, and a request for 20 gives 20. When adding half would pass
     /// the maximum, the maximum is returned.
     /// </summary>
-    internal static unsafe uint CalculateLongGrowth(std.abw* self, uint _Newsize)
+    internal static unsafe uint CalculateLongGrowth(std.LongVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = LongVectorCapacity(self);
         uint geometric;
-        uint maxSize = chk(self);
+        uint maxSize = MaxLongVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -5258,7 +5258,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe long* AllocateLongs(std.acf* self, uint _Count)
+    internal static unsafe long* AllocateLongs(std.LongAllocator* self, uint _Count)
     {
         long* result = (long*)AllocateRaw(GetLongByteSize(_Count));
         return result;
@@ -5295,7 +5295,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* GetKeyPointer(std.mg* _Val)
+    internal static unsafe int* GetKeyPointer(std.HandlerMapValue* _Val)
     {
         int* result = (int*)_Val;
         return result;
@@ -5360,7 +5360,7 @@ internal partial class Module1
 
     internal static unsafe void FreeMapNode(std.acd* _Al, std.abz* _Ptr)
     {
-        DestroyMapValue(_Al, AddressOfMapValue((std.mg*)((nint)_Ptr + 16)));
+        DestroyMapValue(_Al, AddressOfMapValue((std.HandlerMapValue*)((nint)_Ptr + 16)));
         FreeTreeNode(_Al, _Ptr);
     }
 
@@ -5376,15 +5376,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void EmplaceLongBackout(std.acv* self, long* value)
+    internal static unsafe void EmplaceLongBackout(std.LongBackout* self, long* value)
     {
-        ConstructLongWithAllocator((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)), ForwardLongArg(value));
+        ConstructLongWithAllocator((std.LongAllocator*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)), ForwardLongArg(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
     }
 
-    internal static unsafe void EmplaceDefaultLongBackout(std.acv* self)
+    internal static unsafe void EmplaceDefaultLongBackout(std.LongBackout* self)
     {
-        crs((std.acf*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
+        ConstructDefaultLong((std.LongAllocator*)*(int*)((nint)self + 8), UnfancyLongPointer((long*)*(int*)((nint)self + 4)));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 8;
     }
 
@@ -5393,12 +5393,12 @@ internal partial class Module1
         *(long*)@new(8u, (void*)AddressOfLong(_Obj)) = *ForwardLongArg(value);
     }
 
-    internal static unsafe void ConstructLongWithAllocator(std.acf* __unnamed000, long* _Ptr, long* value)
+    internal static unsafe void ConstructLongWithAllocator(std.LongAllocator* __unnamed000, long* _Ptr, long* value)
     {
         *(long*)@new(8u, (void*)_Ptr) = *ForwardLongArg(value);
     }
 
-    internal static unsafe ushort* AllocateWideCharsAtLeast(std.ep* _Al, uint* _Count)
+    internal static unsafe ushort* AllocateWideCharsAtLeast(std.WideCharAllocator* _Al, uint* _Count)
     {
         ushort* result = AllocateWideChars(_Al, (uint)(*(int*)_Count));
         return result;
@@ -5410,9 +5410,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ep* ForwardWideAllocatorMove(std.ep* _Arg)
+    internal static unsafe std.WideCharAllocator* ForwardWideAllocatorMove(std.WideCharAllocator* _Arg)
     {
-        std.ep* result = _Arg;
+        std.WideCharAllocator* result = _Arg;
         return result;
     }
 
@@ -5424,13 +5424,13 @@ internal partial class Module1
         uint result;
         if (_Count > 536870911u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 8u;
         return result;
     }
 
-    internal static unsafe ushort* AllocateWideChars(std.ep* self, uint _Count)
+    internal static unsafe ushort* AllocateWideChars(std.WideCharAllocator* self, uint _Count)
     {
         ushort* result = (ushort*)AllocateRaw(GetWideByteSize(_Count));
         return result;
@@ -5456,10 +5456,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acj* ConstructByteVectorPair(std.acj* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.ByteVectorPair* ConstructByteVectorPair(std.ByteVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructCharAllocator((std.eq*)self);
-        ConstructByteVectorVal((std.ada*)self);
+        ConstructCharAllocator((std.CharAllocator*)self);
+        ConstructByteVectorVal((std.ByteVectorVal*)self);
         return self;
     }
 
@@ -5471,7 +5471,7 @@ internal partial class Module1
         uint result;
         if (_Count > 1073741823u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 4u;
         return result;
@@ -5485,15 +5485,15 @@ internal partial class Module1
         uint result;
         if (_Count > 2147483647u)
         {
-            bou();
+            ThrowBadArrayNewLength();
         }
         result = _Count * 2u;
         return result;
     }
 
-    internal static unsafe void DestroyRxHandler(ipc.la.RxHandler* self)
+    internal static unsafe void DestroyRxHandler(ipc.Channel.RxHandler* self)
     {
-        DestroyArgList((ipc.acy*)self);
+        DestroyArgList((ipc.ArgList*)self);
     }
 
     /// <summary>
@@ -5501,7 +5501,7 @@ internal partial class Module1
     /// argument count, 36 the remaining slot budget, 40 the read offset in bytes, and 44 the last
     /// step result.
     /// </summary>
-    internal static unsafe void ResetDecoder(ipc.acx* self)
+    internal static unsafe void ResetDecoder(ipc.Decoder* self)
     {
         *(int*)((nint)self + 28) = 0;
         *(int*)((nint)self + 32) = -1;
@@ -5514,10 +5514,10 @@ internal partial class Module1
     /// Also reports true when the buffer is empty, even if the last result was not NeedMoreData.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool NeedsMoreData(ipc.acx* self)
+    internal static unsafe bool NeedsMoreData(ipc.Decoder* self)
     {
         int flag;
-        if (ByteVectorSize((std.abv*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.acx.Result.NeedMoreData)
+        if (ByteVectorSize((std.ByteVector*)((nint)self + 4)) != 0u && *(int*)((nint)self + 44) != (int)ipc.Decoder.Result.NeedMoreData)
         {
             flag = 0;
         }
@@ -5530,7 +5530,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasDecoderFailed(ipc.acx* self)
+    internal static unsafe bool HasDecoderFailed(ipc.Decoder* self)
     {
         int flag;
         if (*(int*)((nint)self + 28) == 4)
@@ -5545,7 +5545,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyArgList(ipc.acy* self)
+    internal static unsafe void DestroyArgList(ipc.ArgList* self)
     {
         ClearArgList(self);
     }
@@ -5553,36 +5553,36 @@ internal partial class Module1
     /// <summary>
     /// Clears the arguments and resets the message id at offset 1180 to -1 for the next message.
     /// </summary>
-    internal static unsafe void ResetRxHandler(ipc.la.RxHandler* self)
+    internal static unsafe void ResetRxHandler(ipc.Channel.RxHandler* self)
     {
-        ClearArgList((ipc.acy*)self);
+        ClearArgList((ipc.ArgList*)self);
         *(int*)((nint)self + 1180) = -1;
     }
 
-    internal static unsafe uint GetArgCount(ipc.la.RxHandler* self)
+    internal static unsafe uint GetArgCount(ipc.Channel.RxHandler* self)
     {
-        uint result = GetArgListCount((ipc.acy*)self);
+        uint result = GetArgListCount((ipc.ArgList*)self);
         return result;
     }
 
-    internal static unsafe ipc.WireType* GetArg(ipc.la.RxHandler* self, uint ix)
+    internal static unsafe ipc.WireType* GetArg(ipc.Channel.RxHandler* self, uint ix)
     {
-        ipc.WireType* result = GetArgListItem((ipc.acy*)self, ix);
+        ipc.WireType* result = GetArgListItem((ipc.ArgList*)self, ix);
         return result;
     }
 
-    internal static unsafe int GetRxMessageId(ipc.la.RxHandler* self)
+    internal static unsafe int GetRxMessageId(ipc.Channel.RxHandler* self)
     {
         int result = *(int*)((nint)self + 1180);
         return result;
     }
 
-    internal static unsafe void DestroyIntVector(std.acz* self)
+    internal static unsafe void DestroyIntVector(std.IntVector* self)
     {
         FreeIntVector(self);
     }
 
-    internal static unsafe std.ada* ConstructByteVectorVal(std.ada* self)
+    internal static unsafe std.ByteVectorVal* ConstructByteVectorVal(std.ByteVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -5594,14 +5594,14 @@ internal partial class Module1
     /// Keeps stepping while a stage reports Continue. It returns the first other result:
     /// NeedMoreData, Error or completion.
     /// </summary>
-    internal static unsafe ipc.acx.Result RunDecoder(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result RunDecoder(ipc.Decoder* self)
     {
         do
         {
             *(int*)((nint)self + 44) = (int)DecodeStep(self);
         }
-        while ((int)ipc.acx.Result.Continue == *(int*)((nint)self + 44));
-        ipc.acx.Result result = (ipc.acx.Result)(*(int*)((nint)self + 44));
+        while ((int)ipc.Decoder.Result.Continue == *(int*)((nint)self + 44));
+        ipc.Decoder.Result result = (ipc.Decoder.Result)(*(int*)((nint)self + 44));
         return result;
     }
 
@@ -5609,7 +5609,7 @@ internal partial class Module1
     /// Arguments are built in place in the handler's own storage, so only their destructors run
     /// (flags 0) and no memory is freed.
     /// </summary>
-    internal static unsafe void ClearArgList(ipc.acy* self)
+    internal static unsafe void ClearArgList(ipc.ArgList* self)
     {
         for (uint index = 0u; (int)index != *(int*)self; index++)
         {
@@ -5618,31 +5618,31 @@ internal partial class Module1
         *(int*)self = 0;
     }
 
-    internal static unsafe uint GetArgListCount(ipc.acy* self)
+    internal static unsafe uint GetArgListCount(ipc.ArgList* self)
     {
         uint result = (uint)(*(int*)self);
         return result;
     }
 
-    internal static unsafe ipc.WireType* GetArgListItem(ipc.acy* self, uint ix)
+    internal static unsafe ipc.WireType* GetArgListItem(ipc.ArgList* self, uint ix)
     {
         ipc.WireType* result = ArgAt(self, ix);
         return result;
     }
 
-    internal static unsafe ipc.acy* ConstructArgList(ipc.acy* self)
+    internal static unsafe ipc.ArgList* ConstructArgList(ipc.ArgList* self)
     {
         *(int*)self = 0;
         return self;
     }
 
-    internal static unsafe void FreeIntVector(std.acz* self)
+    internal static unsafe void FreeIntVector(std.IntVector* self)
     {
         int** first;
-        std.adg* data;
+        std.IntVectorVal* data;
         int** end, last;
-        std.adc* allocator = GetIntAllocator(self);
-        data = (std.adg*)self;
+        std.IntAllocator* allocator = GetIntAllocator(self);
+        data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         end = (int**)((nint)data + 8);
@@ -5657,18 +5657,18 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe uint ByteVectorSize(std.abv* self)
+    internal static unsafe uint ByteVectorSize(std.ByteVector* self)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data);
         return result;
     }
 
-    internal static unsafe std.adb* ByteVectorEnd(std.abv* self, std.adb* where)
+    internal static unsafe std.ByteIterator* ByteVectorEnd(std.ByteVector* self, std.ByteIterator* where)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)*(int*)((nint)data + 4), (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
@@ -5683,13 +5683,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adb* ConstructByteIterator(std.adb* self, sbyte* pointer, std._Container_base0* container)
+    internal static unsafe std.ByteIterator* ConstructByteIterator(std.ByteIterator* self, sbyte* pointer, std._Container_base0* container)
     {
-        ConstructByteIteratorBase((std.kt*)self, pointer, container);
+        ConstructByteIteratorBase((std.ByteIteratorBase*)self, pointer, container);
         return self;
     }
 
-    internal static unsafe std.kt* ConstructByteIteratorBase(std.kt* self, sbyte* _Parg, std._Container_base0* _Pvector)
+    internal static unsafe std.ByteIteratorBase* ConstructByteIteratorBase(std.ByteIteratorBase* self, sbyte* _Parg, std._Container_base0* _Pvector)
     {
         *(int*)self = (int)_Parg;
         AdoptIterator((std._Iterator_base0*)self, (void*)_Pvector);
@@ -5699,25 +5699,25 @@ internal partial class Module1
     /// <summary>
     /// Stage numbers above 3, including the failed stage 4, end decoding with Error.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeStep(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeStep(ipc.Decoder* self)
     {
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         switch (*(int*)((nint)self + 28))
         {
             case 0:
                 result = DecodeHeader(self);
                 break;
             case 1:
-                result = ctf(self);
+                result = DecodeTags(self);
                 break;
             case 2:
                 result = DecodeArguments(self);
                 break;
             case 3:
-                result = ctd(self);
+                result = DecodeTrailer(self);
                 break;
             default:
-                result = ipc.acx.Result.Error;
+                result = ipc.Decoder.Result.Error;
                 break;
         }
         return result;
@@ -5726,82 +5726,82 @@ internal partial class Module1
     /// <summary>
     /// Arguments are 56-byte records packed after the 4-byte count.
     /// </summary>
-    internal static unsafe ipc.WireType* ArgAt(ipc.acy* self, uint ix)
+    internal static unsafe ipc.WireType* ArgAt(ipc.ArgList* self, uint ix)
     {
         ipc.WireType* result = (ipc.WireType*)((nint)self + 4 + (int)(ix * 56u));
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocator(std.acz* self)
+    internal static unsafe std.IntAllocator* GetIntAllocator(std.IntVector* self)
     {
-        std.adc* result = GetIntAllocatorFromPair((std.ade*)self);
+        std.IntAllocator* result = GetIntAllocatorFromPair((std.IntVectorPair*)self);
         return result;
     }
 
-    internal static unsafe void DeallocateInts(std.adc* self, int* _Ptr, uint _Count)
+    internal static unsafe void DeallocateInts(std.IntAllocator* self, int* _Ptr, uint _Count)
     {
-        brh((void*)_Ptr, _Count * 4u);
+        DeallocateRaw((void*)_Ptr, _Count * 4u);
     }
 
     /// <summary>
     /// Needs the whole remaining slot budget buffered before reading any tag.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeArguments(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeArguments(ipc.Decoder* self)
     {
         int tag;
         uint index;
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         if (!HasBytesForInts(self, *(int*)((nint)self + 36)))
         {
-            result = ipc.acx.Result.NeedMoreData;
+            result = ipc.Decoder.Result.NeedMoreData;
         }
         else
         {
             index = 0u;
             while (true)
             {
-                tag = *IntVectorAt((std.acz*)((nint)self + 16), index);
+                tag = *IntVectorAt((std.IntVector*)((nint)self + 16), index);
                 // String tags have their marker bit stripped before the string reader runs.
                 if ((tag & 0x40000000) != 0)
                 {
                     tag = tag & -1073741825;
-                    ctm(self, tag);
+                    AddNarrowStringArg(self, tag);
                 }
                 else if ((tag & int.MinValue) != 0)
                 {
                     tag = tag & int.MaxValue;
-                    ctl(self, tag);
+                    AddWideStringArg(self, tag);
                 }
                 else
                 {
                     *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
                     // Each plain value uses one 8-byte slot, so the remaining budget drops by one.
-                    if (!cto((ipc.la.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
+                    if (!AddPlainArg((ipc.Channel.RxHandler*)*(int*)self, ReadRawSlot(self), tag))
                     {
-                        result = ipc.acx.Result.Error;
+                        result = ipc.Decoder.Result.Error;
                         break;
                     }
                 }
                 index = index + 1u;
                 // When every tag is consumed, the tag list is cleared and decoding moves to stage
                 // 3.
-                if (IntVectorSize((std.acz*)((nint)self + 16)) == index)
+                if (IntVectorSize((std.IntVector*)((nint)self + 16)) == index)
                 {
-                    ClearIntVector((std.acz*)((nint)self + 16));
+                    ClearIntVector((std.IntVector*)((nint)self + 16));
                     *(int*)((nint)self + 28) = 3;
                     if (HasBytesForInts(self, 1))
                     {
-                        result = ipc.acx.Result.Continue;
+                        result = ipc.Decoder.Result.Continue;
                     }
                     else
                     {
-                        result = ipc.acx.Result.NeedMoreData;
+                        result = ipc.Decoder.Result.NeedMoreData;
                     }
                     break;
                 }
                 if (!HasBytesForInts(self, 1))
                 {
-                    result = ipc.acx.Result.NeedMoreData;
+                    result = ipc.Decoder.Result.NeedMoreData;
                     break;
                 }
             }
@@ -5814,12 +5814,12 @@ internal partial class Module1
     /// The message id must not be negative, the argument count must be 1..100, and the total must
     /// be 5..8388608 slots.
     /// </summary>
-    internal static unsafe ipc.acx.Result DecodeHeader(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeHeader(ipc.Decoder* self)
     {
-        ipc.acx.Result result;
+        ipc.Decoder.Result result;
         if (!HasBytesForInts(self, 4))
         {
-            result = ipc.acx.Result.NeedMoreData;
+            result = ipc.Decoder.Result.NeedMoreData;
         }
         else
         {
@@ -5827,32 +5827,32 @@ internal partial class Module1
             int signature = ReadInt(self);
             if (1297044043 != signature)
             {
-                result = ipc.acx.Result.Error;
+                result = ipc.Decoder.Result.Error;
             }
             else
             {
                 messageId = ReadInt(self);
                 if (messageId < 0)
                 {
-                    result = ipc.acx.Result.Error;
+                    result = ipc.Decoder.Result.Error;
                 }
                 else
                 {
                     *(int*)((nint)self + 32) = ReadInt(self);
                     if (*(int*)((nint)self + 32) < 1 || *(int*)((nint)self + 32) > 100)
                     {
-                        result = ipc.acx.Result.Error;
+                        result = ipc.Decoder.Result.Error;
                     }
                     else
                     {
                         *(int*)((nint)self + 36) = ReadInt(self);
                         if (*(int*)((nint)self + 36) < 5 || *(int*)((nint)self + 36) > 8388608)
                         {
-                            result = ipc.acx.Result.Error;
+                            result = ipc.Decoder.Result.Error;
                         }
-                        else if (!OnMessageStart((ipc.la.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
+                        else if (!OnMessageStart((ipc.Channel.RxHandler*)*(int*)self, messageId, *(int*)((nint)self + 32)))
                         {
-                            result = ipc.acx.Result.Error;
+                            result = ipc.Decoder.Result.Error;
                         }
                         else
                         {
@@ -5860,11 +5860,11 @@ internal partial class Module1
                             *(int*)((nint)self + 28) = 1;
                             if (HasBytesForInts(self, 1))
                             {
-                                result = ipc.acx.Result.Continue;
+                                result = ipc.Decoder.Result.Continue;
                             }
                             else
                             {
-                                result = ipc.acx.Result.NeedMoreData;
+                                result = ipc.Decoder.Result.NeedMoreData;
                             }
                         }
                     }
@@ -5874,9 +5874,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorFromPair(std.ade* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorFromPair(std.IntVectorPair* self)
     {
-        std.adc* result = (std.adc*)self;
+        std.IntAllocator* result = (std.IntAllocator*)self;
         return result;
     }
 
@@ -5885,10 +5885,10 @@ internal partial class Module1
     /// allow 3 slots.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasBytesForInts(ipc.acx* self, int ints)
+    internal static unsafe bool HasBytesForInts(ipc.Decoder* self, int ints)
     {
         int flag;
-        if ((uint)((int)ByteVectorSize((std.abv*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
+        if ((uint)((int)ByteVectorSize((std.ByteVector*)((nint)self + 4)) - *(int*)((nint)self + 40)) >= (uint)(ints * 8))
         {
             flag = 1;
         }
@@ -5900,10 +5900,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void* ReadRawSlot(ipc.acx* self)
+    internal static unsafe void* ReadRawSlot(ipc.Decoder* self)
     {
         void* result;
-        void* slot = (void*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        void* slot = (void*)ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
         result = slot;
         return result;
@@ -5912,10 +5912,10 @@ internal partial class Module1
     /// <summary>
     /// Reads the low 4 bytes of an 8-byte slot and always advances a full slot.
     /// </summary>
-    internal static unsafe int ReadInt(ipc.acx* self)
+    internal static unsafe int ReadInt(ipc.Decoder* self)
     {
         int result;
-        int value = *(int*)ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        int value = *(int*)ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + 8;
         result = value;
         return result;
@@ -5925,7 +5925,7 @@ internal partial class Module1
     /// The id is recorded even when the message is then refused for having more than 20 arguments.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool OnMessageStart(ipc.la.RxHandler* self, int id, int n_args)
+    internal static unsafe bool OnMessageStart(ipc.Channel.RxHandler* self, int id, int n_args)
     {
         *(int*)((nint)self + 1180) = id;
         bool result;
@@ -5940,25 +5940,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* IntVectorAt(std.acz* self, uint _Pos)
+    internal static unsafe int* IntVectorAt(std.IntVector* self, uint _Pos)
     {
         int* result;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         result = (int*)(*(int*)data + (int)(_Pos * 4u));
         return result;
     }
 
-    internal static unsafe uint IntVectorSize(std.acz* self)
+    internal static unsafe uint IntVectorSize(std.IntVector* self)
     {
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 4) - *(int*)data >> 2);
         return result;
     }
 
-    internal static unsafe void ClearIntVector(std.acz* self)
+    internal static unsafe void ClearIntVector(std.IntVector* self)
     {
         int** last, first;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         if (*(int*)first != *(int*)last)
@@ -5969,23 +5969,23 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void PushBackInt(std.acz* self, int* _Val)
+    internal static unsafe void PushBackInt(std.IntVector* self, int* _Val)
     {
         EmplaceBackInt(self, ForwardIntRef(_Val));
     }
 
-    internal static unsafe std.adb* ByteVectorBegin(std.abv* self, std.adb* where)
+    internal static unsafe std.ByteIterator* ByteVectorBegin(std.ByteVector* self, std.ByteIterator* where)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)*(int*)data, (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
-    internal static unsafe std.adb* AdvanceByteIterator(std.adb* self, int _Off)
+    internal static unsafe std.ByteIterator* AdvanceByteIterator(std.ByteIterator* self, int _Off)
     {
-        AdvanceByteIteratorBase((std.kt*)self, _Off);
-        std.adb* result = self;
+        AdvanceByteIteratorBase((std.ByteIteratorBase*)self, _Off);
+        std.ByteIterator* result = self;
         return result;
     }
 
@@ -5993,7 +5993,7 @@ internal partial class Module1
     /// Rounds a byte count up to whole 8-byte slots. For example, 9 bytes give 2 slots and 0 bytes
     /// give 0.
     /// </summary>
-    internal static unsafe int SlotsForBytes(ipc.acx* self, int sz)
+    internal static unsafe int SlotsForBytes(ipc.Decoder* self, int sz)
     {
         int result = (int)((uint)(sz + 7) / 8u);
         return result;
@@ -6002,54 +6002,54 @@ internal partial class Module1
     /// <summary>
     /// Stage 1: one type tag per argument, then the "MORK" start-of-data mark.
     /// </summary>
-    internal static unsafe ipc.acx.Result ctf(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeTags(ipc.Decoder* self)
     {
         int tags = *(int*)((nint)self + 32);
         if (!HasBytesForInts(self, tags + 1))
         {
-            return ipc.acx.Result.NeedMoreData;
+            return ipc.Decoder.Result.NeedMoreData;
         }
         for (int index = 0; index != tags; index++)
         {
             int tag = ReadInt(self);
-            PushBackInt((std.acz*)((nint)self + 16), &tag);
+            PushBackInt((std.IntVector*)((nint)self + 16), &tag);
         }
         if (ReadInt(self) != 1263685453)
         {
-            return ipc.acx.Result.Error;
+            return ipc.Decoder.Result.Error;
         }
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (tags + 1);
         *(int*)((nint)self + 28) = 2;
-        ipc.acx.Result result = HasBytesForInts(self, 1) ? ipc.acx.Result.Continue : ipc.acx.Result.NeedMoreData;
+        ipc.Decoder.Result result = HasBytesForInts(self, 1) ? ipc.Decoder.Result.Continue : ipc.Decoder.Result.NeedMoreData;
         return result;
     }
 
     /// <summary>
     /// Stage 3: the "BANG" end-of-data mark completes the message.
     /// </summary>
-    internal static unsafe ipc.acx.Result ctd(ipc.acx* self)
+    internal static unsafe ipc.Decoder.Result DecodeTrailer(ipc.Decoder* self)
     {
         if (!HasBytesForInts(self, 1))
         {
-            return ipc.acx.Result.NeedMoreData;
+            return ipc.Decoder.Result.NeedMoreData;
         }
         if (ReadInt(self) != 1196310850)
         {
-            return ipc.acx.Result.Error;
+            return ipc.Decoder.Result.Error;
         }
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - 1;
-        return ipc.acx.Result.Done;
+        return ipc.Decoder.Result.Done;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ctm(ipc.acx* self, int tag)
+    internal static unsafe bool AddNarrowStringArg(ipc.Decoder* self, int tag)
     {
         bool result = AddStringArg(self, tag, 1);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ctl(ipc.acx* self, int tag)
+    internal static unsafe bool AddWideStringArg(ipc.Decoder* self, int tag)
     {
         bool result = AddStringArg(self, tag, 2);
         return result;
@@ -6060,25 +6060,25 @@ internal partial class Module1
     /// or 4 wide chars a slot.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddStringArg(ipc.acx* self, int tag, int charSize)
+    internal static unsafe bool AddStringArg(ipc.Decoder* self, int tag, int charSize)
     {
         ipc.MultiType arg;
         int length = ReadInt(self);
         int slots = SlotsForBytes(self, length * charSize);
-        sbyte* chars = ByteVectorAt((std.abv*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
+        sbyte* chars = ByteVectorAt((std.ByteVector*)((nint)self + 4), (uint)(*(int*)((nint)self + 40)));
         ConstructMultiType(&arg, tag);
         if (charSize == 1)
         {
-            cfn((std.cw*)((nint)(&arg) + 4), chars, (uint)length);
+            AssignNarrowChars((std.NarrowString*)((nint)(&arg) + 4), chars, (uint)length);
         }
         else
         {
-            chp((std.cx*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
+            AssignWideChars((std.WideString*)((nint)(&arg) + 28), (ushort*)chars, (uint)length);
         }
         *(int*)((nint)self + 40) = *(int*)((nint)self + 40) + slots * 8;
         *(int*)((nint)self + 36) = *(int*)((nint)self + 36) - (slots + 1);
-        bool result = AddArg((ipc.acy*)*(int*)self, (ipc.WireType*)(&arg));
-        btg(&arg);
+        bool result = AddArg((ipc.ArgList*)*(int*)self, (ipc.WireType*)(&arg));
+        DestroyMultiType(&arg);
         return result;
     }
 
@@ -6086,13 +6086,13 @@ internal partial class Module1
     /// A plain argument: the low 4 bytes of its slot, under its type tag.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cto(ipc.la.RxHandler* self, void* slot, int tag)
+    internal static unsafe bool AddPlainArg(ipc.Channel.RxHandler* self, void* slot, int tag)
     {
         ipc.MultiType arg;
         ConstructMultiType(&arg, tag);
         *(int*)(&arg) = *(int*)slot;
-        bool result = AddArg((ipc.acy*)self, (ipc.WireType*)(&arg));
-        btg(&arg);
+        bool result = AddArg((ipc.ArgList*)self, (ipc.WireType*)(&arg));
+        DestroyMultiType(&arg);
         return result;
     }
 
@@ -6101,7 +6101,7 @@ internal partial class Module1
     /// place in the next 56-byte slot.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AddArg(ipc.acy* self, ipc.WireType* ob)
+    internal static unsafe bool AddArg(ipc.ArgList* self, ipc.WireType* ob)
     {
         bool result;
         if (*(int*)self == 21)
@@ -6117,14 +6117,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void OrphanByteRange(std.abv* self, sbyte* first, sbyte* last)
+    internal static unsafe void OrphanByteRange(std.ByteVector* self, sbyte* first, sbyte* last)
     {
     }
 
-    internal static unsafe sbyte* ByteVectorAt(std.abv* self, uint _Pos)
+    internal static unsafe sbyte* ByteVectorAt(std.ByteVector* self, uint _Pos)
     {
         sbyte* result;
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         result = (sbyte*)(*(int*)data + (int)_Pos);
         return result;
     }
@@ -6132,19 +6132,19 @@ internal partial class Module1
     [SpecialName]
     internal static unsafe ipc.WireType* CopyWireType(ipc.WireType* self, ipc.WireType* other)
     {
-        bsv((ipc.MultiType*)self, (ipc.MultiType*)other);
+        CopyMultiType((ipc.MultiType*)self, (ipc.MultiType*)other);
         return self;
     }
 
-    internal static unsafe std.kt* AdvanceByteIteratorBase(std.kt* self, int _Off)
+    internal static unsafe std.ByteIteratorBase* AdvanceByteIteratorBase(std.ByteIteratorBase* self, int _Off)
     {
         VerifyOffset(self, _Off);
         *(int*)self = *(int*)self + _Off;
-        std.kt* result = self;
+        std.ByteIteratorBase* result = self;
         return result;
     }
 
-    internal static unsafe void VerifyOffset(std.kt* self, int _Off)
+    internal static unsafe void VerifyOffset(std.ByteIteratorBase* self, int _Off)
     {
     }
 
@@ -6159,7 +6159,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.mg* ConstructMapValuePiecewise(std.mg* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
+    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
     {
         *(int*)self = *GetTupleElement(ForwardTuple(_Val1));
         *(int*)((nint)self + 4) = 0;
@@ -6178,28 +6178,28 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.adc* _Al)
+    internal static unsafe void DestroyIntRange(int* _First, int* _Last, std.IntAllocator* _Al)
     {
     }
 
-    internal static unsafe std.ade* ConstructIntVectorPair(std.ade* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.IntVectorPair* ConstructIntVectorPair(std.IntVectorPair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructIntAllocator((std.adc*)self);
-        ConstructIntVectorVal((std.adg*)self);
+        ConstructIntAllocator((std.IntAllocator*)self);
+        ConstructIntVectorVal((std.IntVectorVal*)self);
         return self;
     }
 
-    internal static unsafe std.ada* AddressOfByteVectorVal(std.ada* _Val)
+    internal static unsafe std.ByteVectorVal* AddressOfByteVectorVal(std.ByteVectorVal* _Val)
     {
-        std.ada* result = _Val;
+        std.ByteVectorVal* result = _Val;
         return result;
     }
 
-    internal static unsafe int* EmplaceBackInt(std.acz* self, int* value)
+    internal static unsafe int* EmplaceBackInt(std.IntVector* self, int* value)
     {
         int* result;
         int** last;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         last = (int**)((nint)data + 4);
         if (*(int*)last != *(int*)((nint)data + 8))
         {
@@ -6207,7 +6207,7 @@ internal partial class Module1
         }
         else
         {
-            result = cuz(self, (int*)*(int*)last, ForwardInt(value));
+            result = InsertIntReallocating(self, (int*)*(int*)last, ForwardInt(value));
         }
         return result;
     }
@@ -6215,10 +6215,10 @@ internal partial class Module1
     /// <summary>
     /// Inserts value at _Whereptr into a grown buffer and returns where it now is.
     /// </summary>
-    internal static unsafe int* cuz(std.acz* self, int* _Whereptr, int* value)
+    internal static unsafe int* InsertIntReallocating(std.IntVector* self, int* _Whereptr, int* value)
     {
         uint oldSize = IntVectorSize(self);
-        if (oldSize == cvh(self))
+        if (oldSize == MaxIntVectorSize(self))
         {
             throw new InvalidOperationException("vector too long");
         }
@@ -6233,19 +6233,19 @@ internal partial class Module1
         return added;
     }
 
-    internal static unsafe uint cvh(std.acz* self)
+    internal static unsafe uint MaxIntVectorSize(std.IntVector* self)
     {
         uint result = LimitToDifferenceType(MaxIntAllocatorSize(GetIntAllocator(self)));
         return result;
     }
 
-    internal static unsafe uint cvl(std.abv* self)
+    internal static unsafe uint MaxByteVectorSize(std.ByteVector* self)
     {
         uint result = LimitToDifferenceType(MaxCharAllocatorSize(GetByteAllocator(self)));
         return result;
     }
 
-    internal static unsafe sbyte* cva(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* CopyCharsMemmove(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
         uint count = (uint)CharDistance(_First, _Last);
         memmove((void*)_Dest, (void*)_First, count);
@@ -6253,25 +6253,25 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe sbyte* cwl(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* MoveCharsUnchecked(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
-    internal static unsafe sbyte* cwq(sbyte* _First, sbyte* _Last, sbyte* _Dest)
+    internal static unsafe sbyte* CopyCharsUnchecked(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
     internal static unsafe sbyte* CopyCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cva(_First, _Last, _Dest);
+        sbyte* result = CopyCharsMemmove(_First, _Last, _Dest);
         return result;
     }
 
-    internal static unsafe std.adg* ConstructIntVectorVal(std.adg* self)
+    internal static unsafe std.IntVectorVal* ConstructIntVectorVal(std.IntVectorVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -6279,16 +6279,16 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.adc* ConstructIntAllocator(std.adc* self)
+    internal static unsafe std.IntAllocator* ConstructIntAllocator(std.IntAllocator* self)
     {
         return self;
     }
 
-    internal static unsafe std.adb* ByteIteratorAt(std.abv* self, std.adb* where, uint _Offset)
+    internal static unsafe std.ByteIterator* ByteIteratorAt(std.ByteVector* self, std.ByteIterator* where, uint _Offset)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         ConstructByteIterator(where, (sbyte*)(*(int*)data + (int)_Offset), (std._Container_base0*)AddressOfByteVectorVal(data));
-        std.adb* result = where;
+        std.ByteIterator* result = where;
         return result;
     }
 
@@ -6308,11 +6308,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* EmplaceBackIntInPlace(std.acz* self, int* value)
+    internal static unsafe int* EmplaceBackIntInPlace(std.IntVector* self, int* value)
     {
         int** last;
         int* result, oldLast;
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         last = (int**)((nint)data + 4);
         ConstructIntAt((int*)*(int*)last, ForwardInt(value));
         OrphanIntRange(self, (int*)*(int*)last, (int*)*(int*)last);
@@ -6334,17 +6334,17 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void OrphanIntRange(std.acz* self, int* first, int* last)
+    internal static unsafe void OrphanIntRange(std.IntVector* self, int* first, int* last)
     {
     }
 
-    internal static unsafe void ChangeIntArray(std.acz* self, int* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeIntArray(std.IntVector* self, int* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         int** first;
-        std.adg* data;
+        std.IntVectorVal* data;
         int** end, last;
-        std.adc* allocator = GetIntAllocator(self);
-        data = (std.adg*)self;
+        std.IntAllocator* allocator = GetIntAllocator(self);
+        data = (std.IntVectorVal*)self;
         first = (int**)data;
         last = (int**)((nint)data + 4);
         end = (int**)((nint)data + 8);
@@ -6359,12 +6359,12 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity * 4);
     }
 
-    internal static unsafe uint CalculateIntGrowth(std.acz* self, uint _Newsize)
+    internal static unsafe uint CalculateIntGrowth(std.IntVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = IntVectorCapacity(self);
         uint geometric;
-        uint maxSize = cvh(self);
+        uint maxSize = MaxIntVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -6384,13 +6384,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ChangeByteArray(std.abv* self, sbyte* _Newvec, uint _Newsize, uint _Newcapacity)
+    internal static unsafe void ChangeByteArray(std.ByteVector* self, sbyte* _Newvec, uint _Newsize, uint _Newcapacity)
     {
         sbyte** first;
-        std.ada* data;
+        std.ByteVectorVal* data;
         sbyte** end, last;
-        std.eq* allocator = GetByteAllocator(self);
-        data = (std.ada*)self;
+        std.CharAllocator* allocator = GetByteAllocator(self);
+        data = (std.ByteVectorVal*)self;
         first = (sbyte**)data;
         last = (sbyte**)((nint)data + 4);
         end = (sbyte**)((nint)data + 8);
@@ -6405,12 +6405,12 @@ internal partial class Module1
         *(int*)end = (int)((nint)_Newvec + (int)_Newcapacity);
     }
 
-    internal static unsafe uint CalculateByteGrowth(std.abv* self, uint _Newsize)
+    internal static unsafe uint CalculateByteGrowth(std.ByteVector* self, uint _Newsize)
     {
         uint result;
         uint oldCapacity = ByteVectorCapacity(self);
         uint geometric;
-        uint maxSize = cvl(self);
+        uint maxSize = MaxByteVectorSize(self);
         if (oldCapacity > maxSize - oldCapacity / 2u)
         {
             result = maxSize;
@@ -6430,47 +6430,47 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorRef(std.acz* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorRef(std.IntVector* self)
     {
-        std.adc* result = GetIntAllocatorFromPairRef((std.ade*)self);
+        std.IntAllocator* result = GetIntAllocatorFromPairRef((std.IntVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint IntVectorCapacity(std.acz* self)
+    internal static unsafe uint IntVectorCapacity(std.IntVector* self)
     {
-        std.adg* data = (std.adg*)self;
+        std.IntVectorVal* data = (std.IntVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data >> 2);
         return result;
     }
 
-    internal static unsafe uint MaxIntAllocatorSize(std.adc* allocator)
+    internal static unsafe uint MaxIntAllocatorSize(std.IntAllocator* allocator)
     {
         uint result = 1073741823u;
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorRef(std.abv* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorRef(std.ByteVector* self)
     {
-        std.eq* result = GetByteAllocatorFromPairRef((std.acj*)self);
+        std.CharAllocator* result = GetByteAllocatorFromPairRef((std.ByteVectorPair*)self);
         return result;
     }
 
-    internal static unsafe uint ByteVectorCapacity(std.abv* self)
+    internal static unsafe uint ByteVectorCapacity(std.ByteVector* self)
     {
-        std.ada* data = (std.ada*)self;
+        std.ByteVectorVal* data = (std.ByteVectorVal*)self;
         uint result = (uint)(*(int*)((nint)data + 8) - *(int*)data);
         return result;
     }
 
-    internal static unsafe std.adc* GetIntAllocatorFromPairRef(std.ade* self)
+    internal static unsafe std.IntAllocator* GetIntAllocatorFromPairRef(std.IntVectorPair* self)
     {
-        std.adc* result = (std.adc*)self;
+        std.IntAllocator* result = (std.IntAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.eq* GetByteAllocatorFromPairRef(std.acj* self)
+    internal static unsafe std.CharAllocator* GetByteAllocatorFromPairRef(std.ByteVectorPair* self)
     {
-        std.eq* result = (std.eq*)self;
+        std.CharAllocator* result = (std.CharAllocator*)self;
         return result;
     }
 
@@ -6494,7 +6494,7 @@ internal partial class Module1
 
     internal static unsafe sbyte* MoveCharRange(sbyte* _First, sbyte* _Last, sbyte* _Dest)
     {
-        sbyte* result = cwl(_First, _Last, _Dest);
+        sbyte* result = MoveCharsUnchecked(_First, _Last, _Dest);
         return result;
     }
 
@@ -6503,7 +6503,7 @@ internal partial class Module1
         *(int*)@new(4u, (void*)AddressOfInt(_Obj)) = *ForwardInt(value);
     }
 
-    internal static unsafe int* AllocateIntsAtLeast(std.adc* _Al, uint* _Count)
+    internal static unsafe int* AllocateIntsAtLeast(std.IntAllocator* _Al, uint* _Count)
     {
         int* result = AllocateInts(_Al, (uint)(*(int*)_Count));
         return result;
@@ -6515,7 +6515,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructIntWithAllocator(std.adc* __unnamed000, int* _Ptr, int* value)
+    internal static unsafe void ConstructIntWithAllocator(std.IntAllocator* __unnamed000, int* _Ptr, int* value)
     {
         *(int*)@new(4u, (void*)_Ptr) = *ForwardInt(value);
     }
@@ -6526,19 +6526,19 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe int* ReleaseIntBackout(std.adi* self)
+    internal static unsafe int* ReleaseIntBackout(std.IntBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         int* result = (int*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyIntBackout(std.adi* self)
+    internal static unsafe void DestroyIntBackout(std.IntBackout* self)
     {
-        DestroyIntRange((int*)*(int*)self, (int*)*(int*)((nint)self + 4), (std.adc*)*(int*)((nint)self + 8));
+        DestroyIntRange((int*)*(int*)self, (int*)*(int*)((nint)self + 4), (std.IntAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.adi* ConstructIntBackout(std.adi* self, int* _Dest, std.adc* _Al_)
+    internal static unsafe std.IntBackout* ConstructIntBackout(std.IntBackout* self, int* _Dest, std.IntAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -6546,19 +6546,19 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe sbyte* ReleaseCharBackout(std.adj* self)
+    internal static unsafe sbyte* ReleaseCharBackout(std.CharBackout* self)
     {
         *(int*)self = *(int*)((nint)self + 4);
         sbyte* result = (sbyte*)*(int*)((nint)self + 4);
         return result;
     }
 
-    internal static unsafe void DestroyCharBackout(std.adj* self)
+    internal static unsafe void DestroyCharBackout(std.CharBackout* self)
     {
-        DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.eq*)*(int*)((nint)self + 8));
+        DestroyCharRange((sbyte*)*(int*)self, (sbyte*)*(int*)((nint)self + 4), (std.CharAllocator*)*(int*)((nint)self + 8));
     }
 
-    internal static unsafe std.adj* ConstructCharBackout(std.adj* self, sbyte* _Dest, std.eq* _Al_)
+    internal static unsafe std.CharBackout* ConstructCharBackout(std.CharBackout* self, sbyte* _Dest, std.CharAllocator* _Al_)
     {
         *(int*)self = (int)_Dest;
         *(int*)((nint)self + 4) = (int)_Dest;
@@ -6566,7 +6566,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe int* AllocateInts(std.adc* self, uint _Count)
+    internal static unsafe int* AllocateInts(std.IntAllocator* self, uint _Count)
     {
         int* result = (int*)AllocateRaw(GetIntByteSize(_Count));
         return result;
@@ -6575,20 +6575,20 @@ internal partial class Module1
     internal static unsafe sbyte* CopyCharCount(sbyte* _First, uint _Count, sbyte* _Dest)
     {
         sbyte* result;
-        sbyte* end = cwq(_First, (sbyte*)((nint)_First + (int)_Count), _Dest);
+        sbyte* end = CopyCharsUnchecked(_First, (sbyte*)((nint)_First + (int)_Count), _Dest);
         result = end;
         return result;
     }
 
-    internal static unsafe void EmplaceCharBackout(std.adj* self, sbyte* value)
+    internal static unsafe void EmplaceCharBackout(std.CharBackout* self, sbyte* value)
     {
-        ConstructCharWithAllocator((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
+        ConstructCharWithAllocator((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), ForwardChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
     }
 
-    internal static unsafe void EmplaceCharBackoutMove(std.adj* self, sbyte* value)
+    internal static unsafe void EmplaceCharBackoutMove(std.CharBackout* self, sbyte* value)
     {
-        ConstructCharWithAllocatorMove((std.eq*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
+        ConstructCharWithAllocatorMove((std.CharAllocator*)*(int*)((nint)self + 8), UnfancyCharPointer((sbyte*)*(int*)((nint)self + 4)), MoveChar(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 1;
     }
 
@@ -6604,9 +6604,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void EmplaceIntBackout(std.adi* self, int* value)
+    internal static unsafe void EmplaceIntBackout(std.IntBackout* self, int* value)
     {
-        ConstructIntWithAllocator((std.adc*)*(int*)((nint)self + 8), UnfancyIntPointer((int*)*(int*)((nint)self + 4)), ForwardInt(value));
+        ConstructIntWithAllocator((std.IntAllocator*)*(int*)((nint)self + 8), UnfancyIntPointer((int*)*(int*)((nint)self + 4)), ForwardInt(value));
         *(int*)((nint)self + 4) = *(int*)((nint)self + 4) + 4;
     }
 
@@ -6622,7 +6622,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructCharWithAllocator(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    internal static unsafe void ConstructCharWithAllocator(std.CharAllocator* __unnamed000, sbyte* _Ptr, sbyte* value)
     {
         *(sbyte*)@new(1u, (void*)_Ptr) = *ForwardChar(value);
     }
@@ -6633,7 +6633,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructCharWithAllocatorMove(std.eq* __unnamed000, sbyte* _Ptr, sbyte* value)
+    internal static unsafe void ConstructCharWithAllocatorMove(std.CharAllocator* __unnamed000, sbyte* _Ptr, sbyte* value)
     {
         *(sbyte*)@new(1u, (void*)_Ptr) = *MoveChar(value);
     }
@@ -6646,20 +6646,20 @@ internal partial class Module1
 
     internal static unsafe void DestroyIntegrationWrapper(BriroVanIntegrationWrapper* self)
     {
-        czb((msclr.agw*)self);
+        DestroyAutoGcRoot((msclr.auto_gcroot*)self);
     }
 
     /// <summary>
     /// Disposes the managed wrapper, if any, and frees its handle.
     /// </summary>
-    internal static unsafe void czb(msclr.agw* self)
+    internal static unsafe void DestroyAutoGcRoot(msclr.auto_gcroot* self)
     {
-        BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+        BriroVanIntegrationManagedWrapper current = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         if (current != null)
         {
             ((IDisposable)current).Dispose();
         }
-        FreeGcRoot((agx*)self);
+        FreeGcRoot((ManagedWrapperGcRoot*)self);
     }
 
     /// <summary>
@@ -6668,7 +6668,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void ConstructIntegrationWrapper(BriroVanIntegrationWrapper* self, ushort* lang)
     {
-        ConstructAutoGcRoot((msclr.agw*)self, null);
+        ConstructAutoGcRoot((msclr.auto_gcroot*)self, null);
         *(int*)((nint)self + 8) = (int)lang;
         *(int*)((nint)self + 12) = 0;
         *(int*)((nint)self + 16) = 0;
@@ -6681,219 +6681,219 @@ internal partial class Module1
         *(int*)((nint)self + 60) = 0;
         *(int*)((nint)self + 28) = 0;
         *(int*)((nint)self + 32) = 0;
-        AssignManagedWrapper((msclr.agw*)self, new BriroVanIntegrationManagedWrapper(self, lang));
+        AssignManagedWrapper((msclr.auto_gcroot*)self, new BriroVanIntegrationManagedWrapper(self, lang));
     }
 
     internal static unsafe void ShutdownIntegration(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).Shutdown();
+        GetManagedWrapper((msclr.auto_gcroot*)self).Shutdown();
     }
 
     internal static unsafe ushort* GetTerminologyForIssueBtn(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForIssueBtn();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetTerminologyForIssueBtn();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIssueBtnEnabled(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnEnabled();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIssueBtnEnabled();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIssueBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIssueBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIssueBtnVisible();
         return result;
     }
 
     internal static unsafe ushort* GetTerminologyForNoteBtn(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetTerminologyForNoteBtn();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetTerminologyForNoteBtn();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetNoteBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetNoteBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetNoteBtnVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetHyperlinksBtnsVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksBtnsVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinksBtnsVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckInOutBtnsVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInOutBtnsVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckInOutBtnsVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckInBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckInBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckInBtnVisible();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetCheckOutBtnVisible(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetCheckOutBtnVisible();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetCheckOutBtnVisible();
         return result;
     }
 
     internal static unsafe UnHyperlinkData* GetHyperlinksForWP(BriroVanIntegrationWrapper* self)
     {
-        UnHyperlinkData* result = GetManagedWrapper((msclr.agw*)self).GetHyperlinksForWP();
+        UnHyperlinkData* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinksForWP();
         return result;
     }
 
     internal static unsafe int GetHyperlinkCountForWP(BriroVanIntegrationWrapper* self)
     {
-        int result = GetManagedWrapper((msclr.agw*)self).GetHyperlinkCountForWP();
+        int result = GetManagedWrapper((msclr.auto_gcroot*)self).GetHyperlinkCountForWP();
         return result;
     }
 
     internal static unsafe ushort* GetLinkToScrollTo(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLinkToScrollTo(path);
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetLinkToScrollTo(path);
         return result;
     }
 
     internal static unsafe void NavigateToLinkInBrowser(BriroVanIntegrationWrapper* self, ushort* linkGuid)
     {
-        GetManagedWrapper((msclr.agw*)self).NavigateToLinkInBrowser(linkGuid);
+        GetManagedWrapper((msclr.auto_gcroot*)self).NavigateToLinkInBrowser(linkGuid);
     }
 
     internal static unsafe ushort* GetWorkpaperId(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetWorkpaperId();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetWorkpaperId();
         return result;
     }
 
     internal static unsafe ushort* GetGroupId(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetGroupId();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetGroupId();
         return result;
     }
 
     internal static unsafe ushort* GetVersionMessage(BriroVanIntegrationWrapper* self)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetVersionMessage();
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetVersionMessage();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetIHaveDocCheckedOut(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetIHaveDocCheckedOut();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetIHaveDocCheckedOut();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool GetServerSendsSaveAck(BriroVanIntegrationWrapper* self)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).GetServerSendsSaveAck();
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).GetServerSendsSaveAck();
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CheckOutDocument(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).CheckOutDocument(path);
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).CheckOutDocument(path);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool CheckInDocument(BriroVanIntegrationWrapper* self, ushort* path)
     {
-        bool result = GetManagedWrapper((msclr.agw*)self).CheckInDocument(path);
+        bool result = GetManagedWrapper((msclr.auto_gcroot*)self).CheckInDocument(path);
         return result;
     }
 
     internal static unsafe void StartTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StartTrackSavedFlagTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StartTrackSavedFlagTimer();
     }
 
     internal static unsafe void StopTrackSavedFlagTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StopTrackSavedFlagTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StopTrackSavedFlagTimer();
     }
 
     internal static unsafe void StartHeartbeatTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StartHeartbeatTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StartHeartbeatTimer();
     }
 
     internal static unsafe void StopHeartbeatTimer(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).StopHeartbeatTimer();
+        GetManagedWrapper((msclr.auto_gcroot*)self).StopHeartbeatTimer();
     }
 
     internal static unsafe int GetStringSize(BriroVanIntegrationWrapper* self, ushort* text, ushort* fontName, int fontHeight, int* width, int* height, int* widthActual, int* heightActual)
     {
-        int result = GetManagedWrapper((msclr.agw*)self).GetStringSize(text, fontName, fontHeight, width, height, widthActual, heightActual);
+        int result = GetManagedWrapper((msclr.auto_gcroot*)self).GetStringSize(text, fontName, fontHeight, width, height, widthActual, heightActual);
         return result;
     }
 
     internal static unsafe ushort* GetLabel(BriroVanIntegrationWrapper* self, ushort* Id)
     {
-        ushort* result = GetManagedWrapper((msclr.agw*)self).GetLabel(Id);
+        ushort* result = GetManagedWrapper((msclr.auto_gcroot*)self).GetLabel(Id);
         return result;
     }
 
     internal static unsafe void SetLanguage(BriroVanIntegrationWrapper* self, ushort* uiCulture)
     {
-        GetManagedWrapper((msclr.agw*)self).SetLanguage(uiCulture);
+        GetManagedWrapper((msclr.auto_gcroot*)self).SetLanguage(uiCulture);
     }
 
     internal static unsafe void ShowVersionMessage(BriroVanIntegrationWrapper* self, ushort* versionMessage)
     {
-        GetManagedWrapper((msclr.agw*)self).ShowVersionMessage(versionMessage);
+        GetManagedWrapper((msclr.auto_gcroot*)self).ShowVersionMessage(versionMessage);
     }
 
     internal static unsafe void AddIssue(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).AddIssue(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).AddIssue(tempPlaceholder);
     }
 
     internal static unsafe void AddNote(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).AddNote(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).AddNote(tempPlaceholder);
     }
 
     internal static unsafe void Paste(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).Paste(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).Paste(tempPlaceholder);
     }
 
     internal static unsafe void Copy(BriroVanIntegrationWrapper* self, ushort* tempPlaceholder)
     {
-        GetManagedWrapper((msclr.agw*)self).Copy(tempPlaceholder);
+        GetManagedWrapper((msclr.auto_gcroot*)self).Copy(tempPlaceholder);
     }
 
     internal static unsafe void DeleteLink(BriroVanIntegrationWrapper* self, ushort* linkGuid)
     {
-        GetManagedWrapper((msclr.agw*)self).DeleteLink(linkGuid);
+        GetManagedWrapper((msclr.auto_gcroot*)self).DeleteLink(linkGuid);
     }
 
     internal static unsafe void ShowPleaseWaitWindow(BriroVanIntegrationWrapper* self, ushort* windowClassName, ushort* windowName)
     {
-        GetManagedWrapper((msclr.agw*)self).ShowPleaseWaitWindow(windowClassName, windowName);
+        GetManagedWrapper((msclr.auto_gcroot*)self).ShowPleaseWaitWindow(windowClassName, windowName);
     }
 
     internal static unsafe void HidePleaseWaitWindow(BriroVanIntegrationWrapper* self)
     {
-        GetManagedWrapper((msclr.agw*)self).HidePleaseWaitWindow();
+        GetManagedWrapper((msclr.auto_gcroot*)self).HidePleaseWaitWindow();
     }
 
     internal static unsafe void LogDebug(ushort* filename, ushort* message)
@@ -6911,21 +6911,21 @@ internal partial class Module1
         BriroVanIntegrationManagedWrapper.LogError(filename, message);
     }
 
-    internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.agw* self)
+    internal static unsafe BriroVanIntegrationManagedWrapper GetManagedWrapper(msclr.auto_gcroot* self)
     {
-        BriroVanIntegrationManagedWrapper result = GetGcRootTarget((agx*)self);
+        BriroVanIntegrationManagedWrapper result = GetGcRootTarget((ManagedWrapperGcRoot*)self);
         return result;
     }
 
-    internal static unsafe msclr.agw* AssignManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    internal static unsafe msclr.auto_gcroot* AssignManagedWrapper(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _right)
     {
-        msclr.agw* result = AssignManagedWrapperPtr(self, _right);
+        msclr.auto_gcroot* result = AssignManagedWrapperPtr(self, _right);
         return result;
     }
 
-    internal static unsafe msclr.agw* ConstructAutoGcRoot(msclr.agw* self, BriroVanIntegrationManagedWrapper _ptr)
+    internal static unsafe msclr.auto_gcroot* ConstructAutoGcRoot(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _ptr)
     {
-        AllocGcRoot((agx*)self, _ptr);
+        AllocGcRoot((ManagedWrapperGcRoot*)self, _ptr);
         return self;
     }
 
@@ -6934,7 +6934,7 @@ internal partial class Module1
     /// throws.
     /// </summary>
     [SecuritySafeCritical]
-    internal static unsafe BriroVanIntegrationManagedWrapper GetGcRootTarget(agx* self)
+    internal static unsafe BriroVanIntegrationManagedWrapper GetGcRootTarget(ManagedWrapperGcRoot* self)
     {
         BriroVanIntegrationManagedWrapper result;
         nint handlePointer = new IntPtr(*(int*)self);
@@ -6948,7 +6948,7 @@ internal partial class Module1
     /// </summary>
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeGcRoot(agx* self)
+    internal static unsafe void FreeGcRoot(ManagedWrapperGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -6956,7 +6956,7 @@ internal partial class Module1
         *(int*)self = 0;
     }
 
-    internal static unsafe agx* AllocGcRoot(agx* self, BriroVanIntegrationManagedWrapper t)
+    internal static unsafe ManagedWrapperGcRoot* AllocGcRoot(ManagedWrapperGcRoot* self, BriroVanIntegrationManagedWrapper t)
     {
         IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)t);
         *(int*)self = (int)handlePointer.ToPointer();
@@ -6964,10 +6964,10 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool HasManagedWrapper(msclr.agw* self)
+    internal static unsafe bool HasManagedWrapper(msclr.auto_gcroot* self)
     {
         int flag;
-        if (GetGcRootTarget((agx*)self) != null)
+        if (GetGcRootTarget((ManagedWrapperGcRoot*)self) != null)
         {
             flag = 1;
         }
@@ -6979,10 +6979,10 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe msclr.agw* AssignManagedWrapperPtr(msclr.agw* self, BriroVanIntegrationManagedWrapper _right)
+    internal static unsafe msclr.auto_gcroot* AssignManagedWrapperPtr(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _right)
     {
         ResetManagedWrapper(self, _right);
-        msclr.agw* result = self;
+        msclr.auto_gcroot* result = self;
         return result;
     }
 
@@ -6990,27 +6990,27 @@ internal partial class Module1
     /// Assigning the object already held does nothing. Otherwise the old wrapper is disposed before
     /// the handle is pointed at the new one, so two wrappers are never live in one slot.
     /// </summary>
-    internal static unsafe void ResetManagedWrapper(msclr.agw* self, BriroVanIntegrationManagedWrapper _new_ptr)
+    internal static unsafe void ResetManagedWrapper(msclr.auto_gcroot* self, BriroVanIntegrationManagedWrapper _new_ptr)
     {
-        if ((object)GetGcRootTarget((agx*)self) != (object)_new_ptr)
+        if ((object)GetGcRootTarget((ManagedWrapperGcRoot*)self) != (object)_new_ptr)
         {
             if (HasManagedWrapper(self))
             {
-                BriroVanIntegrationManagedWrapper current = GetGcRootTarget((agx*)self);
+                BriroVanIntegrationManagedWrapper current = GetGcRootTarget((ManagedWrapperGcRoot*)self);
                 if (current != null)
                 {
                     ((IDisposable)current).Dispose();
                 }
             }
-            SetGcRootTarget((agx*)self, _new_ptr);
+            SetGcRootTarget((ManagedWrapperGcRoot*)self, _new_ptr);
         }
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe agx* SetGcRootTarget(agx* self, BriroVanIntegrationManagedWrapper t)
+    internal static unsafe ManagedWrapperGcRoot* SetGcRootTarget(ManagedWrapperGcRoot* self, BriroVanIntegrationManagedWrapper t)
     {
-        agx* result;
+        ManagedWrapperGcRoot* result;
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
         handle.Target = (object)t;
@@ -7020,22 +7020,22 @@ internal partial class Module1
 
     internal static void ThrowNestedModuleLoadException(System.Exception innerException, System.Exception nestedException)
     {
-        throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+        throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage)
     {
-        throw new b.ModuleLoadException(errorMessage);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
     }
 
     internal static void ThrowModuleLoadException(string errorMessage, System.Exception innerException)
     {
-        throw new b.ModuleLoadException(errorMessage, innerException);
+        throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
     }
 
     internal static void RegisterModuleUninitializer(EventHandler handler)
     {
-        b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+        CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
     }
 
     /// <summary>
@@ -7083,7 +7083,7 @@ internal partial class Module1
     internal static bool RequiresNativeInitialization()
     {
         int flag;
-        if ((czt() && !bng) || (czu() && !bnn && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized))
+        if ((HasPerProcessInitializers() && !DefaultDomainPerProcessInitialized) || (HasNativeInitializers() && !DefaultDomainNativeInitialized && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized))
         {
             flag = 1;
         }
@@ -7097,21 +7097,21 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool GetNativeInitializedFlag()
     {
-        return bne;
+        return NativeInitializedFromCctor;
     }
 
     /// <summary>
     /// Whether the image has per-process initializers. A C# build has no native initializer
-    /// tables, and likewise no native ones (czu).
+    /// tables, and likewise no native ones (HasNativeInitializers).
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool czt()
+    internal static bool HasPerProcessInitializers()
     {
         return false;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool czu()
+    internal static bool HasNativeInitializers()
     {
         return false;
     }
@@ -7121,7 +7121,7 @@ internal partial class Module1
     /// runs in the default domain, so the callback runs here.
     /// </summary>
     [SecuritySafeCritical]
-    internal static unsafe void czx()
+    internal static unsafe void RunDefaultDomainInitialization()
     {
         if (RequiresNativeInitialization())
         {
@@ -7134,28 +7134,28 @@ internal partial class Module1
     /// the unload handler, in that order. The progress fields record how far it came.
     /// </summary>
     [SecurityCritical]
-    internal static unsafe void dal(b.LanguageSupport* self)
+    internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* self)
     {
         InitializeDefaultDomain(self);
-        NativeProgress = b.Progress.Started;
+        NativeProgress = CrtImplementationDetails.Progress.Started;
         NativeInitialized = true;
-        bne = true;
-        NativeProgress = b.Progress.Finished;
-        PerProcessProgress = b.Progress.Started;
+        NativeInitializedFromCctor = true;
+        NativeProgress = CrtImplementationDetails.Progress.Finished;
+        PerProcessProgress = CrtImplementationDetails.Progress.Started;
         _initatexit_m();
-        PerProcessProgress = b.Progress.Finished;
-        PerAppDomainProgress = b.Progress.Started;
+        PerProcessProgress = CrtImplementationDetails.Progress.Finished;
+        PerAppDomainProgress = CrtImplementationDetails.Progress.Started;
         _initatexit_app_domain();
-        PerAppDomainProgress = b.Progress.Finished;
+        PerAppDomainProgress = CrtImplementationDetails.Progress.Finished;
         InitializeUninitializer(self);
         ModuleInitialized = 1;
     }
 
     /// <summary>
-    /// The last module's end: the default domain's exit callback, run here as czx runs the start.
+    /// The last module's end: the default domain's exit callback, run here as RunDefaultDomainInitialization runs the start.
     /// </summary>
     [SecurityCritical]
-    internal static unsafe void dao()
+    internal static unsafe void UninitializeDefaultDomain()
     {
         DomainExitCallback(null);
     }
@@ -7174,11 +7174,11 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe void _exit_callback()
     {
-        if (bnx != null)
+        if (__onexitbegin_m != null)
         {
-            RunExitList(bnx, bob);
-            bnx = null;
-            bob = null;
+            RunExitList(__onexitbegin_m, __onexitend_m);
+            __onexitbegin_m = null;
+            __onexitend_m = null;
         }
     }
 
@@ -7220,36 +7220,36 @@ internal partial class Module1
 
     internal static void ResetPerAppDomainProgress()
     {
-        PerAppDomainProgress = default(b.Progress);
+        PerAppDomainProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetPerProcessProgress()
     {
-        PerProcessProgress = default(b.Progress);
+        PerProcessProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetVtablesProgress()
     {
-        VtablesProgress = default(b.Progress);
+        VtablesProgress = default(CrtImplementationDetails.Progress);
     }
 
     internal static void ResetNativeProgress()
     {
-        NativeProgress = default(b.Progress);
+        NativeProgress = default(CrtImplementationDetails.Progress);
     }
 
     [SecuritySafeCritical]
-    internal static unsafe void InitializeDefaultDomain(b.LanguageSupport* self)
+    internal static unsafe void InitializeDefaultDomain(CrtImplementationDetails.LanguageSupport* self)
     {
-        SetErrorMessage((ahb*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        czx();
+        SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        RunDefaultDomainInitialization();
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void InitializeUninitializer(b.LanguageSupport* self)
+    internal static unsafe void InitializeUninitializer(CrtImplementationDetails.LanguageSupport* self)
     {
-        SetErrorMessage((ahb*)self, "The C++ module failed to load during registration for the unload events.\n");
+        SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(new EventHandler(OnDomainUnload));
     }
 
@@ -7267,14 +7267,14 @@ internal partial class Module1
     internal static unsafe int DomainExitCallback(void* cookie)
     {
         _exit_callback();
-        bng = false;
-        if (bnk)
+        DefaultDomainPerProcessInitialized = false;
+        if (DefaultDomainNativeFromCctor)
         {
             _cexit();
             __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_uninitialized;
-            bnk = false;
+            DefaultDomainNativeFromCctor = false;
         }
-        bnn = false;
+        DefaultDomainNativeInitialized = false;
         return 0;
     }
 
@@ -7289,11 +7289,11 @@ internal partial class Module1
     {
         if (ModuleInitialized != 0 && Interlocked.Exchange(ref UninitializeStarted, 1) == 0)
         {
-            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            bool lastModule = Interlocked.Decrement(ref AllDomainsCount) == 0;
             RunAppExitCallbacks();
             if (lastModule)
             {
-                dao();
+                UninitializeDefaultDomain();
             }
         }
     }
@@ -7305,15 +7305,15 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void CleanupAfterLoadFailure(b.LanguageSupport* self, System.Exception innerException)
+    internal static unsafe void CleanupAfterLoadFailure(CrtImplementationDetails.LanguageSupport* self, System.Exception innerException)
     {
         try
         {
-            bool lastModule = Interlocked.Decrement(ref bnh) == 0;
+            bool lastModule = Interlocked.Decrement(ref AllDomainsCount) == 0;
             RunAppExitCallbacks();
             if (lastModule)
             {
-                dao();
+                UninitializeDefaultDomain();
             }
         }
         catch (System.Exception nestedException)
@@ -7327,16 +7327,16 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe b.LanguageSupport* ConstructLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe CrtImplementationDetails.LanguageSupport* ConstructLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
-        AllocErrorMessage((ahb*)self);
+        AllocErrorMessage((StringGcRoot*)self);
         return self;
     }
 
     [SecurityCritical]
-    internal static unsafe void DestroyLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe void DestroyLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
-        FreeErrorMessage((ahb*)self);
+        FreeErrorMessage((StringGcRoot*)self);
     }
 
     /// <summary>
@@ -7346,23 +7346,23 @@ internal partial class Module1
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void InitializeLanguageSupport(b.LanguageSupport* self)
+    internal static unsafe void InitializeLanguageSupport(CrtImplementationDetails.LanguageSupport* self)
     {
         bool countIncremented = false;
         RuntimeHelpers.PrepareConstrainedRegions();
         try
         {
-            SetErrorMessage((ahb*)self, "The C++ module failed to load.\n");
+            SetErrorMessage((StringGcRoot*)self, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
             }
             finally
             {
-                Interlocked.Increment(ref bnh);
+                Interlocked.Increment(ref AllDomainsCount);
                 countIncremented = true;
             }
-            dal(self);
+            InitializeModule(self);
         }
         catch (System.Exception ex)
         {
@@ -7370,7 +7370,7 @@ internal partial class Module1
             {
                 CleanupAfterLoadFailure(self, ex);
             }
-            ThrowModuleLoadException(GetErrorMessage((ahb*)self), ex);
+            ThrowModuleLoadException(GetErrorMessage((StringGcRoot*)self), ex);
         }
         catch
         {
@@ -7378,12 +7378,12 @@ internal partial class Module1
             {
                 CleanupAfterLoadFailure(self, null);
             }
-            ThrowModuleLoadException(GetErrorMessage((ahb*)self), (System.Exception)null);
+            ThrowModuleLoadException(GetErrorMessage((StringGcRoot*)self), (System.Exception)null);
         }
     }
 
     [SecuritySafeCritical]
-    internal static unsafe string GetErrorMessage(ahb* self)
+    internal static unsafe string GetErrorMessage(StringGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7392,7 +7392,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe ahb* SetErrorMessage(ahb* self, string t)
+    internal static unsafe StringGcRoot* SetErrorMessage(StringGcRoot* self, string t)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7402,7 +7402,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeErrorMessage(ahb* self)
+    internal static unsafe void FreeErrorMessage(StringGcRoot* self)
     {
         nint handlePointer = new IntPtr(*(int*)self);
         GCHandle handle = (GCHandle)handlePointer;
@@ -7412,7 +7412,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static unsafe ahb* AllocErrorMessage(ahb* self)
+    internal static unsafe StringGcRoot* AllocErrorMessage(StringGcRoot* self)
     {
         IntPtr handlePointer = (IntPtr)GCHandle.Alloc((object)null);
         *(int*)self = (int)handlePointer.ToPointer();
@@ -7477,14 +7477,14 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void dbb(object value)
+    internal static unsafe void AllocLockHandle(object value)
     {
         LockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static object dbc()
+    internal static object GetLockObject()
     {
         ValueType handle = GetLockHandle();
         object result = (handle != null) ? ((GCHandle)handle).Target : null;
@@ -7493,7 +7493,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void dbd()
+    internal static unsafe void FreeLockHandle()
     {
         ValueType handle = GetLockHandle();
         if (handle != null)
@@ -7508,7 +7508,7 @@ internal partial class Module1
     internal static unsafe void SetLockObject(object value)
     {
         LockHandle = null;
-        dbb(value);
+        AllocLockHandle(value);
     }
 
     [SecurityCritical]
@@ -7517,7 +7517,7 @@ internal partial class Module1
     internal static bool IsLockInitialized()
     {
         int flag;
-        if (dbc() == null)
+        if (GetLockObject() == null)
         {
             flag = 0;
         }
@@ -7551,7 +7551,7 @@ internal partial class Module1
         LockRefCount = LockRefCount - 1;
         if (LockRefCount == 0)
         {
-            dbd();
+            FreeLockHandle();
         }
     }
 
@@ -7559,14 +7559,14 @@ internal partial class Module1
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(dbc());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitLock()
     {
-        Monitor.Exit(dbc());
+        Monitor.Exit(GetLockObject());
     }
 
     /// <summary>
@@ -7716,9 +7716,9 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            bnx = (delegate*<void>*)EncodePointer(block.ToPointer());
-            bob = bnx;
-            bny = 32u;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32u;
             result = 1;
         }
         return result;
@@ -7745,7 +7745,7 @@ internal partial class Module1
     [DebuggerStepThrough]
     internal static ModuleHandle GetThisModuleHandle()
     {
-        return typeof(b.ThisModule).Module.ModuleHandle;
+        return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
     }
 
     /// <summary>
