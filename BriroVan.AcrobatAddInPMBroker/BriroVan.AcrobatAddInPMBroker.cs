@@ -2467,15 +2467,15 @@ internal partial class Module1
 
     internal static unsafe std.mf* MapEnd(std.HandlerTree* self, std.mf* where)
     {
-        std.aca* head = GetMapHead(self);
-        ConstructMapIterator(where, (std.abz*)*(int*)head, head);
+        std.HandlerTreeVal* head = GetMapHead(self);
+        ConstructMapIterator(where, (std.HandlerTreeNode*)*(int*)head, head);
         std.mf* result = where;
         return result;
     }
 
     internal static unsafe void DestroyMapNodes(std.HandlerTree* self)
     {
-        std.aca* head = GetMapHead(self);
+        std.HandlerTreeVal* head = GetMapHead(self);
         FreeMapTree(head, GetNodeAllocator(self));
     }
 
@@ -2483,21 +2483,21 @@ internal partial class Module1
     /// The node holding the key, or the head node when there is none: a lower-bound search, then
     /// a check that the bound's key is not greater.
     /// </summary>
-    internal static unsafe std.abz* FindMapNode(std.HandlerTree* self, int* _Keyval)
+    internal static unsafe std.HandlerTreeNode* FindMapNode(std.HandlerTree* self, int* _Keyval)
     {
-        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
-        std.abz* bound = head;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)GetMapHead(self);
+        std.HandlerTreeNode* bound = head;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             if (LessInt(GetMapCompare(self), GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)), _Keyval))
             {
-                node = (std.abz*)*(int*)((nint)node + 8);
+                node = (std.HandlerTreeNode*)*(int*)((nint)node + 8);
             }
             else
             {
                 bound = node;
-                node = (std.abz*)*(int*)node;
+                node = (std.HandlerTreeNode*)*(int*)node;
             }
         }
         if (!KeyFoundAt(self, bound, _Keyval))
@@ -2511,13 +2511,13 @@ internal partial class Module1
     /// Frees every node and then the head. A node whose left side is not empty is first rotated
     /// under its left child, so the walk needs no stack.
     /// </summary>
-    internal static unsafe void FreeMapTree(std.aca* self, std.acd* _Al)
+    internal static unsafe void FreeMapTree(std.HandlerTreeVal* self, std.HandlerNodeAllocator* _Al)
     {
-        std.abz* head = (std.abz*)*(int*)self;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)self;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            std.abz* left = (std.abz*)*(int*)node;
+            std.HandlerTreeNode* left = (std.HandlerTreeNode*)*(int*)node;
             if (*(sbyte*)((nint)left + 13) == 0)
             {
                 *(int*)node = *(int*)((nint)left + 8);
@@ -2526,7 +2526,7 @@ internal partial class Module1
             }
             else
             {
-                std.abz* right = (std.abz*)*(int*)((nint)node + 8);
+                std.HandlerTreeNode* right = (std.HandlerTreeNode*)*(int*)((nint)node + 8);
                 FreeMapNode(_Al, node);
                 node = right;
             }
@@ -3627,7 +3627,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.abz* node, std.aca* list)
+    internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
         ConstructMapConstIterator((std.mh*)self, node, list);
         return self;
@@ -3638,7 +3638,7 @@ internal partial class Module1
         DestroyWideStringVal((std.WideStringVal*)self);
     }
 
-    internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.abz* node, std.aca* list)
+    internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
         ConstructTreeIterator((std.acc*)self, node, list);
         return self;
@@ -3677,22 +3677,22 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acc* ConstructTreeIterator(std.acc* self, std.abz* _Pnode, std.aca* _Plist)
+    internal static unsafe std.acc* ConstructTreeIterator(std.acc* self, std.HandlerTreeNode* _Pnode, std.HandlerTreeVal* _Plist)
     {
         *(int*)self = (int)_Pnode;
         AdoptIterator((std._Iterator_base0*)self, (void*)_Plist);
         return self;
     }
 
-    internal static unsafe std.aca* GetMapHead(std.HandlerTree* self)
+    internal static unsafe std.HandlerTreeVal* GetMapHead(std.HandlerTree* self)
     {
-        std.aca* result = AddressOfMapHead((std.aca*)self);
+        std.HandlerTreeVal* result = AddressOfMapHead((std.HandlerTreeVal*)self);
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocator(std.HandlerTree* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocator(std.HandlerTree* self)
     {
-        std.acd* result = GetNodeAllocatorFromPair((std.acg*)self);
+        std.HandlerNodeAllocator* result = GetNodeAllocatorFromPair((std.HandlerTreePair*)self);
         return result;
     }
 
@@ -3984,9 +3984,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorFromPair(std.acg* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorFromPair(std.HandlerTreePair* self)
     {
-        std.acd* result = (std.acd*)self;
+        std.HandlerNodeAllocator* result = (std.HandlerNodeAllocator*)self;
         return result;
     }
 
@@ -4477,16 +4477,16 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.aca* AddressOfMapHead(std.aca* _Val)
+    internal static unsafe std.HandlerTreeVal* AddressOfMapHead(std.HandlerTreeVal* _Val)
     {
-        std.aca* result = _Val;
+        std.HandlerTreeVal* result = _Val;
         return result;
     }
 
-    internal static unsafe std.acn* ConstructComparePair(std.acn* self, std._One_then_variadic_args_t __unnamed000, std.ace* _Val1, std._Zero_then_variadic_args_t* tag)
+    internal static unsafe std.HandlerTreeComparePair* ConstructComparePair(std.HandlerTreeComparePair* self, std._One_then_variadic_args_t __unnamed000, std.IntLess* _Val1, std._Zero_then_variadic_args_t* tag)
     {
         ForwardCompare(_Val1);
-        ConstructNodeAllocatorPair((std.acg*)self, *ForwardEmptyTag(tag));
+        ConstructNodeAllocatorPair((std.HandlerTreePair*)self, *ForwardEmptyTag(tag));
         return self;
     }
 
@@ -4520,9 +4520,9 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.aca* GetMapHeadRef(std.HandlerTree* self)
+    internal static unsafe std.HandlerTreeVal* GetMapHeadRef(std.HandlerTree* self)
     {
-        std.aca* result = AddressOfMapHeadRef((std.aca*)self);
+        std.HandlerTreeVal* result = AddressOfMapHeadRef((std.HandlerTreeVal*)self);
         return result;
     }
 
@@ -4534,9 +4534,9 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.abz* AllocateTreeNodes(std.acd* self, uint _Count)
+    internal static unsafe std.HandlerTreeNode* AllocateTreeNodes(std.HandlerNodeAllocator* self, uint _Count)
     {
-        std.abz* result = (std.abz*)AllocateRaw(GetNodeByteSize(_Count));
+        std.HandlerTreeNode* result = (std.HandlerTreeNode*)AllocateRaw(GetNodeByteSize(_Count));
         return result;
     }
 
@@ -4641,7 +4641,7 @@ internal partial class Module1
     {
         if (*(int*)((nint)self + 4) != 0)
         {
-            DeallocateNodes((std.acd*)*(int*)self, (std.abz*)*(int*)((nint)self + 4), 1u);
+            DeallocateNodes((std.HandlerNodeAllocator*)*(int*)self, (std.HandlerTreeNode*)*(int*)((nint)self + 4), 1u);
         }
     }
 
@@ -4651,13 +4651,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorRef(std.HandlerTree* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorRef(std.HandlerTree* self)
     {
-        std.acd* result = GetNodeAllocatorFromPairRef((std.acg*)self);
+        std.HandlerNodeAllocator* result = GetNodeAllocatorFromPairRef((std.HandlerTreePair*)self);
         return result;
     }
 
-    internal static unsafe uint MaxNodeAllocatorSize(std.acd* allocator)
+    internal static unsafe uint MaxNodeAllocatorSize(std.HandlerNodeAllocator* allocator)
     {
         uint result = 178956970u;
         return result;
@@ -4666,7 +4666,7 @@ internal partial class Module1
     /// <summary>
     /// Tree nodes are 24 bytes each, so the release size must be count times 24.
     /// </summary>
-    internal static unsafe void DeallocateNodes(std.acd* self, std.abz* _Ptr, uint _Count)
+    internal static unsafe void DeallocateNodes(std.HandlerNodeAllocator* self, std.HandlerTreeNode* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
@@ -4679,16 +4679,16 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorFromPairRef(std.acg* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorFromPairRef(std.HandlerTreePair* self)
     {
-        std.acd* result = (std.acd*)self;
+        std.HandlerNodeAllocator* result = (std.HandlerNodeAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.acg* ConstructNodeAllocatorPair(std.acg* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.HandlerTreePair* ConstructNodeAllocatorPair(std.HandlerTreePair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructNodeAllocator((std.acd*)self);
-        ConstructMapHead((std.aca*)self);
+        ConstructNodeAllocator((std.HandlerNodeAllocator*)self);
+        ConstructMapHead((std.HandlerTreeVal*)self);
         return self;
     }
 
@@ -4796,7 +4796,7 @@ internal partial class Module1
         sbyte* services = (sbyte*)@new(224u);
         int* handleMessage = stackalloc int[28];
         // The head node of an empty map points at itself and is marked black and nil.
-        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
+        std.HandlerTreeNode* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
         *(int*)head = (int)head;
         *(int*)((nint)head + 4) = (int)head;
         *(int*)((nint)head + 8) = (int)head;
@@ -4848,18 +4848,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void InsertHandler(std.HandlerTree* self, int key, ServiceHandler* handler)
     {
-        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
-        std.abz* parent = head;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)GetMapHead(self);
+        std.HandlerTreeNode* parent = head;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         bool addLeft = true;
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             parent = node;
             addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)));
-            node = (std.abz*)*(int*)((nint)node + (addLeft ? 0 : 8));
+            node = (std.HandlerTreeNode*)*(int*)((nint)node + (addLeft ? 0 : 8));
         }
         CheckMapGrowth(self);
-        std.abz* added = AllocateTreeNodes(GetNodeAllocator(self), 1u);
+        std.HandlerTreeNode* added = AllocateTreeNodes(GetNodeAllocator(self), 1u);
         *(int*)added = (int)head;
         *(int*)((nint)added + 4) = (int)parent;
         *(int*)((nint)added + 8) = (int)head;
@@ -4916,7 +4916,7 @@ internal partial class Module1
     /// equal.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.abz* _Bound, int* _Keyval)
+    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.HandlerTreeNode* _Bound, int* _Keyval)
     {
         int flag;
         if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.HandlerMapValue*)((nint)_Bound + 16))))
@@ -4931,7 +4931,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResult(std.acm* self, std.abz** _Val1, bool* _Val2)
+    internal static unsafe std.acm* ConstructInsertResult(std.acm* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointer(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
@@ -4957,18 +4957,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResultMove(std.acm* self, std.abz** _Val1, bool* _Val2)
+    internal static unsafe std.acm* ConstructInsertResultMove(std.acm* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointerRef(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
         return self;
     }
 
-    internal static unsafe void FreeTreeNode(std.acd* _Al, std.abz* _Ptr)
+    internal static unsafe void FreeTreeNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr)
     {
-        DestroyNodePointer((std.abz**)_Ptr);
-        DestroyNodePointer((std.abz**)((nint)_Ptr + 4));
-        DestroyNodePointer((std.abz**)((nint)_Ptr + 8));
+        DestroyNodePointer((std.HandlerTreeNode**)_Ptr);
+        DestroyNodePointer((std.HandlerTreeNode**)((nint)_Ptr + 4));
+        DestroyNodePointer((std.HandlerTreeNode**)((nint)_Ptr + 8));
         DeallocateNode(_Al, _Ptr, 1u);
     }
 
@@ -5029,9 +5029,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* ForwardCompare(std.ace* _Arg)
+    internal static unsafe std.IntLess* ForwardCompare(std.IntLess* _Arg)
     {
-        std.ace* result = _Arg;
+        std.IntLess* result = _Arg;
         return result;
     }
 
@@ -5071,7 +5071,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructNodePointer(std.abz** _Obj, std.abz** value)
+    internal static unsafe void ConstructNodePointer(std.HandlerTreeNode** _Obj, std.HandlerTreeNode** value)
     {
         *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointer(value);
     }
@@ -5082,26 +5082,26 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyNodePointer(std.abz** _Obj)
+    internal static unsafe void DestroyNodePointer(std.HandlerTreeNode** _Obj)
     {
     }
 
-    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.HandlerMapValue* _Ptr)
+    internal static unsafe void DestroyMapValue(std.HandlerNodeAllocator* __unnamed000, std.HandlerMapValue* _Ptr)
     {
     }
 
-    internal static unsafe std.abz* ExchangeNodePointer(std.abz** _Val, void** _New_val)
+    internal static unsafe std.HandlerTreeNode* ExchangeNodePointer(std.HandlerTreeNode** _Val, void** _New_val)
     {
-        std.abz* result;
-        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        std.HandlerTreeNode* result;
+        std.HandlerTreeNode* oldValue = (std.HandlerTreeNode*)*(int*)_Val;
         *(int*)_Val = *(int*)_New_val;
         result = oldValue;
         return result;
     }
 
-    internal static unsafe std.aca* AddressOfMapHeadRef(std.aca* _Val)
+    internal static unsafe std.HandlerTreeVal* AddressOfMapHeadRef(std.HandlerTreeVal* _Val)
     {
-        std.aca* result = _Val;
+        std.HandlerTreeVal* result = _Val;
         return result;
     }
 
@@ -5189,7 +5189,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.aca* ConstructMapHead(std.aca* self)
+    internal static unsafe std.HandlerTreeVal* ConstructMapHead(std.HandlerTreeVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -5197,7 +5197,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool LessInt(std.ace* self, int* _Left, int* _Right)
+    internal static unsafe bool LessInt(std.IntLess* self, int* _Left, int* _Right)
     {
         int flag;
         if (*_Left < *_Right)
@@ -5212,18 +5212,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* GetMapCompare(std.HandlerTree* self)
+    internal static unsafe std.IntLess* GetMapCompare(std.HandlerTree* self)
     {
-        std.ace* result = GetCompareFromPair((std.acn*)self);
+        std.IntLess* result = GetCompareFromPair((std.HandlerTreeComparePair*)self);
         return result;
     }
 
-    internal static unsafe void DeallocateNode(std.acd* _Al, std.abz* _Ptr, uint _Count)
+    internal static unsafe void DeallocateNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
-    internal static unsafe std.acd* ConstructNodeAllocator(std.acd* self)
+    internal static unsafe std.HandlerNodeAllocator* ConstructNodeAllocator(std.HandlerNodeAllocator* self)
     {
         return self;
     }
@@ -5279,19 +5279,19 @@ internal partial class Module1
     internal static unsafe void AllocateNodeHolder(std.acp* self)
     {
         *(int*)((nint)self + 4) = 0;
-        *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.acd*)*(int*)self, 1u);
+        *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.HandlerNodeAllocator*)*(int*)self, 1u);
     }
 
-    internal static unsafe std.acp* ConstructNodeHolder(std.acp* self, std.acd* _Al_)
+    internal static unsafe std.acp* ConstructNodeHolder(std.acp* self, std.HandlerNodeAllocator* _Al_)
     {
         *(int*)self = (int)_Al_;
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe std.ace* GetCompareFromPair(std.acn* self)
+    internal static unsafe std.IntLess* GetCompareFromPair(std.HandlerTreeComparePair* self)
     {
-        std.ace* result = (std.ace*)self;
+        std.IntLess* result = (std.IntLess*)self;
         return result;
     }
 
@@ -5301,9 +5301,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.abz** ForwardNodePointer(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointer(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
@@ -5338,27 +5338,27 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructNodePointerCopy(std.abz** _Obj, std.abz** value)
+    internal static unsafe void ConstructNodePointerCopy(std.HandlerTreeNode** _Obj, std.HandlerTreeNode** value)
     {
         *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointerCopy(value);
     }
 
-    internal static unsafe std.abz** ForwardNodePointerRef(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointerRef(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
-    internal static unsafe std.abz* ExchangeNodePointerTyped(std.abz** _Val, std.abz** _New_val)
+    internal static unsafe std.HandlerTreeNode* ExchangeNodePointerTyped(std.HandlerTreeNode** _Val, std.HandlerTreeNode** _New_val)
     {
-        std.abz* result;
-        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        std.HandlerTreeNode* result;
+        std.HandlerTreeNode* oldValue = (std.HandlerTreeNode*)*(int*)_Val;
         *(int*)_Val = *(int*)_New_val;
         result = oldValue;
         return result;
     }
 
-    internal static unsafe void FreeMapNode(std.acd* _Al, std.abz* _Ptr)
+    internal static unsafe void FreeMapNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr)
     {
         DestroyMapValue(_Al, AddressOfMapValue((std.HandlerMapValue*)((nint)_Ptr + 16)));
         FreeTreeNode(_Al, _Ptr);
@@ -5404,9 +5404,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.abz** AddressOfNodePointer(std.abz** _Val)
+    internal static unsafe std.HandlerTreeNode** AddressOfNodePointer(std.HandlerTreeNode** _Val)
     {
-        std.abz** result = _Val;
+        std.HandlerTreeNode** result = _Val;
         return result;
     }
 
@@ -5444,9 +5444,9 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.abz** ForwardNodePointerCopy(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointerCopy(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
