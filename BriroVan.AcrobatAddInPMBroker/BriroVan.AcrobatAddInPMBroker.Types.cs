@@ -450,19 +450,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct mf
+    internal struct HandlerTreeIterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct mh
+    internal struct HandlerTreeConstIterator
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct acc
+    internal struct HandlerTreeUncheckedConstIterator
     {
     }
 
@@ -474,19 +474,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct acm
+    internal struct HandlerTreeInsertResult
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct acp
+    internal struct HandlerNodeHolderBase
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     [NativeCppClass]
-    internal struct acr
+    internal struct HandlerNodeHolder
     {
     }
 

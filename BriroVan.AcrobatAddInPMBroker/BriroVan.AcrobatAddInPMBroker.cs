@@ -382,12 +382,12 @@ internal partial class Module1
     [SuppressUnmanagedCodeSecurity]
     internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
     {
-        std.mf where;
-        std.mf end;
+        std.HandlerTreeIterator where;
+        std.HandlerTreeIterator end;
         ServiceHandler* result = null;
         std.HandlerTree* handlers = (std.HandlerTree*)*(int*)p0;
         FindInMap(handlers, &where, &p1);
-        if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
+        if (IteratorsDiffer((std.HandlerTreeConstIterator*)(&where), (std.HandlerTreeConstIterator*)MapEnd(handlers, &end)))
         {
             result = (ServiceHandler*)*(int*)((nint)GetMapValue(&where) + 4);
         }
@@ -2436,14 +2436,14 @@ internal partial class Module1
         DestroyMapNodes((std.HandlerTree*)self);
     }
 
-    internal static unsafe std.HandlerMapValue* GetMapValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapValue(std.HandlerTreeIterator* self)
     {
         std.HandlerMapValue* result = ForwardMapValue(GetMapNodeValue(self));
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorsDiffer(std.mh* self, std.mh* _Right)
+    internal static unsafe bool IteratorsDiffer(std.HandlerTreeConstIterator* self, std.HandlerTreeConstIterator* _Right)
     {
         int flag;
         if (!IteratorsEqual(self, _Right))
@@ -2458,18 +2458,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* FindInMap(std.HandlerTree* self, std.mf* where, int* _Keyval)
+    internal static unsafe std.HandlerTreeIterator* FindInMap(std.HandlerTree* self, std.HandlerTreeIterator* where, int* _Keyval)
     {
         ConstructMapIterator(where, FindMapNode(self, _Keyval), GetMapHead(self));
-        std.mf* result = where;
+        std.HandlerTreeIterator* result = where;
         return result;
     }
 
-    internal static unsafe std.mf* MapEnd(std.HandlerTree* self, std.mf* where)
+    internal static unsafe std.HandlerTreeIterator* MapEnd(std.HandlerTree* self, std.HandlerTreeIterator* where)
     {
         std.HandlerTreeVal* head = GetMapHead(self);
         ConstructMapIterator(where, (std.HandlerTreeNode*)*(int*)head, head);
-        std.mf* result = where;
+        std.HandlerTreeIterator* result = where;
         return result;
     }
 
@@ -3627,9 +3627,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
+    internal static unsafe std.HandlerTreeIterator* ConstructMapIterator(std.HandlerTreeIterator* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
-        ConstructMapConstIterator((std.mh*)self, node, list);
+        ConstructMapConstIterator((std.HandlerTreeConstIterator*)self, node, list);
         return self;
     }
 
@@ -3638,9 +3638,9 @@ internal partial class Module1
         DestroyWideStringVal((std.WideStringVal*)self);
     }
 
-    internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
+    internal static unsafe std.HandlerTreeConstIterator* ConstructMapConstIterator(std.HandlerTreeConstIterator* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
-        ConstructTreeIterator((std.acc*)self, node, list);
+        ConstructTreeIterator((std.HandlerTreeUncheckedConstIterator*)self, node, list);
         return self;
     }
 
@@ -3655,14 +3655,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.HandlerTreeIterator* self)
     {
-        std.HandlerMapValue* result = GetNodeValue((std.mh*)self);
+        std.HandlerMapValue* result = GetNodeValue((std.HandlerTreeConstIterator*)self);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorsEqual(std.mh* self, std.mh* _Right)
+    internal static unsafe bool IteratorsEqual(std.HandlerTreeConstIterator* self, std.HandlerTreeConstIterator* _Right)
     {
         int flag;
         if (*(int*)self == *(int*)_Right)
@@ -3677,7 +3677,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acc* ConstructTreeIterator(std.acc* self, std.HandlerTreeNode* _Pnode, std.HandlerTreeVal* _Plist)
+    internal static unsafe std.HandlerTreeUncheckedConstIterator* ConstructTreeIterator(std.HandlerTreeUncheckedConstIterator* self, std.HandlerTreeNode* _Pnode, std.HandlerTreeVal* _Plist)
     {
         *(int*)self = (int)_Pnode;
         AdoptIterator((std._Iterator_base0*)self, (void*)_Plist);
@@ -3978,7 +3978,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.HandlerMapValue* GetNodeValue(std.mh* self)
+    internal static unsafe std.HandlerMapValue* GetNodeValue(std.HandlerTreeConstIterator* self)
     {
         std.HandlerMapValue* result = (std.HandlerMapValue*)(*(int*)self + 16);
         return result;
@@ -4628,16 +4628,16 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyNodeHolder(std.acr* self)
+    internal static unsafe void DestroyNodeHolder(std.HandlerNodeHolder* self)
     {
-        FreeNodeHolder((std.acp*)self);
+        FreeNodeHolder((std.HandlerNodeHolderBase*)self);
     }
 
     /// <summary>
     /// Releases the node only when one was allocated. A holder with a null node at offset 4 frees
     /// nothing.
     /// </summary>
-    internal static unsafe void FreeNodeHolder(std.acp* self)
+    internal static unsafe void FreeNodeHolder(std.HandlerNodeHolderBase* self)
     {
         if (*(int*)((nint)self + 4) != 0)
         {
@@ -4931,7 +4931,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResult(std.acm* self, std.HandlerTreeNode** _Val1, bool* _Val2)
+    internal static unsafe std.HandlerTreeInsertResult* ConstructInsertResult(std.HandlerTreeInsertResult* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointer(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
@@ -4957,7 +4957,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResultMove(std.acm* self, std.HandlerTreeNode** _Val1, bool* _Val2)
+    internal static unsafe std.HandlerTreeInsertResult* ConstructInsertResultMove(std.HandlerTreeInsertResult* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointerRef(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
@@ -5276,13 +5276,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void AllocateNodeHolder(std.acp* self)
+    internal static unsafe void AllocateNodeHolder(std.HandlerNodeHolderBase* self)
     {
         *(int*)((nint)self + 4) = 0;
         *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.HandlerNodeAllocator*)*(int*)self, 1u);
     }
 
-    internal static unsafe std.acp* ConstructNodeHolder(std.acp* self, std.HandlerNodeAllocator* _Al_)
+    internal static unsafe std.HandlerNodeHolderBase* ConstructNodeHolder(std.HandlerNodeHolderBase* self, std.HandlerNodeAllocator* _Al_)
     {
         *(int*)self = (int)_Al_;
         *(int*)((nint)self + 4) = 0;
