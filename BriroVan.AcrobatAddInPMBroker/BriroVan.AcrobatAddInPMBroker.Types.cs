@@ -492,31 +492,31 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct acu
+    internal struct KeyTuple
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct adf
+    internal struct KeyTupleVal
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct lb
+    internal struct EmptyTuple
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct ks
+    internal struct KeyIndexSequence
     {
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct kr
+    internal struct EmptyIndexSequence
     {
     }
 

@@ -1902,7 +1902,7 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.lb* CopyTupleTag(std.lb* self, std.lb* other)
+    internal static unsafe std.EmptyTuple* CopyEmptyTuple(std.EmptyTuple* self, std.EmptyTuple* other)
     {
         return self;
     }
@@ -4944,16 +4944,16 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructKeyTuple(std.acu* self, int* key)
+    internal static unsafe std.KeyTuple* ConstructKeyTuple(std.KeyTuple* self, int* key)
     {
         ConstructIntTuple(self, ForwardInt(key));
-        std.acu* result = self;
+        std.KeyTuple* result = self;
         return result;
     }
 
-    internal static unsafe std.lb* GetTupleTag(std.lb* self)
+    internal static unsafe std.EmptyTuple* GetEmptyTuple(std.EmptyTuple* self)
     {
-        std.lb* result = self;
+        std.EmptyTuple* result = self;
         return result;
     }
 
@@ -5313,7 +5313,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructIntTuple(std.acu* self, int* _This_arg)
+    internal static unsafe std.KeyTuple* ConstructIntTuple(std.KeyTuple* self, int* _This_arg)
     {
         std._Exact_args_t tag = default(std._Exact_args_t);
         ConstructIntTupleExact(self, tag, ForwardInt(_This_arg));
@@ -5326,15 +5326,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ForwardKeyTuple(std.acu* _Arg)
+    internal static unsafe std.KeyTuple* ForwardKeyTuple(std.KeyTuple* _Arg)
     {
-        std.acu* result = _Arg;
+        std.KeyTuple* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.lb* ForwardTupleTag(std.lb* _Arg)
+    internal static unsafe std.EmptyTuple* ForwardEmptyTuple(std.EmptyTuple* _Arg)
     {
-        std.lb* result = _Arg;
+        std.EmptyTuple* result = _Arg;
         return result;
     }
 
@@ -5436,11 +5436,11 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructIntTupleExact(std.acu* self, std._Exact_args_t __unnamed000, int* _This_arg)
+    internal static unsafe std.KeyTuple* ConstructIntTupleExact(std.KeyTuple* self, std._Exact_args_t __unnamed000, int* _This_arg)
     {
         std._Exact_args_t tag = default(std._Exact_args_t);
-        ConstructTupleTag((std.lb*)self, tag);
-        ConstructTupleValue((std.adf*)self, ForwardInt(_This_arg));
+        ConstructEmptyTuple((std.EmptyTuple*)self, tag);
+        ConstructTupleValue((std.KeyTupleVal*)self, ForwardInt(_This_arg));
         return self;
     }
 
@@ -6148,25 +6148,25 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.lb* ConstructTupleTag(std.lb* self, std._Exact_args_t tag)
+    internal static unsafe std.EmptyTuple* ConstructEmptyTuple(std.EmptyTuple* self, std._Exact_args_t tag)
     {
         return self;
     }
 
-    internal static unsafe std.adf* ConstructTupleValue(std.adf* self, int* _Arg)
+    internal static unsafe std.KeyTupleVal* ConstructTupleValue(std.KeyTupleVal* self, int* _Arg)
     {
         *(int*)self = (int)ForwardInt(_Arg);
         return self;
     }
 
-    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
+    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.KeyTuple* _Val1, std.EmptyTuple* _Val2, std.KeyIndexSequence __unnamed002, std.EmptyIndexSequence __unnamed003)
     {
         *(int*)self = *GetTupleElement(ForwardTuple(_Val1));
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe int* GetTupleElement(std.acu* _Tuple)
+    internal static unsafe int* GetTupleElement(std.KeyTuple* _Tuple)
     {
         int* result = *(int**)_Tuple;
         return result;
@@ -6292,9 +6292,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ForwardTuple(std.acu* _Arg)
+    internal static unsafe std.KeyTuple* ForwardTuple(std.KeyTuple* _Arg)
     {
-        std.acu* result = _Arg;
+        std.KeyTuple* result = _Arg;
         return result;
     }
 
