@@ -1389,168 +1389,168 @@ internal struct BriroVanPMBrokerStopCLRSvc
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lc
+internal struct InitSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ld
+internal struct ShutdownSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct le
+internal struct GetBtnTextSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lf
+internal struct GetBtnStatus2SvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lg
+internal struct GetBtnStatus3SvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lh
+internal struct GetHyperlinksForWPSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct li
+internal struct GetHyperlinkDataSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lj
+internal struct NavigateToLinkInBrowserSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lk
+internal struct GetWorkpaperIdSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ll
+internal struct GetGroupIdSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lm
+internal struct GetIHaveDocCheckedOutSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ln
+internal struct CheckOutDocumentSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lo
+internal struct CheckInDocumentSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lp
+internal struct StartTrackSavedFlagTimerSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lq
+internal struct StopTrackSavedFlagTimerSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lr
+internal struct StartHeartbeatTimerSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ls
+internal struct StopHeartbeatTimerSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lt
+internal struct GetStringSizeSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lu
+internal struct GetLabelSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lv
+internal struct SetLanguageSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lw
+internal struct ShowVersionMessageSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lx
+internal struct AddIssueSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ly
+internal struct AddNoteSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct lz
+internal struct PasteSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct ma
+internal struct CopySvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct mb
+internal struct DeleteLinkSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct mc
+internal struct PleaseWaitSvcArgs
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
 [NativeCppClass]
-internal struct md
+internal struct StopCLRSvcArgs
 {
 }

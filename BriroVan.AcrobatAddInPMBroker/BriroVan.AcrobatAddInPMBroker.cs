@@ -1907,355 +1907,355 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe lc* InitArgReader(lc* self, ipc.WireType* wt)
+    internal static unsafe InitSvcArgs* InitArgReader(InitSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe ld* InitArgReader(ld* self, ipc.WireType* wt)
+    internal static unsafe ShutdownSvcArgs* InitArgReader(ShutdownSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ld* self)
+    internal static unsafe int ReadIntArg(ShutdownSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe le* InitArgReader(le* self, ipc.WireType* wt)
+    internal static unsafe GetBtnTextSvcArgs* InitArgReader(GetBtnTextSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(le* self)
+    internal static unsafe int ReadIntArg(GetBtnTextSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lf* InitArgReader(lf* self, ipc.WireType* wt)
+    internal static unsafe GetBtnStatus2SvcArgs* InitArgReader(GetBtnStatus2SvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lf* self)
+    internal static unsafe int ReadIntArg(GetBtnStatus2SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lg* InitArgReader(lg* self, ipc.WireType* wt)
+    internal static unsafe GetBtnStatus3SvcArgs* InitArgReader(GetBtnStatus3SvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lg* self)
+    internal static unsafe int ReadIntArg(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg2(lg* self)
+    internal static unsafe int ReadIntArg2(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg3(lg* self)
+    internal static unsafe int ReadIntArg3(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg4(lg* self)
+    internal static unsafe int ReadIntArg4(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lh* InitArgReader(lh* self, ipc.WireType* wt)
+    internal static unsafe GetHyperlinksForWPSvcArgs* InitArgReader(GetHyperlinksForWPSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lh* self)
+    internal static unsafe int ReadIntArg(GetHyperlinksForWPSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe li* InitArgReader(li* self, ipc.WireType* wt)
+    internal static unsafe GetHyperlinkDataSvcArgs* InitArgReader(GetHyperlinkDataSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(li* self)
+    internal static unsafe int ReadIntArg(GetHyperlinkDataSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lj* InitArgReader(lj* self, ipc.WireType* wt)
+    internal static unsafe NavigateToLinkInBrowserSvcArgs* InitArgReader(NavigateToLinkInBrowserSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lj* self)
+    internal static unsafe int ReadIntArg(NavigateToLinkInBrowserSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lk* InitArgReader(lk* self, ipc.WireType* wt)
+    internal static unsafe GetWorkpaperIdSvcArgs* InitArgReader(GetWorkpaperIdSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lk* self)
+    internal static unsafe int ReadIntArg(GetWorkpaperIdSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ll* InitArgReader(ll* self, ipc.WireType* wt)
+    internal static unsafe GetGroupIdSvcArgs* InitArgReader(GetGroupIdSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ll* self)
+    internal static unsafe int ReadIntArg(GetGroupIdSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lm* InitArgReader(lm* self, ipc.WireType* wt)
+    internal static unsafe GetIHaveDocCheckedOutSvcArgs* InitArgReader(GetIHaveDocCheckedOutSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lm* self)
+    internal static unsafe int ReadIntArg(GetIHaveDocCheckedOutSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ln* InitArgReader(ln* self, ipc.WireType* wt)
+    internal static unsafe CheckOutDocumentSvcArgs* InitArgReader(CheckOutDocumentSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ln* self)
+    internal static unsafe int ReadIntArg(CheckOutDocumentSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lo* InitArgReader(lo* self, ipc.WireType* wt)
+    internal static unsafe CheckInDocumentSvcArgs* InitArgReader(CheckInDocumentSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lo* self)
+    internal static unsafe int ReadIntArg(CheckInDocumentSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lp* InitArgReader(lp* self, ipc.WireType* wt)
+    internal static unsafe StartTrackSavedFlagTimerSvcArgs* InitArgReader(StartTrackSavedFlagTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lp* self)
+    internal static unsafe int ReadIntArg(StartTrackSavedFlagTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lq* InitArgReader(lq* self, ipc.WireType* wt)
+    internal static unsafe StopTrackSavedFlagTimerSvcArgs* InitArgReader(StopTrackSavedFlagTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lq* self)
+    internal static unsafe int ReadIntArg(StopTrackSavedFlagTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lr* InitArgReader(lr* self, ipc.WireType* wt)
+    internal static unsafe StartHeartbeatTimerSvcArgs* InitArgReader(StartHeartbeatTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lr* self)
+    internal static unsafe int ReadIntArg(StartHeartbeatTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ls* InitArgReader(ls* self, ipc.WireType* wt)
+    internal static unsafe StopHeartbeatTimerSvcArgs* InitArgReader(StopHeartbeatTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ls* self)
+    internal static unsafe int ReadIntArg(StopHeartbeatTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lt* InitArgReader(lt* self, ipc.WireType* wt)
+    internal static unsafe GetStringSizeSvcArgs* InitArgReader(GetStringSizeSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lt* self)
+    internal static unsafe int ReadIntArg(GetStringSizeSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg2(lt* self)
+    internal static unsafe int ReadIntArg2(GetStringSizeSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lu* InitArgReader(lu* self, ipc.WireType* wt)
+    internal static unsafe GetLabelSvcArgs* InitArgReader(GetLabelSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lu* self)
+    internal static unsafe int ReadIntArg(GetLabelSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lv* InitArgReader(lv* self, ipc.WireType* wt)
+    internal static unsafe SetLanguageSvcArgs* InitArgReader(SetLanguageSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lv* self)
+    internal static unsafe int ReadIntArg(SetLanguageSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lw* InitArgReader(lw* self, ipc.WireType* wt)
+    internal static unsafe ShowVersionMessageSvcArgs* InitArgReader(ShowVersionMessageSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lw* self)
+    internal static unsafe int ReadIntArg(ShowVersionMessageSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lx* InitArgReader(lx* self, ipc.WireType* wt)
+    internal static unsafe AddIssueSvcArgs* InitArgReader(AddIssueSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lx* self)
+    internal static unsafe int ReadIntArg(AddIssueSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ly* InitArgReader(ly* self, ipc.WireType* wt)
+    internal static unsafe AddNoteSvcArgs* InitArgReader(AddNoteSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ly* self)
+    internal static unsafe int ReadIntArg(AddNoteSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lz* InitArgReader(lz* self, ipc.WireType* wt)
+    internal static unsafe PasteSvcArgs* InitArgReader(PasteSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lz* self)
+    internal static unsafe int ReadIntArg(PasteSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ma* InitArgReader(ma* self, ipc.WireType* wt)
+    internal static unsafe CopySvcArgs* InitArgReader(CopySvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ma* self)
+    internal static unsafe int ReadIntArg(CopySvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe mb* InitArgReader(mb* self, ipc.WireType* wt)
+    internal static unsafe DeleteLinkSvcArgs* InitArgReader(DeleteLinkSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(mb* self)
+    internal static unsafe int ReadIntArg(DeleteLinkSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe mc* InitArgReader(mc* self, ipc.WireType* wt)
+    internal static unsafe PleaseWaitSvcArgs* InitArgReader(PleaseWaitSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(mc* self)
+    internal static unsafe int ReadIntArg(PleaseWaitSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe md* InitArgReader(md* self, ipc.WireType* wt)
+    internal static unsafe StopCLRSvcArgs* InitArgReader(StopCLRSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(md* self)
+    internal static unsafe int ReadIntArg(StopCLRSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
@@ -2980,7 +2980,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        li reader;
+        GetHyperlinkDataSvcArgs reader;
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 17, count, 1))
         {
@@ -3099,7 +3099,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        lt reader;
+        GetStringSizeSvcArgs reader;
         std.WideString text;
         std.WideString fontName;
         ipc.Encoder results;
@@ -3198,7 +3198,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        mc reader;
+        PleaseWaitSvcArgs reader;
         std.WideString className;
         std.WideString windowName;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 57, count, 3))
