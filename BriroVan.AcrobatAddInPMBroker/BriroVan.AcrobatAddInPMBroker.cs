@@ -380,13 +380,13 @@ internal partial class Module1
     /// The service that the manager registered for a message id, or null.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
+    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* manager, int msg_id)
     {
         std.HandlerTreeIterator where;
         std.HandlerTreeIterator end;
         ServiceHandler* result = null;
-        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)p0;
-        FindInMap(handlers, &where, &p1);
+        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)manager;
+        FindInMap(handlers, &where, &msg_id);
         if (IteratorsDiffer((std.HandlerTreeConstIterator*)(&where), (std.HandlerTreeConstIterator*)MapEnd(handlers, &end)))
         {
             result = (ServiceHandler*)*(int*)((nint)GetMapValue(&where) + 4);
