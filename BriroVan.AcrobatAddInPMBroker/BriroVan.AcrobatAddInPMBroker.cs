@@ -380,14 +380,14 @@ internal partial class Module1
     /// The service that the manager registered for a message id, or null.
     /// </summary>
     [SuppressUnmanagedCodeSecurity]
-    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* p0, int p1)
+    internal static unsafe ServiceHandler* GetServiceHandler(SandboxPIServiceManager* manager, int msg_id)
     {
-        std.mf where;
-        std.mf end;
+        std.HandlerTreeIterator where;
+        std.HandlerTreeIterator end;
         ServiceHandler* result = null;
-        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)p0;
-        FindInMap(handlers, &where, &p1);
-        if (IteratorsDiffer((std.mh*)(&where), (std.mh*)MapEnd(handlers, &end)))
+        std.HandlerTree* handlers = (std.HandlerTree*)*(int*)manager;
+        FindInMap(handlers, &where, &msg_id);
+        if (IteratorsDiffer((std.HandlerTreeConstIterator*)(&where), (std.HandlerTreeConstIterator*)MapEnd(handlers, &end)))
         {
             result = (ServiceHandler*)*(int*)((nint)GetMapValue(&where) + 4);
         }
@@ -1902,360 +1902,360 @@ internal partial class Module1
     }
 
     [SpecialName]
-    internal static unsafe std.lb* CopyTupleTag(std.lb* self, std.lb* other)
+    internal static unsafe std.EmptyTuple* CopyEmptyTuple(std.EmptyTuple* self, std.EmptyTuple* other)
     {
         return self;
     }
 
-    internal static unsafe lc* InitArgReader(lc* self, ipc.WireType* wt)
+    internal static unsafe InitSvcArgs* InitArgReader(InitSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe ld* InitArgReader(ld* self, ipc.WireType* wt)
+    internal static unsafe ShutdownSvcArgs* InitArgReader(ShutdownSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ld* self)
+    internal static unsafe int ReadIntArg(ShutdownSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe le* InitArgReader(le* self, ipc.WireType* wt)
+    internal static unsafe GetBtnTextSvcArgs* InitArgReader(GetBtnTextSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(le* self)
+    internal static unsafe int ReadIntArg(GetBtnTextSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lf* InitArgReader(lf* self, ipc.WireType* wt)
+    internal static unsafe GetBtnStatus2SvcArgs* InitArgReader(GetBtnStatus2SvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lf* self)
+    internal static unsafe int ReadIntArg(GetBtnStatus2SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lg* InitArgReader(lg* self, ipc.WireType* wt)
+    internal static unsafe GetBtnStatus3SvcArgs* InitArgReader(GetBtnStatus3SvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lg* self)
+    internal static unsafe int ReadIntArg(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg2(lg* self)
+    internal static unsafe int ReadIntArg2(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg3(lg* self)
+    internal static unsafe int ReadIntArg3(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg4(lg* self)
+    internal static unsafe int ReadIntArg4(GetBtnStatus3SvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lh* InitArgReader(lh* self, ipc.WireType* wt)
+    internal static unsafe GetHyperlinksForWPSvcArgs* InitArgReader(GetHyperlinksForWPSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lh* self)
+    internal static unsafe int ReadIntArg(GetHyperlinksForWPSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe li* InitArgReader(li* self, ipc.WireType* wt)
+    internal static unsafe GetHyperlinkDataSvcArgs* InitArgReader(GetHyperlinkDataSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(li* self)
+    internal static unsafe int ReadIntArg(GetHyperlinkDataSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lj* InitArgReader(lj* self, ipc.WireType* wt)
+    internal static unsafe NavigateToLinkInBrowserSvcArgs* InitArgReader(NavigateToLinkInBrowserSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lj* self)
+    internal static unsafe int ReadIntArg(NavigateToLinkInBrowserSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lk* InitArgReader(lk* self, ipc.WireType* wt)
+    internal static unsafe GetWorkpaperIdSvcArgs* InitArgReader(GetWorkpaperIdSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lk* self)
+    internal static unsafe int ReadIntArg(GetWorkpaperIdSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ll* InitArgReader(ll* self, ipc.WireType* wt)
+    internal static unsafe GetGroupIdSvcArgs* InitArgReader(GetGroupIdSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ll* self)
+    internal static unsafe int ReadIntArg(GetGroupIdSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lm* InitArgReader(lm* self, ipc.WireType* wt)
+    internal static unsafe GetIHaveDocCheckedOutSvcArgs* InitArgReader(GetIHaveDocCheckedOutSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lm* self)
+    internal static unsafe int ReadIntArg(GetIHaveDocCheckedOutSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ln* InitArgReader(ln* self, ipc.WireType* wt)
+    internal static unsafe CheckOutDocumentSvcArgs* InitArgReader(CheckOutDocumentSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ln* self)
+    internal static unsafe int ReadIntArg(CheckOutDocumentSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lo* InitArgReader(lo* self, ipc.WireType* wt)
+    internal static unsafe CheckInDocumentSvcArgs* InitArgReader(CheckInDocumentSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lo* self)
+    internal static unsafe int ReadIntArg(CheckInDocumentSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lp* InitArgReader(lp* self, ipc.WireType* wt)
+    internal static unsafe StartTrackSavedFlagTimerSvcArgs* InitArgReader(StartTrackSavedFlagTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lp* self)
+    internal static unsafe int ReadIntArg(StartTrackSavedFlagTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lq* InitArgReader(lq* self, ipc.WireType* wt)
+    internal static unsafe StopTrackSavedFlagTimerSvcArgs* InitArgReader(StopTrackSavedFlagTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lq* self)
+    internal static unsafe int ReadIntArg(StopTrackSavedFlagTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lr* InitArgReader(lr* self, ipc.WireType* wt)
+    internal static unsafe StartHeartbeatTimerSvcArgs* InitArgReader(StartHeartbeatTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lr* self)
+    internal static unsafe int ReadIntArg(StartHeartbeatTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ls* InitArgReader(ls* self, ipc.WireType* wt)
+    internal static unsafe StopHeartbeatTimerSvcArgs* InitArgReader(StopHeartbeatTimerSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ls* self)
+    internal static unsafe int ReadIntArg(StopHeartbeatTimerSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lt* InitArgReader(lt* self, ipc.WireType* wt)
+    internal static unsafe GetStringSizeSvcArgs* InitArgReader(GetStringSizeSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lt* self)
+    internal static unsafe int ReadIntArg(GetStringSizeSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe int ReadIntArg2(lt* self)
+    internal static unsafe int ReadIntArg2(GetStringSizeSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lu* InitArgReader(lu* self, ipc.WireType* wt)
+    internal static unsafe GetLabelSvcArgs* InitArgReader(GetLabelSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lu* self)
+    internal static unsafe int ReadIntArg(GetLabelSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lv* InitArgReader(lv* self, ipc.WireType* wt)
+    internal static unsafe SetLanguageSvcArgs* InitArgReader(SetLanguageSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lv* self)
+    internal static unsafe int ReadIntArg(SetLanguageSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lw* InitArgReader(lw* self, ipc.WireType* wt)
+    internal static unsafe ShowVersionMessageSvcArgs* InitArgReader(ShowVersionMessageSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lw* self)
+    internal static unsafe int ReadIntArg(ShowVersionMessageSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lx* InitArgReader(lx* self, ipc.WireType* wt)
+    internal static unsafe AddIssueSvcArgs* InitArgReader(AddIssueSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lx* self)
+    internal static unsafe int ReadIntArg(AddIssueSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ly* InitArgReader(ly* self, ipc.WireType* wt)
+    internal static unsafe AddNoteSvcArgs* InitArgReader(AddNoteSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ly* self)
+    internal static unsafe int ReadIntArg(AddNoteSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe lz* InitArgReader(lz* self, ipc.WireType* wt)
+    internal static unsafe PasteSvcArgs* InitArgReader(PasteSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(lz* self)
+    internal static unsafe int ReadIntArg(PasteSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe ma* InitArgReader(ma* self, ipc.WireType* wt)
+    internal static unsafe CopySvcArgs* InitArgReader(CopySvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(ma* self)
+    internal static unsafe int ReadIntArg(CopySvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe mb* InitArgReader(mb* self, ipc.WireType* wt)
+    internal static unsafe DeleteLinkSvcArgs* InitArgReader(DeleteLinkSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(mb* self)
+    internal static unsafe int ReadIntArg(DeleteLinkSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe mc* InitArgReader(mc* self, ipc.WireType* wt)
+    internal static unsafe PleaseWaitSvcArgs* InitArgReader(PleaseWaitSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(mc* self)
+    internal static unsafe int ReadIntArg(PleaseWaitSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
     }
 
-    internal static unsafe md* InitArgReader(md* self, ipc.WireType* wt)
+    internal static unsafe StopCLRSvcArgs* InitArgReader(StopCLRSvcArgs* self, ipc.WireType* wt)
     {
         *(int*)self = (int)wt;
         return self;
     }
 
-    internal static unsafe int ReadIntArg(md* self)
+    internal static unsafe int ReadIntArg(StopCLRSvcArgs* self)
     {
         int result = GetInt((ipc.WireType*)*(int*)self);
         return result;
@@ -2436,14 +2436,14 @@ internal partial class Module1
         DestroyMapNodes((std.HandlerTree*)self);
     }
 
-    internal static unsafe std.HandlerMapValue* GetMapValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapValue(std.HandlerTreeIterator* self)
     {
         std.HandlerMapValue* result = ForwardMapValue(GetMapNodeValue(self));
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorsDiffer(std.mh* self, std.mh* _Right)
+    internal static unsafe bool IteratorsDiffer(std.HandlerTreeConstIterator* self, std.HandlerTreeConstIterator* _Right)
     {
         int flag;
         if (!IteratorsEqual(self, _Right))
@@ -2458,24 +2458,24 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* FindInMap(std.HandlerTree* self, std.mf* where, int* _Keyval)
+    internal static unsafe std.HandlerTreeIterator* FindInMap(std.HandlerTree* self, std.HandlerTreeIterator* where, int* _Keyval)
     {
         ConstructMapIterator(where, FindMapNode(self, _Keyval), GetMapHead(self));
-        std.mf* result = where;
+        std.HandlerTreeIterator* result = where;
         return result;
     }
 
-    internal static unsafe std.mf* MapEnd(std.HandlerTree* self, std.mf* where)
+    internal static unsafe std.HandlerTreeIterator* MapEnd(std.HandlerTree* self, std.HandlerTreeIterator* where)
     {
-        std.aca* head = GetMapHead(self);
-        ConstructMapIterator(where, (std.abz*)*(int*)head, head);
-        std.mf* result = where;
+        std.HandlerTreeVal* head = GetMapHead(self);
+        ConstructMapIterator(where, (std.HandlerTreeNode*)*(int*)head, head);
+        std.HandlerTreeIterator* result = where;
         return result;
     }
 
     internal static unsafe void DestroyMapNodes(std.HandlerTree* self)
     {
-        std.aca* head = GetMapHead(self);
+        std.HandlerTreeVal* head = GetMapHead(self);
         FreeMapTree(head, GetNodeAllocator(self));
     }
 
@@ -2483,21 +2483,21 @@ internal partial class Module1
     /// The node holding the key, or the head node when there is none: a lower-bound search, then
     /// a check that the bound's key is not greater.
     /// </summary>
-    internal static unsafe std.abz* FindMapNode(std.HandlerTree* self, int* _Keyval)
+    internal static unsafe std.HandlerTreeNode* FindMapNode(std.HandlerTree* self, int* _Keyval)
     {
-        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
-        std.abz* bound = head;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)GetMapHead(self);
+        std.HandlerTreeNode* bound = head;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             if (LessInt(GetMapCompare(self), GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)), _Keyval))
             {
-                node = (std.abz*)*(int*)((nint)node + 8);
+                node = (std.HandlerTreeNode*)*(int*)((nint)node + 8);
             }
             else
             {
                 bound = node;
-                node = (std.abz*)*(int*)node;
+                node = (std.HandlerTreeNode*)*(int*)node;
             }
         }
         if (!KeyFoundAt(self, bound, _Keyval))
@@ -2511,13 +2511,13 @@ internal partial class Module1
     /// Frees every node and then the head. A node whose left side is not empty is first rotated
     /// under its left child, so the walk needs no stack.
     /// </summary>
-    internal static unsafe void FreeMapTree(std.aca* self, std.acd* _Al)
+    internal static unsafe void FreeMapTree(std.HandlerTreeVal* self, std.HandlerNodeAllocator* _Al)
     {
-        std.abz* head = (std.abz*)*(int*)self;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)self;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         while (*(sbyte*)((nint)node + 13) == 0)
         {
-            std.abz* left = (std.abz*)*(int*)node;
+            std.HandlerTreeNode* left = (std.HandlerTreeNode*)*(int*)node;
             if (*(sbyte*)((nint)left + 13) == 0)
             {
                 *(int*)node = *(int*)((nint)left + 8);
@@ -2526,7 +2526,7 @@ internal partial class Module1
             }
             else
             {
-                std.abz* right = (std.abz*)*(int*)((nint)node + 8);
+                std.HandlerTreeNode* right = (std.HandlerTreeNode*)*(int*)((nint)node + 8);
                 FreeMapNode(_Al, node);
                 node = right;
             }
@@ -2980,7 +2980,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeGetHyperlinkData(ipc.GetHyperlinkDataSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        li reader;
+        GetHyperlinkDataSvcArgs reader;
         ipc.Encoder results;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 17, count, 1))
         {
@@ -3099,7 +3099,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServeGetStringSize(ipc.GetStringSizeSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        lt reader;
+        GetStringSizeSvcArgs reader;
         std.WideString text;
         std.WideString fontName;
         ipc.Encoder results;
@@ -3198,7 +3198,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe uint ServePleaseWait(ipc.PleaseWaitSvcInvoker* self, int msg_id, ipc.Channel* ch, ipc.WireType** args, int count)
     {
-        mc reader;
+        PleaseWaitSvcArgs reader;
         std.WideString className;
         std.WideString windowName;
         if (!ServiceCallFits((MessageHandler*)self, msg_id, 57, count, 3))
@@ -3627,9 +3627,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.mf* ConstructMapIterator(std.mf* self, std.abz* node, std.aca* list)
+    internal static unsafe std.HandlerTreeIterator* ConstructMapIterator(std.HandlerTreeIterator* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
-        ConstructMapConstIterator((std.mh*)self, node, list);
+        ConstructMapConstIterator((std.HandlerTreeConstIterator*)self, node, list);
         return self;
     }
 
@@ -3638,9 +3638,9 @@ internal partial class Module1
         DestroyWideStringVal((std.WideStringVal*)self);
     }
 
-    internal static unsafe std.mh* ConstructMapConstIterator(std.mh* self, std.abz* node, std.aca* list)
+    internal static unsafe std.HandlerTreeConstIterator* ConstructMapConstIterator(std.HandlerTreeConstIterator* self, std.HandlerTreeNode* node, std.HandlerTreeVal* list)
     {
-        ConstructTreeIterator((std.acc*)self, node, list);
+        ConstructTreeIterator((std.HandlerTreeUncheckedConstIterator*)self, node, list);
         return self;
     }
 
@@ -3655,14 +3655,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.mf* self)
+    internal static unsafe std.HandlerMapValue* GetMapNodeValue(std.HandlerTreeIterator* self)
     {
-        std.HandlerMapValue* result = GetNodeValue((std.mh*)self);
+        std.HandlerMapValue* result = GetNodeValue((std.HandlerTreeConstIterator*)self);
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool IteratorsEqual(std.mh* self, std.mh* _Right)
+    internal static unsafe bool IteratorsEqual(std.HandlerTreeConstIterator* self, std.HandlerTreeConstIterator* _Right)
     {
         int flag;
         if (*(int*)self == *(int*)_Right)
@@ -3677,22 +3677,22 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acc* ConstructTreeIterator(std.acc* self, std.abz* _Pnode, std.aca* _Plist)
+    internal static unsafe std.HandlerTreeUncheckedConstIterator* ConstructTreeIterator(std.HandlerTreeUncheckedConstIterator* self, std.HandlerTreeNode* _Pnode, std.HandlerTreeVal* _Plist)
     {
         *(int*)self = (int)_Pnode;
         AdoptIterator((std._Iterator_base0*)self, (void*)_Plist);
         return self;
     }
 
-    internal static unsafe std.aca* GetMapHead(std.HandlerTree* self)
+    internal static unsafe std.HandlerTreeVal* GetMapHead(std.HandlerTree* self)
     {
-        std.aca* result = AddressOfMapHead((std.aca*)self);
+        std.HandlerTreeVal* result = AddressOfMapHead((std.HandlerTreeVal*)self);
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocator(std.HandlerTree* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocator(std.HandlerTree* self)
     {
-        std.acd* result = GetNodeAllocatorFromPair((std.acg*)self);
+        std.HandlerNodeAllocator* result = GetNodeAllocatorFromPair((std.HandlerTreePair*)self);
         return result;
     }
 
@@ -3978,15 +3978,15 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.HandlerMapValue* GetNodeValue(std.mh* self)
+    internal static unsafe std.HandlerMapValue* GetNodeValue(std.HandlerTreeConstIterator* self)
     {
         std.HandlerMapValue* result = (std.HandlerMapValue*)(*(int*)self + 16);
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorFromPair(std.acg* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorFromPair(std.HandlerTreePair* self)
     {
-        std.acd* result = (std.acd*)self;
+        std.HandlerNodeAllocator* result = (std.HandlerNodeAllocator*)self;
         return result;
     }
 
@@ -4477,16 +4477,16 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.aca* AddressOfMapHead(std.aca* _Val)
+    internal static unsafe std.HandlerTreeVal* AddressOfMapHead(std.HandlerTreeVal* _Val)
     {
-        std.aca* result = _Val;
+        std.HandlerTreeVal* result = _Val;
         return result;
     }
 
-    internal static unsafe std.acn* ConstructComparePair(std.acn* self, std._One_then_variadic_args_t __unnamed000, std.ace* _Val1, std._Zero_then_variadic_args_t* tag)
+    internal static unsafe std.HandlerTreeComparePair* ConstructComparePair(std.HandlerTreeComparePair* self, std._One_then_variadic_args_t __unnamed000, std.IntLess* _Val1, std._Zero_then_variadic_args_t* tag)
     {
         ForwardCompare(_Val1);
-        ConstructNodeAllocatorPair((std.acg*)self, *ForwardEmptyTag(tag));
+        ConstructNodeAllocatorPair((std.HandlerTreePair*)self, *ForwardEmptyTag(tag));
         return self;
     }
 
@@ -4520,9 +4520,9 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.aca* GetMapHeadRef(std.HandlerTree* self)
+    internal static unsafe std.HandlerTreeVal* GetMapHeadRef(std.HandlerTree* self)
     {
-        std.aca* result = AddressOfMapHeadRef((std.aca*)self);
+        std.HandlerTreeVal* result = AddressOfMapHeadRef((std.HandlerTreeVal*)self);
         return result;
     }
 
@@ -4534,9 +4534,9 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.abz* AllocateTreeNodes(std.acd* self, uint _Count)
+    internal static unsafe std.HandlerTreeNode* AllocateTreeNodes(std.HandlerNodeAllocator* self, uint _Count)
     {
-        std.abz* result = (std.abz*)AllocateRaw(GetNodeByteSize(_Count));
+        std.HandlerTreeNode* result = (std.HandlerTreeNode*)AllocateRaw(GetNodeByteSize(_Count));
         return result;
     }
 
@@ -4628,20 +4628,20 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyNodeHolder(std.acr* self)
+    internal static unsafe void DestroyNodeHolder(std.HandlerNodeHolder* self)
     {
-        FreeNodeHolder((std.acp*)self);
+        FreeNodeHolder((std.HandlerNodeHolderBase*)self);
     }
 
     /// <summary>
     /// Releases the node only when one was allocated. A holder with a null node at offset 4 frees
     /// nothing.
     /// </summary>
-    internal static unsafe void FreeNodeHolder(std.acp* self)
+    internal static unsafe void FreeNodeHolder(std.HandlerNodeHolderBase* self)
     {
         if (*(int*)((nint)self + 4) != 0)
         {
-            DeallocateNodes((std.acd*)*(int*)self, (std.abz*)*(int*)((nint)self + 4), 1u);
+            DeallocateNodes((std.HandlerNodeAllocator*)*(int*)self, (std.HandlerTreeNode*)*(int*)((nint)self + 4), 1u);
         }
     }
 
@@ -4651,13 +4651,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorRef(std.HandlerTree* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorRef(std.HandlerTree* self)
     {
-        std.acd* result = GetNodeAllocatorFromPairRef((std.acg*)self);
+        std.HandlerNodeAllocator* result = GetNodeAllocatorFromPairRef((std.HandlerTreePair*)self);
         return result;
     }
 
-    internal static unsafe uint MaxNodeAllocatorSize(std.acd* allocator)
+    internal static unsafe uint MaxNodeAllocatorSize(std.HandlerNodeAllocator* allocator)
     {
         uint result = 178956970u;
         return result;
@@ -4666,7 +4666,7 @@ internal partial class Module1
     /// <summary>
     /// Tree nodes are 24 bytes each, so the release size must be count times 24.
     /// </summary>
-    internal static unsafe void DeallocateNodes(std.acd* self, std.abz* _Ptr, uint _Count)
+    internal static unsafe void DeallocateNodes(std.HandlerNodeAllocator* self, std.HandlerTreeNode* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
@@ -4679,16 +4679,16 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe std.acd* GetNodeAllocatorFromPairRef(std.acg* self)
+    internal static unsafe std.HandlerNodeAllocator* GetNodeAllocatorFromPairRef(std.HandlerTreePair* self)
     {
-        std.acd* result = (std.acd*)self;
+        std.HandlerNodeAllocator* result = (std.HandlerNodeAllocator*)self;
         return result;
     }
 
-    internal static unsafe std.acg* ConstructNodeAllocatorPair(std.acg* self, std._Zero_then_variadic_args_t tag)
+    internal static unsafe std.HandlerTreePair* ConstructNodeAllocatorPair(std.HandlerTreePair* self, std._Zero_then_variadic_args_t tag)
     {
-        ConstructNodeAllocator((std.acd*)self);
-        ConstructMapHead((std.aca*)self);
+        ConstructNodeAllocator((std.HandlerNodeAllocator*)self);
+        ConstructMapHead((std.HandlerTreeVal*)self);
         return self;
     }
 
@@ -4796,7 +4796,7 @@ internal partial class Module1
         sbyte* services = (sbyte*)@new(224u);
         int* handleMessage = stackalloc int[28];
         // The head node of an empty map points at itself and is marked black and nil.
-        std.abz* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
+        std.HandlerTreeNode* head = AllocateTreeNodes(GetNodeAllocator((std.HandlerTree*)handlers), 1u);
         *(int*)head = (int)head;
         *(int*)((nint)head + 4) = (int)head;
         *(int*)((nint)head + 8) = (int)head;
@@ -4848,18 +4848,18 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void InsertHandler(std.HandlerTree* self, int key, ServiceHandler* handler)
     {
-        std.abz* head = (std.abz*)*(int*)GetMapHead(self);
-        std.abz* parent = head;
-        std.abz* node = (std.abz*)*(int*)((nint)head + 4);
+        std.HandlerTreeNode* head = (std.HandlerTreeNode*)*(int*)GetMapHead(self);
+        std.HandlerTreeNode* parent = head;
+        std.HandlerTreeNode* node = (std.HandlerTreeNode*)*(int*)((nint)head + 4);
         bool addLeft = true;
         while (*(sbyte*)((nint)node + 13) == 0)
         {
             parent = node;
             addLeft = LessInt(GetMapCompare(self), &key, GetKeyPointer((std.HandlerMapValue*)((nint)node + 16)));
-            node = (std.abz*)*(int*)((nint)node + (addLeft ? 0 : 8));
+            node = (std.HandlerTreeNode*)*(int*)((nint)node + (addLeft ? 0 : 8));
         }
         CheckMapGrowth(self);
-        std.abz* added = AllocateTreeNodes(GetNodeAllocator(self), 1u);
+        std.HandlerTreeNode* added = AllocateTreeNodes(GetNodeAllocator(self), 1u);
         *(int*)added = (int)head;
         *(int*)((nint)added + 4) = (int)parent;
         *(int*)((nint)added + 8) = (int)head;
@@ -4916,7 +4916,7 @@ internal partial class Module1
     /// equal.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.abz* _Bound, int* _Keyval)
+    internal static unsafe bool KeyFoundAt(std.HandlerTree* self, std.HandlerTreeNode* _Bound, int* _Keyval)
     {
         int flag;
         if (*(sbyte*)((nint)_Bound + 13) == 0 && !LessInt(GetMapCompare(self), _Keyval, GetKeyPointer((std.HandlerMapValue*)((nint)_Bound + 16))))
@@ -4931,7 +4931,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResult(std.acm* self, std.abz** _Val1, bool* _Val2)
+    internal static unsafe std.HandlerTreeInsertResult* ConstructInsertResult(std.HandlerTreeInsertResult* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointer(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
@@ -4944,31 +4944,31 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructKeyTuple(std.acu* self, int* key)
+    internal static unsafe std.KeyTuple* ConstructKeyTuple(std.KeyTuple* self, int* key)
     {
         ConstructIntTuple(self, ForwardInt(key));
-        std.acu* result = self;
+        std.KeyTuple* result = self;
         return result;
     }
 
-    internal static unsafe std.lb* GetTupleTag(std.lb* self)
+    internal static unsafe std.EmptyTuple* GetEmptyTuple(std.EmptyTuple* self)
     {
-        std.lb* result = self;
+        std.EmptyTuple* result = self;
         return result;
     }
 
-    internal static unsafe std.acm* ConstructInsertResultMove(std.acm* self, std.abz** _Val1, bool* _Val2)
+    internal static unsafe std.HandlerTreeInsertResult* ConstructInsertResultMove(std.HandlerTreeInsertResult* self, std.HandlerTreeNode** _Val1, bool* _Val2)
     {
         *(int*)self = *(int*)ForwardNodePointerRef(_Val1);
         *(byte*)((nint)self + 4) = *(byte*)ForwardBool(_Val2);
         return self;
     }
 
-    internal static unsafe void FreeTreeNode(std.acd* _Al, std.abz* _Ptr)
+    internal static unsafe void FreeTreeNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr)
     {
-        DestroyNodePointer((std.abz**)_Ptr);
-        DestroyNodePointer((std.abz**)((nint)_Ptr + 4));
-        DestroyNodePointer((std.abz**)((nint)_Ptr + 8));
+        DestroyNodePointer((std.HandlerTreeNode**)_Ptr);
+        DestroyNodePointer((std.HandlerTreeNode**)((nint)_Ptr + 4));
+        DestroyNodePointer((std.HandlerTreeNode**)((nint)_Ptr + 8));
         DeallocateNode(_Al, _Ptr, 1u);
     }
 
@@ -5029,9 +5029,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* ForwardCompare(std.ace* _Arg)
+    internal static unsafe std.IntLess* ForwardCompare(std.IntLess* _Arg)
     {
-        std.ace* result = _Arg;
+        std.IntLess* result = _Arg;
         return result;
     }
 
@@ -5071,7 +5071,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ConstructNodePointer(std.abz** _Obj, std.abz** value)
+    internal static unsafe void ConstructNodePointer(std.HandlerTreeNode** _Obj, std.HandlerTreeNode** value)
     {
         *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointer(value);
     }
@@ -5082,26 +5082,26 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void DestroyNodePointer(std.abz** _Obj)
+    internal static unsafe void DestroyNodePointer(std.HandlerTreeNode** _Obj)
     {
     }
 
-    internal static unsafe void DestroyMapValue(std.acd* __unnamed000, std.HandlerMapValue* _Ptr)
+    internal static unsafe void DestroyMapValue(std.HandlerNodeAllocator* __unnamed000, std.HandlerMapValue* _Ptr)
     {
     }
 
-    internal static unsafe std.abz* ExchangeNodePointer(std.abz** _Val, void** _New_val)
+    internal static unsafe std.HandlerTreeNode* ExchangeNodePointer(std.HandlerTreeNode** _Val, void** _New_val)
     {
-        std.abz* result;
-        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        std.HandlerTreeNode* result;
+        std.HandlerTreeNode* oldValue = (std.HandlerTreeNode*)*(int*)_Val;
         *(int*)_Val = *(int*)_New_val;
         result = oldValue;
         return result;
     }
 
-    internal static unsafe std.aca* AddressOfMapHeadRef(std.aca* _Val)
+    internal static unsafe std.HandlerTreeVal* AddressOfMapHeadRef(std.HandlerTreeVal* _Val)
     {
-        std.aca* result = _Val;
+        std.HandlerTreeVal* result = _Val;
         return result;
     }
 
@@ -5189,7 +5189,7 @@ internal partial class Module1
         return self;
     }
 
-    internal static unsafe std.aca* ConstructMapHead(std.aca* self)
+    internal static unsafe std.HandlerTreeVal* ConstructMapHead(std.HandlerTreeVal* self)
     {
         *(int*)self = 0;
         *(int*)((nint)self + 4) = 0;
@@ -5197,7 +5197,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool LessInt(std.ace* self, int* _Left, int* _Right)
+    internal static unsafe bool LessInt(std.IntLess* self, int* _Left, int* _Right)
     {
         int flag;
         if (*_Left < *_Right)
@@ -5212,18 +5212,18 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.ace* GetMapCompare(std.HandlerTree* self)
+    internal static unsafe std.IntLess* GetMapCompare(std.HandlerTree* self)
     {
-        std.ace* result = GetCompareFromPair((std.acn*)self);
+        std.IntLess* result = GetCompareFromPair((std.HandlerTreeComparePair*)self);
         return result;
     }
 
-    internal static unsafe void DeallocateNode(std.acd* _Al, std.abz* _Ptr, uint _Count)
+    internal static unsafe void DeallocateNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr, uint _Count)
     {
         DeallocateRaw((void*)_Ptr, _Count * 24u);
     }
 
-    internal static unsafe std.acd* ConstructNodeAllocator(std.acd* self)
+    internal static unsafe std.HandlerNodeAllocator* ConstructNodeAllocator(std.HandlerNodeAllocator* self)
     {
         return self;
     }
@@ -5276,22 +5276,22 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void AllocateNodeHolder(std.acp* self)
+    internal static unsafe void AllocateNodeHolder(std.HandlerNodeHolderBase* self)
     {
         *(int*)((nint)self + 4) = 0;
-        *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.acd*)*(int*)self, 1u);
+        *(int*)((nint)self + 4) = (int)AllocateTreeNodes((std.HandlerNodeAllocator*)*(int*)self, 1u);
     }
 
-    internal static unsafe std.acp* ConstructNodeHolder(std.acp* self, std.acd* _Al_)
+    internal static unsafe std.HandlerNodeHolderBase* ConstructNodeHolder(std.HandlerNodeHolderBase* self, std.HandlerNodeAllocator* _Al_)
     {
         *(int*)self = (int)_Al_;
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe std.ace* GetCompareFromPair(std.acn* self)
+    internal static unsafe std.IntLess* GetCompareFromPair(std.HandlerTreeComparePair* self)
     {
-        std.ace* result = (std.ace*)self;
+        std.IntLess* result = (std.IntLess*)self;
         return result;
     }
 
@@ -5301,9 +5301,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.abz** ForwardNodePointer(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointer(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
@@ -5313,7 +5313,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructIntTuple(std.acu* self, int* _This_arg)
+    internal static unsafe std.KeyTuple* ConstructIntTuple(std.KeyTuple* self, int* _This_arg)
     {
         std._Exact_args_t tag = default(std._Exact_args_t);
         ConstructIntTupleExact(self, tag, ForwardInt(_This_arg));
@@ -5326,39 +5326,39 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ForwardKeyTuple(std.acu* _Arg)
+    internal static unsafe std.KeyTuple* ForwardKeyTuple(std.KeyTuple* _Arg)
     {
-        std.acu* result = _Arg;
+        std.KeyTuple* result = _Arg;
         return result;
     }
 
-    internal static unsafe std.lb* ForwardTupleTag(std.lb* _Arg)
+    internal static unsafe std.EmptyTuple* ForwardEmptyTuple(std.EmptyTuple* _Arg)
     {
-        std.lb* result = _Arg;
+        std.EmptyTuple* result = _Arg;
         return result;
     }
 
-    internal static unsafe void ConstructNodePointerCopy(std.abz** _Obj, std.abz** value)
+    internal static unsafe void ConstructNodePointerCopy(std.HandlerTreeNode** _Obj, std.HandlerTreeNode** value)
     {
         *(int*)@new(4u, (void*)AddressOfNodePointer(_Obj)) = *(int*)ForwardNodePointerCopy(value);
     }
 
-    internal static unsafe std.abz** ForwardNodePointerRef(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointerRef(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
-    internal static unsafe std.abz* ExchangeNodePointerTyped(std.abz** _Val, std.abz** _New_val)
+    internal static unsafe std.HandlerTreeNode* ExchangeNodePointerTyped(std.HandlerTreeNode** _Val, std.HandlerTreeNode** _New_val)
     {
-        std.abz* result;
-        std.abz* oldValue = (std.abz*)*(int*)_Val;
+        std.HandlerTreeNode* result;
+        std.HandlerTreeNode* oldValue = (std.HandlerTreeNode*)*(int*)_Val;
         *(int*)_Val = *(int*)_New_val;
         result = oldValue;
         return result;
     }
 
-    internal static unsafe void FreeMapNode(std.acd* _Al, std.abz* _Ptr)
+    internal static unsafe void FreeMapNode(std.HandlerNodeAllocator* _Al, std.HandlerTreeNode* _Ptr)
     {
         DestroyMapValue(_Al, AddressOfMapValue((std.HandlerMapValue*)((nint)_Ptr + 16)));
         FreeTreeNode(_Al, _Ptr);
@@ -5404,9 +5404,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.abz** AddressOfNodePointer(std.abz** _Val)
+    internal static unsafe std.HandlerTreeNode** AddressOfNodePointer(std.HandlerTreeNode** _Val)
     {
-        std.abz** result = _Val;
+        std.HandlerTreeNode** result = _Val;
         return result;
     }
 
@@ -5436,17 +5436,17 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ConstructIntTupleExact(std.acu* self, std._Exact_args_t __unnamed000, int* _This_arg)
+    internal static unsafe std.KeyTuple* ConstructIntTupleExact(std.KeyTuple* self, std._Exact_args_t __unnamed000, int* _This_arg)
     {
         std._Exact_args_t tag = default(std._Exact_args_t);
-        ConstructTupleTag((std.lb*)self, tag);
-        ConstructTupleValue((std.adf*)self, ForwardInt(_This_arg));
+        ConstructEmptyTuple((std.EmptyTuple*)self, tag);
+        ConstructTupleValue((std.KeyTupleVal*)self, ForwardInt(_This_arg));
         return self;
     }
 
-    internal static unsafe std.abz** ForwardNodePointerCopy(std.abz** _Arg)
+    internal static unsafe std.HandlerTreeNode** ForwardNodePointerCopy(std.HandlerTreeNode** _Arg)
     {
-        std.abz** result = _Arg;
+        std.HandlerTreeNode** result = _Arg;
         return result;
     }
 
@@ -6148,25 +6148,25 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe std.lb* ConstructTupleTag(std.lb* self, std._Exact_args_t tag)
+    internal static unsafe std.EmptyTuple* ConstructEmptyTuple(std.EmptyTuple* self, std._Exact_args_t tag)
     {
         return self;
     }
 
-    internal static unsafe std.adf* ConstructTupleValue(std.adf* self, int* _Arg)
+    internal static unsafe std.KeyTupleVal* ConstructTupleValue(std.KeyTupleVal* self, int* _Arg)
     {
         *(int*)self = (int)ForwardInt(_Arg);
         return self;
     }
 
-    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.acu* _Val1, std.lb* _Val2, std.ks __unnamed002, std.kr __unnamed003)
+    internal static unsafe std.HandlerMapValue* ConstructMapValuePiecewise(std.HandlerMapValue* self, std.KeyTuple* _Val1, std.EmptyTuple* _Val2, std.KeyIndexSequence __unnamed002, std.EmptyIndexSequence __unnamed003)
     {
         *(int*)self = *GetTupleElement(ForwardTuple(_Val1));
         *(int*)((nint)self + 4) = 0;
         return self;
     }
 
-    internal static unsafe int* GetTupleElement(std.acu* _Tuple)
+    internal static unsafe int* GetTupleElement(std.KeyTuple* _Tuple)
     {
         int* result = *(int**)_Tuple;
         return result;
@@ -6292,9 +6292,9 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe std.acu* ForwardTuple(std.acu* _Arg)
+    internal static unsafe std.KeyTuple* ForwardTuple(std.KeyTuple* _Arg)
     {
-        std.acu* result = _Arg;
+        std.KeyTuple* result = _Arg;
         return result;
     }
 
