@@ -361,30 +361,30 @@ namespace LinkProtocolHandler
             if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string commandKey = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                string command = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + path2);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    searchPath = "Path: " + path2 + " Value: " + str4;
-                    return str4;
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    searchPath = "Path: " + commandKey + " Value: " + command;
+                    return command;
                 }
                 else
                 {
-                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
-                    path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                    str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
-                    if (!string.IsNullOrEmpty(str4))
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
+                    commandKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                    command = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
+                    if (!string.IsNullOrEmpty(command))
                     {
-                        Trace.WriteLine("FindAssociatedCommand found registry for " + path2);
-                        Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                        searchPath = "Path: " + path2 + " Value: " + str4;
-                        return str4;
+                        Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
+                        Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                        searchPath = "Path: " + commandKey + " Value: " + command;
+                        return command;
                     }
                     else
                     {
-                        Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
+                        Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
                     }
                 }
             }
@@ -398,18 +398,18 @@ namespace LinkProtocolHandler
             if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string commandKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                string command = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + path2);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    searchPath = "Path: " + path2 + " Value: " + str4;
-                    return str4;
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    searchPath = "Path: " + commandKey + " Value: " + command;
+                    return command;
                 }
                 else
                 {
-                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
                 }
             }
             else
@@ -422,18 +422,18 @@ namespace LinkProtocolHandler
             if (!string.IsNullOrEmpty(progId))
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
-                string path2 = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
-                string str4 = Registry.GetValue(path2, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string commandKey = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
+                string command = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + path2);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    searchPath = "Path: " + path2 + " Value: " + str4;
-                    return str4;
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    searchPath = "Path: " + commandKey + " Value: " + command;
+                    return command;
                 }
                 else
                 {
-                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + path2);
+                    Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
                 }
             }
             else
