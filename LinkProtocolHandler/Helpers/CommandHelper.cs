@@ -37,24 +37,24 @@ namespace BriroVan.Helpers
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
                 string path = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string command = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
                     Trace.WriteLine("FindAssociatedCommand found registry for " + path);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    return str4;
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    return command;
                 }
                 else
                 {
                     Trace.WriteLine("FindAssociatedCommand did not find registry for " + path);
 
                     path = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                    str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
-                    if (!string.IsNullOrEmpty(str4))
+                    command = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                    if (!string.IsNullOrEmpty(command))
                     {
                         Trace.WriteLine("FindAssociatedCommand found registry for " + path);
-                        Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                        return str4;
+                        Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                        return command;
                     }
                     else
                     {
@@ -73,23 +73,23 @@ namespace BriroVan.Helpers
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
                 string path = string.Format(@"HKEY_LOCAL_MACHINE\Software\Classes\{0}\shell\open\command", progId);
-                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string command = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
-                    if (!str4.StartsWith("\""))
+                    if (!command.StartsWith("\""))
                     {
-                        int index = str4.IndexOf('/');
-                        int oldLength = str4.Length;
-                        if (index > 0 && index < oldLength && str4[index] == '/')
+                        int index = command.IndexOf('/');
+                        int oldLength = command.Length;
+                        if (index > 0 && index < oldLength && command[index] == '/')
                         {
-                            string path1 = str4.Substring(0, index - 1);
-                            string parameter = str4.Substring(index, str4.Length - index);
-                            str4 = "\"" + path1 + "\"" + " " + parameter;
+                            string executable = command.Substring(0, index - 1);
+                            string arguments = command.Substring(index, command.Length - index);
+                            command = "\"" + executable + "\"" + " " + arguments;
                         }
                     }
                     Trace.WriteLine("FindAssociatedCommand found registry for " + path);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    return str4;
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    return command;
                 }
                 else
                 {
@@ -107,12 +107,12 @@ namespace BriroVan.Helpers
             {
                 Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
                 string path = string.Format(@"HKEY_CLASSES_ROOT\{0}\shell\open\command", progId);
-                string str4 = Registry.GetValue(path, string.Empty, string.Empty) as string;
-                if (!string.IsNullOrEmpty(str4))
+                string command = Registry.GetValue(path, string.Empty, string.Empty) as string;
+                if (!string.IsNullOrEmpty(command))
                 {
                     Trace.WriteLine("FindAssociatedCommand found registry for " + path);
-                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", str4, extension));
-                    return str4;
+                    Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", command, extension));
+                    return command;
                 }
                 else
                 {
