@@ -5,7 +5,6 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Xml;
 using Microsoft.Win32;
-using BriroVan.Helpers;
 using System.Net;
 using System.IO;
 
