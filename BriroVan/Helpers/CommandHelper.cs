@@ -249,24 +249,22 @@ namespace BriroVan.Helpers
 
                     {
 
-                        // Despite the name this is the first '/', taken as the start of a
-                        // command-line switch.
-                        int lastSlash = strCmd.IndexOf('/');
+                        int switchIndex = strCmd.IndexOf('/');
 
                         int strCmdLen = strCmd.Length;
 
 
 
-                        if (lastSlash > 0 && lastSlash < strCmdLen && strCmd[lastSlash] == '/')
+                        if (switchIndex > 0 && switchIndex < strCmdLen && strCmd[switchIndex] == '/')
 
                         {
 
                             // Drops the character before the switch, normally the separating
                             // space: "C:\Prog Files\app.exe /open %1" becomes a quoted "C:\Prog
                             // Files\app.exe" followed by "/open %1".
-                            string associatedApplication = strCmd.Substring(0, lastSlash-1);
+                            string associatedApplication = strCmd.Substring(0, switchIndex-1);
 
-                            string command = strCmd.Substring(lastSlash, strCmd.Length - lastSlash);
+                            string command = strCmd.Substring(switchIndex, strCmd.Length - switchIndex);
 
                             strCmd = "\"" + associatedApplication + "\" " + command;
 
