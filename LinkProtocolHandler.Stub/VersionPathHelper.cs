@@ -33,8 +33,8 @@ namespace BriroVan
             {
                foreach (string versionPath in Directory.GetDirectories(integrationPath))
                {
-                  string filePath = Path.Combine(versionPath, fileName);
-                  if (File.Exists(filePath))
+                  string versionFilePath = Path.Combine(versionPath, fileName);
+                  if (File.Exists(versionFilePath))
                   {
                      string directoryName = new DirectoryInfo(versionPath).Name;
 
