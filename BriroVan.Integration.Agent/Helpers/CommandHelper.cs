@@ -258,10 +258,10 @@ namespace BriroVan.Helpers
         public static WebProxy GetProxyInstance()
         {
             var enableDefaultProxy = false;
-            var useDefaultCredentails = false;
+            var useDefaultCredentials = false;
             var useSystemDefault = false;
 
-            GetProxyConfigurationValues(out enableDefaultProxy, out useDefaultCredentails, out useSystemDefault);
+            GetProxyConfigurationValues(out enableDefaultProxy, out useDefaultCredentials, out useSystemDefault);
 
             if (!enableDefaultProxy) return null;
 
@@ -270,7 +270,7 @@ namespace BriroVan.Helpers
 #pragma warning disable CS0618
             WebProxy webProxy = useSystemDefault ? WebProxy.GetDefaultProxy() : new WebProxy();
 #pragma warning restore CS0618
-            if (useDefaultCredentails)
+            if (useDefaultCredentials)
             {
                 webProxy.UseDefaultCredentials = true;
             }
