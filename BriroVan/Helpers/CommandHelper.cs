@@ -485,13 +485,13 @@ namespace BriroVan.Helpers
 
 
 
-            bool blnFlag = false;
+            bool useSpecificFolder = false;
 
 
 
             // Check to see if the user has specified a specific folder
 
-            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out blnFlag) && blnFlag)
+            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out useSpecificFolder) && useSpecificFolder)
 
             {
 
@@ -525,7 +525,7 @@ namespace BriroVan.Helpers
 
         {
 
-            bool blnReturnValue = false;
+            bool showMonitor = false;
 
 
 
@@ -541,7 +541,7 @@ namespace BriroVan.Helpers
 
                 // Using the default (false)
 
-                return blnReturnValue;
+                return showMonitor;
 
             }
 
@@ -553,11 +553,11 @@ namespace BriroVan.Helpers
 
 
 
-            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out blnReturnValue);
+            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out showMonitor);
 
 
 
-            return blnReturnValue;
+            return showMonitor;
 
         }
 
