@@ -264,9 +264,9 @@ namespace BriroVan.Helpers
                             // Files\app.exe" followed by "/open %1".
                             string associatedApplication = strCmd.Substring(0, switchIndex-1);
 
-                            string command = strCmd.Substring(switchIndex, strCmd.Length - switchIndex);
+                            string arguments = strCmd.Substring(switchIndex, strCmd.Length - switchIndex);
 
-                            strCmd = "\"" + associatedApplication + "\" " + command;
+                            strCmd = "\"" + associatedApplication + "\" " + arguments;
 
                         }
 
