@@ -249,26 +249,24 @@ namespace BriroVan.Helpers
 
                     {
 
-                        // Despite the name this is the first '/', taken as the start of a
-                        // command-line switch.
-                        int lastSlash = strCmd.IndexOf('/');
+                        int switchIndex = strCmd.IndexOf('/');
 
                         int strCmdLen = strCmd.Length;
 
 
 
-                        if (lastSlash > 0 && lastSlash < strCmdLen && strCmd[lastSlash] == '/')
+                        if (switchIndex > 0 && switchIndex < strCmdLen && strCmd[switchIndex] == '/')
 
                         {
 
                             // Drops the character before the switch, normally the separating
                             // space: "C:\Prog Files\app.exe /open %1" becomes a quoted "C:\Prog
                             // Files\app.exe" followed by "/open %1".
-                            string associatedApplication = strCmd.Substring(0, lastSlash-1);
+                            string associatedApplication = strCmd.Substring(0, switchIndex-1);
 
-                            string command = strCmd.Substring(lastSlash, strCmd.Length - lastSlash);
+                            string arguments = strCmd.Substring(switchIndex, strCmd.Length - switchIndex);
 
-                            strCmd = "\"" + associatedApplication + "\" " + command;
+                            strCmd = "\"" + associatedApplication + "\" " + arguments;
 
                         }
 
@@ -487,13 +485,13 @@ namespace BriroVan.Helpers
 
 
 
-            bool blnFlag = false;
+            bool useSpecificFolder = false;
 
 
 
             // Check to see if the user has specified a specific folder
 
-            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out blnFlag) && blnFlag)
+            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out useSpecificFolder) && useSpecificFolder)
 
             {
 
@@ -527,7 +525,7 @@ namespace BriroVan.Helpers
 
         {
 
-            bool blnReturnValue = false;
+            bool showMonitor = false;
 
 
 
@@ -543,7 +541,7 @@ namespace BriroVan.Helpers
 
                 // Using the default (false)
 
-                return blnReturnValue;
+                return showMonitor;
 
             }
 
@@ -555,11 +553,11 @@ namespace BriroVan.Helpers
 
 
 
-            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out blnReturnValue);
+            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out showMonitor);
 
 
 
-            return blnReturnValue;
+            return showMonitor;
 
         }
 
