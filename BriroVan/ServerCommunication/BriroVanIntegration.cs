@@ -846,7 +846,7 @@ namespace BriroVan.ServerCommunication
                 Uri uriFromPath = BriroVanIntegration.GetUriFromPath(path);
                 if (uriFromPath != null)
                 {
-                    linkGuid = uriFromPath.Segments[8];
+                    linkGuid = uriFromPath.Segments[(int)WebDavOffsets.LinkGuidToSelect];
                     linkGuid = linkGuid.Replace("/", "");
                     Guid result = new Guid();
                     if (Guid.TryParse(linkGuid, out result))

@@ -109,12 +109,12 @@ namespace BriroVan.ServerCommunication
                     {
                         // parse the hub url
                         Uri uri = new Uri(url);
-                        Host = new UriBuilder(uri.Scheme, uri.Host, uri.Port, uri.Segments[1]).ToString();
-                        AssessmentId = uri.Segments[3].Replace("/", "");
-                        ProjectId = uri.Segments[4].Replace("/", "");
-                        ObjectTypeId = uri.Segments[5].Replace("/", "");
-                        WorkpaperId = uri.Segments[6].Replace("/", "");
-                        SsoToken = uri.Segments[7].Replace("/", "");
+                        Host = new UriBuilder(uri.Scheme, uri.Host, uri.Port, uri.Segments[(int)WebDavOffsets.Host]).ToString();
+                        AssessmentId = uri.Segments[(int)WebDavOffsets.AssessmentId].Replace("/", "");
+                        ProjectId = uri.Segments[(int)WebDavOffsets.ProjectId].Replace("/", "");
+                        ObjectTypeId = uri.Segments[(int)WebDavOffsets.ObjectTypeId].Replace("/", "");
+                        WorkpaperId = uri.Segments[(int)WebDavOffsets.WorkpaperId].Replace("/", "");
+                        SsoToken = uri.Segments[(int)WebDavOffsets.SSOToken].Replace("/", "");
                     }
 
                     if (url.StartsWith("http", StringComparison.OrdinalIgnoreCase))
