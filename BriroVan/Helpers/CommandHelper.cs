@@ -479,9 +479,9 @@ namespace BriroVan.Helpers
 
 
 
-            XmlDocument x = new XmlDocument();
+            XmlDocument config = new XmlDocument();
 
-            x.Load(configFile);
+            config.Load(configFile);
 
 
 
@@ -491,13 +491,13 @@ namespace BriroVan.Helpers
 
             // Check to see if the user has specified a specific folder
 
-            if (bool.TryParse(x.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out useSpecificFolder) && useSpecificFolder)
+            if (bool.TryParse(config.SelectSingleNode("//item[@key='stgUseSpecificFolder']/@value")?.Value, out useSpecificFolder) && useSpecificFolder)
 
             {
 
                 // Read only when stgUseSpecificFolder parses as true; a missing stgSelectedFolder
                 // item then throws a NullReferenceException.
-                folder = x.SelectSingleNode(
+                folder = config.SelectSingleNode(
 
                     "//item[@key='stgSelectedFolder']/@value").Value;
 
@@ -547,13 +547,13 @@ namespace BriroVan.Helpers
 
 
 
-            XmlDocument x = new XmlDocument();
+            XmlDocument config = new XmlDocument();
 
-            x.Load(configFile);
+            config.Load(configFile);
 
 
 
-            bool.TryParse(x.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out showMonitor);
+            bool.TryParse(config.SelectSingleNode("//item[@key='tblShowMonitor']/@value")?.Value, out showMonitor);
 
 
 
@@ -633,15 +633,15 @@ namespace BriroVan.Helpers
 
 
 
-            XmlDocument x = new XmlDocument();
+            XmlDocument config = new XmlDocument();
 
-            x.Load(configFile);
+            config.Load(configFile);
 
 
 
             //appPathPdf
 
-            string strValue = x.SelectSingleNode(
+            string strValue = config.SelectSingleNode(
 
                 "//item[@key='appUseDefaultPdf']/@value")?.Value;
 
@@ -656,7 +656,7 @@ namespace BriroVan.Helpers
 
             {
 
-                strValue = x.SelectSingleNode(
+                strValue = config.SelectSingleNode(
 
                 "//item[@key='appPathPdf']/@value").Value;
 
@@ -707,13 +707,13 @@ namespace BriroVan.Helpers
 
 
 
-            XmlDocument x = new XmlDocument();
+            XmlDocument config = new XmlDocument();
 
-            x.Load(configFile);
+            config.Load(configFile);
 
 
 
-            foreach (XmlNode node in x.SelectNodes("//item[@key='prxEnableDefaultProxy']"))
+            foreach (XmlNode node in config.SelectNodes("//item[@key='prxEnableDefaultProxy']"))
 
             {
 
