@@ -641,26 +641,26 @@ namespace BriroVan.Helpers
 
             //appPathPdf
 
-            string strValue = config.SelectSingleNode(
+            string useDefaultPdf = config.SelectSingleNode(
 
                 "//item[@key='appUseDefaultPdf']/@value")?.Value;
 
-            // A missing appUseDefaultPdf item leaves strValue null, which keeps the default.
-            bool useDefaultPdf = false;
+            // A missing appUseDefaultPdf item leaves useDefaultPdf null, which keeps the default.
+            bool useDefaultPdfValue = false;
 
 
 
             // A custom PDF application is added only when appUseDefaultPdf parses as false; an
             // unparseable value keeps the default.
-            if (bool.TryParse(strValue, out useDefaultPdf) && useDefaultPdf == false)
+            if (bool.TryParse(useDefaultPdf, out useDefaultPdfValue) && useDefaultPdfValue == false)
 
             {
 
-                strValue = config.SelectSingleNode(
+                useDefaultPdf = config.SelectSingleNode(
 
                 "//item[@key='appPathPdf']/@value").Value;
 
-                appDictionary.Add(".pdf", strValue);
+                appDictionary.Add(".pdf", useDefaultPdf);
 
             }
 
