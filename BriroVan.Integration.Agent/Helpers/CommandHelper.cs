@@ -41,43 +41,43 @@ namespace BriroVan.Helpers
             }
 
             // First, check HKEY_CURRENT_USER
-            string registeryLocation = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}", ext);
-            string progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            string registryPath = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}", ext);
+            string progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
             if (!string.IsNullOrEmpty(progId))
             {
-                Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string commandKey = string.Format("HKEY_CURRENT_USER\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                string cmd = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + registeryKey);
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
                     Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", cmd, ext));
                     return cmd;
                 }
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryKey);
-                registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
+                commandKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                cmd = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + registeryKey);
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
                     Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", cmd, ext));
                     return cmd;
                 }
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryKey);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
             }
             else
             {
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryLocation);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
             }
 
             // Then, check HKEY_LOCAL_MACHINE
-            registeryLocation = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}", ext);
-            progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            registryPath = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}", ext);
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
             if (!string.IsNullOrEmpty(progId))
             {
-                Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
-                string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string commandKey = string.Format("HKEY_LOCAL_MACHINE\\Software\\Classes\\{0}\\shell\\open\\command", progId);
+                string cmd = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
 
                 if (!string.IsNullOrEmpty(cmd))
                 {
@@ -96,38 +96,38 @@ namespace BriroVan.Helpers
                         }
                     }
 
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + registeryKey);
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
                     Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", cmd, ext));
                     return cmd;
                 }
 
 
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryKey);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
             }
             else
             {
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryLocation);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
             }
 
             // Then, check HKEY_CLASSES_ROOT
-            registeryLocation = string.Format("HKEY_CLASSES_ROOT\\{0}", ext);
-            progId = Registry.GetValue(registeryLocation, string.Empty, string.Empty) as string;
+            registryPath = string.Format("HKEY_CLASSES_ROOT\\{0}", ext);
+            progId = Registry.GetValue(registryPath, string.Empty, string.Empty) as string;
             if (!string.IsNullOrEmpty(progId))
             {
-                Trace.WriteLine("FindAssociatedCommand found registry for " + registeryLocation);
-                string registeryKey = string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", progId);
-                string cmd = Registry.GetValue(registeryKey, string.Empty, string.Empty) as string;
+                Trace.WriteLine("FindAssociatedCommand found registry for " + registryPath);
+                string commandKey = string.Format("HKEY_CLASSES_ROOT\\{0}\\shell\\open\\command", progId);
+                string cmd = Registry.GetValue(commandKey, string.Empty, string.Empty) as string;
                 if (!string.IsNullOrEmpty(cmd))
                 {
-                    Trace.WriteLine("FindAssociatedCommand found registry for " + registeryKey);
+                    Trace.WriteLine("FindAssociatedCommand found registry for " + commandKey);
                     Trace.WriteLine(string.Format("\"{0}\" command is associated with {1} extension", cmd, ext));
                     return cmd;
                 }
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryKey);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + commandKey);
             }
             else
             {
-                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registeryLocation);
+                Trace.WriteLine("FindAssociatedCommand did not find registry for " + registryPath);
             }
             return "";
         }
