@@ -21,9 +21,9 @@ namespace BriroVan
          try
          {
             // A new Version() is 0.0, so any parsed folder version above 0.0 replaces it.
-            Version version, hightestVersion = new Version();
+            Version version, highestVersion = new Version();
 
-            string hightestVersionPath = string.Empty;
+            string highestVersionPath = string.Empty;
 
             // Only the file name is kept; any folder part of the argument is ignored and each
             // version folder is searched instead.
@@ -42,10 +42,10 @@ namespace BriroVan
                      // are skipped.
                      if (Version.TryParse(directoryName, out version))
                      {
-                        if (version > hightestVersion)
+                        if (version > highestVersion)
                         {
-                           hightestVersion = version;
-                           hightestVersionPath = versionPath;
+                           highestVersion = version;
+                           highestVersionPath = versionPath;
                         }
                      }
                      else
@@ -57,10 +57,10 @@ namespace BriroVan
                            // A bare number such as "7" becomes 7.0, so it ranks below "7.1" and
                            // equal to "7.0"; on a tie the folder seen first wins.
                            version = new Version(versionMajorPart, 0);
-                           if (version > hightestVersion)
+                           if (version > highestVersion)
                            {
-                              hightestVersion = version;
-                              hightestVersionPath = versionPath;
+                              highestVersion = version;
+                              highestVersionPath = versionPath;
                            }
                         }
                      }
@@ -68,9 +68,9 @@ namespace BriroVan
                }
                // A folder named "0" or "0.0" never beats the starting value, so it is never
                // chosen.
-               if (hightestVersion > new Version("0.0.0.0"))
+               if (highestVersion > new Version("0.0.0.0"))
                {
-                  result = Path.Combine(hightestVersionPath, fileName);
+                  result = Path.Combine(highestVersionPath, fileName);
                }
             }
          }
