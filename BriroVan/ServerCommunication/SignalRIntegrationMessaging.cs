@@ -32,7 +32,7 @@ namespace BriroVan.ServerCommunication
         private int _restartCounter;
 
         private IHubProxy _hubProxy;
-        private Timer _dispatcherTimer;
+        private Timer _acknowledgementTimer;
         private Timer _shutdownTimer;
         private String _expectedMessageAck;
 
@@ -415,11 +415,11 @@ namespace BriroVan.ServerCommunication
                     }
                 }
 
-                if (this._dispatcherTimer != null)
+                if (this._acknowledgementTimer != null)
                 {
-                    this._dispatcherTimer.Stop();
-                    this._dispatcherTimer.Elapsed -= DispatcherTimerTick;
-                    _dispatcherTimer = null;
+                    this._acknowledgementTimer.Stop();
+                    this._acknowledgementTimer.Elapsed -= AcknowledgementTimerElapsed;
+                    _acknowledgementTimer = null;
                 }
 
                 // trying to close nicely or if this is a desktop file then don't send any signals
@@ -899,19 +899,19 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                if (this._dispatcherTimer == null)
+                if (this._acknowledgementTimer == null)
                 {
-                    this._dispatcherTimer = new Timer();
-                    this._dispatcherTimer.Elapsed += DispatcherTimerTick;
-                    this._dispatcherTimer.Interval = 10000;
+                    this._acknowledgementTimer = new Timer();
+                    this._acknowledgementTimer.Elapsed += AcknowledgementTimerElapsed;
+                    this._acknowledgementTimer.Interval = 10000;
                 }
 
-                if (this._dispatcherTimer.Enabled)
+                if (this._acknowledgementTimer.Enabled)
                 {
-                    this._dispatcherTimer.Stop();
+                    this._acknowledgementTimer.Stop();
                 }
 
-                this._dispatcherTimer.Start();
+                this._acknowledgementTimer.Start();
             }
             catch (Exception ex)
             {
@@ -923,11 +923,11 @@ namespace BriroVan.ServerCommunication
         {
             try
             {
-                if (this._dispatcherTimer != null)
+                if (this._acknowledgementTimer != null)
                 {
-                    this._dispatcherTimer.Stop();
-                    this._dispatcherTimer.Elapsed -= DispatcherTimerTick;
-                    this._dispatcherTimer = null;
+                    this._acknowledgementTimer.Stop();
+                    this._acknowledgementTimer.Elapsed -= AcknowledgementTimerElapsed;
+                    this._acknowledgementTimer = null;
                 }
             }
             catch (Exception ex)
@@ -936,7 +936,7 @@ namespace BriroVan.ServerCommunication
             }
         }
 
-        private void DispatcherTimerTick(Object sender, EventArgs e)
+        private void AcknowledgementTimerElapsed(Object sender, EventArgs e)
         {
             try
             {
