@@ -375,8 +375,8 @@ namespace BriroVan.ServerCommunication
                 // the ack even if no handler is attached or the handler fails.
                 this.Messaging.SendMessage("navigatelinkack", new object[2]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId
+          this.Messaging.GroupId,
+          workpaperId
                 });
                 NavigateToLinkInWpEventDelegate toLinkInWpEvent = this.NavigateToLinkInWpEvent;
                 if (toLinkInWpEvent == null)
@@ -422,10 +422,10 @@ namespace BriroVan.ServerCommunication
                     canPaste = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("canpasteack", new object[5]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId,
-          (object) targetWorkpaperId,
-          (object) targetClipboardData,
+          this.Messaging.GroupId,
+          workpaperId,
+          targetWorkpaperId,
+          targetClipboardData,
           canPaste
                 });
             }
@@ -442,8 +442,8 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_CopyReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("copyack", new object[2]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId
+          this.Messaging.GroupId,
+          workpaperId
                 });
             }
             catch (Exception ex)
@@ -476,8 +476,8 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Messaging_LinkCreatedReceived workpaperId: {0} ", workpaperId));
                 this.Messaging.SendMessage("linkcreatedack", new object[2]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId
+          this.Messaging.GroupId,
+          workpaperId
                 });
                 if (this.CreateLinkEvent == null)
                     return;
@@ -504,9 +504,9 @@ namespace BriroVan.ServerCommunication
                     canDelete = !this.IsApplicationBlockedEvent();
                 this.Messaging.SendMessage("candeleteack", new object[4]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId,
-          (object) bookmarkGuid,
+          this.Messaging.GroupId,
+          workpaperId,
+          bookmarkGuid,
           canDelete
                 });
             }
@@ -523,8 +523,8 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("Message_CheckedOutDocumentReceived workpaperId: {0} wasDocChecedOut: {1}, failureMessage: {2}", workpaperId, wasDocCheckedOut, failureMessage));
                 this.Messaging.SendMessage("checkedoutdocumentreturnack", new object[2]
                 {
-          (object) this.Messaging.GroupId,
-          (object) workpaperId
+          this.Messaging.GroupId,
+          workpaperId
                 });
                 // IHaveDocCheckedOut is updated only when a handler is attached, so with no
                 // subscriber the checked-out flag keeps its old value.
@@ -559,9 +559,9 @@ namespace BriroVan.ServerCommunication
                 };
                 this.Messaging.SendMessageWithAcknowledgement("paste", "pasteAck", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           workpaperId,
-          (object) targetClipboardData
+          targetClipboardData
                 });
             }
             catch (Exception ex)
@@ -589,9 +589,9 @@ namespace BriroVan.ServerCommunication
                 // This acknowledgement name is all lower-case, while Paste uses "pasteAck".
                 this.Messaging.SendMessageWithAcknowledgement("copy", "copyack", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           workpaperId,
-          (object) data
+          data
                 });
             }
             catch (Exception ex)
@@ -611,9 +611,9 @@ namespace BriroVan.ServerCommunication
                 // and Paste.
                 this.Messaging.SendMessageWithAcknowledgement("deletelink", "deletelinkack", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           this.Messaging.WorkpaperId,
-          (object) bookmarkGuid
+          bookmarkGuid
                 });
             }
             catch (Exception ex)
@@ -631,9 +631,9 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("RelayNavigateLink  WorkpaperId: {0} bookmarkGuid: {1}", this.Messaging.WorkpaperId, bookmarkGuid));
                 this.Messaging.SendMessage("relaynavigatelink", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           this.Messaging.WorkpaperId,
-          (object) bookmarkGuid
+          bookmarkGuid
                 });
             }
             catch (Exception ex)
@@ -662,9 +662,9 @@ namespace BriroVan.ServerCommunication
                 // string id.
                 this.Messaging.SendMessageWithAcknowledgement("addissue", "addissueack", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           this.Messaging.WorkpaperId,
-          (object) data
+          data
                 });
             }
             catch (Exception ex)
@@ -691,9 +691,9 @@ namespace BriroVan.ServerCommunication
                 };
                 this.Messaging.SendMessageWithAcknowledgement("addnote", "addnoteack", new object[3]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           this.Messaging.WorkpaperId,
-          (object) data
+          data
                 });
             }
             catch (Exception ex)
@@ -743,11 +743,11 @@ namespace BriroVan.ServerCommunication
                 LoggingImpl.LogDebug("BriroVanIntegration", string.Format("CheckInDocument for WorkpaperId: {0} ", this.Messaging.WorkpaperId));
                 this.Messaging.SendMessageWithAcknowledgement("checkindocument", "checkindocumentack", new object[5]
                 {
-          (object) this.Messaging.GroupId,
+          this.Messaging.GroupId,
           this.Messaging.WorkpaperId,
-          (object) this.Messaging.ObjectTypeId,
-          (object) this.Messaging.AssessmentId,
-          (object) this.Messaging.ProjectId
+          this.Messaging.ObjectTypeId,
+          this.Messaging.AssessmentId,
+          this.Messaging.ProjectId
                 });
                 return true;
             }
@@ -794,11 +794,11 @@ namespace BriroVan.ServerCommunication
                     else
                         this.Messaging.SendMessageWithAcknowledgement("checkoutdocument", "checkoutdocumentack", new object[5]
                         {
-                (object) this.Messaging.GroupId,
+                this.Messaging.GroupId,
                 this.Messaging.WorkpaperId,
-                (object) this.Messaging.ObjectTypeId,
-                (object) this.Messaging.AssessmentId,
-                (object) this.Messaging.ProjectId
+                this.Messaging.ObjectTypeId,
+                this.Messaging.AssessmentId,
+                this.Messaging.ProjectId
                         });
                 }
             }
@@ -817,7 +817,7 @@ namespace BriroVan.ServerCommunication
                     return;
                 this.Messaging.SendMessage("workpaperHeartbeat", new object[1]
                 {
-          (object) this.Messaging.GroupId
+          this.Messaging.GroupId
                 });
             }
             catch (Exception ex)
