@@ -11,45 +11,45 @@ namespace BriroVan.Integration.Agent.UI
     /// </summary>
     public static class Logger
     {
-        private static LoggingFactory logger;
+        private static LoggingFactory loggingFactory;
 
         /// <summary>
         /// The factory instance is fetched on first use by any log method and then reused.
         /// </summary>
         public static void LogDebug(string message)
         {
-            if (logger == null)
+            if (loggingFactory == null)
             {
-                logger = LoggingFactory.GetInstance();
+                loggingFactory = LoggingFactory.GetInstance();
             }
 
             var currentThreadID = Thread.CurrentThread.ManagedThreadId;
             // Debug entries are prefixed with the managed thread id, e.g. "{7} message".
             message = "{" + currentThreadID + "} " + message;
 
-            logger.Logger.DebugLog("BriroVan.Integration.Agent", message);
+            loggingFactory.Logger.DebugLog("BriroVan.Integration.Agent", message);
             Console.WriteLine(message);
         }
 
         public static void LogInformation(string message)
         {
-            if (logger == null)
+            if (loggingFactory == null)
             {
-                logger = LoggingFactory.GetInstance();
+                loggingFactory = LoggingFactory.GetInstance();
             }
 
-            logger.Logger.InfoLog("BriroVan.Integration.Agent", message);
+            loggingFactory.Logger.InfoLog("BriroVan.Integration.Agent", message);
             Console.WriteLine(message);
         }
 
         public static void LogError(string message)
         {
-            if (logger == null)
+            if (loggingFactory == null)
             {
-                logger = LoggingFactory.GetInstance();
+                loggingFactory = LoggingFactory.GetInstance();
             }
 
-            logger.Logger.ErrorLog("BriroVan.Integration.Agent", message);
+            loggingFactory.Logger.ErrorLog("BriroVan.Integration.Agent", message);
             Console.WriteLine(message);
         }
 
