@@ -943,12 +943,12 @@ namespace BriroVan.ServerCommunication
                 // Stop 
                 StopAcknowledgementTimer();
 
-                LoggingImpl.LogDebug(_signalRIntegrationMessaging, "DispatcherTimerTick raising ClientNotRespondingEvent expected " + this._expectedMessageAck);
+                LoggingImpl.LogDebug(_signalRIntegrationMessaging, "AcknowledgementTimerElapsed raising ClientNotRespondingEvent expected " + this._expectedMessageAck);
                 RaiseClientNotRespondingEvent();
             }
             catch (Exception ex)
             {
-                LoggingImpl.LogError(_signalRIntegrationMessaging, "DispatcherTimerTick error: " + ex.Message);
+                LoggingImpl.LogError(_signalRIntegrationMessaging, "AcknowledgementTimerElapsed error: " + ex.Message);
             }
         }
 
