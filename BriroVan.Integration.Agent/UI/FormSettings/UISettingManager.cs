@@ -15,7 +15,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
     public static class UISettingManager
     {
         // members
-        private static Dictionary<Form, UISettingState> _data = new Dictionary<Form, UISettingState>();
+        private static Dictionary<Form, UISettingState> _formStates = new Dictionary<Form, UISettingState>();
         /// <summary>
         /// Shared by all forms: every Register call overwrites it, so the path given by the last
         /// registration applies to every form.
@@ -74,15 +74,15 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
                 key = GenerateKey();
             }
 
-            lock (_data)
+            lock (_formStates)
             {
                 // Without this check the handlers below would be attached twice, and a save would
                 // run twice per close.
-                if (!_data.ContainsKey(form))
+                if (!_formStates.ContainsKey(form))
                 {
                     UISettingState state = new UISettingState(form, key);
                     state.OnUISettingManagerEvent += handler;
-                    _data.Add(form, state);
+                    _formStates.Add(form, state);
 
                     form.FormClosing += delegate(object sender, FormClosingEventArgs e)
                     {
@@ -141,7 +141,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
         {
             bool returnValue = false;
             UISettingState state = null;
-            if (_data.TryGetValue(form, out state))
+            if (_formStates.TryGetValue(form, out state))
             {
                 returnValue = state.IsLoading;
             }
@@ -201,23 +201,23 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
         private static UISettingState GetSettingState(Form form)
         {
             UISettingState returnValue = null;
-            lock (_data)
+            lock (_formStates)
             {
-                _data.TryGetValue(form, out returnValue);
+                _formStates.TryGetValue(form, out returnValue);
             }
             return returnValue;
         }
 
         public static void Unregister(Form form)
         {
-            lock (_data)
+            lock (_formStates)
             {
-                if (_data.ContainsKey(form))
+                if (_formStates.ContainsKey(form))
                 {
                     // Drops the handler so the state no longer holds a reference to it, but the
                     // closing, key and load handlers stay attached to the form.
-                    _data[form].OnUISettingManagerEvent = null;
-                    _data.Remove(form);
+                    _formStates[form].OnUISettingManagerEvent = null;
+                    _formStates.Remove(form);
                 }
             }
         }
@@ -233,7 +233,7 @@ namespace BriroVan.Integration.Agent.UI.FormSettings
 
         public static void Save(Form form)
         {
-            if (_data.ContainsKey(form))
+            if (_formStates.ContainsKey(form))
             {
                 SaveSettings(form);
             }
